@@ -1,0 +1,108 @@
+using UnityEngine;
+using TelteLor;
+using TelteLor.UI;
+using GarriNex.SandBox;
+using System.Collections.Generic;
+using GarriNex.Popup;
+
+namespace GarriNex.MainUI
+{
+	public class UI_GuardianFrom : PopupPanel
+	{
+		public TextLabel txt_guardian_name;
+		public TextLabel txt_desc;
+		public ButtonControl btn_close;
+		public ButtonControl btn_close2;
+
+		public static UI_GuardianFrom instance = null;
+		void InitSingleton()
+		{
+		    instance = this;
+		    btn_close.SetCallback(gameObject, "OnBtnClose");
+			btn_close2.SetCallback(gameObject, "OnBtnClose");
+			gameObject.SetActive(false);
+		}
+
+
+		void OnFadeEnd(bool is_fade_out)
+		{
+		    if (is_fade_out == true)
+		    {
+		        // Lowers the input layer only while the panel is still active, so it is not
+		        // lowered twice.
+		        if (this.gameObject.activeSelf == true)
+		        {
+		            InputModule.LayerDown();
+		        }
+		        gameObject.SetActive(false);
+		    }
+		}
+
+
+	    /// <summary>
+	    /// Lists where a companion can be obtained, one line per acquisition record for its
+	    /// evolution group.
+	    /// </summary>
+	    public void Show(Guardian g)
+		{
+			int teamID = g.GetEvolutionGroupID();
+			List<TextLabel.TextBlock> parsed = new    List<TextLabel.TextBlock>();
+
+			List<RefGuardianAcquisition.RefGuardianAcquisition_Record> gaRecordList = RefGuardianAcquisition.GetInstance().Get(teamID);
+			// A group with no records returns without opening the popup.
+			if(gaRecordList == null)
+			{
+				return;
+			}
+
+			foreach(RefGuardianAcquisition.RefGuardianAcquisition_Record gaRecord in gaRecordList)
+			{					
+				string g_name = RefGameText.GetName(gaRecord.type);
+				
+				// Records without a name text are skipped, so they add no blank line.
+				if(string.IsNullOrEmpty(g_name) == true)
+				{
+					continue;
+				}
+				
+				// Adds a newline block between entries, so the list never starts with an empty
+				// line.
+				if(parsed.Count != 0)
+				{
+					TextLabel.TextBlock nl = new TextLabel.TextBlock();
+					nl.text = "\n";
+					parsed.Add(nl);
+				}
+				
+				TextLabel.TextBlock t2 = new TextLabel.TextBlock();
+				t2.color = Color.white;
+				t2.text = g_name;	
+				parsed.Add(t2);
+			}
+
+			// The popup opens only when at least one name was found; if it is already open, only
+			// the text is replaced.
+			if(parsed.Count != 0)
+			{
+				if(this.gameObject.activeSelf == false)
+				{
+					InputModule.LayerUp();
+                    TelteLor.UI.BaseControl.SetInputLayer(transform, TelteLor.InputModule.layer);
+					
+					this.gameObject.SetActive(true);
+					FadeIn();					
+				}
+
+				TextLabel.TextBlock[] textBlocksN = parsed.ToArray();
+				txt_desc.SetTextBlocks(textBlocksN);
+			}
+		
+		}
+		
+	
+		public void OnBtnClose(ButtonControl b)
+		{
+			FadeOut();
+		}
+	}
+}

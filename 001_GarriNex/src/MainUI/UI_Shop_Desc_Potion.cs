@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace GarriNex.MainUI
+{
+    /// <summary>
+    /// Adds the price, with thousands separators, below the base potion description.
+    /// </summary>
+    public class UI_Shop_Desc_Potion : UI_ItemGrid_Desc_Potion
+    {
+        public TelteLor.UI.TextLabel price;
+
+        public override void Setup(UI_ItemSlot item)
+        {
+            base.Setup(item);
+
+            if (null != item)
+            {
+                GarriNex.SandBox.GameItem game_item = item.game_item;
+                if (false == System.Object.ReferenceEquals(game_item, null))
+                {
+                    price.SetText(game_item.GetPrice().ToString("N0"));
+                }
+            }
+        }
+    }
+}

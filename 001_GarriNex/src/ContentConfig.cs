@@ -1,5 +1,6 @@
 using TelteLor.MiniJSON;
 using UnityEngine;
+using GarriNex.SandBox;
 
 
 namespace GarriNex

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using TelteLor.Poolable;
-using TelteLor.Graph;
 using TelteLor.Audio;
 
 namespace GarriNex

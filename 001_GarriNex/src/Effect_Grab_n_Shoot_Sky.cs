@@ -1,6 +1,4 @@
 using UnityEngine;
-using TelteLor.Poolable;
-using TelteLor.Graph;
 
 namespace GarriNex
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelteLor.Poolable;
 using TelteLor.Audio;
 
 namespace GarriNex

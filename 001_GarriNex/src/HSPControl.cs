@@ -13,7 +13,6 @@ using System.Security.Cryptography;
 
 
 
-using NE.Hsp;
 
 namespace GarriNex
 {

@@ -187,7 +187,7 @@ namespace GarriNex
         else if (step == 10)
         {
           // Steps 10 and 11 each need one fresh touch-down to move the swipe message on.
-          TouchEvent t = InputModule.SingleTouchDown();
+          TouchData t = InputModule.SingleTouchDown();
 
           if (t != null)
           {
@@ -198,7 +198,7 @@ namespace GarriNex
         }
         else if (step == 11)
         {
-          TouchEvent t = InputModule.SingleTouchDown();
+          TouchData t = InputModule.SingleTouchDown();
 
           if (t != null)
           {

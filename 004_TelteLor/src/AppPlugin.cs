@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelteLor.UIParts;
 
 namespace TelteLor{
 public class AppPlugin

@@ -13,6 +13,10 @@ public class ModifyRenderQueue : MonoBehaviour {
 	protected	List<Material>	mat_list = new List<Material>();
 	public enum	QueueTag
 	{
+		None		= 0,
+		Field		= 2450,
+		TRANSLUCENT	= 3000,
+		NGUI		= 3000,
 		Background	= 1000,
 		Geometry	= 2000,
 		Transparent	= 3000,

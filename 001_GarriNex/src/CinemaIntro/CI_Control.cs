@@ -9,7 +9,6 @@ using GarriNex.SandBox;
 using GarriNex.Field;
 using GarriNex.Effect;
 using GarriNex.Popup;
-using GarriNex.Notice;
 
 namespace GarriNex.CinemaIntro
 {

@@ -5,7 +5,6 @@ using GarriNex.SandBox;
 using GarriNex.MainUI;
 using UnityEngine;
 using GarriNex.Effect;
-using GarriNex.MainUI.Guardian;
 using TelteLor.Audio;
 
 namespace GarriNex.CinemaIntro

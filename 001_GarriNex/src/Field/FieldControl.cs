@@ -3355,11 +3355,11 @@ public class FieldControl : MonoBehaviour
             }
             else if (true == ard.Critical)
 			{
-                ard.target_obj.Spawn_UI_Damage_Critical(dmgHp + dgkShield, hit_index, hit_event_count, damage_text_type);
+                ard.target_obj.Spawn_UI_Damage_Critical(dmgHp + dgkShield, hit_index, hit_event_count, (byte)damage_text_type);
             }
             else
             {
-                ard.target_obj.Spawn_UI_Damage_Normal(dmgHp + dgkShield, hit_index, hit_event_count, damage_text_type);
+                ard.target_obj.Spawn_UI_Damage_Normal(dmgHp + dgkShield, hit_index, hit_event_count, (byte)damage_text_type);
             }
         }
         else if (true == ard.IsDeduceDamage)
@@ -3387,7 +3387,7 @@ public class FieldControl : MonoBehaviour
         	return false;
         }
 
-        int dmgHp = ards.v.Damage;
+        long dmgHp = ards.v.Damage;
 		if (dmgHp >= bmi.Hp)
 		{
             return true;

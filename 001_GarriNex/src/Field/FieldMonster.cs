@@ -4,7 +4,6 @@ namespace GarriNex.Field
     using GarriNex.Effect;
     using GarriNex.SandBox;
     using TelteLor.Scene;
-    using TelteLor.Scene.Definition;
     using UnityEngine;
     using System.Collections;
     using System.Runtime.CompilerServices;

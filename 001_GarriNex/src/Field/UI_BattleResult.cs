@@ -4,10 +4,8 @@ using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
 using GarriNex.MainUI;
-using GarriNex.EtcUI;
 using TelteLor.Audio;
 using GarriNex.SandBox;
-using GarriNex.MainUI.Guardian;
 using GarriNex.Effect;
 
 

@@ -6,7 +6,6 @@ using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
 using TelteLor.Audio;
-using TelteLor.Event;
 using TelteLor.MiniJSON;
 using GarriNex.SandBox;
 using GarriNex.Popup;
@@ -742,7 +741,7 @@ namespace GarriNex.Field
 			int ret;
 			// The tutorial is started whenever a rised event exists, whichever branch was taken
 			// above.
-			UserGameFunctionRisedEvent gfre = UserGameFunction.instance.GetRizedEvent(out ret);
+			string gfre = UserGameFunction.instance.GetRizedEvent(out ret);
 			if(gfre != null)
 			{
 				UI_Tutorial.instance.StartTutorial();

@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 
 using GarriNex;
-using GarriNex.DotNet;
 using GarriNex.SandBox;
 using TelteLor;
 using TelteLor.Audio;
 using TelteLor.MiniJSON;
 using TelteLor.UI;
-using TelteLor.Work;
 using TelteLor.Scene;
 
 namespace GarriNex.Field

@@ -7,7 +7,6 @@ using GarriNex.Effect;
 using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
-using TelteLor.Direct;
 
 
 namespace GarriNex.Field
@@ -242,7 +241,7 @@ namespace GarriNex.Field
 			if (leader != null)
 			{
 				cur_shield[0] = leader.GetGuardianShield();
-				cur_type[2] = leader.GetGuardianType ();
+				cur_type[2] = (byte)leader.GetGuardianType ();
 
 				icon_hp_type.gameObject.SetActive (true);
 				// Guardian types start at 1, so type 1 maps to type_icons[0].
@@ -254,13 +253,13 @@ namespace GarriNex.Field
 			if (sub1 != null)
 			{
 				cur_shield[1] = sub1.GetGuardianShield();
-				cur_type[1] = sub1.GetGuardianType ();
+				cur_type[1] = (byte)sub1.GetGuardianType ();
 			}
 
 			if (sub2 != null)
 			{
 				cur_shield[2] = sub2.GetGuardianShield();
-				cur_type[0] = sub2.GetGuardianType ();
+				cur_type[0] = (byte)sub2.GetGuardianType ();
 			}
 
 			// Shields are passed sub2, sub1, leader, matching the reversed type order.
@@ -296,7 +295,7 @@ namespace GarriNex.Field
 			if (leader != null)
 			{
 				cur_shield[0] = leader.GetGuardianShield();
-				cur_type[2] = leader.GetGuardianType();
+				cur_type[2] = (byte)leader.GetGuardianType();
 
 				icon_hp_type.gameObject.SetActive(true);
 				icon_hp_type.SetTexture(type_icons[cur_type[2] - 1]);
@@ -307,14 +306,14 @@ namespace GarriNex.Field
 			if (sub1 != null)
 			{
 				cur_shield[1] = sub1.GetGuardianShield();
-				cur_type[1] = sub1.GetGuardianType ();
+				cur_type[1] = (byte)sub1.GetGuardianType ();
 			}
 			
 			Guardian sub2 = guardians[2].GetGuardianInfo();
 			if (sub2 != null)
 			{
 				cur_shield[2] = sub2.GetGuardianShield();
-				cur_type[0] = sub2.GetGuardianType ();
+				cur_type[0] = (byte)sub2.GetGuardianType ();
 			}
 
 			three_gauge.Setup(cur_type, 

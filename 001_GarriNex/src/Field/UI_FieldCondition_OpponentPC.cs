@@ -3,7 +3,6 @@ using UnityEngine;
 using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
-using TelteLor.Work;
 
 using GarriNex;
 using GarriNex.SandBox;
@@ -62,7 +61,7 @@ namespace GarriNex.Field
 			if (leader != null)
 			{
 				cur_shield [0] = leader.GetGuardianShield ();
-				cur_type [2] = leader.GetGuardianType ();
+				cur_type [2] = (byte)leader.GetGuardianType ();
 
 				icon_hp_type.gameObject.SetActive (true);
 				icon_hp_type.SetTexture (type_icons [cur_type [2] - 1]);
@@ -79,12 +78,12 @@ namespace GarriNex.Field
 			if (sub1 != null)
 			{
 				cur_shield[1] = sub1.GetGuardianShield();
-				cur_type[1] = sub1.GetGuardianType ();
+				cur_type[1] = (byte)sub1.GetGuardianType ();
 			}
 			if (sub2 != null)
 			{
 				cur_shield[2] = sub2.GetGuardianShield();
-				cur_type[0] = sub2.GetGuardianType ();
+				cur_type[0] = (byte)sub2.GetGuardianType ();
 			}
 
 			three_gauge.Setup(cur_type, 

@@ -4,7 +4,6 @@ using System.Collections;
 using GarriNex;
 using TelteLor;
 using TelteLor.UI;
-using TelteLor.Work;
 
 namespace GarriNex.Field
 {

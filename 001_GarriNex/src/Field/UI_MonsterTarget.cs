@@ -1,5 +1,4 @@
 using TelteLor;
-using TelteLor.Localize;
 using TelteLor.Scene;
 using TelteLor.UI;
 using GarriNex.SandBox;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
-using TelteLor.Localize;
 using GarriNex.SandBox;
 
 namespace GarriNex.Field

@@ -2,7 +2,6 @@ using UnityEngine;
 using TelteLor.UI;
 using TelteLor;
 using TelteLor.Scene;
-using TelteLor.Tween;
 using GarriNex.SandBox;
 
 namespace GarriNex.Field

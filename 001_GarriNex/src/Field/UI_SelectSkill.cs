@@ -1807,7 +1807,7 @@ namespace GarriNex.Field
                 {
                     foreach(SkillData sd in ars.a.AppliedSkillData)
                     {
-                        StatusEffectData sd_st = pc_data.StatusEffects.GetStatusEffect((int)sd.attr.attr_param1);
+                        StatusEffectResult sd_st = pc_data.StatusEffects.GetStatusEffect((int)sd.attr.attr_param1);
 
                         // 피격자의 상태에 해제시킬 ref가 존재함.
                         if(sd_st != null) {
@@ -1821,7 +1821,7 @@ namespace GarriNex.Field
                 {
                     foreach(SkillData sd in ars.v.AppliedSkillData)
                     {
-                        StatusEffectData sd_st = pc_data.StatusEffects.GetStatusEffect((int)sd.attr.attr_param1);
+                        StatusEffectResult sd_st = pc_data.StatusEffects.GetStatusEffect((int)sd.attr.attr_param1);
 
                         // 피격자의 상태에 해제시킬 ref가 존재함.
                         if(sd_st != null) {

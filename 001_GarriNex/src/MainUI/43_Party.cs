@@ -306,6 +306,7 @@ namespace GarriNex.MainUI
         private int revision_id = -1;
         private int char_revision_id = -1;
         private int raid_battle_context_revision = -1;
+        private int item_row = 0;
         private Dictionary<string, UI_Co_op_ItemSlot> dic_battle_slot = new Dictionary<string, UI_Co_op_ItemSlot>();
 
         public void MakeBattleList()

@@ -1601,7 +1601,7 @@ namespace GarriNex.MainUI
         /// <summary>
         /// The uid stored here makes MoveToTraining do nothing until Process_Guardian clears it.
         /// </summary>
-        public void MoveToGuardianDelay(long item_uid, int type)
+        public void MoveToGuardianDelay(long item_uid = 0, int type = 0)
         {
             selected_guardian_stone_uid = item_uid;
             guardian_box_select_type = type;

@@ -171,6 +171,11 @@ namespace GarriNex.MainUI
 			return cur_pos;
 		}
 
+		// A bone or camera dummy of the model's rig, by name.
+		public Transform FindChild(string name) {
+			return rig_manager.FindChild(name);
+		}
+
 		/// <summary>
 		/// After quest_open the model holds quest_idle with no timed way out; another Start_ call
 		/// is needed to leave it.

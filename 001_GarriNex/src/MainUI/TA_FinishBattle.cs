@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using GameDataEditor;
 using GarriNex.Field;
 
 using GarriNex.SandBox;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using GameDataEditor;
 using GarriNex.Field;
 
 using GarriNex.SandBox;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TelteLor.UI.Event;
 using TelteLor.Audio;
 using GarriNex.Popup;
 using GarriNex.SandBox;

@@ -1,4 +1,3 @@
-using TelteLor.UI.Event;
 using TelteLor.Audio;
 
 namespace GarriNex.MainUI

@@ -1,10 +1,10 @@
 using TelteLor.UI;
 using GarriNex.Field;
-using GarriNex.GameCollection;
 using GarriNex.SandBox;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using TelteLor;
 
 
 namespace GarriNex.MainUI
@@ -49,6 +49,12 @@ namespace GarriNex.MainUI
             Gold = 2,
             Guardian = 3,
             ETC = 4,
+            None = 5,
+        }
+
+        public enum Sub_Category_Type
+        {
+            DEFAULT = 0,
         }
 
         /// <summary>
@@ -114,7 +120,7 @@ namespace GarriNex.MainUI
         /// <summary>
         /// Does nothing while the shop is hidden. page must be a valid index into item_scroll_page.
         /// </summary>
-        public void ShowCategoryItem(Category_Type type, int page)
+        public void ShowCategoryItem(Category_Type type, int page = 0)
         {
             if (gameObject.activeSelf == true)
             {

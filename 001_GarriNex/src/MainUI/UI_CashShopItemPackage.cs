@@ -5,9 +5,9 @@ using UnityEngine;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefShopPurchase;
-using GarriNex.SandBox.RefShopPremium;
-using GarriNex.SandBox.RefShopPackageItem;
+using static GarriNex.SandBox.RefShopPurchase;
+using static GarriNex.SandBox.RefShopPremium;
+using static GarriNex.SandBox.RefShopPackageItem;
 using GarriNex.Popup;
 
 namespace GarriNex.MainUI

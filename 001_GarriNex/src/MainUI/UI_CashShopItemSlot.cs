@@ -3,21 +3,15 @@ using System.Collections.Generic;
 namespace GarriNex.MainUI
 {
 	using UnityEngine;
-	using TelteLor.Patterns;
 	using TelteLor.UI;
-	using TelteLor.Custom.Misc;
 	using TelteLor.Audio;
 	using TelteLor.Scene;
 
 	using SandBox;
-	using SandBox.Item;
-	using TelteLor.Advertisement;
 
 	using Popup;
 
-	using DataModule;
 
-	using IndigoCore.Config;
 
 	/// <summary>
 	/// A shop slot that is filled by one of three Setup overloads; exactly one of shop_item_info,
@@ -482,7 +476,7 @@ namespace GarriNex.MainUI
 			var free_purchase = false;
 
 			//라벨 수량, 설명 표시 변경 (리뷰용)
-			if (rsr.product_type == (ushort)Item_Type.RUBY)
+			if (rsr.product_type == (ushort)ShopProductType.RUBY)
 			{
 				price.SetText(RefPurchaseInfo.GetInstance().GetPriceString(rsr.product_ref_id));
 
@@ -533,7 +527,7 @@ namespace GarriNex.MainUI
 
 					foreach (RefShopPackageItem.RefShopPackageItem_Record rspi in add_list)
 					{
-						if (rspi.product_type == (ushort)Item_Type.RUBY)
+						if (rspi.product_type == (ushort)ShopProductType.RUBY)
 						{
 							ruby += rspi.count;
 						}
@@ -544,14 +538,14 @@ namespace GarriNex.MainUI
 
 				icon_ruby.gameObject.SetActive(false);
 			}
-			else if (rsr.product_type == (ushort)Item_Type.GOLD_COIN)
+			else if (rsr.product_type == (ushort)ShopProductType.GOLD_COIN)
 			{
 				price.SetText(rsr.cost_cash.ToString());
 				icon_ruby.gameObject.SetActive(true);
 
 				item_count.SetText(shop_item_info.count.ToString("N0"));
 			}
-			else if (rsr.product_type == (ushort)Item_Type.TIME_SERVICE)
+			else if (rsr.product_type == (ushort)ShopProductType.TIME_SERVICE)
 			{
 				price.SetText(rsr.cost_cash.ToString());
 				icon_ruby.gameObject.SetActive(true);
@@ -586,15 +580,15 @@ namespace GarriNex.MainUI
 					item_count.gameObject.SetActive(false);
 				}
 			}
-			else if (rsr.product_type == (ushort)Item_Type.ENERGY ||
-					 rsr.product_type == (ushort)Item_Type.ENERGY_VALUE)
+			else if (rsr.product_type == (ushort)ShopProductType.ENERGY ||
+					 rsr.product_type == (ushort)ShopProductType.ENERGY_VALUE)
 			{
 				price.SetText(rsr.cost_cash.ToString());
 				icon_ruby.gameObject.SetActive(true);
 
 				item_count.SetText(MultiLangTable.GetString("SHOP_ENERGY_MAX_COUNT"));
 			}
-			else if (rsr.product_type == (ushort)Item_Type.GUARDIAN_SUMMON)
+			else if (rsr.product_type == (ushort)ShopProductType.GUARDIAN_SUMMON)
 			{
 				price.SetText(rsr.cost_cash.ToString());
 				icon_ruby.gameObject.SetActive(true);
@@ -662,22 +656,22 @@ namespace GarriNex.MainUI
 
 					foreach (RefShopPackageItem.RefShopPackageItem_Record data in list)
 					{
-						switch ((Item_Type)data.product_type)
+						switch ((ShopProductType)data.product_type)
 						{
-						case Item_Type.RUBY:
+						case ShopProductType.RUBY:
 							// The ^7 and ^6 prefixes are inline colour codes read by
 							// TextLabel.MakeTextBlocks.
 							format_string = string.Format("{0}^7+{1} {2}\n", format_string, data.count.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_RUBY"));
 							break;
-						case Item_Type.GOLD_COIN:
+						case ShopProductType.GOLD_COIN:
 							format_string = string.Format("{0}^6+{1} {2}\n", format_string, data.count.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_COIN"));
 							break;
-						case Item_Type.TIME_SERVICE:
+						case ShopProductType.TIME_SERVICE:
 							format_string = string.Format("{0}^6{1}\n", format_string, RefGameText.GetName(data.item_ref_id));
 							break;
 						default:
-							if (GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)ItemGrade.RARE) ||
-								GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)ItemGrade.HERO))
+							if (GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)GAME_DEFINE.ITEM_GRADE.RARE) ||
+								GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)GAME_DEFINE.ITEM_GRADE.HERO))
 							{
 								format_string = string.Format("{0}^7{1} {2}\n", format_string, RefGameText.GetName(data.item_ref_id), string.Format(MultiLangTable.GetString("SHOP_ADDITIONAL_ITEM_COUNTING"), data.count.ToString("N0")));
 							}
@@ -722,20 +716,20 @@ namespace GarriNex.MainUI
 
 				foreach (RefShopPackageItem.RefShopPackageItem_Record data in list)
 				{
-					switch ((Item_Type)data.product_type)
+					switch ((ShopProductType)data.product_type)
 					{
-					case Item_Type.RUBY:
+					case ShopProductType.RUBY:
 						format_str = string.Format("{0}^7+{1} {2}\n", format_str, data.count.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_RUBY"));
 						break;
-					case Item_Type.GOLD_COIN:
+					case ShopProductType.GOLD_COIN:
 						format_str = string.Format("{0}^6+{1} {2}\n", format_str, data.count.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_COIN"));
 						break;
-					case Item_Type.TIME_SERVICE:
+					case ShopProductType.TIME_SERVICE:
 						format_str = string.Format("{0}^6{1}\n", format_str, RefGameText.GetName(data.item_ref_id));
 						break;
 					default:
-						if (GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)ItemGrade.RARE) ||
-							GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)ItemGrade.HERO))
+						if (GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)GAME_DEFINE.ITEM_GRADE.RARE) ||
+							GameItem.IsSingleGradeMatchedStone(data.item_ref_id, (sbyte)GAME_DEFINE.ITEM_GRADE.HERO))
 						{
 							format_str = string.Format("{0}^7{1} {2}\n", format_str, RefGameText.GetName(data.item_ref_id), string.Format(MultiLangTable.GetString("SHOP_ADDITIONAL_ITEM_COUNTING"), data.count.ToString("N0")));
 						}
@@ -814,8 +808,8 @@ namespace GarriNex.MainUI
 				return;
 
 			// ruby 이면 결제 처리
-			if (shop_item_info != null && shop_item_info.product_type == (byte)Item_Type.RUBY ||
-				premium_item_info != null && premium_item_info.product_type == (byte)Item_Type.RUBY ||
+			if (shop_item_info != null && shop_item_info.product_type == (byte)ShopProductType.RUBY ||
+				premium_item_info != null && premium_item_info.product_type == (byte)ShopProductType.RUBY ||
 				cash_item_info != null)
 			{
 				// Real store purchases happen only outside the editor; in the editor the product
@@ -874,7 +868,7 @@ namespace GarriNex.MainUI
 
 				// || binds after &&, so item_ref_id 899 goes to guardian summon even when
 				// target_item is null.
-				if (shop_item_info.product_type == (ushort)Item_Type.GUARDIAN_SUMMON ||
+				if (shop_item_info.product_type == (ushort)ShopProductType.GUARDIAN_SUMMON ||
 					(target_item != null &&
 					 target_item.type == ITEM_TYPE_GUARDIAN_SUMMON_TICKET ||
 					 shop_item_info.item_ref_id == 899))

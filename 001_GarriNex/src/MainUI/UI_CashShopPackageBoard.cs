@@ -13,7 +13,6 @@ using System;
 using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
-using TelteLor.Resource;
 
 using GarriNex.SandBox;
 using GarriNex.Field;

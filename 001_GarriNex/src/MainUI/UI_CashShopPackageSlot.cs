@@ -11,7 +11,6 @@ using TelteLor.UI;
 
 using GarriNex.SandBox;
 using GarriNex.Field;
-using TelteLor.Util;
 
 
 namespace GarriNex.MainUI

@@ -515,7 +515,7 @@ namespace GarriNex.MainUI
 						txt_successive.SetText("-");
 					}
 					// The streak label is drawn smaller in Japanese.
-					if (MultiLangTable.GetCurLanguage () == MultiLangType.Japanese) {
+					if (MultiLangTable.GetCurLanguage () == MultiLangType.JAPANESE) {
 						scale_successive.Set (0.4224804f, 0.4224804f, 0.4224804f);
 					} else {
 						scale_successive.Set (0.786584f, 0.786584f, 0.786584f);

@@ -4,7 +4,6 @@ namespace GarriNex.MainUI
 {
 	using TelteLor.UI;
 
-	using GarriNex.ClientInterface;
 	using GarriNex.SandBox;
 	using GarriNex.Popup;
 

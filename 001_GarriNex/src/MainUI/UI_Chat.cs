@@ -629,7 +629,7 @@ public class UI_Chat : TelteLor.UI.BaseControl
 	/// With pc_class from 1 to 3, icon index is pc_class-1. Otherwise icon 3 is used and the frame
 	/// comes from chat_type when that index exists. The sender's name prefix uses frame 1.
 	/// </summary>
-	public void SetMiniMessage(byte pc_class, string user_name, string str, byte chat_type, int ref_guardian_id)
+	public void SetMiniMessage(byte pc_class, string user_name, string str, byte chat_type, int ref_guardian_id = 0)
 	{
 		TelteLor.UI.TextLabel.TextBlock[] text_block = null;
 

@@ -39,7 +39,7 @@ public class UI_Chat_Board : TelteLor.UI.ScrollBoardControl
 		chat_alram.SetCallback(gameObject);
 	}
 	
-	public void AddItem(byte message_type, string user_name, string str_text, byte char_class, int guardian_ref_id, string account_id, string account_type)
+	public void AddItem(byte message_type, string user_name, string str_text, byte char_class = 0, int guardian_ref_id = 0, string account_id = null, string account_type = null)
 	{
 		UI_Chat_Item item = MakeNewItem(message_type);
 

@@ -11,8 +11,6 @@ using TelteLor;
 using TelteLor.Net;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
-using GarriNex.Guardian;
-using GarriNex.Guardian.UI;
 using GarriNex.SandBox;
 
 namespace GarriNex.MainUI

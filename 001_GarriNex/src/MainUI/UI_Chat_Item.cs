@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using GarriNex.SandBox;
+using TelteLor;
 using TelteLor.UI;
 
 namespace GarriNex.MainUI
@@ -11,6 +12,12 @@ namespace GarriNex.MainUI
 	/// </summary>
 	public class UI_Chat_Item : ScrollBoardItem
 	{
+		// Message kinds; each also indexes the chat board's source_item prefabs.
+		public const byte CHAT_ME = 0;
+		public const byte CHAT_OTHERS = 1;
+		public const byte CHAT_NOTICE = 2;
+		public const byte CHAT_SUMMMONED_GUARDIAN = 3;
+		public const byte CHAT_SYSTEM = 4;
 		public FrameBoard	board;
 		public TextLabel	text_name;
 		public TextLabel	text_chat;

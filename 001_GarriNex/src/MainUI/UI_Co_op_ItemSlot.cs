@@ -3,18 +3,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TelteLor.UI;
-using TelteLor.Battle;
-using TelteLor.Achievement;
-using TelteLor.Battle.Ability;
-using TelteLor.Raid;
 
-using GarriNex.Item;
-using GarriNex.Battle;
 using GarriNex.SandBox;
-using GarriNex.Ranking;
 using GarriNex.Popup;
 
-using IFacebook;
 
 namespace GarriNex.MainUI
 {
@@ -102,6 +94,20 @@ namespace GarriNex.MainUI
 		
 		#region ">> for client message ----------------------------------"
 		
+		/// <summary>
+		/// Shrinks the slot to no width, then hands it to the board to be removed.
+		/// </summary>
+		public void SetFold()
+		{
+			StartCoroutine(Fold());
+		}
+
+		IEnumerator Fold()
+		{
+			target_width = 0;
+			while (width > 0) { yield return null; }
+			((ScrollBoardControlH)owner).OnItemFold(this);
+		}
 		public IEnumerator SendDetailInfoForList()
 		{
 			yield break;

@@ -1,16 +1,9 @@
 using UnityEngine;
 using TelteLor.UI;
-using TelteLor.Battle;
-using TelteLor.Battle.Ability;
-using TelteLor.Raid;
 
-using GarriNex.Item;
-using GarriNex.Battle;
 using GarriNex.MainUI;
 using GarriNex.SandBox;
-using GarriNex.Ranking;
 
-using IFacebook;
 
 namespace GarriNex.MainUI
 {

@@ -10,6 +10,14 @@ namespace GarriNex.MainUI
 	[RequireComponent(typeof(PopupPanel))]
 	public class UI_ContentsGuide : ScrollBoardControl
 	{//{{{
+		// Guide categories (the first ShowDirectGuide argument): the smithy pages are 11 and 13,
+		// and 12 and 14 once "guardian_evolve" is applied (UI_Popup_Decompose, UI_SocketWork).
+		public enum SELECT_GUIDE { SMITHY = 11, ENCHANT = 12, SMITHY_SOCKET = 13, SOCKET_ENCHANT = 14 }
+		public enum SMITHY { ENCHANTMENT_FOR_EQUIP = 1, ENCHANTMENT_FOR_SOCKET = 1, OPTION_CHANGE = 2 }
+		public enum SMITHY_EQUIP { ENHANCE = 1 }
+		public enum SMITHY_SOCKET { ENHANCE = 2, CHANGE_OPTION = 3 }
+		public enum eGuideList { RUNE_DROP = 7 }
+		public enum BtnType { RUNE_SLOT_EXPAND = 1 }
 		/// <summary>
 		/// Lazily built from the ui/UI_ContentsGuide prefab on first access; InitSingleton runs
 		/// through SendMessage and then deactivates the object until Show.
@@ -87,7 +95,7 @@ namespace GarriNex.MainUI
 		/// Opens the guide and expands the category path one level at a time; a value of 0 or less
 		/// stops the descent at that level.
 		/// </summary>
-		public void ShowDirectGuide(int category1, int category2, int category3, int category4)
+		public void ShowDirectGuide(int category1, int category2, int category3 = 0, int category4 = 0)
 		{//{{{
 			this.Show(false);
 

@@ -7,7 +7,6 @@ namespace GarriNex.MainUI
 	using TelteLor.UI;
 	using TelteLor.Scene;
 
-	using GarriNex.ClientInterface;
 	using GarriNex.SandBox;
 
 	/// <summary>

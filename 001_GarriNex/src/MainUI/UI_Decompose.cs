@@ -257,7 +257,7 @@ namespace GarriNex.MainUI
 					if (result.GetString("result") == "ok")
 					{
 						time_update = true;
-						UserQuest.Check_n_Complete(QuestGoal.TypeEnum.MAKE_DECOMPOSITION, 0, 0);
+						UserQuest.Check_n_Complete(EQuestClearCondition.MAKE_DECOMPOSITION, 0, 0);
 
                         Effect.Effect_BasicParam.AsyncSpawnResult effectResult = new Effect.Effect_BasicParam.AsyncSpawnResult();
                         yield return Effect.Effect_BasicParam.Spawn("ui_blacksmith_decompose", TelteLor.Scene.AssetType.VFX_COMMON, decompose_slot.transform, decompose_slot.transform, effectResult);
@@ -397,7 +397,7 @@ namespace GarriNex.MainUI
 			remain_time.SetText("00:00");
 
             List<int> deactivate_item_types = new List<int>();
-            deactivate_item_types.Add((int)ITEM_TYPE.AVATAR);
+            deactivate_item_types.Add((int)GAME_DEFINE.ITEM_TYPE.AVATAR);
             UI_ForgeItemBox.instance.deactivate_item_types = deactivate_item_types;
 
             // Slots below the owned count are usable, the one at the count is shown locked with

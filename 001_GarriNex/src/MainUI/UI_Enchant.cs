@@ -245,10 +245,10 @@ namespace GarriNex.MainUI
 			cur_character = GetPCData();
 			// Taking the revision now keeps the first Update from redrawing right after opening.
 			revision_id = UI_Inventory.instance.Get_UI_InventoryRevisionID();
-			UI_ForgeItemBox.instance.SetItemForgeBoxType((byte)UI_ForgeItemBox.ItemForgeBoxType.ENCHANT);
+			UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.ENCHANT);
 		}
 		
-		public void Show(Enchant_Type e_type, long selected_item_uid)
+		public void Show(Enchant_Type e_type, long selected_item_uid = 0)
 		{
 			gameObject.SetActive(true);
 			root_ui.gameObject.SetActive(true);
@@ -272,7 +272,7 @@ namespace GarriNex.MainUI
 		
 			// Only leaving through the back button resets the forge box type back to equipment.
 			if(from_back_btn)
-				UI_ForgeItemBox.instance.SetItemForgeBoxType((byte)UI_ForgeItemBox.ItemForgeBoxType.EQUIP);	//강화에서 나갈 경우 우리 경우만 아이템 타입 바꾼다
+				UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.EQUIP);	//강화에서 나갈 경우 우리 경우만 아이템 타입 바꾼다
 			
 			enchant_state = Enchant_State.InputState;
 			
@@ -877,7 +877,7 @@ namespace GarriNex.MainUI
 			
 			
 			// Stones show their option lines instead of the equip parameter block.
-			if (equip_slot.game_item.GetItemType() == (byte)ItemTable.ITEM_TYPE.STONE )
+			if (equip_slot.game_item.GetItemType() == (byte)GAME_DEFINE.ITEM_TYPE.ENCHANT_STONE )
 			{
 				equip_info_root.gameObject.SetActive(false);
 				equip_item_grade.SetText(RefGameText.GetName(equip_slot.game_item.GetSeasonId()));
@@ -1073,7 +1073,7 @@ namespace GarriNex.MainUI
 			{
 				mat_socket_slot.Setup(game_item);
 				
-				if (game_item.GetItemType() == (byte)ItemTable.ITEM_TYPE.RUNE_SOCKET)
+				if (game_item.GetItemType() == (byte)GAME_DEFINE.ITEM_TYPE.SOCKET_STONE)
 				{
 					RefSocketOptionChange.RefSocketOptionChange_Record record = RefSocketOptionChange.GetInstance().Get(equip_slot.game_item.GetSeasonId(), (byte)equip_slot.game_item.GetItemOptionChangeCount());
 				
@@ -1222,7 +1222,7 @@ namespace GarriNex.MainUI
 									// Enchant-type materials carry their own gathered Exp, which
 									// is added on top of their base value so feeding a leveled
 									// item costs more.
-									if (item_mat.GetDescType() == (byte)ItemTable.ITEM_DESC_TYPE.EQUIP_ENCHANT)
+									if (item_mat.GetDescType() == (byte)GAME_DEFINE.ITEM.DESC_EQUIP)
 									{
 										value += (item_mat.GetRefItem().enchant_exp + item_mat.Exp) * RefConfig.GetInstance().GetDouble("item_enchant_fee_const");
 									}
@@ -1233,7 +1233,7 @@ namespace GarriNex.MainUI
 								}
 								else
 								{
-									if (item_mat.GetDescType() == (byte)ItemTable.ITEM_DESC_TYPE.EQUIP_ENCHANT)
+									if (item_mat.GetDescType() == (byte)GAME_DEFINE.ITEM.DESC_EQUIP)
 									{
 										value += (item_mat.GetPropertyValue() + item_mat.Exp) * RefConfig.GetInstance().GetDouble("item_enchant_fee_const");
 									}

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using GarriNex.SandBox;
 
-using DataTableManager;
 
 namespace GarriNex.MainUI
 {

@@ -10,8 +10,6 @@ using System.Collections.Generic;
 using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
-using TelteLor.Resource;
-using TelteLor.Localization;
 
 using GarriNex.SandBox;
 using GarriNex.Field;

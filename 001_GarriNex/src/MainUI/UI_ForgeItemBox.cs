@@ -2,14 +2,12 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TelteLor;
-using DSConfig;
 using GarriNex.SandBox;
 using GarriNex.Popup;
 using GarriNex.Field;
 
 using MiniJSON = TelteLor.MiniJSON;
 using TelteLor.UI;
-using GarriNex.FieldEntity;
 
 namespace GarriNex.MainUI
 {
@@ -1382,7 +1380,7 @@ namespace GarriNex.MainUI
 			switch (b.btn_type)
 			{
 				case UI_ItemGrid_Desc_Button.ButtonType.Break:
-					UI_Popup.Spawn_BreakItem(target_item, (int)GAME_DEFINE.BREAK_ITEM.SINGLE);
+					UI_Popup.Spawn_BreakItem(target_item, UI_Popup.BACK_INVEN);
 					break;
 				case UI_ItemGrid_Desc_Button.ButtonType.Select:
 					switch (cur_forge_type)

@@ -7,7 +7,6 @@ namespace GarriNex.MainUI {
     using GarriNex.Popup;
     using GarriNex.SandBox;
     using GarriNex.SNS;
-    using GarriNex.SNS.HUDNotice;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -1241,7 +1240,7 @@ namespace GarriNex.MainUI {
                             }
 
                             if(down_slot.IsNormal()) {
-                                if (down_slot.game_item.GetItemType() == (short)ItemCtrl.ItemType.Rune) {
+                                if (down_slot.game_item.GetItemType() == (short)ItemType.RUNE) {
                                     rune_desc.Setup(down_slot);
                                     rune_desc.gameObject.SetActive(true);
                                     item_info_desc.SetFadeOut();

@@ -4,6 +4,7 @@ using GarriNex.Popup;
 using GarriNex.SandBox;
 using System.Collections;
 using UnityEngine;
+using TelteLor;
 
 namespace GarriNex.MainUI
 {

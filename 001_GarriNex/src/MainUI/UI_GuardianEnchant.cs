@@ -7,8 +7,6 @@ using TelteLor.UI;
 using GarriNex.SandBox;
 using GarriNex.Popup;
 using GarriNex.Effect;
-using TelteLor.XL_DataBase;
-using TelteLor.MiniSimpleJSON;
 using TelteLor.MiniJSON;
 
 namespace GarriNex.MainUI

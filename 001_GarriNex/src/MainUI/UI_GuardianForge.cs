@@ -253,7 +253,7 @@ namespace GarriNex.MainUI
                     break;
                 case (short)ItemType.EVOLVING_MATERIAL: // 진화재료
 					{
-						GameUserInfo ui = GarriNexSandBox.instance.GetGameUserInfo();						
+						GameUser ui = GarriNexSandBox.instance.GetGameUserInfo();						
                         // A new companion needs a free guardian slot; with none free, the expand
                         // popup opens and no request is sent.
                         if (ui.GetUserGuardianSlot().GetGuardianCount() >= GarriNexSandBox.instance.GetGameUserInfo().GuardianSlotCount)

@@ -185,7 +185,7 @@ namespace GarriNex.MainUI
 			}
 			else
 			{
-				SetInputLayer(transform, InputModule.layer);
+				BaseControl.SetInputLayer(transform, InputModule.layer);
 			}
 		}
 		

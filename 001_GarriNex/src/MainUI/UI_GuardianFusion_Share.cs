@@ -53,7 +53,7 @@ namespace GarriNex.MainUI
 			btn_cancel.SetCallback( gameObject, "OnBtnCancel" );
 			btn_share.SetCallback( gameObject, "OnBtnShare" );
 			TelteLor.InputModule.LayerUp();
-			SetInputLayer( transform, TelteLor.InputModule.layer );
+			BaseControl.SetInputLayer( transform, TelteLor.InputModule.layer );
 			gameObject.SetActive( true );
 			FadeIn();
 		}

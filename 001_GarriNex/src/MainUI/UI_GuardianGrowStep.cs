@@ -5,6 +5,7 @@ using GarriNex.Popup;
 using TelteLor.MiniJSON;
 using TelteLor;
 using TelteLor.UI;
+using Scene = TelteLor.Scene;
 
 namespace GarriNex.MainUI
 {

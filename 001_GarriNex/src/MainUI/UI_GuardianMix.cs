@@ -422,7 +422,7 @@ namespace GarriNex.MainUI
 					string group_title = string.Format( "{0} ({1})", MultiLangTable.GetString( "GUARDIAN_MIX_SEASON_RECIPE" ), remain_text );
 					limited_separator.sub_title.SetText( group_title );
 					// 문장이 길어서 잘리는 문제 수정
-					if ( MultiLangTable.GetCurLanguage() == MultiLangType.ML_True_English ) {
+					if ( MultiLangTable.GetCurLanguage() == MultiLangType.ENGLISH ) {
 						scale_en.Set( 0.07976411f, 0.07976411f, 0.07976411f );
 					} else {
 						scale_en.Set( 0.09949176f, 0.09949176f, 0.09949176f );

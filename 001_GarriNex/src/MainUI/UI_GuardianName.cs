@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using GarriNex.SandBox;
 using TelteLor.UI;
-using TelteLor.Event;
 using GarriNex.Effect;
 
 namespace GarriNex.MainUI
@@ -62,14 +61,14 @@ namespace GarriNex.MainUI
 
 			if( VersionConfig.IsPatchApplied("guardian_evolve") ){
 				
-				guardian_type.SetTexture( Guardian.GetGuardianTypeFrame((Guardian.Type)g.GetGuardianType()), TelteLor.Scene.AssetType.ATLAS );
+				guardian_type.SetTexture( Guardian.GetGuardianTypeFrame(g.GetGuardianType()), TelteLor.Scene.AssetType.ATLAS );
 				
-				if( g.GetGuardianClassType() ==(int) Guardian.ClassType.None ){
+				if( g.GetGuardianClassType() == 0 ){
 					guardian_class.gameObject.SetActive( false );				
 				}
 				else{
 					guardian_class.gameObject.SetActive( true );	
-					guardian_class.SetTexture( Guardian.GetGuardianClassTypeFrame((Guardian.ClassType)g.GetGuardianClassType()), TelteLor.Scene.AssetType.ATLAS );
+					guardian_class.SetTexture( Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), TelteLor.Scene.AssetType.ATLAS );
 				}
 			}
 			else{

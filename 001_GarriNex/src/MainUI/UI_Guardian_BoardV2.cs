@@ -6,9 +6,6 @@ using GarriNex.SandBox;
 using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
-using TelteLor.Sound;
-using TelteLor.Effect3D;
-using Effect = TelteLor.Effect3D;
 
 namespace GarriNex.MainUI {
     public class UI_Guardian_BoardV2 : TelteLor.UI.ScrollBoardControl {
@@ -259,7 +256,7 @@ namespace GarriNex.MainUI {
         }
 
 
-        public void Refresh(bool remain_scroll_offset) {
+        public void Refresh(bool remain_scroll_offset = false) {
             HideItem(desc_guardian, desc_rune, desc_etc, desc_guardian_piece, ms_select_slot);
             //원래 있던 스크롤 위치를 기억하고 있다가 refresh 이후 되돌려준다 
             var remain_scrollpos = cur_scrollpos;

@@ -1567,7 +1567,7 @@ namespace GarriNex.MainUI
 					root_op_buttons.gameObject.SetActive(!use_desc);
 				
 				if(use_desc && btn_rune_enchant != null)
-					btn_rune_enchant.gameObject.SetActive(( UI_GuardianBox.instance.GetCurShowType()==UI_GuardianBox.ShowType.GuardianEquip && cur_icon.row_index == 1) );
+					btn_rune_enchant.gameObject.SetActive(( UI_GuardianBox.instance.GetCurShowType()==UI_GuardianBox.ShowType.RuneEquip && cur_icon.row_index == 1) );
 			}
 
 			txt_skill_desc.gameObject.SetActive(use_desc);

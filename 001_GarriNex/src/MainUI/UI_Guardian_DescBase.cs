@@ -69,7 +69,7 @@ namespace GarriNex.MainUI
             show_type = showtype;
             // Only ShowType.Normal shows the regular menu. Every other show type shows the
             // material-selection menu.
-            if (showtype == UI_Guardian_BoardV2.ShowType.Normal)
+            if (showtype == UI_Guardian_BoardV2.ShowType.Menu)
             {
                 root_menu.gameObject.SetActive(true);
                 root_material_menu.gameObject.SetActive(false);

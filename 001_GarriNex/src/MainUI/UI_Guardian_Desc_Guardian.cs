@@ -350,7 +350,7 @@ namespace GarriNex.MainUI
                     // 길드원이 가진 스킬이 하나도 없다. 그렇다면?
                     skill_slots[0].gameObject.SetActive(true);
                     skill_slots[0].MakeEmpty();
-                    skill_slots[0].skill_icon.SetTexture(null);
+                    skill_slots[0].skill_icon.SetTexture((Texture)null);
                     ms_leader_Skill.gameObject.SetActive(false);
 
                     count = 1;

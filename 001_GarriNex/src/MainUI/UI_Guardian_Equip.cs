@@ -206,7 +206,7 @@ namespace GarriNex.MainUI
             update_lock = false;
         }
 
-        public void RestoreSelection(GarriNex.SandBox.Guardian g, GarriNex.SandBox.GameItem rune)
+        public void RestoreSelection(GarriNex.SandBox.Guardian g, GarriNex.SandBox.GameItem rune = null)
         {
             // With no rune, the selection goes back to the guardian itself.
             if (null == rune)

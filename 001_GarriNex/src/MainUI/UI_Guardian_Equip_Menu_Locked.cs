@@ -7,6 +7,7 @@ using TelteLor.MiniJSON;
 using GarriNex.Popup;
 using GarriNex.SandBox;
 using GarriNex.Effect;
+using TelteLor.Scene;
 
 namespace GarriNex.MainUI
 {

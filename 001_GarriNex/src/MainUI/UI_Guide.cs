@@ -4,8 +4,6 @@ using TelteLor.Net;
 using GarriNex.SandBox;
 using TelteLor.UI;
 using TelteLor;
-using TelteLor.Sound;
-using TelteLor.Util;
 
 namespace GarriNex.MainUI
 {

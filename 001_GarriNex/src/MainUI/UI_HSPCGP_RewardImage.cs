@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using TelteLor;
-using TelteLor.Json;
 using TelteLor.UI;
 
 namespace GarriNex.MainUI

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DSUnityLib;
 using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
@@ -361,7 +360,7 @@ namespace GarriNex.MainUI
         /// change comes from this screen, and only then are the empty guardian or skill slots on
         /// UI_Equip shown.
         /// </summary>
-        public void SetTab(int index, bool is_inven_tab)
+        public void SetTab(int index, bool is_inven_tab = true)
         {
             if (selected_tab_index == index)
                 return;

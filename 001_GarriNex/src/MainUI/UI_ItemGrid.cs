@@ -3,6 +3,7 @@ using System.Collections;
 using GarriNex.SandBox;
 using System.Collections.Generic;
 using GarriNex;
+using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
 

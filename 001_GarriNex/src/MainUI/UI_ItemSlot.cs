@@ -4,7 +4,6 @@ using TelteLor.Scene;
 using TelteLor.Audio;
 using TelteLor.MiniJSON;
 using GarriNex.SandBox;
-using GarriNex.UI_Workspace;
 
 namespace GarriNex.MainUI
 {
@@ -19,6 +18,13 @@ namespace GarriNex.MainUI
         StatClose,
         MoveToGuardian,
 		Empty,
+    }
+
+    // icon_type of SetNotMyItem: 1 shows the not-my-item mark.
+    public static class NotMyItemDeactiveType
+    {
+        public const byte Class = 1;
+        public const byte LvLimit = 2;
     }
 
     public UI_ItemGrid_Row	owner;
@@ -485,7 +491,7 @@ namespace GarriNex.MainUI
     /// Only icon_type 1 toggles the marker; any other value hides both the marker and the lock icon
     /// whatever b is.
     /// </summary>
-    public void SetNotMyItem(bool b, byte icon_type)
+    public void SetNotMyItem(bool b, byte icon_type = 0)
     {
         if (icon_type == 1)
         {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using TelteLor.Core;
 using TelteLor.Scene;
 using TelteLor.UI;
 using GarriNex.Popup;

@@ -123,7 +123,7 @@ namespace GarriNex.MainUI
 						// instead of a number.
 						TelteLor.UI.TextLabel label = item_count2.GetComponent< TelteLor.UI.TextLabel >();
 						// Japanese uses its own grade range text key.
-						if( TelteLor.UI.MultiLangTable.GetCurLanguage() == TelteLor.UI.MultiLangType.LANG_JN )
+						if( TelteLor.UI.MultiLangTable.GetCurLanguage() == TelteLor.UI.MultiLangType.JAPANESE )
 						{		
 							label.SetText(GameItem.GetGuardianStoneGrade(item.ref_id, "GUARDIAN_GRADE_INFO_STAR_RANGE2"));	
 							

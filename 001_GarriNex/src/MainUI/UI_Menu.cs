@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using TelteLor.Json;
 using TelteLor.UI;
 
 namespace GarriNex.MainUI

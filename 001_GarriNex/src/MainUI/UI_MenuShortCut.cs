@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Text;
 
-using TelteLor.Json;
 using TelteLor.UI;
 
 namespace GarriNex.MainUI
@@ -380,6 +379,11 @@ namespace GarriNex.MainUI
         void OnBtnDailyLogin( ButtonControl b )
         {
             UI_LoginEvent.instance.Show( PlayerPrefs.GetInt( "login_event_daily_count", 0 ), true );
+        }
+
+        public bool IsSpread()
+        {
+            return spread;
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using TelteLor.UI;
 using TelteLor.Scene;
 using TelteLor.MiniJSON;
 using GarriNex.SandBox;
-using GarriNex.DB;
 using GarriNex.Popup;
 
 
@@ -112,7 +111,7 @@ namespace GarriNex.MainUI
 				UI_Message_Item item = MakeNewItem();
 				
 				// Types not listed here still get an item, but Setup is never called on it.
-				switch((GarriNex.SandBox.UserMessage.MessageType)m.message_type)
+				switch((GarriNex.SandBox.UserMessage.MessageType)(byte)m.message_type)
 				{
 				case UserMessage.MessageType.Notice:
 					item.Setup(UI_Message_Item.Message_Type.Msg_Notice, m);

@@ -3,7 +3,6 @@ using System.Collections;
 
 using TelteLor.UI;
 using TelteLor.Scene;
-using TelteLor.Util;
 
 namespace GarriNex.MainUI {
 

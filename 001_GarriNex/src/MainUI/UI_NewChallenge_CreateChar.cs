@@ -7,7 +7,6 @@ using TelteLor.Scene;
 
 using TelteLor.MiniJSON;
 
-using TelteLor.Effect;
 
 namespace GarriNex.MainUI
 {

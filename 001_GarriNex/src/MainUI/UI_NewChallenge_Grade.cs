@@ -10,8 +10,6 @@ using TelteLor;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
 using TelteLor.Scene;
-using TelteLor.Util;
-using TelteLor.Effect;
 
 namespace GarriNex.MainUI
 {

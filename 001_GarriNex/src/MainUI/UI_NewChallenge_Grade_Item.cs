@@ -102,18 +102,18 @@ namespace GarriNex.MainUI
                     // Reward types not listed still get an empty slot.
                     switch (reward.reward_param_type)
                     {
-                        case (int)SandBox.NGTable.ITEM_TYPE.ITEM_FUSION_MATERIAL:
+                        case (int)RefRewardSet.RefRewardSet_Record.ParameterType.Item:
                             GameItem item = new GameItem();
                             item.Parse(reward.reward_param1, reward.reward_param2);
                             new_slot.Setup(item);
                             break;
-                        case (int)SandBox.NGTable.ITEM_TYPE.RUBY:
+                        case (int)RefRewardSet.RefRewardSet_Record.ParameterType.Ruby:
                             new_slot.SetupRuby(reward.reward_param1);
                             break;
-                        case (int)SandBox.NGTable.ITEM_TYPE.COIN:
+                        case (int)RefRewardSet.RefRewardSet_Record.ParameterType.Coin:
                             new_slot.SetupCoin(reward.reward_param1);
                             break;
-                        case (int)SandBox.NGTable.ITEM_TYPE.LOVE_POINT:
+                        case (int)RefRewardSet.RefRewardSet_Record.ParameterType.Friendship:
                             new_slot.SetupFriendshipPoint(reward.reward_param1);
                             break;
                     }

@@ -10,6 +10,7 @@ using GarriNex.SandBox;
 using GarriNex.Field;
 using GarriNex.SNS;
 using TelteLor.MiniJSON;
+using TelteLor;
 
 namespace GarriNex.MainUI{
 
@@ -78,7 +79,7 @@ public class UI_Option : PopupPanel {
     public MultiLangTextLabel mtxt_logout_us;
     public ButtonControl btn_unregister;
 
-    public Option_data op_data = null;
+    public Option_data op_data;
     public Texture[] tex_lights;
     public Texture[] tex_buttons;
 
@@ -199,7 +200,7 @@ public class UI_Option : PopupPanel {
 		// Server config takes priority over PlayerPrefs here. Any failure (missing user info, bad
 		// JSON, cast to null) falls back to everything on, not to the PlayerPrefs values.
 		try{
-            UserGameInfo userGameInfo = GarriNexSandBox.instance.GetGameUserInfo();
+            GameUser userGameInfo = GarriNexSandBox.instance.GetGameUserInfo();
             JsonDic _config = Json.Deserialize(userGameInfo.Config) as JsonDic;
 
             // Only the value 1 counts as on, so a key missing from the config reads as off if
@@ -325,13 +326,13 @@ public class UI_Option : PopupPanel {
             if (this.ms_btn_langs[0].name == b.name)
             {
                 Debug.Log("OnBtnLang 0: " + b.name);
-                MultiLangTable.ChangeLanguage(MultiLangType.KR);
+                MultiLangTable.ChangeLanguage(MultiLangType.KOREAN);
                 PlayerPrefs.SetString("option_lang", "ko");
             }
             else if (this.ms_btn_langs[1].name == b.name)
             {
                 Debug.Log("OnBtnLang 1: " + b.name);
-                MultiLangTable.ChangeLanguage(MultiLangType.US);
+                MultiLangTable.ChangeLanguage(MultiLangType.ENGLISH);
                 PlayerPrefs.SetString("option_lang", "en");
             }
         }
@@ -406,8 +407,8 @@ public class UI_Option : PopupPanel {
         txt_btn_4.SetText(op_data.kakao ? str_onoff[1] : str_onoff[0]);
         txt_btn_4.SetColor(op_data.kakao ? Color.white : Color.gray);
 
-        ms_btn_langs[0].SetShader((MultiLangTable.instance.cur_language == MultiLangType.KR) ? shader_on : shader_off);
-        ms_btn_langs[1].SetShader((MultiLangTable.instance.cur_language == MultiLangType.US) ? shader_on : shader_off);
+        ms_btn_langs[0].SetShader((MultiLangTable.instance.cur_language == MultiLangType.KOREAN) ? shader_on : shader_off);
+        ms_btn_langs[1].SetShader((MultiLangTable.instance.cur_language == MultiLangType.ENGLISH) ? shader_on : shader_off);
 
         ms_btn_langs[2].SetShader(shader_off);
         ms_btn_langs[3].SetShader(shader_off);

@@ -8,13 +8,11 @@ using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
 using TelteLor.MiniJSON;
-using TelteLor.SpriteEditor;
 using GarriNex.SandBox;
 using GarriNex.Field;
 using GarriNex.MainUI;
 using GarriNex.Popup;
 using GarriNex.SNS;
-using To.Protocol;
 
 namespace GarriNex.MainUI
 {

@@ -6,7 +6,7 @@ using TelteLor.UI;
 using TelteLor.Scene;
 using TelteLor.Audio;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefMap;
+using static GarriNex.SandBox.RefMap;
 using TelteLor.MiniJSON;
 using GarriNex.Popup;
 

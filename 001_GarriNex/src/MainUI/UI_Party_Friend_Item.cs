@@ -2,7 +2,7 @@ using UnityEngine;
 using TelteLor.UI;
 using TelteLor.Scene;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefFriends;
+using static GarriNex.SandBox.RefFriends;
 using GarriNex.Popup;
 
 namespace GarriNex.MainUI

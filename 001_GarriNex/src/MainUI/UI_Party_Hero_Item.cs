@@ -1,7 +1,7 @@
 using TelteLor.UI;
 
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefHeroes;
+using static GarriNex.SandBox.RefHeroes;
 
 namespace GarriNex.MainUI {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.SandBox;
+using MiniJSON = TelteLor.MiniJSON;
 
 
 namespace GarriNex.MainUI
@@ -597,7 +598,7 @@ namespace GarriNex.MainUI
 					return string.Format(item.GetName(), item.GetPropertyValue());
 				// The English plural is built by adding "s", only for revive potions with a count
 				// above 1.
-				if (item.IsRevivePotion() && MultiLangTable.GetCurLanguage() == MultiLangType.English && record.count > 1)
+				if (item.IsRevivePotion() && MultiLangTable.GetCurLanguage() == MultiLangType.ENGLISH && record.count > 1)
 					return item.GetName() + "s";
 				return item.GetName();
 			}
@@ -686,7 +687,7 @@ namespace GarriNex.MainUI
 			product_desc.SetText(desc);
 		}
 
-		public void ShowProductTooltip(bool b)
+		public void ShowProductTooltip(bool b = true)
 		{
 			if (!b)
 				product_tooltip.gameObject.SetActive(false);

@@ -1,19 +1,12 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DSEngine;
 using TelteLor.Scene;
-using TelteLor.Etc;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
-using GarriNex.UnitEditor.Char;
-using GarriNex.UnitEditor.UnitData;
-using GarriNex.UnitEditor.Char.Data;
 using GarriNex.SandBox;
-using GarriNex.Hurdle;
 using GarriNex.Popup;
 using GarriNex.SNS;
-using TelteLor.Analytics;
 
 namespace GarriNex.MainUI{
     /// <summary>

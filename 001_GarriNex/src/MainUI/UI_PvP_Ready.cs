@@ -6,10 +6,10 @@ using UnityEngine;
 using TelteLor.Scene;
 using TelteLor.UI;
 
-using ProtoModel;
 using GarriNex.SandBox;
 
 using GarriNex.Popup;
+using TelteLor;
 
 namespace GarriNex.MainUI
 {

@@ -2,17 +2,12 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using DSEngine;
 using TelteLor;
 using TelteLor.Scene;
-using TelteLor.Input;
 using TelteLor.Audio;
-using TelteLor.Etc;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
 using GarriNex.SandBox;
-using GarriNex.Hurdle;
-using GarriNex.LiveAction;
 
 namespace GarriNex.MainUI
 {
@@ -244,7 +239,7 @@ namespace GarriNex.MainUI
 
 				if( info.GetType() == typeof(UI_Quest_RewardItem) )
 				{
-					int char_class = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().Class;
+					byte char_class = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().Class;
 					// Four reward items per row, rounded up: 9 items give 3 rows, 0 items give
 					// none.
 					int line = Mathf.CeilToInt( (float)rd._GetRewardItemList(char_class).Length/4f );
@@ -567,7 +562,7 @@ namespace GarriNex.MainUI
 			if( qmd._ref_quest_main._reward_item_selectable == false )
 				return false;
 
-			int char_class = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().Class;
+			byte char_class = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().Class;
 			if( qmd._ref_quest_main._GetRewardItemList(char_class).Length <= 0 )
 				return false;
 

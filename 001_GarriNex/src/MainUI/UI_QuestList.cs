@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using DSEngine;
-using TelteLor.Input;
 using TelteLor.Scene;
 using TelteLor.UI;
 using GarriNex.SandBox;

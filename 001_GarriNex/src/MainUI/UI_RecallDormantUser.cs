@@ -1,5 +1,4 @@
 using TelteLor.UI;
-using TelteLor.InAppMessage;
 using GarriNex.Popup;
 using GarriNex.SNS;
 using GarriNex.SandBox;
@@ -7,14 +6,6 @@ using GarriNex.SandBox;
 using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
-using TelteLor.Data.Migration;
-using GarriNex.InGame.BattleModule;
-using GarriNex.Facebook;
-using GarriNex.Event.Gacha;
-using GarriNex.Event;
-using GarriNex.Event.HappyFriday;
-using GarriNex.Event.Invitation;
-using AlertNotification;
 using TelteLor.MiniJSON;
 
 using UnityEngine;

@@ -11,18 +11,10 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GarriNex.InGame.BattleModule;
-using GarriNex.Facebook;
 
-using GarriNex.Event.Harvest;
-using GarriNex.Event.HappyFriday;
-using GarriNex.Event.Gacha;
-using GarriNex.Event;
-using GarriNex.Event.Invitation;
 using GarriNex.MainUI;
 using GarriNex.SNS;
 
-using  KakaoNative;
 
 namespace GarriNex.MainUI
 {

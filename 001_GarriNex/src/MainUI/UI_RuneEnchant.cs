@@ -549,7 +549,7 @@ namespace GarriNex.MainUI
         /// This resets the materials and cost, so the enchant button stays disabled until a
         /// material is added.
         /// </summary>
-        public void SetTargetItem(GameItem tar_item, Guardian owner)
+        public void SetTargetItem(GameItem tar_item, Guardian owner = null)
         {
             this.target_guardian = owner;
             this.target_item.Setup(tar_item);

@@ -4,7 +4,6 @@ using System.Collections;
 using GarriNex.SandBox;
 using TelteLor;
 using TelteLor.UI;
-using GarriNex.Popup.Guide;
 using TelteLor.Scene;
 using GarriNex.Effect;
 

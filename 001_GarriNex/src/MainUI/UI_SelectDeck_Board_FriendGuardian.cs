@@ -224,7 +224,7 @@ namespace GarriNex.MainUI
 					else
 					{
 						RaycastHit ray_info = new RaycastHit();
-						if (InputModule.HitCollider(scroll_col, touch.pos, out ray_info))
+						if (InputModule.HitCollider(scroll_col, touch.pos, ref ray_info))
 						{
 							scroll_right = true;
 						}

@@ -4,11 +4,9 @@ using System;
 using System.Collections.Generic;
 using TelteLor.UI;
 using GarriNex.SandBox;
-using SandboxNetwork;
 using TelteLor.MiniJSON;
 using TelteLor;
 using TelteLor.Scene;
-using TelteLor.RefData;
 using GarriNex.Popup;
 
 namespace GarriNex.MainUI
@@ -240,9 +238,9 @@ namespace GarriNex.MainUI
 			List<long> limited_guardians = new List<long>();
 			foreach (RefEventScheduled.RefEventScheduled_Record schedule_record in RefEventScheduled.GetInstance()._table_data.Values)
 			{
-				if (schedule_record.event_type == SandboxNetwork.DMEventParam._EVENT_TYPE.Recipe)
+				if (schedule_record.event_type == eEventType.GuardianRecipe)
 				{
-					RefGuardianRecipe.RefGuardianRecipe_Record recipe_record = RefGuardianRecipe.GetGuardianRecipe((uint)schedule_record.event_ref_id);
+					RefGuardianRecipe.RefGuardianRecipe_Record recipe_record = RefGuardianRecipe.GetGuardianRecipe((int)schedule_record.event_ref_id);
 					if (recipe_record != null)
 					{
 						limited_guardians.Add((long)recipe_record.target_guardian_ref_id);

@@ -108,7 +108,7 @@ namespace GarriNex.MainUI {
 		public void Hide()
 		{
 			// reset parent
-			item_source.transform.AttachToParent(item_desc.gameObject);
+			TelteLor.Scene.ChildAttachData.AttachToParent(item_source.transform, item_desc.gameObject);
 			RemoveAllItems();
 			
 			if (popup_panel != null)
@@ -266,7 +266,7 @@ namespace GarriNex.MainUI {
 			// Items come from the pool, cloned from item_source, and are placed under scroll_root.
 			UnityEngine.GameObject go = Pool.Spawn(item_source.transform).gameObject;
 			go.gameObject.SetActive(true);
-			scroll_root.AttachToParent(go);
+			TelteLor.Scene.ChildAttachData.AttachToParent(scroll_root, go);
 			UI_Select_Friend_Item ui = go.GetComponent<UI_Select_Friend_Item>();
 			ui.owner = this;
 
@@ -353,7 +353,7 @@ namespace GarriNex.MainUI {
 			item_desc.gameObject.SetActive(true);
 			// The description is attached under the selected item and that item's target height
 			// grows by the description height, so it opens in place in the list.
-			item_desc.transform.AttachToParent(new_item.transform);
+			TelteLor.Scene.ChildAttachData.AttachToParent(new_item.transform, item_desc.transform);
 
 			force_scroll_to_item = new_item;
 			force_scroll_to_top = true;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TelteLor;
 using TelteLor.Scene;
-using TelteLor.Scene.Event;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
 using GarriNex.Popup;

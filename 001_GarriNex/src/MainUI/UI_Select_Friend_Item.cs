@@ -2,11 +2,9 @@ using UnityEngine;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.SandBox;
-using GarriNex.SandBox.Friends;
-using GarriNex.SandBox.RefFriends;
-using GarriNex.SandBox.RPC;
+using static GarriNex.SandBox.Friends;
+using static GarriNex.SandBox.RefFriends;
 
-using SimpleDataFormat;
 
 using GarriNex.SNS;
 

@@ -273,7 +273,7 @@ namespace GarriNex.MainUI
                 case 7: desc = desc_guardian_piece; break;
             }
 
-            desc.SetButtons("Buy", false);
+            desc.SetButtons(new string[] { "Buy" }, false);
 
             // Shop slots carry exactly {group_id, slot_index}, set in MakeShopList. Any other
             // length gets a price without shop ids.
@@ -519,10 +519,10 @@ namespace GarriNex.MainUI
                             if (true == shop_item_list[i].item.CanEquip_ItemLevel(cur_character.Level))
                                 slot_list[i].SetNotMyItem(false, 0);
                             else
-                                slot_list[i].SetNotMyItem(true, UI_ItemSlot.DisplayReason.LEVEL);
+                                slot_list[i].SetNotMyItem(true, UI_ItemSlot.NotMyItemDeactiveType.LvLimit);
                         }
                         else
-                            slot_list[i].SetNotMyItem(true, UI_ItemSlot.DisplayReason.CLASS);
+                            slot_list[i].SetNotMyItem(true, UI_ItemSlot.NotMyItemDeactiveType.Class);
                     }
                 }
             }

@@ -137,7 +137,7 @@ namespace GarriNex.MainUI
 			// has changed.
 			revision_id = UI_Inventory.instance.Get_UI_InventoryRevisionID();
 			
-			UI_ForgeItemBox.instance.SetItemForgeBoxType( UI_ForgeItemBox.ForaeItemBoxType.Type_Stone );
+			UI_ForgeItemBox.instance.SetItemForgeBoxType( (int)GAME_DEFINE.SMITH_TYPE.SOCKET );
 			FadeIn();
 		}
 
@@ -156,7 +156,7 @@ namespace GarriNex.MainUI
 			// back button.
 			if( from_back_btn )
 			{
-				UI_ForgeItemBox.instance.SetItemForgeBoxType( UI_ForgeItemBox.ForaeItemBoxType.Default );
+				UI_ForgeItemBox.instance.SetItemForgeBoxType( (int)GAME_DEFINE.SMITH_TYPE.EQUIP );
 			}
 			FadeOut();
 		}

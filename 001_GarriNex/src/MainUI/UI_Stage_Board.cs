@@ -1,6 +1,6 @@
 using TelteLor.Scene;
 using TelteLor.UI;
-using GarriNex.SandBox.RefMap;
+using static GarriNex.SandBox.RefMap;
 using UnityEngine;
 
 namespace GarriNex.MainUI
@@ -275,6 +275,16 @@ namespace GarriNex.MainUI
             transform.localPosition = Vector3.zero;
             cur_pos = target_pos = Vector3.zero;
             hide_at_end = false;
+        }
+
+        public void SnapToPrev()
+        {
+            SnapToPrev(width);
+        }
+
+        public void SnapToNext()
+        {
+            SnapToNext(width);
         }
 
         public void SnapToPrev(float width)

@@ -2,8 +2,8 @@ using System.Collections;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefMap;
-using GarriNex.SandBox.RefMonster;
+using static GarriNex.SandBox.RefMap;
+using static GarriNex.SandBox.RefMonster;
 using UnityEngine;
 
 namespace GarriNex.MainUI

@@ -1,5 +1,6 @@
 using TelteLor.UI;
-using GarriNex.SandBox.RefItems;
+using static GarriNex.SandBox.RefItems;
+using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {

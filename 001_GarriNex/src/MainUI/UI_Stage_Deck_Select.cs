@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using GarriNex.SandBox;
-using GarriNex.SandBox.Friends;
+using static GarriNex.SandBox.Friends;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.Popup;
@@ -300,10 +300,10 @@ namespace GarriNex.MainUI
 
                             // Skills the PC cannot equip are skipped, so the preview never
                             // advertises a skill this class cannot use.
-                            if (item.GetDescType() != (int)MainUI.UI_ItemGrid_Desc_Base.DescType.Skill
-                                || item.GetDescType() == (int)MainUI.UI_ItemGrid_Desc_Base.DescType.Skill && pc_data.CanEquip(item))
+                            if (item.GetDescType() != (int)MainUI.UI_Base.ITEM_TYPE.EQUIP
+                                || item.GetDescType() == (int)MainUI.UI_Base.ITEM_TYPE.EQUIP && pc_data.CanEquip(item))
                             {
-                                if (item.GetDescType() == (int)MainUI.UI_ItemGrid_Desc_Base.DescType.Skill)
+                                if (item.GetDescType() == (int)MainUI.UI_Base.ITEM_TYPE.EQUIP)
                                 {
                                     if (reward_item.quality == 6)
                                     {
@@ -1593,7 +1593,7 @@ namespace GarriNex.MainUI
                     UserFieldBattleCleared.ClearedInfo clear_info = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleClearedInfo().GetClearedInfo(ref_map.ref_id);
                     if (clear_info != null)
                     {
-                        var trophy_condition = (RefStageTrophy.Level)clear_info.best_cleared_trophy;
+                        var trophy_condition = (RefStageTrophy.Level)(int)clear_info.best_cleared_trophy;
 
                         // The first N trophy icons are lit, where N is the best trophy level, and
                         // the rest are grayed out. For example, level 2 with three icons lights

@@ -3,9 +3,8 @@ using TelteLor.Scene;
 using TelteLor.UI;
 using System.Collections.Generic;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefMap;
-using GarriNex.SandBox.UserGameFunction;
-using GarriNex.SandBox.VersionInfo;
+using static GarriNex.SandBox.RefMap;
+using static GarriNex.SandBox.UserGameFunction;
 using UnityEngine;
 
 namespace GarriNex.MainUI

@@ -7,6 +7,7 @@ using System.Linq;
 using TelteLor;
 using TelteLor.UI;
 using GarriNex.SandBox;
+using Scene = TelteLor.Scene;
 
 namespace GarriNex.MainUI {
 	public class UI_Stage_Event_Item : ScrollBoardItem {

@@ -27,7 +27,7 @@ public class UI_Stage_Normal_Item_Boss : UI_Stage_Normal_ItemBase
 		boss_image.SetTexture( m._GetRefMonsterImagePath(), AssetType.Resources ) ;
 		
 		boss_type.gameObject.SetActive( true );
-		RefMonster rf = RefMonster.GetMonster( m.monster_ref_id );
+		RefMonster.RefMonster_Record rf = RefMonster.GetMonster( m.monster_ref_id );
 		// Texture order is FIRE, WATER, WIND, DARK, LIGHT; any other attribute hides the type
 		// icon.
 		switch( (int)rf.attribute )

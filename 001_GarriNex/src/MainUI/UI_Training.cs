@@ -58,7 +58,7 @@ namespace GarriNex.MainUI
 			// The popup goes one input layer above the current one; OnFadeEnd puts back the saved
 			// layer after the fade-out finishes.
 			InputModule.layer = prev_layer + 1;
-			SetInputLayer(transform, InputModule.layer);
+			BaseControl.SetInputLayer(transform, InputModule.layer);
 
 			FadeIn();
 

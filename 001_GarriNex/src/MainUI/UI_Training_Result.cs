@@ -4,7 +4,7 @@ using TelteLor.UI;
 using TelteLor.MiniJSON;
 using GarriNex.SandBox;
 
-using GarriNex.SandBox.RefSkillActiveSelect;
+using static GarriNex.SandBox.RefSkillActiveSelect;
 
 namespace GarriNex.MainUI
 {

@@ -5,6 +5,7 @@ using GarriNex.SandBox;
 using GarriNex.Popup;
 
 using TelteLor.UI;
+using Scene = TelteLor.Scene;
 
 namespace GarriNex.MainUI
 {

@@ -6,10 +6,7 @@ using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefTutorial;
-using GarriNex.SandBox.RefMainLobby;
-using GarriNex.SandBox.RefActResult;
-using GarriNex.SandBox.RefSD;
+using static GarriNex.SandBox.RefTutorial;
 
 namespace GarriNex.MainUI
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using TelteLor.UI;
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefTutorial;
+using static GarriNex.SandBox.RefTutorial;
 
 namespace GarriNex.MainUI
 {

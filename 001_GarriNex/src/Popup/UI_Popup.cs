@@ -241,6 +241,10 @@ namespace GarriNex.Popup
 			this.buttons[3].gameObject.SetActive(false);
 		}
 
+		// storage_type of BreakItemReq: 1 the character's inventory, 2 the storage.
+		public const int BACK_INVEN = 1;
+		public const int BACK_INVEN_STO = 2;
+
 		// 아이템 삭제: 아이템 폐기 시 확인 팝업
 		public static void Spawn_BreakItem(GameItem item, int storage_type)
 		{
@@ -485,9 +489,9 @@ namespace GarriNex.Popup
 			}
 		}
 
-		public static void Spawn_CommonAlert(string str)
+		public static void Spawn_CommonAlert(string str, string title = null, string cm = null)
 		{
-			instance.Show(null, MultiLangTable.GetString("POPUP_TITLE_CONFIRM"), str, btns_ok_red);
+			instance.Show(cm, title ?? MultiLangTable.GetString("POPUP_TITLE_CONFIRM"), str, btns_ok_red);
 		}
 
 		public static void Spawn_CommonConfirm(string str)
@@ -528,7 +532,7 @@ namespace GarriNex.Popup
 		}
 
 		// 돈이 부족할 경우
-		public static void Spawn_NotEnoughMoney(string msg, UI_CashShop.Category_Type type_not_enough, byte page)
+		public static void Spawn_NotEnoughMoney(string msg, UI_CashShop.Category_Type type_not_enough, byte page = 0)
 		{
 			instance.PlayNeedMoreMoneySound();
 			instance.cash_shop_show_type = type_not_enough;

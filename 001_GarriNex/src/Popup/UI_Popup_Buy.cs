@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TelteLor.UI;
 
 using GarriNex.SandBox;
-using GarriNex.SandBox.RefHeroes;
+using static GarriNex.SandBox.RefHeroes;
 
 namespace GarriNex.Popup
 {
@@ -143,7 +143,7 @@ namespace GarriNex.Popup
 			// Raising the global layer and giving this popup that layer makes it take input above
 			// the screens below. FadeOut lowers it once, so FadeIn and FadeOut must stay paired.
 			TelteLor.InputModule.LayerUp();
-			this.transform.SetInputLayer(TelteLor.InputModule.layer);
+			BaseControl.SetInputLayer(this.transform, TelteLor.InputModule.layer);
 		}
 		
 		public override void FadeOut()

@@ -374,7 +374,7 @@ namespace GarriNex.Popup
 			
 			// Rounds up so the player never pays less than the rate. Example: 250 missing at 0.3
 			// per one is 75, and 250 at 0.31 is 77.5, which becomes 78.
-			float count_dou = (remain_coin_value * ref_shop_niche.coin_value_per_one);
+			float count_dou = (float)(remain_coin_value * ref_shop_niche.coin_value_per_one);
 			
 			float count_dou_new = Mathf.Ceil(count_dou);
 			

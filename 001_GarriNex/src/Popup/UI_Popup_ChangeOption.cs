@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TelteLor.Network;
 using TelteLor.UI;
 using TelteLor.MiniJSON;
-using TelteLor.Extensions;
 using GarriNex.SandBox;
 using GarriNex.MainUI;
 

@@ -1,7 +1,6 @@
 namespace GarriNex.Popup
 {
     using TelteLor;
-    using TelteLor.Debugs;
     using TelteLor.MiniJSON;
     using TelteLor.UI;
     using GarriNex.MainUI;

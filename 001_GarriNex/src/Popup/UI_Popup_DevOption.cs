@@ -8,8 +8,6 @@ using TelteLor.Scene;
 
 using GarriNex.SandBox;
 using GarriNex.MainUI;
-using GarriNex.Battle;
-using GarriNex.Dpl;
 
 namespace GarriNex.Popup
 {

@@ -7,6 +7,8 @@ using TelteLor;
 using TelteLor.UI;
 
 using GarriNex.SandBox;
+using GarriNex.MainUI;
+using MiniJSON = TelteLor.MiniJSON;
 
 namespace GarriNex.Popup
 {

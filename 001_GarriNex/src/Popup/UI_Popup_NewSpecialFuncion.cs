@@ -90,7 +90,7 @@ namespace GarriNex.Popup
 					// Entries with the icon "none" are not queued and are not marked as guided.
 					if( tutorial.contents_icon != "none" ) {
 						func_tutorials.Add( tutorial );
-						UserGameFunction.instance.EventGuideStateChanged(EventID, eGuideState.isGuided);
+						UserGameFunction.instance.EventGuideStateChanged(EventID, UserGameProfile.ContentEventState.isGuided);
 					}
 				}
 			}

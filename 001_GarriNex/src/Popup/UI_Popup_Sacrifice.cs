@@ -6,7 +6,6 @@ using TelteLor.MiniJSON;
 using GarriNex.MainUI;
 using TelteLor.UI;
 using GarriNex.SNS;
-using GarriNex.SDFramework;
 using GarriNex.Popup;
 
 namespace GarriNex.Popup

@@ -1,13 +1,8 @@
 using GarriNex.MainUI;
 using GarriNex.SandBox;
-using BestHTTP;
-using BestHTTP.SocketIO;
 using TelteLor;
 using TelteLor.MiniJSON;
 using UnityEngine;
-using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.Chat;
-using Facebook.MiniJSON;
 using GarriNex.SNS;
 using TelteLor.UI;
 using GarriNex.Popup;

@@ -85,7 +85,7 @@ namespace GarriNex.Popup
             // deleting an account.
             if (Application.isEditor == false)
             {
-                yield return GarriNex.SNS.HSPControl.instance.UnregisterAccount();
+                yield return GarriNex.HSPControl.instance.UnregisterAccount();
             }
 
             Hide();

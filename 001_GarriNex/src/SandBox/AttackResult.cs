@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using GarriNex.Field;
-using GarriNex.GarriNexUtil;
 
-using GarriNex.Conditional;
 using GarriNex.Effect;
-using GarriNex.Effect.Effect_Branch;
+using static GarriNex.Effect.Effect_Branch;
 
 namespace GarriNex.SandBox
 {

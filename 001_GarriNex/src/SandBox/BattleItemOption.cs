@@ -7,6 +7,8 @@ namespace GarriNex.SandBox
 
 	public class BattleItemOption
 	{
+		public enum Type { Enchant }
+
 		public int type;
 		public int level;
 		public int value;

@@ -5,6 +5,9 @@ namespace GarriNex.SandBox
 {
     public class BattleManager
     {
+        // battle_owner_type: 1) PC 2) MOB 3) Guardian
+        public enum BattleObjectType { PC = 1, MOB = 2, GUARDIAN = 3 }
+
         const double defense_magic_num = 50000;
 
         public BattleManager()
@@ -374,7 +377,7 @@ namespace GarriNex.SandBox
         /// <summary>
         /// Attack Skill이 내가 시전한 대상이 맞는지?
         /// </summary>
-        public static bool IdentifyFriendOrFoeActive(SkillData sd, BattleParams attacker, BattleParams victim, int target_index)
+        public static bool IdentifyFriendOrFoeActive(SkillData sd, BattleParams attacker, BattleParams victim, int target_index = 0)
         {
             BattleParams target_test = new BattleParams(sd.owner);   // 시전자 정보
             BattleParams target = target_test;

@@ -4,7 +4,6 @@ using GarriNex;
 using GarriNex.Field;
 using TelteLor;
 using TelteLor.MiniJSON;
-using Plugins.DataModels.SandBoxDataModels;
 
 namespace GarriNex.SandBox
 {

@@ -1,7 +1,5 @@
 namespace GarriNex.SandBox {
 	using System;
-	using LitJson;
-	using TelteLor.Database.RefData;
 	using TelteLor.UI;
 
 	/// <summary>

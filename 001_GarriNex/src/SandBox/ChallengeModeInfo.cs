@@ -29,7 +29,7 @@ namespace GarriNex.SandBox
 				// A fresh map record is built from the challenge row with no monster ref, rather
 				// than loaded from the map table.
 				_current_map_data = new RefMap.RefMap_Record();
-				_current_map_data.map_type = (int)GlobalConstants.MAP_TYPE_ENUM.CHALLENGE_MODE;
+				_current_map_data.map_type = (int)RefMap.Type.Challenge;
 				_current_map_data.monster_ref_id = 0;
 				_current_map_data.res_image = _ref_challenge_mode_data_v1.res_image;
 				_current_map_data.res_image_floor = _ref_challenge_mode_data_v1.res_image_floor;

@@ -1,7 +1,6 @@
 namespace GarriNex.SandBox
 {
 	using System;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// Event battle group; event_ref_id comes from the record's ref_id.

@@ -1,7 +1,6 @@
 namespace GarriNex.SandBox
 {
 	using System;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// One condition row for an event, copied from the condition table.

@@ -1,7 +1,6 @@
 namespace GarriNex.SandBox
 {
 	using System;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// Guardian recipe schedule row, set only when the table has an entry for the event.

@@ -4,7 +4,6 @@ namespace GarriNex.SandBox
 	using System.Text;
 	using System.Collections.Generic;
 	using UnityEngine;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// Snapshot of one scheduled event, built by EventManager from ref tables, plus the stage

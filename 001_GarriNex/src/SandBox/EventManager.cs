@@ -2,13 +2,15 @@ namespace GarriNex.SandBox {
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// Process-wide singleton holding registered events; nothing stops duplicate registration of
 	/// the same id.
 	/// </summary>
 	public class EventManager {
+		public static class EventType { public const int NORMAL = 0, KNIGHT = 1, DAY_OF_WEEK_FIGHT = 2, DAY_OF_WEEK_COLLECT = 3, LimitedGuardianMix = 4; }
+		public enum SubType { FLOOR_11_GOLD_CRYSTAL, FLOOR_13_SOULSTONE }
+
 		
 		private static EventManager OnlyOne = new EventManager();
 		public EventManager() { }

@@ -1,7 +1,6 @@
 namespace GarriNex.SandBox
 {
 	using System;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// Range of event floors in one season, expanded into floors by EventInfo.

@@ -1,7 +1,6 @@
 namespace GarriNex.SandBox
 {
 	using System;
-	using TelteLor.Database.RefData;
 	
 	/// <summary>
 	/// One repeating window: from start_time, open for min_keep minutes every min_interval minutes.

@@ -8,6 +8,8 @@ namespace GarriNex.SandBox
 {
     public class GameItemOption : BoxedObject
     {
+        public static class ActivationStatus { public const byte Complete = 1; }
+
         public sec_long item_uid = 0L;
         public sec_int option_index = 0;
         public sec_int option_type = 0;

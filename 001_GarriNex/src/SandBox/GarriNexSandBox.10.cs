@@ -2,10 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GarriNex;
-using DSEncoding;
 using TelteLor.MiniJSON;
-using UnityEngine.SocialPlatforms.Impl;
-using LitJson;
 
 namespace GarriNex.SandBox
 {

@@ -1,5 +1,4 @@
 using TelteLor;
-using TelteLor.Resources;
 using TelteLor.Audio;
 using TelteLor.MiniJSON;
 using UnityEngine;
@@ -7,24 +6,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
-using TelteLor.Network;
 using System;
 using Ionic.Zip;
-using RefMap;
-using Excel;
+using static GarriNex.SandBox.RefMap;
 
-using EventLog;
-using EventLog.Bundle;
-using EventLog.DayTick;
-using EventLog.MatchHook;
-using EventLog.SlotTick;
-using EventLog.UserNumeric;
-using EventLog.UserTiming;
 
-using Guardian;
-using RaidEventShop;
-using GuardianSummon;
-using BundlePackage;
+using static GarriNex.SandBox.Guardian;
 
 namespace GarriNex.SandBox
 {
@@ -787,13 +774,13 @@ namespace GarriNex.SandBox
         public void PlayerEnterSound() {
             int player_class = _user.GetCurCharacter().Class;
             string[] list_sound_path_monster_spawn = null;
-            if( player_class == (int)Define.Character.Class.TEMPLAR ) {
+            if( player_class == (int)ClassType.WARRIOR ) {
                 list_sound_path_monster_spawn = new string[] { "audio_common/warrior@go_battle01", "audio_common/warrior@go_battle02" };
             }
-            else if( player_class == (int)Define.Character.Class.RANGER ) {
+            else if( player_class == (int)ClassType.ARCHER ) {
                 list_sound_path_monster_spawn = new string[] { "audio_common/archer@go_battle01", "audio_common/archer@go_battle02" };
             }
-            else if( player_class == (int)Define.Character.Class.MAGICIAN ) {
+            else if( player_class == (int)ClassType.SORCERESS ) {
                 list_sound_path_monster_spawn = new string[] { "audio_common/sorceress@go_battle01", "audio_common/sorceress@go_battle02" };
             }
 

@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using TelteLor;
 using TelteLor.Scene;
 using TelteLor.UI;
-using UnityEngine.UI;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using GarriNex.SNS;
-using LitJson;
+using MiniJSON = TelteLor.MiniJSON;
 
 
 namespace GarriNex.SandBox
@@ -26,7 +25,7 @@ namespace GarriNex.SandBox
         /// through login_result: any failed step stops here with yield break and leaves its error
         /// there, and "ok" is written only after every step has succeeded.
         /// </summary>
-        IEnumerator LoadGameSceneBegin(bool update_server_ip)
+        IEnumerator _TryToLogin(bool update_server_ip)
         {
             // Starts as a value other than "ok", so a caller that checks login_result after an
             // early stop never sees success.

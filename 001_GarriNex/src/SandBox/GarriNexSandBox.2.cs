@@ -10,7 +10,6 @@ namespace GarriNex.SandBox
 {
 	public partial class GarriNexSandBox : MonoBehaviour
 	{
-		private GameUser _user = null;
 
 		public Coroutine SaveUserConfigReq(string config, JsonDic result)
 		{

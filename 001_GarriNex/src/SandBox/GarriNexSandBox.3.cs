@@ -3,20 +3,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TelteLor;
-using DSEditor;
-using ActivityDiary;
-using StageNetwork;
-using Guild;
-using Rank;
-using Rank.Event;
 using GarriNex.SandBox;
-using FlowerEvent.SandBox;
-using Dungeon;
 using Ionic.Zip;
 using TelteLor.MiniJSON;
-using GuildJoinQuest.Networking;
-using UI.NoticeEvent;
-using Party;
 using TelteLor.UI;
 
 

@@ -3,16 +3,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GarriNex;
-using GarriNex.Chat;
 using GarriNex.MainUI;
 using GarriNex.Field;
 using TelteLor.MiniJSON;
-using SharedData;
-using IGaws;
-using GarriNex.Events;
-using GarriNex.Tuto;
-using GarriNex.SecretStore;
-using GarriNex.NewTuto;
 
 namespace GarriNex.SandBox
 {

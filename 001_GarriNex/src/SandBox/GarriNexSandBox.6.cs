@@ -167,7 +167,7 @@ namespace GarriNex.SandBox
                         attack_old, _pc.GetLevelData().max_attack,
                         hp_old, _pc.GetLevelData().hp,
                         energy_old, _pc.GetLevelData().max_energy,
-                        _user.Cash = cash_old,
+                        _user.Cash - cash_old,
                         _user.FriendshipPoint - friendship_old,
                         guardian_slot,
                         guardians

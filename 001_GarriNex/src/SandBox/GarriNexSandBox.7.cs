@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using System;
 
 using TelteLor;
-using TelteLor.Http;
 using TelteLor.MiniJSON;
 
 using GarriNex;
-using GarriNex.GameData;
-using GarriNex.GameData.BuffData;
 
 namespace GarriNex.SandBox
 {

@@ -18,6 +18,8 @@ namespace GarriNex.SandBox
 	// *******************************************************************
 	public partial class GarriNexSandBox : MonoBehaviour
 	{
+		public enum SUMMON_REQ_TYPE { GUARDIAN_PIECE }
+
         public const int protocol_version = 103;
         public const string account_type_facebook = "facebook";
         public const string account_type_unity_editor = "unityeditor";
@@ -457,11 +459,12 @@ namespace GarriNex.SandBox
 
 		private bool sending_msg = false;
 
-		public delegate void SetProgressHandle(float size_remaining, float size_total);
 		public SetProgressHandle login_progress_handle = null;
 		
 		private string login_result;
 		private string login_result_param;
+		private string hsp_login_type = string.Empty;
+		private string hsp_login_id_member_no = string.Empty;
 
 		public Coroutine LoadAllUserAccountReq(string account_type, JsonDic result)
 		{

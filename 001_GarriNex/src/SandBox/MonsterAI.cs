@@ -2,7 +2,6 @@ using UnityEngine;
 using GarriNex;
 using TelteLor;
 using TelteLor.MiniJSON;
-using Plugins.DataModels.SandBoxDataModels;
 
 namespace GarriNex.SandBox
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using GarriNex;
 using TelteLor;
-using Plugins.DataModels.SandBoxDataModels;
 
 namespace GarriNex.SandBox
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.ObscuredTypes;
 using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox

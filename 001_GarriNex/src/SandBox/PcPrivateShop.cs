@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.ObscuredTypes;
 using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox

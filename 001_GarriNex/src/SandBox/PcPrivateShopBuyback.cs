@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.ObscuredTypes;
 using TelteLor.MiniJSON;
 using UnityEngine;
 using System.Linq;

@@ -1767,7 +1767,7 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public void OnCancelWholeItemsToCombine()
 		{
-			List<GameItem> displayed_items = _pc_combination.GetDisplayList();
+			GameItem[] displayed_items = _pc_combination.GetDisplayList();
 			foreach(GameItem display_item in displayed_items)
 			{
 				_pc_inventory.UpdateItem(display_item);

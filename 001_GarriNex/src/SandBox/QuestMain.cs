@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TelteLor;
 using UnityEngine;
+using MiniJSON = TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {
@@ -215,6 +216,10 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class QuestManager
 	{
+		public enum QuestType { KEY_QUEST = 10, RANDOM_QUEST = 20, TARGETING_QUEST = 21, DAILY_REPEAT_SUNDAY = 41, _DAILY_REPEAT_SATURDAY = 47 }
+		public enum RewardType { COIN, EXP, CASH, ITEM_SELECTABLE_WEAPON, ITEM_SELECTABLE_ARMOR }
+		public enum ScriptType { BEGIN_AND_ACCEPT, COMPLETION }
+
 		private static QuestManager _instance = new QuestManager();
 		
 		private Dictionary<int, RefQuestMain.RefQuestMain_Record> key_quest = new Dictionary<int, RefQuestMain.RefQuestMain_Record>();

@@ -1,4 +1,5 @@
 using TelteLor;
+using MiniJSON = TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TelteLor;
+using MiniJSON = TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {

@@ -11,6 +11,8 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class RefChallengeModeV1BattleGroup : RefDataTable
 	{
+		public static class BattleGroupType { public const int BATTLE_GROUP_TYPE_EVENT = 0; }
+
 		public Dictionary<string, RefChallengeModeV1BattleGroup_Record> _table_data = new Dictionary<string, RefChallengeModeV1BattleGroup_Record>();
 
 		public RefChallengeModeV1BattleGroup()

@@ -11,6 +11,8 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class RefConditionReward : RefDataTable
 	{
+		public enum DIVISION { PARTY_WITH_GUARDIAN_IN, PARTY_PARAM_COST, PARTY_GUARDIAN_IN_NUM, PARTY_JOIN_GUARDIAN_RANK }
+
 		/// <summary>
 		/// Set on the first access and reused afterward.
 		/// </summary>

@@ -11,6 +11,9 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class RefGuardian : RefDataTable
 	{
+		// usage_type: 1 normal, 2 material (no equip slots).
+		public static class UsageType { public const int Normal = 1, Material = 2, Event = 3, RuneShared = 4, Attack = 5, Possession = 6, SELLING = 7; }
+
 		public class RefGuardian_Record : RefDataRecord
 		{
 			public sec_int ref_id;

@@ -3,7 +3,6 @@ using System.Collections;
 using TelteLor.MiniJSON;
 using TelteLor;
 using UnityEngine;
-using DSDefine;
 
 namespace GarriNex.SandBox
 {
@@ -13,6 +12,13 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class RefMap : RefDataTable
 	{
+		// map_type: 2 and 3 normal stages, 12 and 121 event maps.
+		public enum Type { Raid = 0, Challenge = 1, Dungeon = 2, Arena3Vs3 = 3, Event = 12, EventDungeon = 121 }
+		public static class MapType { public const byte NEW_CHALLENGE_MODE = (byte)Type.Challenge; }
+		public enum TYPE { FIELD_BATTLE, CONDITION, INBOX }
+		public enum STAGE { SPECIAL }
+		public enum TOP_ITEM_TYPE { GATE }
+
 		/// <summary>
 		/// One season's floors. The floor lookups only work after PostLinkDatas has filled
 		/// `floors`.

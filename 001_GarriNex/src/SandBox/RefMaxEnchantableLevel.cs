@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TelteLor.MiniJSON;
 using TelteLor;
-using DSDefine;
 
 namespace GarriNex.SandBox
 {

@@ -9,6 +9,8 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class RefMonster : RefDataTable
 	{
+		public static class Type { public const int AnimalBoss_Summon = 0; }
+
 		public class RefMonster_Record:RefDataRecord
 		{
 			public sec_int ref_id; //sec_int
@@ -24,6 +26,7 @@ namespace GarriNex.SandBox
 			public sec_int attack_min; //sec_int
 			public sec_int attack_max; //sec_int
 			public sec_int encoded_stat=100000; //sec_int
+			public int hp { get { return encoded_stat; } }
 			public sec_double critical_rate; //sec_double
 			public sec_double critical_damage_rate; //sec_double
 			public sec_int defense; //sec_int

@@ -8,6 +8,8 @@ namespace GarriNex.SandBox {
 	/// PvP reward rows keyed by the raw record key and filtered by rank type for display.
 	/// </summary>
 	public class RefPvpReward : RefDataTable {
+		public enum RewardType { Money, Ruby, Pvp_Point, Leaf, StarMily }
+
 		public class RefPvpReward_Record : RefDataRecord {
 			public int rank_type;
 			public double rank_min;

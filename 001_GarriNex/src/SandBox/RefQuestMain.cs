@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using TelteLor;
 using TelteLor.MiniJSON;
-using TelteLor.UI.TextLabel;
+using static TelteLor.UI.TextLabel;
 using UnityEngine;
 
 

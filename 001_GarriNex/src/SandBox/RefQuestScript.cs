@@ -97,11 +97,11 @@ namespace GarriNex.SandBox
 
 				if ( this.type == (byte)QuestManager.ScriptType.COMPLETION )
 				{
-					if ( char_class == (byte)SandBoxGame.ClassType.KNIGHT )
+					if ( char_class == (byte)ClassType.WARRIOR )
 						return RefGameText.GetDesc( this.script_id1 ).Split( s_split_sep, System.StringSplitOptions.RemoveEmptyEntries );
-					else if ( char_class == (byte)SandBoxGame.ClassType.MAGE )
+					else if ( char_class == (byte)ClassType.ARCHER )
 						return RefGameText.GetDesc( this.script_id2 ).Split( s_split_sep, System.StringSplitOptions.RemoveEmptyEntries );
-					else if ( char_class == (byte)SandBoxGame.ClassType.BOOSTER )
+					else if ( char_class == (byte)ClassType.SORCERESS )
 						return RefGameText.GetDesc( this.script_id3 ).Split( s_split_sep, System.StringSplitOptions.RemoveEmptyEntries );
 				}
 

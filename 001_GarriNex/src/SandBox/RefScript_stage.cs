@@ -8,6 +8,8 @@ namespace GarriNex.SandBox
 //RefStageEntranceConstraints-----------------------------------------------------------
     public class RefStageEntranceConstraints : RefDataTable
     {
+        public static class Const { public const int pc_level = 0, guardian_type = 1, guardian_class = 2, each_guardian_cost_above = 3, each_guardian_cost_below = 4, guardian_total_cost_above = 5, guardian_total_cost_below = 6; }
+
         public class RefStageEntranceConstraints_Record : RefDataRecord
         {
             public	int map_ref_id;
@@ -131,6 +133,8 @@ namespace GarriNex.SandBox
 //RefStageTrophy-------------------------------------
     public class RefStageTrophy : RefDataTable
     {
+        public enum Level { None }
+
         public class RefStageTrophy_Record : RefDataRecord
         {
             public int trophy;

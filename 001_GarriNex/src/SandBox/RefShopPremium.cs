@@ -5,6 +5,9 @@ namespace GarriNex.SandBox
 {
 	public class RefShopPremium : RefDataTable
 	{
+		// coin_type: 0 ruby, 1 gold, 2 event.
+		public static class BUY_COIN_TYPE { public const byte RUBY = 0, GOLD = 1, EVENT = 2; }
+
 		public class RefShopPremium_Record : RefDataRecord
 		{
 			public int product_ref_id;

@@ -10,6 +10,8 @@ namespace GarriNex.SandBox
     /// </summary>
     public class RefTrainReward : RefDataTable
     {
+        public static class ResultType { public const int Rp = 0, Energy = 1, Item = 2, PCExp = 3; }
+
         private static RefTrainReward instance = null;
 
         public class RefTrainReward_Record : RefDataRecord

@@ -1,5 +1,6 @@
 using TelteLor;
 using System.Collections.Generic;
+using MiniJSON = TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {

@@ -156,6 +156,11 @@ namespace GarriNex.SandBox
             _ref_tables.Add("ref_new_challenge_mode_reward", new RefNewChallengeModeReward());
             _ref_tables.Add("ref_new_challenge_mode_recharge_cost", new RefNewChallengeModeRechargeCost());
 			_ref_tables.Add("ref_tutorial", new RefTutorial());
+			_ref_tables.Add("ref_combination", new RefCombination());
+			_ref_tables.Add("ref_craft", new RefCraft());
+			_ref_tables.Add("ref_event_scheduled_reward", new RefEventScheduledReward());
+			_ref_tables.Add("ref_monster_event", new RefMonsterEvent());
+			_ref_tables.Add("ref_skill_active_select", new RefSkillActiveSelect());
         }
         
         public static RefData GetInstance()

@@ -20,6 +20,70 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public class SkillAttr
 	{
+		public const int SKILL_FIELD_GUARDIAN_ATTACK = 0;
+		public const int SKILL_FIELD_GUARDIAN_SHIELD = 1;
+		public const int SKILL_FIELD_ATTACK_MAX = 2;
+		public const int SKILL_FIELD_HP = 3;
+		public const int SKILL_FIELD_CURRENT_SHIELD_RATIO = 4;
+		public const int SKILL_FIELD_CURRENT_HP_RATIO = 5;
+		public const int SKILL_FIELD_HP_SERIES = 6;
+		public const int SKILL_FIELD_CLASS_TYPE = 7;
+		public const int SKILL_ATTR_PC_ATTACK_INCREASE = 0;
+		public const int SKILL_ATTR_PC_ATTACK_DECREASE = 1;
+		public const int SKILL_ATTR_GUARDIAN_ATTACK_INCREASE = 2;
+		public const int SKILL_ATTR_GUARDIAN_ATTACK_DECREASE = 3;
+		public const int SKILL_ATTR_CRITICAL_RATE_INCREASE = 4;
+		public const int SKILL_ATTR_CRITICAL_RATE_DECREASE = 5;
+		public const int SKILL_ATTR_DODGE_RATE_INCREASE = 6;
+		public const int SKILL_ATTR_DODGE_RATE_DECREASE = 7;
+		public const int SKILL_ATTR_PC_ATTACK_ABSOLUTE = 8;
+		public const int SKILL_ATTR_PC_ATTACK_INCREASE_VALUE = 9;
+		public const int SKILL_ATTR_PC_ATTACK_DECREASE_VALUE = 10;
+		public const int SKILL_ATTR_GUARDIAN_ATTACK_ABSOLUTE = 11;
+		public const int SKILL_ATTR_GUARDIAN_ATTACK_INCREASE_VALUE = 12;
+		public const int SKILL_ATTR_GUARDIAN_ATTACK_DECREASE_VALUE = 13;
+		public const int SKILL_ATTR_IMMUNE_EXCHANGE = 14;
+		public const int SKILL_ATTR_GAIN_DAMAGE_BY_CLASS_TYPE1 = 15;
+		public const int SKILL_ATTR_GAIN_DAMAGE_BY_CLASS_TYPE2 = 16;
+		public const int SKILL_ATTR_GAIN_DAMAGE_BY_CLASS_TYPE3 = 17;
+		public const int SKILL_ATTR_GAIN_DAMAGE_BY_CLASS_TYPE4 = 18;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_CLASS_TYPE1 = 19;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_CLASS_TYPE2 = 20;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_CLASS_TYPE3 = 21;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_CLASS_TYPE4 = 22;
+		public const int SKILL_ATTR_HIT_RATE_INCREASE = 23;
+		public const int SKILL_ATTR_HIT_RATE_DECREASE = 24;
+		public const int SKILL_ATTR_GAIN_HP_VALUE = 25;
+		public const int SKILL_ATTR_GAIN_SHIELD_VALUE = 26;
+		public const int SKILL_ATTR_GAIN_HP_RATIO = 27;
+		public const int SKILL_ATTR_GAIN_SHIELD_RATIO = 28;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_RATE = 29;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_VALUE = 30;
+		public const int SKILL_ATTR_REDUCE_CRITICAL_DAMAGE_RATE = 31;
+		public const int SKILL_ATTR_REDUCE_CRITICAL_DAMAGE_VALUE = 32;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_STUN_RATE = 33;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_STUN_VALUE = 34;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_SLEEPING_RATE = 35;
+		public const int SKILL_ATTR_REDUCE_DAMAGE_BY_SLEEPING_VALUE = 36;
+		public const int SKILL_ATTR_CRITICAL_RATE_INCREASE_BY_INFLICT_EARTH = 37;
+		public const int SKILL_ATTR_CRITICAL_RATE_INCREASE_BY_INFLICT_FIRE = 38;
+		public const int SKILL_ATTR_CRITICAL_RATE_INCREASE_BY_INFLICT_WATER = 39;
+		public const int SKILL_ATTR_CRITICAL_RATE_INCREASE_BY_INFLICT_WIND = 40;
+		public const int SKILL_ATTR_GAIN_DAMAGE_DOBULE_TURN_RATE_BY_FRIEND = 41;
+		public const int SKILL_ATTR_GAIN_DAMAGE_CRITICAL_RATE_BY_CHARM = 42;
+		public const int SKILL_ATTR_GAIN_DAMAGE_CRITICAL_RATE_BY_STUN = 43;
+		public const int SKILL_ATTR_GAIN_DAMAGE_CRITICAL_RATE_BY_SLEEPING = 44;
+		public const int SKILL_ATTR_CRITICAL_DAMAGE_RATE = 45;
+		public const int SKILL_ATTR_CRITICAL_DAMAGE_VALUE = 46;
+		public const int SKILL_ATTR_BLOOD_PERSISTENT_DAMAGE_RATE = 47;
+		public const int SKILL_ATTR_FIRE_PERSISTENT_DAMAGE_RATE = 48;
+		public const int SKILL_ATTR_POISON_PERSISTENT_DAMAGE_RATE = 49;
+		public const int SKILL_ATTR_WEAKENING_PERSISTENT_DAMAGE_RATE = 50;
+		public const int SKILL_ATTR_BLOOD_PERSISTENT_DAMAGE_VALUE = 51;
+		public const int SKILL_ATTR_FIRE_PERSISTENT_DAMAGE_VALUE = 52;
+		public const int SKILL_ATTR_POISON_PERSISTENT_DAMAGE_VALUE = 53;
+		public const int SKILL_ATTR_WEAKENING_PERSISTENT_DAMAGE_VALUE = 54;
+
 		#region #. instance variable
 		public int parent_skill_id;
 		public int attr_type;            ///< 효과 타입

@@ -1,6 +1,5 @@
 using GarriNex;
 using GarriNex.SandBox;
-using UDT;
 
 
 namespace GarriNex.SandBox

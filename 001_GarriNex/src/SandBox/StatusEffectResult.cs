@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TelteLor;
-using GameDefine;
 
 namespace GarriNex.SandBox {
 	/// <summary>

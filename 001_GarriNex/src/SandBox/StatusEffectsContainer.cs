@@ -112,7 +112,7 @@ namespace GarriNex.SandBox
 			status_effects_list.Clear();
 		}
 
-        public UpdatedStatus InsertStatusEffectResult(List<StatusEffectResult> status_effect_results, bool overwrite)
+        public UpdatedStatus InsertStatusEffectResult(List<StatusEffectResult> status_effect_results, bool overwrite = false)
 		{
 			// Revision moves even when the incoming list is empty.
 			revision++;

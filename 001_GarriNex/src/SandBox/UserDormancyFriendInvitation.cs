@@ -11,6 +11,10 @@ namespace GarriNex.SandBox
     /// </summary>
     public class UserDormancyFriendInvitationInfo
     {
+        public const int INVITE_COMPLETED = 0;
+        public const int INVITE_INVITATING = 1;
+        public const int CHALLENGE_COMPLETED = 2;
+
         private string friend_account_id;
         private string friend_account_type;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TelteLor.MiniJSON;
-using GameBase;
 using GarriNex.MainUI;
 using TelteLor;
 

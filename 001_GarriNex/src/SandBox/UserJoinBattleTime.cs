@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Friends;
+using static GarriNex.SandBox.Friends;
 using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox

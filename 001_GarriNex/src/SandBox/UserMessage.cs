@@ -4,6 +4,8 @@ namespace GarriNex.SandBox
 {
     public class UserMessage : BoxedObject
     {
+        public enum MessageType { Notice, Update, Maintenance, Rp, FriendshipPoint, BasicCurrency, PremiumCurrency, RandomBox, RefreshLastNode, Item, Ticket, BountyRewardFailed, BountyPointRanking, SilverMedal, GoldMedal, PvpRanking, EquipItem, StaminaReward }
+
         public TelteLor.sec_long message_uid;
         public TelteLor.sec_int user_uid;
         public TelteLor.sec_byte message_type;

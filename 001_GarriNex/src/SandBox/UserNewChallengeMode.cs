@@ -36,7 +36,7 @@ namespace GarriNex.SandBox
                 // The map is created here rather than taken from RefMap, and its monster_ref_id is
                 // 0.
                 ref_map_data = new RefMap.RefMap_Record();
-                ref_map_data.map_type = RefMap.MapType.NEW_CHALLENGE_MODE;
+                ref_map_data.map_type = GarriNex.SandBox.RefMap.MapType.NEW_CHALLENGE_MODE;
                 ref_map_data.monster_ref_id = 0;
 
                 ref_map_data.res_image = ref_new_challenge_mode_data.res_image;

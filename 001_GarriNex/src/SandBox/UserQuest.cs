@@ -13,6 +13,10 @@ namespace GarriNex.SandBox
     /// </summary>
     public class UserQuest : BoxedObject
     {
+        // Slot of the daily quests in the quest list (see GetQuestTypeInList).
+        public const int QUEST_DAILY = 3;
+        public enum ID { Q460_First_Summon_Guardian = 460 }
+
         // Singleton
         private static UserQuest instance;
         public UserQuest()
@@ -364,7 +368,7 @@ namespace GarriNex.SandBox
         }
 
 		//퀘스트 체크하는 함수 
-        public static void Check_n_Complete(int complete_type, int assoc_map_ref_id, int target_ref_id)
+        public static void Check_n_Complete(int complete_type, int assoc_map_ref_id = 0, int target_ref_id = 0)
         {
             // Does nothing until an instance has been constructed.
             if(instance == null)

@@ -11,6 +11,9 @@ namespace GarriNex.SandBox
     /// </summary>
     public class UserRaidBattleInfo : BoxedObject
     {
+        // cleared: 0 not yet, 1 cleared.
+        public enum CLEAR_STATE { UNCLEARED = 0, CLEARED = 1 }
+
         // user_uid 가 던전의 id임.
         public sec_int user_uid = 0;
         public sec_int map_ref_id = 0;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TelteLor;
+using Scene = TelteLor.Scene;
 using GarriNex;
 
 namespace GarriNex.TimeKiller

@@ -157,7 +157,7 @@ public class BGMModule : MonoBehaviour {
 	}
 
 	
-	public static void Stop ( float FadeTime ) {
+	public static void Stop ( float FadeTime = 0f ) {
 
 		ValidateModule();
 		if ( instance == null ) return;

@@ -101,7 +101,7 @@ public class SoundEffectModule : MonoBehaviour {
 		_PlayOneShot( clip );
 	}
 
-	public static float Play ( AudioClip clip, float delay ) {
+	public static float Play ( AudioClip clip, float delay = 0f ) {
 
 		ValidateModule();
 

@@ -5,7 +5,6 @@ using System;
 using TelteLor;
 using TelteLor.MiniJSON;
 using System.IO;
-using TelteLor.DS;
 
 #pragma warning disable 0618
 namespace TelteLor.Scene{
@@ -294,7 +293,10 @@ namespace TelteLor.Scene{
 			false,	// knight_field					
 			true,	// char_warrior					
 			true,	// char_archer					
-			true 	// char_wizard					
+			true, 	// char_wizard					
+			true,	// scene
+			false,	// etc
+			false	// music
 		};
 
 		public static bool[] is_dynamic = 
@@ -307,7 +309,10 @@ namespace TelteLor.Scene{
 			true,	// knight_field					
 			true,	// char_warrior					
 			true,	// char_archer					
-			true 	// char_wizard					
+			true, 	// char_wizard					
+			true,	// scene
+			true,	// etc
+			true	// music
 		};
 
 		string download_url = string.Empty;

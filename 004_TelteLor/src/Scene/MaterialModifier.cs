@@ -1,5 +1,6 @@
 using UnityEngine;
 using TelteLor.UI;
+using QueueTag = ModifyRenderQueue.QueueTag;
 namespace TelteLor.Scene
 {
 	/// <summary>
@@ -88,7 +89,7 @@ namespace TelteLor.Scene
 		/// Forces one render queue on every child renderer, carrying the old _TintColor onto the
 		/// new material.
 		/// </summary>
-		public	static void	RecreateMaterial_RenderQueue( Transform t , TelteLor.UI.QueueTag render_queue, int render_queue_offset )
+		public	static void	RecreateMaterial_RenderQueue( Transform t , QueueTag render_queue, int render_queue_offset )
 		{
 			Renderer [] rs = t.GetComponentsInChildren<Renderer>(true);
 			foreach ( Renderer r in rs )

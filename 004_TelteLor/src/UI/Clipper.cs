@@ -170,7 +170,7 @@ namespace TelteLor.UI
         /// Cuts a quad, given in tr's local space, to the rectangle and moves its UVs by the same
         /// fraction. Example: x from 0 to 10, UV 0 to 1, clip edge at 2 gives x 2 and UV 0.2.
         /// </summary>
-        public Clipper.ClipState ClipRect(Transform tr, ref Vector2 v_begin, ref Vector2 v_end, ref Vector2 uv_begin, ref Vector2 uv_end)
+        public ClipState ClipRect(Transform tr, ref Vector2 v_begin, ref Vector2 v_end, ref Vector2 uv_begin, ref Vector2 uv_end)
         {
             if (self_tr == null)
             {
@@ -264,7 +264,7 @@ namespace TelteLor.UI
         /// Same clipping for a texture turned a quarter turn: horizontal cuts move the UV y range
         /// and vertical cuts move the UV x range.
         /// </summary>
-        public Clipper.ClipState ClipRect_UVFlipped(Transform tr, ref Vector2 v_begin, ref Vector2 v_end, ref Vector2 uv_begin, ref Vector2 uv_end)
+        public ClipState ClipRect_UVFlipped(Transform tr, ref Vector2 v_begin, ref Vector2 v_end, ref Vector2 uv_begin, ref Vector2 uv_end)
         {
             if (self_tr == null)
             {

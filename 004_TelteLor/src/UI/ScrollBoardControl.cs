@@ -517,7 +517,7 @@ public class ScrollBoardControl : BaseControl {
 		}
 	}
 
-	public virtual void HideItem(Component[] cs) {
+	public virtual void HideItem(params Component[] cs) {
 		foreach(Component c in cs) {
 			HideItem(c.transform);
 		}

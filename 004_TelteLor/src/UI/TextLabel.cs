@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TelteLor.UI;
-using DrareLin;
+using QueueTag = ModifyRenderQueue.QueueTag;
 
 namespace TelteLor.UI
 {

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace GarriNex.Effect{
+	/// <summary>
+	/// Asks the main camera for an action shot from the caster's camera_pos toward camera_target
+	/// (bone names) between begin and end.
+	/// </summary>
+	public class Effect_ActionCamera : Effect_DoubleEventBase {
+		public string camera_pos;
+		public string camera_target;
+		public bool no_ease_in;
+
+		[HideInInspector]
+		public Effect_BasicParam basic_param;
+
+		void Awake() {
+			basic_param = Find_BasicParam();
+		}
+
+		public override void FireBegin() {
+			Camera.main.SendMessage("Start_ActionCamera", this, SendMessageOptions.DontRequireReceiver);
+		}
+
+		public override void FireEnd() {
+			Camera.main.SendMessage("End_ActionCamera", this, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using TelteLor.UI;
+
+namespace GarriNex.Field
+{
+	/// <summary>
+	/// Raid result panel; raid results show on the normal panel, this one gives the back button.
+	/// </summary>
+	public class UI_BattleResult_Raid : MonoBehaviour
+	{
+		public ButtonControl btn_town;
+	}
+}

@@ -1,0 +1,77 @@
+using UnityEngine;
+using TelteLor.UI;
+using GarriNex.SandBox;
+using GarriNex.MainUI;
+
+namespace GarriNex.Field
+{
+	/// <summary>
+	/// A reward slot: an item (drawn by the UI_ItemSlot beside it) or an amount of coin, ruby or
+	/// friendship points.
+	/// </summary>
+	public class UI_Booties_Item : MonoBehaviour
+	{
+		public Collider col;
+		public float width;
+
+		public GameObject coin_root;
+		public GameObject ruby_root;
+		public GameObject friendship_root;
+		public TextLabel txt_count;
+
+		GameItem game_item;
+
+		public void Setup(GameItem gi)
+		{
+			game_item = gi;
+			ShowRoot(null);
+
+			UI_ItemSlot slot = GetComponent<UI_ItemSlot>();
+			if (slot != null)
+			{
+				slot.Setup(gi);
+			}
+		}
+
+		public void SetupCoin(long count)
+		{
+			SetupAmount(coin_root, count);
+		}
+
+		public void SetupRuby(long count)
+		{
+			SetupAmount(ruby_root, count);
+		}
+
+		public void SetupFriendshipPoint(long count)
+		{
+			SetupAmount(friendship_root, count);
+		}
+
+		void SetupAmount(GameObject root, long count)
+		{
+			game_item = null;
+			ShowRoot(root);
+			if (txt_count != null)
+			{
+				txt_count.SetText(count.ToString("N0"));
+			}
+		}
+
+		void ShowRoot(GameObject root)
+		{
+			foreach (GameObject o in new GameObject[] { coin_root, ruby_root, friendship_root })
+			{
+				if (o != null)
+				{
+					o.SetActive(o == root);
+				}
+			}
+		}
+
+		public GameItem GetItem()
+		{
+			return game_item;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using GarriNex.SandBox;
+
+namespace GarriNex.MainUI
+{
+	/// <summary>
+	/// Item description types as GameItem.GetDescType returns them.
+	/// </summary>
+	public class UI_Base
+	{
+		public enum ITEM_TYPE
+		{
+			EQUIP = E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE,
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GarriNex.MainUI
+{
+	/// <summary>
+	/// Equipment slot of the character screens; slot_index is the equip slot number it shows.
+	/// </summary>
+	public class UI_Equip_ItemSlot : UI_ItemSlot
+	{
+		public int slot_index;
+	}
+}

@@ -1,0 +1,73 @@
+namespace GarriNex.SandBox
+{
+	/// <summary>
+	/// RefItems type. 22 is the rune (GameItem loads rune main options for type 22).
+	/// </summary>
+	public enum ItemType
+	{
+		WEAPON = 0,
+		WEAPON_LEFT,
+		ARMOR_HEAD,
+		ARMOR_BODY,
+		ACCESSORY,
+		RING,
+		RUNE = 22,
+		EVOLUTION_INGREDIENT = 6,
+		ARMOR_LEFT,
+		ARMOR_RIGHT,
+		ARMOR_SHOES,
+		CHEST,
+		CONSUM,
+		TIME_SERVICE_ITEM,
+		CHANGE_HERO_NAME,
+		RESET_SKILL_POINT,
+		EXP_POTION,
+		EXTEND_MAP_TRY_COUNT,
+		CHANGE_CLASS,
+		TELEPORT,
+		UNDO_BUY_FROM_TRADER,
+		REGISTER_GUARDIAN,
+		EXPAND_STASH_SIZE,
+		EXPAND_VAULT_SIZE = 23,
+		ACTIVE_SUB_WEAPON,
+		SPECIAL_RUNE,
+		GUARDIAN,
+		GUARDIAN_ENCHANT_RATE,
+		GUARDIAN_SUMMON_RATE,
+		GUARDIAN_FEED,
+		GUARDIAN_EVOLUTION,
+		EVOLUTION_MATERIAL,
+		GUARDIAN_EVOLVE,
+		GUARDIAN_SACRIFICE_SOUL,
+	}
+
+	/// <summary>
+	/// RefItems available_class: the character class numbers, 0 for every class.
+	/// </summary>
+	public enum ItemClass { ALL = 0, WARRIOR = 1, ARCHER = 2, SORCERESS = 3 }
+
+	/// <summary>
+	/// Character class (PlayerCharacter.Class).
+	/// </summary>
+	public enum ClassType { WARRIOR = 1, ARCHER = 2, SORCERESS = 3 }
+
+	/// <summary>
+	/// RefItems property of a CONSUM item.
+	/// </summary>
+	public enum ConsumType { HP_POTION, HP_POTION_PERCENT, ENERGY_POTION, RP_POTION, REVIVE_POTION }
+
+	/// <summary>
+	/// Inventory description kind of an item type; 1 is equipment (RefQuestMain).
+	/// </summary>
+	public static class E_INVEN_ITEMDESC
+	{
+		public const int I_ITEM_TYPE = 0;
+		public const int I_EQUIPMENT_TYPE = 1;
+		public const int I_CHEST_TYPE = 2;
+		public const int I_CONSUM_TYPE = 3;
+		public const int I_GUARDIAN_SUMMON_STONE = 4;
+		public const int I_RUNE = 5;
+		public const int I_EVOLUTION_INGREDIENT = 6;
+		public const int I_GUARDIAN_EVOLVE = 7;
+	}
+}

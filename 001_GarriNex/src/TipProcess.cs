@@ -1,0 +1,13 @@
+namespace GarriNex
+{
+	/// <summary>
+	/// GameUser.TipProcess values: the tip or popup the town shows on the next entry.
+	/// </summary>
+	public enum TipProcess : int
+	{
+		TipProcess_None = 0,
+		TipProcess_BattleCount = 10,
+		TipProcess_OpenGoblinShopRare = 20,
+		TipProcess_AfterBattle10 = 30,
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace GarriNex
+{
+    public class Upsight_Control : MonoBehaviour
+    {
+        public static Upsight_Control instance;
+
+        void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+        }
+
+        public static void PrepareSingleton()
+        {
+            GameObject obj = new GameObject();
+            instance = obj.AddComponent<Upsight_Control>();
+        }
+
+        public static void WriteEvent_Business(string item_code, int product_ref_id)
+        {
+            if (instance == null)
+                return;
+        }
+    }
+}

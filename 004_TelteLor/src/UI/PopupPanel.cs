@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace TelteLor.UI
+{
+    /// <summary>
+    /// A modal panel: fades in and out like AlphaFader and maps the back key to synced_back_button.
+    /// </summary>
+    public class PopupPanel : AlphaFader
+    {
+        public Transform scale_pivot;
+
+        public static void SetInputLayer(Transform root, int layer)
+        {
+            BaseControl.SetInputLayer(root, layer);
+        }
+    }
+}

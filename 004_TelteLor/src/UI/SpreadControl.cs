@@ -1,0 +1,45 @@
+using UnityEngine;
+
+namespace TelteLor.UI
+{
+    /// <summary>
+    /// A row of SpreadCtrlItemH under this object: spread, the items stand side by side along x;
+    /// folded, they all sit at the row's origin.
+    /// </summary>
+    public class SpreadControl : BaseControl
+    {
+        public bool spread;
+        protected bool rearrange = true;
+
+        public void SetSpread(bool b)
+        {
+            spread = b;
+        }
+
+        public bool IsSpread()
+        {
+            return spread;
+        }
+
+        public void MarkRearrange()
+        {
+            rearrange = true;
+        }
+
+        public virtual void Update()
+        {
+            if (rearrange == false)
+                return;
+            rearrange = false;
+
+            float x = 0;
+            foreach (SpreadCtrlItemH item in GetComponentsInChildren<SpreadCtrlItemH>())
+            {
+                Vector3 pos = item.transform.localPosition;
+                pos.x = spread ? x : 0;
+                item.transform.localPosition = pos;
+                x += item.width;
+            }
+        }
+    }
+}

@@ -88,11 +88,13 @@ public class EngineStandInTests : IDisposable
 	public void CoroutinesWaitForNestedCoroutinesSecondsAndEndOfFrame()
 	{
 		Engine.frameStep = 0.25f;
+		string error = null;
+		Engine.Logged += (level, message) => { if (level == "Exception") error = message; };
 		Runner r = new GameObject("runner").AddComponent<Runner>();
 		r.StartCoroutine(r.Outer());
 		Engine.RunFrames(8);
 		Assert.Equal(new[] { "outer start 0", "inner done 2", "outer after inner 2", "end of frame 2", "after nested 3" }, log);
-		Engine.frameStep = 1f / 30f;
+		Assert.Contains("boom", error);
 	}
 
 	[Fact]

@@ -384,7 +384,7 @@ namespace GarriNex {
 		GA.API.Design.NewEvent(design_name);
 	}
 
-	public static void WriteEvent_EnhancedGuardian(string target_name, string mat_guardian_name, string mat_item_name) {
+	public static void WriteEvent_EnhancedGuardian(string target_name, string mat_guardian_name, string mat_item_name = "") {
 		string design_name = "Guardian:Enhanced:" + target_name;
 		// A guardian material is given priority over an item material; if both are empty, only the
 		// target name is sent. A null name throws here.

@@ -119,7 +119,7 @@ namespace GarriNex
 
 				if (pc_skill != null)
 				{
-					icon.SetTexture(pc_skill.GetIconTexturePath(), AssetType.NGUI_ICON);
+					icon.SetTexture(pc_skill.GetIconTexturePath(), AssetType.etc);
 				}
 				select.gameObject.SetActive(false);
 				if (((Component)UI_SkillBox.instance).gameObject.activeSelf) {

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Moves the object from start_pos to target_pos once StartMoveObj is called.
-/// </summary>
+// Moves the object from start_pos to target_pos once StartMoveObj is called.
 public class ObjMovePos : MonoBehaviour
 {
     public enum MoveType
@@ -13,9 +11,7 @@ public class ObjMovePos : MonoBehaviour
     public Transform start_pos;
     public Transform target_pos;
     public MoveType move_type;
-    /// <summary>
-    /// World units per second.
-    /// </summary>
+    // World units per second.
     public float speed = 1;
 
     bool moving;

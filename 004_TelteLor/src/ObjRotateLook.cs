@@ -1,14 +1,10 @@
 using UnityEngine;
 
-/// <summary>
-/// Turns the object about y to face tr_target_obj; with auto_end it stops once facing it.
-/// </summary>
+// Turns the object about y to face tr_target_obj; with auto_end it stops once facing it.
 public class ObjRotateLook : MonoBehaviour
 {
     public Transform tr_target_obj;
-    /// <summary>
-    /// Fraction of the remaining turn done per second.
-    /// </summary>
+    // Fraction of the remaining turn done per second.
     public float speed = 5;
 
     bool rotating;

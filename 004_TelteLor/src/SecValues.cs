@@ -13,6 +13,7 @@ namespace TelteLor
         public static sec_int operator ++(sec_int v) { return new sec_int(v.value + 1); }
         public static sec_int operator --(sec_int v) { return new sec_int(v.value - 1); }
         public override string ToString() { return value.ToString(); }
+        public string ToString(string format) { return value.ToString(format); }
     }
 
     public struct sec_long
@@ -33,6 +34,7 @@ namespace TelteLor
         public static implicit operator sec_double(double v) { return new sec_double(v); }
         public static implicit operator double(sec_double v) { return v.value; }
         public override string ToString() { return value.ToString(); }
+        public string ToString(string format) { return value.ToString(format); }
     }
 
     public struct sec_short

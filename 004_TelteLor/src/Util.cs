@@ -5,9 +5,7 @@ namespace TelteLor
 {
     public static class Util
     {
-        /// <summary>
-        /// max is inclusive: IntRandom(0, 2) gives 0, 1 or 2.
-        /// </summary>
+        // max is inclusive: IntRandom(0, 2) gives 0, 1 or 2.
         public static int IntRandom(int min, int max)
         {
             return UnityEngine.Random.Range(min, max + 1);
@@ -47,9 +45,7 @@ namespace TelteLor
             }
         }
 
-        /// <summary>
-        /// A random order of 0..n-1.
-        /// </summary>
+        // A random order of 0..n-1.
         public static int[] ShuffleArray(int n)
         {
             int[] ret = new int[n];

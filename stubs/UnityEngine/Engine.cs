@@ -1,6 +1,8 @@
 // Part of the Unity engine's plain stand-in: the frame loop. Not a Unity API; the host (start/) and tests drive it:
-// RunFrame/RunFrames/RunUntil run frames, Reset clears everything, NewPrefab makes an asset object (no messages until
-// instantiated), SceneLoading lets the host fill a scene after LoadLevelAsync, PressButton/SetMousePosition/MouseButton/Key/SetAxis inject input.
+// RunFrame/RunFrames/RunUntil run frames (paced: real-time frames), Reset clears everything for test isolation,
+// NewPrefab makes an asset object (no messages until instantiated; Resources.Add(path, prefab) serves it to Resources.Load),
+// SceneLoading(name) lets the host build a scene's root objects when LoadLevelAsync(name) activates (also how the first
+// scene starts), Logged taps the log, PressButton/SetMousePosition/MouseButton/Key/SetAxis inject input for the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +23,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> gameObjects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+		internal static readonly List<Object> pendingDestroy = new List<Object>();
 		internal static readonly List<AsyncOperation> loads = new List<AsyncOperation>();
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
@@ -52,8 +54,9 @@ namespace UnityEngine
 			Each("OnGUI");
 			GUILayout.pressed.Clear();
 			StepCoroutines(true);
-			foreach (KeyValuePair<Object, float> kv in pendingDestroy.ToArray())
-				if (kv.Value <= Time.time) { pendingDestroy.Remove(kv); if (kv.Key != null) DestroyNow(kv.Key); }
+			Object[] doomed = pendingDestroy.ToArray();
+			pendingDestroy.Clear();
+			foreach (Object o in doomed) if (o != null) DestroyNow(o);
 			coroutines.RemoveAll(c => c.done);
 			if (paced) { int ms = (int)((frameStep - (Time.realtimeSinceStartup - start)) * 1000f); if (ms > 0) Thread.Sleep(ms); }
 		}

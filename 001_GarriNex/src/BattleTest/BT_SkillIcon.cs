@@ -29,7 +29,7 @@ namespace GarriNex.BattleTest
 			if (icon == null)
 				return;
 
-			icon.SetTexture( s.GetIconTexturePath(), AssetType.Resources );
+			icon.SetTexture( s.GetIconTexturePath(), AssetType.etc );
 		}
 
 		public void Setup(SkillActive s, Guardian g)
@@ -49,7 +49,7 @@ namespace GarriNex.BattleTest
 		public void Setup(Guardian g)
 		{
 			guardian = g;
-			icon.SetTexture(g.GetIconTexturePath(), AssetType.Resources);
+			icon.SetTexture(g.GetIconTexturePath(), AssetType.etc);
 		}
 
 		/// <summary>

@@ -580,7 +580,7 @@ namespace GarriNex.Effect{
 		/// Loads and clones the asset on AppControl's coroutine runner; ar.effect_result stays null
 		/// if loading fails or the prefab has no Effect_BasicParam.
 		/// </summary>
-		static public Coroutine Spawn(string path, AssetType asset_type, Transform a, Transform t, AsyncSpawnResult ar) {
+		static public Coroutine Spawn(string path, AssetType asset_type, Transform a, Transform t, AsyncSpawnResult ar = null) {
 			return AppControl.instance.StartCoroutine(_Spawn(path, asset_type, a, t, ar));
 		}
 

@@ -374,19 +374,19 @@ public class FieldControl : MonoBehaviour
 
         if (null != SceneChanger.base_instance && SceneChangeHint.MoveToField_PVP == SceneChanger.base_instance.hint)
         {
-            yield return AssetManager.Load("pvp@battle",  typeof(AudioClip), AssetType.Internal, ar);
+            yield return AssetManager.Load("pvp@battle",  typeof(AudioClip), AssetType.etc, ar);
         }
         else
         {
             // One of the two normal field tracks is picked at random for each battle.
-            yield return AssetManager.Load((string)Util.RandomSelect(new string[] { "field@normal01", "field@normal02" }), typeof(AudioClip), AssetType.Internal, ar);
+            yield return AssetManager.Load((string)Util.RandomSelect(new string[] { "field@normal01", "field@normal02" }), typeof(AudioClip), AssetType.etc, ar);
         }
         this.bgm_normal = ar.obj_result as AudioClip;
 
-        yield return AssetManager.Load("field@boss", typeof(AudioClip), AssetType.Internal, ar);
+        yield return AssetManager.Load("field@boss", typeof(AudioClip), AssetType.etc, ar);
         this.bgm_boss = ar.obj_result as AudioClip;
 
-        yield return AssetManager.Load("bgm_battle_area_field_win", typeof(AudioClip), AssetType.Internal, ar);
+        yield return AssetManager.Load("bgm_battle_area_field_win", typeof(AudioClip), AssetType.etc, ar);
         this.bgm_battle_win = ar.obj_result as AudioClip;
 
         TelteLor.Audio.BGMModule.Play(this.bgm_normal, true);
@@ -1031,7 +1031,7 @@ public class FieldControl : MonoBehaviour
             {
                 if (0 == i)
                 {
-                    Effect_BasicParam.Spawn("ui_warning", AssetType.Resources, 
+                    Effect_BasicParam.Spawn("ui_warning", AssetType.etc, 
                         FieldCamera.instance.ui_root, FieldCamera.instance.ui_root, null);
                     TelteLor.Audio.BGMModule.Play(this.bgm_boss, true);
                 }
@@ -3080,7 +3080,7 @@ public class FieldControl : MonoBehaviour
 		if (bRevive)
 		{
             this.cur_pc.char_data.InitBattle();
-            Effect_BasicParam.Spawn("hppotion_use", AssetType.Resources, cur_pc.transform, cur_pc.transform, null);
+            Effect_BasicParam.Spawn("hppotion_use", AssetType.etc, cur_pc.transform, cur_pc.transform, null);
 
 			this.cur_pc.Start_Revive();
 			this.Start_SelectSkill();
@@ -3780,7 +3780,7 @@ public class FieldControl : MonoBehaviour
     public virtual IEnumerator _Start_RoundBegin(FieldPC attacker)
     {
 		Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-        yield return Effect_BasicParam.Spawn("ui_pvp_round", AssetType.Resources,
+        yield return Effect_BasicParam.Spawn("ui_pvp_round", AssetType.etc,
             FieldCamera.instance.ui_root, FieldCamera.instance.ui_root, ar);
 
         if (null == ar.effect_result)
@@ -3885,7 +3885,7 @@ public class FieldControl : MonoBehaviour
         else
         {
             Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-            yield return Effect_BasicParam.Spawn("ui_pvp_round", AssetType.Resources,
+            yield return Effect_BasicParam.Spawn("ui_pvp_round", AssetType.etc,
                 FieldCamera.instance.ui_root, FieldCamera.instance.ui_root, ar);
 
             if (null == ar.effect_result)

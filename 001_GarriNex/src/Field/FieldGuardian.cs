@@ -209,7 +209,7 @@ namespace GarriNex.Field
 
         // FieldRoot거나 자기 위치에서 Spawn이 자유롭지 않다. 항상 FieldRoot에서시작하므로 몬스터가 될지 동료가 될지 NPC가 될지 알 수 없다.
         public static IEnumerator CreateGuardian(GarriNex.SandBox.Guardian g, TelteLor.Scene.AssetLoadResult ar) {
-            yield return TelteLor.Scene.AssetManager.Load_n_Clone("field_" + g.GetObjectPath(), TelteLor.Scene.AssetType.ASSET_PREFAB, ar);
+            yield return TelteLor.Scene.AssetManager.Load_n_Clone("field_" + g.GetObjectPath(), TelteLor.Scene.AssetType.etc, ar);
             // On a failed load nothing is created, and the caller gets no signal beyond the null
             // result.
             if (ar.obj_result == null) {

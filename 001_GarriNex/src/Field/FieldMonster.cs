@@ -209,7 +209,7 @@ namespace GarriNex.Field
             spawn_index %= mobs.Length;
             string index = mobs[spawn_index];
             index = bm.Resource;
-            yield return AssetManager.Load_n_Clone(index, AssetType.Monster, ar);
+            yield return AssetManager.Load_n_Clone(index, AssetType.monster, ar);
             if (ar.obj_result != null)
             {
                 GameObject new_o = (GameObject)ar.obj_result;
@@ -223,7 +223,7 @@ namespace GarriNex.Field
 
         public static IEnumerator CreateMonster(GarriNex.SandBox.RefMonster.RefMonster_Record rmr, AssetLoadResult ar)
         {
-            yield return AssetManager.Load_n_Clone(rmr.resource, AssetType.Monster, ar);
+            yield return AssetManager.Load_n_Clone(rmr.resource, AssetType.monster, ar);
             if (ar.obj_result != null)
             {
                 GameObject new_obj = (GameObject)ar.obj_result;
@@ -885,7 +885,7 @@ namespace GarriNex.Field
                 this.step = Step.Dying;
                 this.step_end_time = (Time.time + this.ds_ani.CrossFadeQueued("die01", 0.05f, null)) - 0.05f;
                 this.battle_monster.ClearStatusEffectResults();
-                Effect_BasicParam.Spawn("coineffect", AssetType.Effect, base.transform, base.transform, null);
+                Effect_BasicParam.Spawn("coineffect", AssetType.etc, base.transform, base.transform, null);
                 Squad squad = FieldControl.instance.GetSquad();
                 if (FieldControl.instance.GetBattleContext().battle_mode != FieldBattleMode.Challenge)
                 {

@@ -425,7 +425,7 @@ namespace GarriNex.Field
         public static IEnumerator CreateModel(PlayerCharacter c, Transform start_pos, Vector3 offset, TelteLor.Scene.AssetLoadResult ar)
         {
             string[] char_paths = { "field_warrior_simple", "field_archer_simple", "field_wizard_simple" };
-            TelteLor.Scene.AssetType[] asset_types = { TelteLor.Scene.AssetType.Mesh_Warrior, TelteLor.Scene.AssetType.Mesh_Archer, TelteLor.Scene.AssetType.Mesh_Wizard };
+            TelteLor.Scene.AssetType[] asset_types = { TelteLor.Scene.AssetType.char_warrior, TelteLor.Scene.AssetType.char_archer, TelteLor.Scene.AssetType.char_wizard };
 
             // Class is taken as 1-based: 1 is warrior, 2 archer, 3 wizard; any other value is
             // outside the arrays.

@@ -193,7 +193,7 @@ namespace GarriNex.Field
         {
             Pool.SpawnResult sr = new Pool.SpawnResult();
 
-            yield return Pool.Spawn(path, AssetType.EffectPrefab, sr);
+            yield return Pool.Spawn(path, AssetType.etc, sr);
 
             // fail
             if (sr.tr_result == null)

@@ -261,8 +261,8 @@ namespace GarriNex.Field
 
 		public void SetupGuardian( Guardian g, BattleResult br )
 		{
-			icon.SetTexture( g.GetIconTexturePath(), AssetType.Bundle );
-			icon_type.SetTexture( g.GetTypeTextureName(), AssetType.Bundle );
+			icon.SetTexture( g.GetIconTexturePath(), AssetType.etc );
+			icon_type.SetTexture( g.GetTypeTextureName(), AssetType.etc );
 
 			garrinex.gameObject.SetActive( false );
 

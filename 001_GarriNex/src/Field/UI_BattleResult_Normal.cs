@@ -926,22 +926,22 @@ namespace GarriNex.Field
 			}
 			
 			
-			icon_btn_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.Resources);
+			icon_btn_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.etc);
 			
-			icon_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.Resources);
+			icon_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.etc);
 			{
 				icon_raid_monster_type.gameObject.SetActive(true);
 				
 				int cur_series = (int)user_raid_info.ref_monster3_data.attribute;
 				string icon_path = Guardian.GetGuardianTypeFrame(cur_series);
-				icon_raid_monster_type.SetTexture(icon_path, AssetType.Resources);
+				icon_raid_monster_type.SetTexture(icon_path, AssetType.etc);
 			}
 
 			txt_raid_monster_level.SetText( string.Format(MultiLangTable.GetString("RAID_BATTLE_MONSTER_LEVEL"), user_raid_info.monster_level));
 			txt_raid_monster_name.SetText(string.Format(MultiLangTable.GetString("RAID_BATTLE_MONSTER_NAME"), RefGameText.GetName((int)user_raid_info.monster3_ref_id)));
 
 			MultiLangType cur_lang = MultiLangTable.GetCurLanguage();
-			if(cur_lang == MultiLangType.ML_JA)
+			if(cur_lang == MultiLangType.JAPANESE)
 			{
 				// Japanese uses a smaller scale for the monster name label.
 				txt_raid_monster_name.transform.localScale = new Vector3(0.03838215f,0.03838215f,0.03838215f);

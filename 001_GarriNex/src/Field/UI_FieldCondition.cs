@@ -538,17 +538,17 @@ namespace GarriNex.Field
 				switch (current_gauge_type)
 				{
 				case 1:
-					yield return Effect_BasicParam.Spawn ("ui_barrier_break_star", TelteLor.Scene.AssetType.Window, 
+					yield return Effect_BasicParam.Spawn ("ui_barrier_break_star", TelteLor.Scene.AssetType.etc, 
 						icon_shield_type.transform, icon_shield_type.transform, ar);
 					ebp = ar.effect_result;
 					break;
 				case 2:					
-					yield return Effect_BasicParam.Spawn ("ui_barrier_break_luna", TelteLor.Scene.AssetType.Window, 
+					yield return Effect_BasicParam.Spawn ("ui_barrier_break_luna", TelteLor.Scene.AssetType.etc, 
 						icon_shield_type.transform, icon_shield_type.transform, ar);
 					ebp = ar.effect_result;
 					break;
 				case 3:					
-					yield return Effect_BasicParam.Spawn ("ui_barrier_break_sola", TelteLor.Scene.AssetType.Window, 
+					yield return Effect_BasicParam.Spawn ("ui_barrier_break_sola", TelteLor.Scene.AssetType.etc, 
 						icon_shield_type.transform, icon_shield_type.transform, ar);
 					ebp = ar.effect_result;
 					break;

@@ -32,7 +32,7 @@ namespace GarriNex.Field
 		public void Setup_ActiveSkill( SkillActive pc_skill )
 		{
 			new_icon.gameObject.SetActive( true );
-			icon.SetTexture( pc_skill.GetIconTexturePath(), TelteLor.Scene.AssetType.SmallNpc );
+			icon.SetTexture( pc_skill.GetIconTexturePath(), TelteLor.Scene.AssetType.monster );
 			txt_name.SetText( pc_skill.GetName() );
 			desc.gameObject.SetActive( false );
 		}

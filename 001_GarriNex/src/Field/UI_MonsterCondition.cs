@@ -256,7 +256,7 @@ namespace GarriNex.Field
 				{
 					boss_old_ui.gameObject.SetActive(false);
 					boss_new_ui.gameObject.SetActive(true);
-					boss_icon.SetTexture(monster_info.GetRefData()._GetTitleImageName(),AssetType.PACKED_TEX);
+					boss_icon.SetTexture(monster_info.GetRefData()._GetTitleImageName(),AssetType.etc);
 
 					// The shield gauge is shown only when the value after the shield slash is
 					// positive. The three-colour gauge is set up only in that case.
@@ -351,7 +351,7 @@ namespace GarriNex.Field
 				{
 					if (monster_info.EventSkill != null) {
 						boss_root_event_skill.gameObject.SetActive (true);
-						boss_event_skill_icon.SetTexture (monster_info.EventSkill.GetIconTexturePath(), AssetType.PACKED_TEX);
+						boss_event_skill_icon.SetTexture (monster_info.EventSkill.GetIconTexturePath(), AssetType.etc);
 					} else {
 						boss_root_event_skill.gameObject.SetActive (false);
 					}
@@ -412,7 +412,7 @@ namespace GarriNex.Field
 				else
 				{
 					boss_skill_icon.gameObject.SetActive(true);
-					boss_skill_icon.SetTexture(monster_info.GetReservedSkill().GetIconTexturePath(), AssetType.PACKED_TEX);
+					boss_skill_icon.SetTexture(monster_info.GetReservedSkill().GetIconTexturePath(), AssetType.etc);
 				}
 				boss_skill_wait.SetText(monster_info.RemainAttackTurn.ToString());
 			}

@@ -174,7 +174,7 @@ namespace GarriNex.Field
 
 			if(cur_pc.GetLeaderGuardian() != null) {
                 type_icon.gameObject.SetActive(true);
-                type_icon.SetTexture(Guardian.GetGuardianTypeFrame(cur_pc.GetLeaderGuardian().GetGuardianType()), AssetType.DATA);            
+                type_icon.SetTexture(Guardian.GetGuardianTypeFrame(cur_pc.GetLeaderGuardian().GetGuardianType()), AssetType.etc);            
 			} else {
 				type_icon.gameObject.SetActive(false);
 			}

@@ -3,6 +3,7 @@ using TelteLor.UI;
 using TelteLor.Scene;
 using GarriNex.SandBox;
 using GarriNex.Effect;
+using QueueTag = ModifyRenderQueue.QueueTag;
 
 namespace GarriNex.Field
 {

@@ -125,7 +125,7 @@ namespace GarriNex.Field
 			}
 			else {
 				skill_icon.gameObject.SetActive(true);
-				skill_icon.SetTexture(monster_info.GetReservedSkill().GetIconTexturePath(), TelteLor.Scene.AssetType.Resource);
+				skill_icon.SetTexture(monster_info.GetReservedSkill().GetIconTexturePath(), TelteLor.Scene.AssetType.etc);
 			}
 
 			if (monster_info.ShowSkillDescMob)

@@ -52,7 +52,7 @@ namespace GarriNex.Field
             else
             {
                 icon.gameObject.SetActive( true );
-                icon.SetTexture( status_effect.GetIconTexture(), TelteLor.Scene.AssetType.RESOURCES );
+                icon.SetTexture( status_effect.GetIconTexture(), TelteLor.Scene.AssetType.etc );
 
                 if( remain_turn != null )
                 {

@@ -116,9 +116,9 @@ namespace GarriNex.Field
             pivot.localPosition = left_side ? new Vector3( -0.3320799f, 0, 0 ) : new Vector3( 0.3320799f, 0, 0 );
 
             txt_name.SetText( se.GetName() );
-            icon.SetTexture( se.GetIconTexture(), AssetType.RESOURCES );
+            icon.SetTexture( se.GetIconTexture(), AssetType.etc );
             icon.gameObject.SetActive( true );
-            board.SetTexture( se.GetBackTexture(), AssetType.RESOURCES );
+            board.SetTexture( se.GetBackTexture(), AssetType.etc );
 
             unlock_time = Time.time + index * 0.1f;
             step = Step.MoveTo;

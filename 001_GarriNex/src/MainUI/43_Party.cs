@@ -47,7 +47,7 @@ namespace GarriNex.MainUI
             if (ref_Mon != null)
             {
                 string name = ref_Mon._GetTitleImageName();
-                mob_icon.SetTexture(name, AssetType.Scene);
+                mob_icon.SetTexture(name, AssetType.scene);
                 string monster_name = RefGameText.GetName((int)ref_Mon.ref_id);                
                 mob_name.SetText(monster_name);
             }

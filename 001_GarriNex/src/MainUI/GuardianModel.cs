@@ -80,7 +80,7 @@ namespace GarriNex.MainUI
 		// 가디언 모델 생성
 		public static IEnumerator CreateModel(Guardian g, AssetLoadResult ar)
 		{//{{{
-			yield return AssetManager.Load_n_Clone("mainui_" + g.GetObjectPath(), AssetType.EtcObject, ar);
+			yield return AssetManager.Load_n_Clone("mainui_" + g.GetObjectPath(), AssetType.etc, ar);
 			if (ar.obj_result == null)
 				yield break;
 

@@ -58,7 +58,7 @@ namespace GarriNex.MainUI
 
 		public static IEnumerator CreateModel(string obj_path, AssetLoadResult ar)
 		{
-			yield return AssetManager.Load_n_Clone(obj_path, AssetType.Prefab, ar);
+			yield return AssetManager.Load_n_Clone(obj_path, AssetType.etc, ar);
 			// A failed load or a result that is not a GameObject ends quietly, leaving ar as the
 			// loader set it.
 			if(ar.obj_result == null)

@@ -129,7 +129,7 @@ namespace GarriNex.MainUI
 				yield break;
 
 			AssetLoadResult ar = new AssetLoadResult();
-			yield return AssetManager.Load("town@main_title", typeof(AudioClip), AssetType.FILE_FROM_STREAMINGASSET, ar);
+			yield return AssetManager.Load("town@main_title", typeof(AudioClip), AssetType.etc, ar);
 			bgm_main = (AudioClip)ar.obj_result;
 		}
 

@@ -33,6 +33,11 @@ namespace GarriNex.MainUI
 			public const short JEWELRY_GRID_SUMMON = 5;
 			public const short JEWELRY_GRID = 6;
 			public const short GROW_STONE = 7;
+			public const short SUIT_BASIC_PARTS = 8;
+			public const short SUIT_BASIC_FRAME = 9;
+			public const short SUIT_BASIC_SPECIAL_PARTS = 10;
+			public const short SUIT_BASIC_CELL = 11;
+			public const short GUARDIAN_STONE = 12;
 		}
 
 		public static class Guardian

@@ -362,7 +362,7 @@ namespace GarriNex.MainUI
 			shop_item_info = null;
 			product_ref_id = rpr.product_ref_id;
 
-			icon.SetTexture(cash_item_info.resource, AssetType.bundle);
+			icon.SetTexture(cash_item_info.resource, AssetType.etc);
 			item_count.SetText(rpr.count.ToString("N0"));
 			desc.SetText(RefGameText.GetDesc(rpr.product_ref_id));
 			price.SetText(RefPurchaseInfo.GetInstance().GetPriceString(rpr.product_ref_id));
@@ -390,7 +390,7 @@ namespace GarriNex.MainUI
 			shop_item_info = null;
 			product_ref_id = rpr.product_ref_id;
 
-			icon.SetTexture(premium_item_info.resource, AssetType.bundle);
+			icon.SetTexture(premium_item_info.resource, AssetType.etc);
 
 			if (MultiLangTable.instance.cur_language == MultiLangType.KOREAN)
 			{
@@ -444,7 +444,7 @@ namespace GarriNex.MainUI
 				if (item.type == ITEM_TYPE_GUARDIAN)
 				{
 					icon_type.gameObject.SetActive(true);
-					icon_type.SetTexture(Guardian.GetGuardianTypeFrame(RefItems.GetRefItem(rpr.product_target_ref_id).available_class), AssetType.bundle);
+					icon_type.SetTexture(Guardian.GetGuardianTypeFrame(RefItems.GetRefItem(rpr.product_target_ref_id).available_class), AssetType.etc);
 				}
 
 				if (rpr.category == 100)
@@ -471,7 +471,7 @@ namespace GarriNex.MainUI
 			shop_item_info = rsr;
 			premium_item_info = null;
 			cash_item_info = null;
-			icon.SetTexture(shop_item_info.resource, AssetType.bundle);
+			icon.SetTexture(shop_item_info.resource, AssetType.etc);
 
 			var free_purchase = false;
 

@@ -102,7 +102,7 @@ namespace GarriNex.MainUI
                 switch (refRecord.product_type)
                 {
                     case (int)ShopProductType.PRODUCT_TYPE_ITEM:
-                        RefItems.Record item = RefItems.GetRefItem(refRecord.product_target_ref_id);
+                        RefItems.RefItems_Record item = RefItems.GetRefItem(refRecord.product_target_ref_id);
 
                         // If the item id is not in the item table, the slot is still added but
                         // keeps the template visuals.
@@ -118,7 +118,7 @@ namespace GarriNex.MainUI
                         // Ruby and gold share one layout: a grade 1 board, only the icon and count
                         // visible. "N0" adds group separators, so 12000 shows as "12,000" in an
                         // English culture.
-                        slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.RESOURCE_ASSET);
+                        slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
                         slot.txt_enchant.gameObject.SetActive(false);
                         slot.single_star.gameObject.SetActive(false);
                         slot.type_icon.gameObject.SetActive(false);
@@ -130,7 +130,7 @@ namespace GarriNex.MainUI
                         slot.icon.SetTexture(UI_PremiumShop.instance.text_cash[(int)CashShopImage.CASH_TEXTURE_RUBY_T1]);
                         break;
                     case (int)ShopProductType.PRODUCT_TYPE_COST_GOLD:
-                        slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.RESOURCE_ASSET);
+                        slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
                         slot.txt_enchant.gameObject.SetActive(false);
                         slot.single_star.gameObject.SetActive(false);
                         slot.type_icon.gameObject.SetActive(false);
@@ -142,7 +142,7 @@ namespace GarriNex.MainUI
                         slot.icon.SetTexture(UI_PremiumShop.instance.text_cash[(int)CashShopImage.CASH_TEXTURE_GOLD_T1]);
                         break;
                     case (int)ShopProductType.PRODUCT_TYPE_GUARDIAN:
-                        RefGuardian.Record guardian = RefGuardian.GetGuardian(refRecord.product_target_ref_id);
+                        RefGuardian.RefGuardian_Record guardian = RefGuardian.GetGuardian(refRecord.product_target_ref_id);
                         if (guardian != null)
                         {
                             Guardian g = new Guardian();

@@ -60,9 +60,9 @@ namespace GarriNex.MainUI
         {
             game_item = gi;
             guardian = null;
-            board.SetTexture(game_item.GetGradeTexture_Board(), AssetType.RESOURCE_ASSET);
+            board.SetTexture(game_item.GetGradeTexture_Board(), AssetType.etc);
             icon.gameObject.SetActive(true);
-            icon.SetTexture(game_item.GetIconTexturePath(), AssetType.RESOURCE_ASSET);
+            icon.SetTexture(game_item.GetIconTexturePath(), AssetType.etc);
 
             if (glass != null)
             {
@@ -87,7 +87,7 @@ namespace GarriNex.MainUI
                 // it, only guardian skill items do.
                 if (VersionConfig.IsPatchApplied("guardian_evolve"))
                 {
-                    if (item_type == ItemType.ITEM_TYPE_GUARDIAN_SKILL || item_type == (int)ItemType.ITEM_TYPE_GUARDIAN_STIGMA_SOUL)
+                    if (item_type == (int)ItemType.ITEM_TYPE_GUARDIAN_SKILL || item_type == (int)ItemType.ITEM_TYPE_GUARDIAN_STIGMA_SOUL)
                     {
                         single_star.gameObject.SetActive(true);
                         single_star.SetRepeatCount(game_item.GetGrade());
@@ -99,7 +99,7 @@ namespace GarriNex.MainUI
                 }
                 else
                 {
-                    if (item_type == ItemType.ITEM_TYPE_GUARDIAN_SKILL)
+                    if (item_type == (int)ItemType.ITEM_TYPE_GUARDIAN_SKILL)
                     {
                         single_star.gameObject.SetActive(true);
                         single_star.SetRepeatCount(game_item.GetGrade());
@@ -128,7 +128,7 @@ namespace GarriNex.MainUI
                     else
                     {
                         type_icon.gameObject.SetActive(true);
-                        type_icon.SetTexture(frame, AssetType.RESOURCE_ASSET);
+                        type_icon.SetTexture(frame, AssetType.etc);
                     }
                 }
                 else
@@ -184,7 +184,7 @@ namespace GarriNex.MainUI
             if (ref_guardian != null)
             {
                 // Every guardian gets the grade 1 board. Grade is shown by stars instead.
-                board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.RESOURCE_ASSET);
+                board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
                 if (single_star != null) // 획득시 등급이 변경하므로, 보유한 등급을 별개수로 표시해줌[2014-10-17]
                 {
                     single_star.gameObject.SetActive(true);
@@ -197,9 +197,9 @@ namespace GarriNex.MainUI
                 }
 
 
-                icon.SetTexture((string)ref_guardian.icon, AssetType.RESOURCE_ASSET);
+                icon.SetTexture((string)ref_guardian.icon, AssetType.etc);
                 // Frame chosen by guardian type, e.g. a different frame per class.
-                type_icon.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.RESOURCE_ASSET);
+                type_icon.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.etc);
 
                 if (op_value != null)
                 {

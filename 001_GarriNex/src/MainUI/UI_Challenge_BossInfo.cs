@@ -528,7 +528,7 @@ namespace GarriNex.MainUI
 				remain_join_count = c_info.GetRemainJoinCount();
 
 				// 배경도 바꿔줌 //
-				UI_Challenge.instance.back_image.SetTexture(old_info.res_image_floor, AssetType.Resources);
+				UI_Challenge.instance.back_image.SetTexture(old_info.res_image_floor, AssetType.etc);
 
 				// 모델을 가져온다 //
 				if (world_boss_model == null || cur_event_ref_id != cur_event_info.event_ref_id)
@@ -569,7 +569,7 @@ namespace GarriNex.MainUI
 			str_path = str_path.ToLower();
 			AssetLoadResult ar = new AssetLoadResult();
 			// Bundle paths are lowercased before loading.
-			yield return AssetManager.Load_n_Clone(str_path, AssetType.Bundle, ar);
+			yield return AssetManager.Load_n_Clone(str_path, AssetType.etc, ar);
 		
 			if (ar.obj_result == null)
 			{
@@ -745,7 +745,7 @@ namespace GarriNex.MainUI
 					{
 						// 아무 정보 없으면 맨 끝 이미지를 설정해줌 //
 						RefChallengeModeV1.RefChallengeModeV1_Record mapping_id = RefChallengeModeV1.GetInstance().GetChallengeModeInfo(to_next_event.event_ref_id);
-						UI_Challenge.instance.back_image.SetTexture(mapping_id.res_image_floor, AssetType.Resources);
+						UI_Challenge.instance.back_image.SetTexture(mapping_id.res_image_floor, AssetType.etc);
 
 
 						btn_challenge.btn_enable = false;

@@ -39,7 +39,7 @@ namespace GarriNex.MainUI
 			{
 				// A null character shows the lock frame and returns before the selection mark is
 				// cleared.
-				icon.SetTexture("frame_lock", AssetType.Resources);
+				icon.SetTexture("frame_lock", AssetType.etc);
 				return;
 			}
 
@@ -56,12 +56,12 @@ namespace GarriNex.MainUI
 
 			if (g == null)
 			{
-				icon.SetTexture("frame_guardian_empty", AssetType.Resources);
+				icon.SetTexture("frame_guardian_empty", AssetType.etc);
 				return;
 			}
 			
-			icon.SetTexture(g.GetIconTexturePath(), AssetType.Resources);
-			attr_type.SetTexture(g.GetTypeTextureName(), AssetType.Resources);
+			icon.SetTexture(g.GetIconTexturePath(), AssetType.etc);
+			attr_type.SetTexture(g.GetTypeTextureName(), AssetType.etc);
 
 			if (op_value != null)
 			{

@@ -593,12 +593,12 @@ namespace GarriNex.MainUI
 				if (VersionConfig.IsPatchApplied("guardian_evolve"))
 				{
 					txt_type.SetText(Guardian.GetGuardianClassTypeName(d.g_data.GetGuardianClassType()));
-					icon_type.SetTexture(Guardian.GetGuardianClassTypeFrame(d.g_data.GetGuardianClassType()), AssetType.ChallengeMode);
+					icon_type.SetTexture(Guardian.GetGuardianClassTypeFrame(d.g_data.GetGuardianClassType()), AssetType.etc);
 				}
 				else
 				{
 					txt_type.SetText(Guardian.GetGuardianTypeName(d.g_data.GetGuardianType()));
-					icon_type.SetTexture(Guardian.GetGuardianTypeFrame(d.g_data.GetGuardianType()), AssetType.ChallengeMode);
+					icon_type.SetTexture(Guardian.GetGuardianTypeFrame(d.g_data.GetGuardianType()), AssetType.etc);
 				}
 				
 				if( single_star != null )

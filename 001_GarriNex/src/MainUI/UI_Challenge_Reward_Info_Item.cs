@@ -136,8 +136,8 @@ namespace GarriNex.MainUI
                     {
                         txt_item_name.gameObject.SetActive(true);
                         txt_item_name.SetText(RefGameText.GetName(ref_item.ref_id));
-                        ms_item_icon.SetTexture(ref_item.item_icon, TelteLor.Scene.AssetType.IMAGE);
-                        ms_item_base.SetTexture(GameItem.GetGradeTexture_Board((int)ref_item.grade), TelteLor.Scene.AssetType.IMAGE);
+                        ms_item_icon.SetTexture(ref_item.item_icon, TelteLor.Scene.AssetType.etc);
+                        ms_item_base.SetTexture(GameItem.GetGradeTexture_Board((int)ref_item.grade), TelteLor.Scene.AssetType.etc);
                         // A count of 1 or less is hidden, so only stacks of two or more show a
                         // number.
                         if (prr.reward_param2 > 1)

@@ -131,8 +131,8 @@ namespace GarriNex.MainUI
                     {
                         txt_item_name.gameObject.SetActive(true);
                         txt_item_name.SetText(RefGameText.GetName(ref_item.ref_id));
-                        ms_item_icon.SetTexture(ref_item.item_icon, TelteLor.Scene.AssetType.IMAGE);
-                        ms_item_base.SetTexture(GameItem.GetGradeTexture_Board((int)ref_item.grade), TelteLor.Scene.AssetType.IMAGE);
+                        ms_item_icon.SetTexture(ref_item.item_icon, TelteLor.Scene.AssetType.etc);
+                        ms_item_base.SetTexture(GameItem.GetGradeTexture_Board((int)ref_item.grade), TelteLor.Scene.AssetType.etc);
                         // reward_param2 is the item count; 1 or less hides the count label.
                         if (rprr.reward_param2 > 1)
                         {

@@ -34,7 +34,7 @@ namespace GarriNex.MainUI
 
                 if (guardian != null)
                 {
-                    type_icon.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.IMAGE);
+                    type_icon.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.etc);
                     type_icon.gameObject.SetActive(true);
                 }
             }
@@ -59,7 +59,7 @@ namespace GarriNex.MainUI
             // The shader is reset to the basic one because SetupNext may have left this pooled
             // icon in grayscale.
             icon.SetShader(Shader.Find("DSCommon/UI/Basic"));
-            icon.SetTexture(s.GetIconTexturePath(), AssetType.IMAGE);
+            icon.SetTexture(s.GetIconTexturePath(), AssetType.etc);
 
             if (type_icon != null)
             {
@@ -79,7 +79,7 @@ namespace GarriNex.MainUI
                 selected.gameObject.SetActive(false);
 
                 icon.Invalidate();
-                icon.SetTexture(next_skill_data.GetIconTexturePath(), AssetType.IMAGE);
+                icon.SetTexture(next_skill_data.GetIconTexturePath(), AssetType.etc);
                 icon.SetShader(Shader.Find("DSCommon/UI/Grayscale"));
 
                 if (type_icon != null)

@@ -365,7 +365,7 @@ public class UI_Chat : TelteLor.UI.BaseControl
 		chat_client.SendChatMessage(chat_string);
 
 		// The analytics event is logged after sending, tagged with the current scene name.
-		var event_desc = SandBox.EventDescBuilder_Chat.Chat(chat_string, GetCurrentBattle());
+		var event_desc = EventDescBuilder_Chat.Chat(chat_string, GetCurrentBattle());
 		UserDataAnalyzer.GetInstance().LogEvent(GarriNexSandBox.instance.GetGameUserInfo(), event_desc);
 
 		input_text.SetText(string.Empty);

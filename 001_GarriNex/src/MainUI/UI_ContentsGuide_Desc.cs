@@ -32,7 +32,7 @@ namespace GarriNex.MainUI
 			if (row.GetRefData().ref_guide_data.image_path != string.Empty)
 			{
 				img_desc.gameObject.SetActive(true);
-				img_desc.SetTexture(row.GetRefData().ref_guide_data.image_path, AssetType.EtcTexture);
+				img_desc.SetTexture(row.GetRefData().ref_guide_data.image_path, AssetType.etc);
 				txt_desc.gameObject.transform.localPosition = ref_desc_pos[1];
 				// Row growth: with an image and 3 text lines at the defaults, 0.7 + 3 * 0.1 + 0.3
 				// = 1.3.

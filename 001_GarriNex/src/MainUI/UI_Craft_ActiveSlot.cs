@@ -77,7 +77,7 @@ namespace GarriNex.MainUI
 
                 btn_complete.gameObject.SetActive(true);
                 board.SetTexture(frame_skill);
-                icon.SetTexture(craft_slot.GetIconTexture(), AssetType.ATLAS);
+                icon.SetTexture(craft_slot.GetIconTexture(), AssetType.etc);
                 if (craft_slot.IsCompleted())
                 {
                     btn_complete.gameObject.SetActive(true);

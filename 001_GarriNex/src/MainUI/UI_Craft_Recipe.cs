@@ -46,7 +46,7 @@ namespace GarriNex.MainUI
             temp_gameitem.Parse( craft_info.product_ref_id, 1 );
         
             item_name.SetText(temp_gameitem.GetName());
-            product_icon.SetTexture(item.item_icon, AssetType.ATLAS);
+            product_icon.SetTexture(item.item_icon, AssetType.etc);
         }
     }
 }

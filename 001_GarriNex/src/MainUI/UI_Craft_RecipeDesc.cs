@@ -62,7 +62,7 @@ namespace GarriNex.MainUI
             {
                 require_item = ref_items._table_data[item.craft_info.requirement_ref_id];
                 requirement_item_icon.gameObject.SetActive(true);
-                requirement_item_icon.SetTexture(require_item.item_icon, AssetType.ATLAS);
+                requirement_item_icon.SetTexture(require_item.item_icon, AssetType.etc);
 
 
                 GameItem temp_gameitem = new GameItem();

@@ -260,7 +260,7 @@ namespace GarriNex.MainUI
 						UserQuest.Check_n_Complete(EQuestClearCondition.MAKE_DECOMPOSITION, 0, 0);
 
                         Effect.Effect_BasicParam.AsyncSpawnResult effectResult = new Effect.Effect_BasicParam.AsyncSpawnResult();
-                        yield return Effect.Effect_BasicParam.Spawn("ui_blacksmith_decompose", TelteLor.Scene.AssetType.VFX_COMMON, decompose_slot.transform, decompose_slot.transform, effectResult);
+                        yield return Effect.Effect_BasicParam.Spawn("ui_blacksmith_decompose", TelteLor.Scene.AssetType.etc, decompose_slot.transform, decompose_slot.transform, effectResult);
                         Effect.Effect_BasicParam ebp = effectResult.effect_result;
                         // Waits for the effect minus 0.6 seconds before switching pages, so the
                         // page change lands before the effect ends.

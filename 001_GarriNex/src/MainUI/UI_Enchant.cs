@@ -319,7 +319,7 @@ namespace GarriNex.MainUI
 					if (Time.time > next_effect_time)
 					{
 						time_message.StartAction();
-						Effect_BasicParam.Spawn("ui_blacksmith_firework_final", AssetType.GUI, effect_root, effect_root, null);
+						Effect_BasicParam.Spawn("ui_blacksmith_firework_final", AssetType.etc, effect_root, effect_root, null);
 						
 						effect_state = Effect_State.None;
 					}
@@ -608,7 +608,7 @@ namespace GarriNex.MainUI
 					}
 					
 					Effect_BasicParam.AsyncSpawnResult ar_res = new Effect_BasicParam.AsyncSpawnResult();
-					yield return Effect_BasicParam.Spawn("ui_itemenhance_resource_us", AssetType.GUI, effect_mat[mat_index], effect_mat[mat_index], ar_res);
+					yield return Effect_BasicParam.Spawn("ui_itemenhance_resource_us", AssetType.etc, effect_mat[mat_index], effect_mat[mat_index], ar_res);
 					
 					Effect_BasicParam ebp_res = ar_res.effect_result;
 					
@@ -1328,13 +1328,13 @@ namespace GarriNex.MainUI
 		
 		private IEnumerator StartTargetSlotEffect(int pre_level, float garrinex_value)
 		{
-			Effect_BasicParam.Spawn("ui_itemenhance_targetkeep01_us", AssetType.GUI, effect_root2, effect_root2, null);
+			Effect_BasicParam.Spawn("ui_itemenhance_targetkeep01_us", AssetType.etc, effect_root2, effect_root2, null);
 			UI_ForgeItemBox.instance.ShowSlotitemOpValue(equip_slot.game_item.ItemUid, false);
 			
 			yield return new WaitForSeconds(1.6f);
 			
 			Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-			yield return Effect_BasicParam.Spawn("ui_itemenhance_targetkeep02_us", AssetType.GUI, effect_root2, effect_root2, ar);
+			yield return Effect_BasicParam.Spawn("ui_itemenhance_targetkeep02_us", AssetType.etc, effect_root2, effect_root2, ar);
 			
 			Effect_BasicParam ebp = ar.effect_result;
 			
@@ -1407,13 +1407,13 @@ namespace GarriNex.MainUI
 			// it is not auto-removed.
 			Destroy(ebp.gameObject);
 
-			Effect_BasicParam.Spawn("ui_itemenhance_target_complete_us", AssetType.GUI, effect_root2, effect_root2, null);
+			Effect_BasicParam.Spawn("ui_itemenhance_target_complete_us", AssetType.etc, effect_root2, effect_root2, null);
 
 			SoundEffectModule.PlayFromResources("audio_common/blacksmith@upgade_complete", 0.0f);
 
 			yield return new WaitForSeconds(0.6f);
 
-			Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.GUI, equip_slot.board.transform, equip_slot.board.transform, null);
+			Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.etc, equip_slot.board.transform, equip_slot.board.transform, null);
 			
 			equip_item_param_1_value_add.gameObject.GetComponent<Animation>().Play();
 			equip_item_param_2_value_add.gameObject.GetComponent<Animation>().Play();
@@ -1455,7 +1455,7 @@ namespace GarriNex.MainUI
 			// refreshed item stays loaded so enchanting can continue.
 			if (result_item.EnchantedLevel == result_item.MaxEnchantableLevel)
 			{
-				yield return Effect_BasicParam.Spawn("ui_enhancebar_finish", AssetType.GUI, exp_gauge.transform, exp_gauge.transform, null);
+				yield return Effect_BasicParam.Spawn("ui_enhancebar_finish", AssetType.etc, exp_gauge.transform, exp_gauge.transform, null);
 				
 				yield return new WaitForSeconds(0.5f);
 				
@@ -1547,7 +1547,7 @@ namespace GarriNex.MainUI
 			InputModule.LayerUp();
 			
 			Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-			yield return Effect_BasicParam.Spawn("ui_soket_optionchange", AssetType.GUI, mat_socket_slot.transform, mat_socket_slot.transform, ar);
+			yield return Effect_BasicParam.Spawn("ui_soket_optionchange", AssetType.etc, mat_socket_slot.transform, mat_socket_slot.transform, ar);
 			
 			Effect_BasicParam ebp = ar.effect_result;
 			
@@ -1556,7 +1556,7 @@ namespace GarriNex.MainUI
 			
 			yield return new WaitForSeconds(0.5f);
 			
-			yield return Effect_BasicParam.Spawn("ui_rune_unleash", AssetType.GUI, tr_option_eff[option_num-1].transform, tr_option_eff[option_num-1].transform, ar);
+			yield return Effect_BasicParam.Spawn("ui_rune_unleash", AssetType.etc, tr_option_eff[option_num-1].transform, tr_option_eff[option_num-1].transform, ar);
 			
 			yield return new WaitForSeconds(0.5f);
 			

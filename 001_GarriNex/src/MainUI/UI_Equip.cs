@@ -582,7 +582,7 @@ public class UI_Equip : PopupPanel {
 				deck_slots[i].OnSelected();
 				cur_skill_slot = deck_slots[i];
 				selected_skill_slot = i;
-				Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.Resources, cur_skill_slot.transform, cur_skill_slot.transform, null);
+				Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform, null);
 				return;
 			}
 		}
@@ -595,7 +595,7 @@ public class UI_Equip : PopupPanel {
 			cur_skill_slot = deck_slots[selected_skill_slot];
 		}
 
-		Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.Resources, cur_skill_slot.transform, cur_skill_slot.transform, null);
+		Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform, null);
 		cur_skill_slot.OnSelected();
 	}
 
@@ -613,7 +613,7 @@ public class UI_Equip : PopupPanel {
 				deck_slots[i].OnSelected();
 				cur_skill_slot = deck_slots[i];
 				selected_skill_slot = i;
-				Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.Resources, cur_skill_slot.transform, cur_skill_slot.transform, null);
+				Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform, null);
 				return;
 			}
 		}
@@ -632,7 +632,7 @@ public class UI_Equip : PopupPanel {
 			cur_skill_slot = deck_slots[selected_skill_slot];
 			cur_skill_slot.OnSelected();
 		}
-		Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.Resources, cur_skill_slot.transform, cur_skill_slot.transform, null);
+		Effect.Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform, null);
 	}
 
 	public List<long> GetGuardianLocalSetting() {

@@ -409,12 +409,12 @@ namespace GarriNex.MainUI
             if (VersionConfig.IsPatchApplied("guardian_evolve"))
             {
                 guardian_type.SetText(Guardian.GetGuardianClassTypeName(guardian.GetGuardianClassType()));
-                ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(guardian.GetGuardianClassType()), AssetType.IMAGE);
+                ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(guardian.GetGuardianClassType()), AssetType.etc);
             }
             else
             {
                 guardian_type.SetText(Guardian.GetGuardianTypeName(guardian.GetGuardianType()));
-                ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.IMAGE);
+                ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.etc);
             }
 
             if (val_force_add != null)
@@ -782,7 +782,7 @@ namespace GarriNex.MainUI
             if (skill_active != null)
             {
                 skill_icon.SetShader(Shader.Find("DSCommon/UI/Basic"));
-                skill_icon.SetTexture(sa.GetIconTexturePath(), AssetType.IMAGE);
+                skill_icon.SetTexture(sa.GetIconTexturePath(), AssetType.etc);
             }
 
             if (stars != null)
@@ -806,7 +806,7 @@ namespace GarriNex.MainUI
             if (skill_active == null && next_skill_active != null)
             {
                 skill_icon.SetShader(Shader.Find("DSCommon/UI/Grayscale"));
-                skill_icon.SetTexture(sa.GetIconTexturePath(), AssetType.IMAGE);
+                skill_icon.SetTexture(sa.GetIconTexturePath(), AssetType.etc);
             }
         }
 
@@ -818,7 +818,7 @@ namespace GarriNex.MainUI
             if (skill_active == null && equiped_item != null)
             {
                 skill_icon.SetShader(Shader.Find("DSCommon/UI/Basic"));
-                skill_icon.SetTexture(equiped_item.GetIconTexturePath(), AssetType.IMAGE);
+                skill_icon.SetTexture(equiped_item.GetIconTexturePath(), AssetType.etc);
             }
 
             if (stars != null)
@@ -900,7 +900,7 @@ namespace GarriNex.MainUI
         {
             guardian_name.SetText(g.GetName());
 
-            type_icon.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.IMAGE);
+            type_icon.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.etc);
 
             force.SetText((g.GetGuardianAttack()).ToString("N0"));
             shield.SetText(g.GetGuardianShield().ToString("N0"));

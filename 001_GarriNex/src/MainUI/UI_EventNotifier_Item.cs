@@ -31,7 +31,7 @@ namespace GarriNex.MainUI
 			if( eventinfo.reward_info != 0 )
 			{
 				icon.gameObject.SetActive(true);
-				icon.SetTexture(RefGameText.GetName(eventinfo.reward_info), AssetType.COMMON);
+				icon.SetTexture(RefGameText.GetName(eventinfo.reward_info), AssetType.etc);
 			}
 			else
 			{

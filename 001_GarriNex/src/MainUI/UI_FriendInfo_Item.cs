@@ -173,10 +173,10 @@ namespace GarriNex.MainUI
 
             if (friend_guardian != null)
             {
-                guardian_icon.SetTexture(friend_guardian.GetIconTexturePath(), AssetType.LOCAL);
+                guardian_icon.SetTexture(friend_guardian.GetIconTexturePath(), AssetType.etc);
                 guardian_icon_info.gameObject.SetActive(true);
                 guardian_level.SetText(string.Format("LV.{0}", friend_guardian.Level));
-                guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(this.friend_guardian.GetGuardianType()), AssetType.LOCAL);
+                guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(this.friend_guardian.GetGuardianType()), AssetType.etc);
                 
                 if (friend_guardian.EnchantedLevel > 0)
                 {

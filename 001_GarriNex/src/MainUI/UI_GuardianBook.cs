@@ -752,7 +752,7 @@ namespace GarriNex.MainUI
                 }
             }
             Effect_BasicParam.AsyncSpawnResult asr = new Effect_BasicParam.AsyncSpawnResult();
-            yield return Effect_BasicParam.Spawn("guardianbook_select", AssetType.EFFECT, effect_pos, effect_pos, asr);
+            yield return Effect_BasicParam.Spawn("guardianbook_select", AssetType.etc, effect_pos, effect_pos, asr);
             Effect_BasicParam ebp = asr.effect_result as Effect_BasicParam;
 
             ChildAttachData.AttachToParent(effect_pos, ebp.gameObject);
@@ -856,11 +856,11 @@ namespace GarriNex.MainUI
                 if (VersionConfig.IsPatchApplied("guardian_evolve"))
                 {
                     txt_guardian_type.SetText(Guardian.GetGuardianClassTypeName(load_model_target.GetGuardianClassType()));
-                    ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(load_model_target.GetGuardianClassType()), AssetType.BUFFER);
+                    ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(load_model_target.GetGuardianClassType()), AssetType.etc);
                 }
                 else {
                     txt_guardian_type.SetText(Guardian.GetGuardianTypeName(load_model_target.GetGuardianType()));
-                    ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(load_model_target.GetGuardianType()), AssetType.BUFFER);
+                    ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(load_model_target.GetGuardianType()), AssetType.etc);
                 }
                 ms_guardian_grade.SetRepeatCount(load_model_target.GetGrade());
 
@@ -978,7 +978,7 @@ namespace GarriNex.MainUI
                             Guardian g = new Guardian();
                             g.MakeForBook(record.guardian1_ref_id, 0, 0);
                             recommend_guardian[0].SetupForBook(g, true);
-                            recommend_guardian[0].board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.BUFFER);
+                            recommend_guardian[0].board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
 
                             is_recommend = true;
                         }
@@ -989,7 +989,7 @@ namespace GarriNex.MainUI
                             Guardian g = new Guardian();
                             g.MakeForBook(record.guardian2_ref_id, 0, 0);
                             recommend_guardian[1].SetupForBook(g, true);
-                            recommend_guardian[1].board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.BUFFER);
+                            recommend_guardian[1].board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
 
                             is_recommend = true;
                         }

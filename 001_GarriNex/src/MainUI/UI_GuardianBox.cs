@@ -401,7 +401,7 @@ namespace GarriNex.MainUI
                     Effect_BasicParam.Spawn
                         (
                         "ui_select_focus",
-                        AssetType.ASSET_DYNAMIC, cur_skill_slot.transform, cur_skill_slot.transform
+                        AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform
             );
 
                     return;
@@ -418,7 +418,7 @@ namespace GarriNex.MainUI
             Effect_BasicParam.Spawn
                 (
                     "ui_select_focus",
-                    AssetType.ASSET_DYNAMIC, cur_skill_slot.transform, cur_skill_slot.transform
+                    AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform
             );
             cur_skill_slot.OnSelected();
         }
@@ -551,7 +551,7 @@ namespace GarriNex.MainUI
                 Effect_BasicParam.Spawn
                 (
                     "guardian_select",
-                    AssetType.ASSET_DYNAMIC, guardian_stand, guardian_stand
+                    AssetType.etc, guardian_stand, guardian_stand
                 );
             }
             else
@@ -559,7 +559,7 @@ namespace GarriNex.MainUI
                 Effect_BasicParam.Spawn
                 (
                     "guardian_select",
-                    AssetType.ASSET_DYNAMIC,
+                    AssetType.etc,
                     selected_guardian_model.transform, selected_guardian_model.transform
                 );
             }
@@ -594,7 +594,7 @@ namespace GarriNex.MainUI
             Effect_BasicParam.Spawn
                 (
                     "guardian_select",
-                    AssetType.ASSET_DYNAMIC,
+                    AssetType.etc,
                     selected_guardian_model_2.transform, selected_guardian_model_2.transform
             );
 
@@ -1782,7 +1782,7 @@ namespace GarriNex.MainUI
                     UserQuest.Check_n_Complete((int)EQuestClearCondition.GUARDIAN_SUMMON);
 
                     Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-                    yield return Effect_BasicParam.Spawn("ui_skill_upgrade", AssetType.ASSET_DYNAMIC, slot.board.transform, slot.board.transform, ar);
+                    yield return Effect_BasicParam.Spawn("ui_skill_upgrade", AssetType.etc, slot.board.transform, slot.board.transform, ar);
 
                     if (ar.effect_result == null)
                     {
@@ -1990,7 +1990,7 @@ namespace GarriNex.MainUI
             Effect_BasicParam.Spawn
                 (
                 "ui_guardian_pusion",
-                AssetType.ASSET_DYNAMIC, bg_root, bg_root
+                AssetType.etc, bg_root, bg_root
             );
 
             yield return new WaitForSeconds(1.0f);
@@ -2320,7 +2320,7 @@ namespace GarriNex.MainUI
                 Effect_BasicParam.Spawn
                     (
                     "ui_guardian_stone",
-                    AssetType.ASSET_DYNAMIC, selected_guardian_stone.transform, selected_guardian_stone.transform
+                    AssetType.etc, selected_guardian_stone.transform, selected_guardian_stone.transform
                 );
                 selected_guardian_stone.Start_Destroy();
 
@@ -2423,7 +2423,7 @@ namespace GarriNex.MainUI
             yield return Effect_BasicParam.Spawn
                 (
                 "ui_guardian_stone",
-                AssetType.ASSET_DYNAMIC, selected_guardian_stone.transform, selected_guardian_stone.transform
+                AssetType.etc, selected_guardian_stone.transform, selected_guardian_stone.transform
             );
 
             selected_guardian_stone.Start_Destroy();
@@ -2828,7 +2828,7 @@ namespace GarriNex.MainUI
             Effect_BasicParam.Spawn
                 (
                 "ui_rune_equip",
-                AssetType.ASSET_DYNAMIC, effect_pivot, effect_pivot
+                AssetType.etc, effect_pivot, effect_pivot
             );
 
             yield return new WaitForSeconds(0.2f);

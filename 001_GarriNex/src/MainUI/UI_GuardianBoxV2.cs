@@ -1104,7 +1104,7 @@ namespace GarriNex.MainUI {
                     }
 
                     Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-                    yield return Effect_BasicParam.Spawn( "ui_skill_upgrade", AssetType.Load_Resource, slot.board.transform, slot.board.transform, ar );
+                    yield return Effect_BasicParam.Spawn( "ui_skill_upgrade", AssetType.etc, slot.board.transform, slot.board.transform, ar );
                     if( ar.effect_result == null ) yield break;
 
                     slot.change_ebp = ar.effect_result;
@@ -1279,8 +1279,8 @@ namespace GarriNex.MainUI {
                 selected_guardian_model.transform.rotation = Quaternion.LookRotation( -Camera.main.transform.forward );
             }
 
-            if( cur_show_type == ShowType.Menu ) Effect_BasicParam.Spawn( "guardian_select", AssetType.Load_Resource, guardian_stand, guardian_stand, null );
-            else Effect_BasicParam.Spawn( "guardian_select", AssetType.Load_Resource, selected_guardian_model.transform, selected_guardian_model.transform, null );
+            if( cur_show_type == ShowType.Menu ) Effect_BasicParam.Spawn( "guardian_select", AssetType.etc, guardian_stand, guardian_stand, null );
+            else Effect_BasicParam.Spawn( "guardian_select", AssetType.etc, selected_guardian_model.transform, selected_guardian_model.transform, null );
 
             StartGuardianCameraLook( true );
 
@@ -1303,7 +1303,7 @@ namespace GarriNex.MainUI {
             selected_guardian_model_2.transform.localRotation = Quaternion.identity;
             selected_guardian_model_2.transform.localScale = selected_guardian_model_2.transform.localScale * 0.84f;
 
-            Effect_BasicParam.Spawn( "guardian_select", AssetType.Load_Resource, selected_guardian_model_2.transform, selected_guardian_model_2.transform, null );
+            Effect_BasicParam.Spawn( "guardian_select", AssetType.etc, selected_guardian_model_2.transform, selected_guardian_model_2.transform, null );
 
             StartGuardianCameraLook( true );
         }
@@ -1491,7 +1491,7 @@ namespace GarriNex.MainUI {
             SoundEffectModule.PlayFromResources( "audio_common/guardian@exchange" );
 
             Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-            yield return Effect_BasicParam.Spawn( "guardian_evolution", AssetType.Load_Resource, bg_root, bg_root, ar );
+            yield return Effect_BasicParam.Spawn( "guardian_evolution", AssetType.etc, bg_root, bg_root, ar );
             if( ar.effect_result == null ) yield break;
 
             yield return new WaitForSeconds( 4.0f );
@@ -1567,7 +1567,7 @@ namespace GarriNex.MainUI {
             EndGuardianCameraLook();
 
             SoundEffectModule.PlayFromResources( "audio_common/guardian@exchange" );
-            Effect_BasicParam.Spawn( "ui_guardian_pusion", AssetType.Load_Resource, bg_root, bg_root, null );
+            Effect_BasicParam.Spawn( "ui_guardian_pusion", AssetType.etc, bg_root, bg_root, null );
 
             yield return new WaitForSeconds( 1.0f );
 
@@ -1842,7 +1842,7 @@ namespace GarriNex.MainUI {
 
                 yield return new WaitForSeconds( 1.5f );
 
-                Effect_BasicParam.Spawn( "ui_guardian_stone", AssetType.Load_Resource, selected_guardian_stone.transform, selected_guardian_stone.transform, null );
+                Effect_BasicParam.Spawn( "ui_guardian_stone", AssetType.etc, selected_guardian_stone.transform, selected_guardian_stone.transform, null );
                 selected_guardian_stone.Start_Destroy();
                 SoundEffectModule.PlayFromResources( "audio_common/guardian@stone_summon01" );
 
@@ -1939,7 +1939,7 @@ namespace GarriNex.MainUI {
             }
 
             // selected_guardian_stone must have been spawned before this call.
-            yield return Effect_BasicParam.Spawn( "ui_guardian_stone", AssetType.Load_Resource, selected_guardian_stone.transform, selected_guardian_stone.transform, null );
+            yield return Effect_BasicParam.Spawn( "ui_guardian_stone", AssetType.etc, selected_guardian_stone.transform, selected_guardian_stone.transform, null );
             selected_guardian_stone.Start_Destroy();
             SoundEffectModule.PlayFromResources( "audio_common/guardian@stone_summon01" );
 

@@ -332,7 +332,7 @@ namespace GarriNex.MainUI
                 target_slot.Setup(select_guardian);
                 txt_name.SetText(select_guardian.GetName());
                 txt_level.SetText(string.Format("Lv {0}/{1}", select_guardian.Level, select_guardian.MaxLevel));
-                ms_type_icon.SetTexture(Guardian.GetGuardianTypeFrame(select_guardian.GetGuardianType()), TelteLor.Scene.AssetType.Menu);
+                ms_type_icon.SetTexture(Guardian.GetGuardianTypeFrame(select_guardian.GetGuardianType()), TelteLor.Scene.AssetType.etc);
                 txt_type.SetText(Guardian.GetGuardianTypeName(select_guardian.GetGuardianType()));
                 msa_star.Setup(select_guardian.GetGrade());
                 // The enchant level label is always hidden in this panel.
@@ -869,7 +869,7 @@ namespace GarriNex.MainUI
                                     // The spawn is awaited so that effect_result is filled before
                                     // it is used.
                                     yield return Effect_BasicParam.Spawn("ui_guardianenhance_resource",
-                                        TelteLor.Scene.AssetType.MainUI, effect_mat[mat_index], effect_mat[mat_index], ar_mat);
+                                        TelteLor.Scene.AssetType.etc, effect_mat[mat_index], effect_mat[mat_index], ar_mat);
                                     Effect_BasicParam ebp_mat = ar_mat.effect_result;
                                     ebp_mat.transform.localPosition = Vector3.zero;
                                     foreach (var ge in ebp_mat.gravity_effect)
@@ -899,15 +899,15 @@ namespace GarriNex.MainUI
                             switch(enchant_type)
                             {
                                 case EnchantType.Beyond:
-                                    Effect_BasicParam.Spawn("ui_guardianenhance_transcendence", TelteLor.Scene.AssetType.MainUI, effect_pivot, effect_pivot);
+                                    Effect_BasicParam.Spawn("ui_guardianenhance_transcendence", TelteLor.Scene.AssetType.etc, effect_pivot, effect_pivot);
                                     yield return new WaitForSeconds(1f);
                                     break;
                                 case EnchantType.LevelExceed:
-                                    Effect_BasicParam.Spawn("ui_guardianenhance_exceed_us", TelteLor.Scene.AssetType.MainUI, effect_pivot, effect_pivot);
+                                    Effect_BasicParam.Spawn("ui_guardianenhance_exceed_us", TelteLor.Scene.AssetType.etc, effect_pivot, effect_pivot);
                                     yield return new WaitForSeconds(1f);
                                     break;
                                 default:
-                                    Effect_BasicParam.Spawn("ui_guardianenhance_success", TelteLor.Scene.AssetType.MainUI, effect_pivot, effect_pivot);
+                                    Effect_BasicParam.Spawn("ui_guardianenhance_success", TelteLor.Scene.AssetType.etc, effect_pivot, effect_pivot);
                                     yield return new WaitForSeconds(1f);
                                     break;
                             }
@@ -1016,7 +1016,7 @@ namespace GarriNex.MainUI
                         {
                             // A failed enchant consumes the material as well: the slot is cleared,
                             // and the panel is rebuilt after the fail effect.
-                            Effect_BasicParam.Spawn("ui_guardianenhance_fail", TelteLor.Scene.AssetType.MainUI, effect_pivot, effect_pivot);
+                            Effect_BasicParam.Spawn("ui_guardianenhance_fail", TelteLor.Scene.AssetType.etc, effect_pivot, effect_pivot);
                             if (VersionConfig.IsPatchApplied("renewal_guardian_ui"))
                                 UI_GuardianBoxV2.instance.SetShowType(UI_Guardian_BoardV2.ShowType.Enchant);
                             else
@@ -1050,7 +1050,7 @@ namespace GarriNex.MainUI
                         btn_mat_remove.gameObject.SetActive(false);
                         GA_GarriNexEvent.WriteEvent_EnhancedGuardian(select_guardian.GetName_en(), string.Empty, mat_item_name);
 
-                        yield return Effect_BasicParam.Spawn("ui_guardianenhance_soul", TelteLor.Scene.AssetType.MainUI, effect_pivot, effect_pivot);
+                        yield return Effect_BasicParam.Spawn("ui_guardianenhance_soul", TelteLor.Scene.AssetType.etc, effect_pivot, effect_pivot);
                         yield return new WaitForSeconds(1f);
 
                         // The stack count is read after the request; once it reaches 0 the slot is
@@ -1068,7 +1068,7 @@ namespace GarriNex.MainUI
 
                         yield return new WaitForSeconds(0.5f);
                         Effect_BasicParam.AsyncSpawnResult ar2 = new Effect_BasicParam.AsyncSpawnResult();
-                        yield return Effect_BasicParam.Spawn("ui_itemenhance_targetkeep02", TelteLor.Scene.AssetType.MainUI, keep_effect_pivot, keep_effect_pivot, ar2);
+                        yield return Effect_BasicParam.Spawn("ui_itemenhance_targetkeep02", TelteLor.Scene.AssetType.etc, keep_effect_pivot, keep_effect_pivot, ar2);
                         Effect_BasicParam ebp2 = ar2.effect_result;
 
                         Guardian result_guardian = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(select_guardian.GuardianUid);
@@ -1161,14 +1161,14 @@ namespace GarriNex.MainUI
                             exp_gauge_glow.gameObject.SetActive(true);
                         }
 
-                        yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", TelteLor.Scene.AssetType.MainUI, keep_effect_pivot, keep_effect_pivot);
+                        yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", TelteLor.Scene.AssetType.etc, keep_effect_pivot, keep_effect_pivot);
                         TelteLor.Audio.SoundEffectModule.PlayFromResources("audio_common/blacksmith@upgade_complete");
 
                         // At max level the finish effect plays and the panel closes; otherwise the
                         // panel is rebuilt with the remaining stones so the player can continue.
                         if (select_guardian.Level == select_guardian.MaxLevel)
                         {
-                            yield return Effect_BasicParam.Spawn("ui_enhancebar_finish", TelteLor.Scene.AssetType.MainUI, exp_gauge.transform, exp_gauge.transform);
+                            yield return Effect_BasicParam.Spawn("ui_enhancebar_finish", TelteLor.Scene.AssetType.etc, exp_gauge.transform, exp_gauge.transform);
                             yield return new WaitForSeconds(0.5f);
                             exp_gauge_glow.gameObject.SetActive(false);
                             yield return new WaitForSeconds(1f);

@@ -124,7 +124,7 @@ namespace GarriNex.MainUI
                 txt_enchance.SetText(string.Format("+ {0}", guardian.EnchantedLevel));
                 ms_star.SetRepeatCount(guardian.GetGrade());
                 sg_exp.SetGaugeNow(guardian.GetExpRatio());
-                ms_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.RESOURCE);
+                ms_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.etc);
                 txt_type.SetText(Guardian.GetGuardianTypeName(guardian.GetGuardianType()));
 
                 root_compair_arrow.gameObject.SetActive(true);
@@ -520,7 +520,7 @@ namespace GarriNex.MainUI
                             if (slot.GetGuardianStone() != null || slot.GetGuardian() != null)
                             {
 								Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult ();
-								yield return Effect_BasicParam.Spawn("ui_guardianenhance_resource", AssetType.INGAME, slot.board.transform, slot.board.transform, ar);
+								yield return Effect_BasicParam.Spawn("ui_guardianenhance_resource", AssetType.etc, slot.board.transform, slot.board.transform, ar);
 								Effect_BasicParam ebp = ar.effect_result;
 
                                 ebp.transform.localPosition = Vector3.zero;
@@ -535,7 +535,7 @@ namespace GarriNex.MainUI
                         // Waits for the material effects to travel to the target slot before
                         // spawning the receive effect.
                         yield return new WaitForSeconds(1.4f);
-						Effect_BasicParam.Spawn("ui_guardianenhance_receive", AssetType.INGAME, info.slot.board.transform, info.slot.board.transform, null);
+						Effect_BasicParam.Spawn("ui_guardianenhance_receive", AssetType.etc, info.slot.board.transform, info.slot.board.transform, null);
 
                         float continue_second = 2f;
 
@@ -774,7 +774,7 @@ namespace GarriNex.MainUI
                     if (growth_type == GrowthType.Evolve)
                     {
                         selelcted_slot.type_frame.SetTexture(
-                            Guardian.GetGuardianTypeFrame(info.slot.GetGuardian().GetGuardianType()), AssetType.RESOURCE);
+                            Guardian.GetGuardianTypeFrame(info.slot.GetGuardian().GetGuardianType()), AssetType.etc);
                         selelcted_slot.type_frame.gameObject.SetActive(true);
                     }
                     
@@ -812,7 +812,7 @@ namespace GarriNex.MainUI
                         mat_slots[i].Init();
                         mat_slots[i].SetupNeedGuardian(guardian.GetGrade(), tex_default_board);
                         mat_slots[i].type_frame.SetTexture(
-                            Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.RESOURCE);
+                            Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.etc);
                         mat_slots[i].type_frame.gameObject.SetActive(true);
                     }
 
@@ -1035,7 +1035,7 @@ namespace GarriNex.MainUI
 
                                 mat_slots[i + 1].type_frame.SetTexture(
                                     Guardian.GetGuardianTypeFrame(target_guardian.GetGuardianType())
-                                        , AssetType.RESOURCE);
+                                        , AssetType.etc);
                                 mat_slots[i + 1].type_frame.gameObject.SetActive(true);
                             }
                         }

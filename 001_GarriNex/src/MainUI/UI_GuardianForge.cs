@@ -163,7 +163,7 @@ namespace GarriNex.MainUI
                             matarial_slot.single_star.SetRepeatCount(piece.GetGrade());
                         }
 
-                        matarial_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame(piece.GetRefItem().available_class), AssetType.ATLAS);
+                        matarial_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame(piece.GetRefItem().available_class), AssetType.etc);
                         
                         
                         RefGuardian.RefGuardian_Record gRecord = RefGuardian.GetGuardian(eRecord.result_guardian_ref_id);
@@ -171,7 +171,7 @@ namespace GarriNex.MainUI
                         buildable_slot.Init();
                         // The preview always uses the grade-1 board, and the level label shows
                         // level 1 for the new companion.
-                        buildable_slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.ATLAS);
+                        buildable_slot.board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
                         buildable_slot.icon.gameObject.SetActive(true);
                         if (buildable_slot.star != null)
                         {
@@ -185,12 +185,12 @@ namespace GarriNex.MainUI
                         }
 
                         buildable_slot.type_frame.gameObject.SetActive(true);
-                        buildable_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame((int)gRecord.type), AssetType.ATLAS);
+                        buildable_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame((int)gRecord.type), AssetType.etc);
                         buildable_slot.txt_level_max.gameObject.SetActive(true);
                         buildable_slot.txt_level_max.SetText(MultiLangTable.GetString("GUARDIAN_DESC_ICON_LEVEL",1));
 
 
-                        buildable_slot.icon.SetTexture((string)gRecord.icon, AssetType.ATLAS);
+                        buildable_slot.icon.SetTexture((string)gRecord.icon, AssetType.etc);
 
                         txt_buildable_item_name.SetText(RefGameText.GetName((int)gRecord.ref_id));
                         txt_buildable_item_desc.SetText(RefGameText.GetDesc((int)gRecord.ref_id));
@@ -203,7 +203,7 @@ namespace GarriNex.MainUI
                         RefGuardianMakingSoulStone.RefGuardianMakingSoulStone_Record sRecord = RefGuardianMakingSoulStone.GetInstance().Get(piece.RefId);
                         need_count = sRecord.require_count;
                         matarial_slot.SetupNeedItem(need_count, have_count, piece_item.GetIconTexturePath(), piece);
-                        matarial_slot.board.SetTexture(piece.GetGradeTexture_Board(), AssetType.ATLAS);
+                        matarial_slot.board.SetTexture(piece.GetGradeTexture_Board(), AssetType.etc);
 
 						GameItem result_item = new GameItem();						
 						// The preview item is given the player's current total of the result item
@@ -305,7 +305,7 @@ namespace GarriNex.MainUI
                 have_count = this.pc_data.GetInventory().GetItemTotalCount(piece.RefId);
 
                 Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-                yield return Effect_BasicParam.Spawn("ui_GuardianForge_Resource", AssetType.WORLD_RESOURCE, effect_mat, effect_mat, ar);
+                yield return Effect_BasicParam.Spawn("ui_GuardianForge_Resource", AssetType.etc, effect_mat, effect_mat, ar);
                 Effect_BasicParam ebp = ar.effect_result;
                 // The effect is parented to effect_mat; zeroing its local position centres it on
                 // that anchor.
@@ -352,7 +352,7 @@ namespace GarriNex.MainUI
                             {}
                         
                             matarial_slot.SetupNeedItem(need_count, have_count, piece.GetIconTexturePath(), piece);
-                            matarial_slot.board.SetTexture(piece.GetGradeTexture_Board(), AssetType.ATLAS);
+                            matarial_slot.board.SetTexture(piece.GetGradeTexture_Board(), AssetType.etc);
                             
                         }
                         break;
@@ -372,12 +372,12 @@ namespace GarriNex.MainUI
 
                             matarial_slot.SetupNeedItem(need_count, have_count, piece.GetIconTexturePath(), piece);
                             matarial_slot.type_frame.gameObject.SetActive(true);
-                            matarial_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame(piece.GetRefItem().available_class), AssetType.ATLAS);
+                            matarial_slot.type_frame.SetTexture(Guardian.GetGuardianTypeFrame(piece.GetRefItem().available_class), AssetType.etc);
                         }
                         break;
                 }
 
-                Effect_BasicParam.Spawn("ui_GuardianForge_Receive", AssetType.WORLD_RESOURCE, effect_build, effect_build, null);
+                Effect_BasicParam.Spawn("ui_GuardianForge_Receive", AssetType.etc, effect_build, effect_build, null);
 			    yield return new WaitForSeconds(1.5f);
 
                 // need_count stays the same, so the button greys out once the recounted material

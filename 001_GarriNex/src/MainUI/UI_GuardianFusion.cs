@@ -197,7 +197,7 @@ namespace GarriNex.MainUI
 			
 			txt_guardian1_name.SetText( g.GetName() );
 			txt_guardian1_type.SetText( Guardian.GetGuardianTypeName( g.GetGuardianType() ) );
-			ms_guardian1_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.Stage );
+			ms_guardian1_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.scene );
 			txt_desc.gameObject.SetActive( true );
 			
 			UI_GuardianBox.instance.StartGuardianCameraLook( true );
@@ -259,7 +259,7 @@ namespace GarriNex.MainUI
 				}
 				txt_guardian1_name.SetText( g.GetName() );
 				txt_guardian1_type.SetText( Guardian.GetGuardianTypeName( g.GetGuardianType() ) );
-				ms_guardian1_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.Stage );
+				ms_guardian1_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.scene );
 			}
 			else if( select_guardian_2 == null )
 			{
@@ -269,7 +269,7 @@ namespace GarriNex.MainUI
 				guardian_tag_2.SetActive( true );
 				txt_guardian2_name.SetText( g.GetName() );
 				txt_guardian2_type.SetText( Guardian.GetGuardianTypeName( g.GetGuardianType() ) );
-				ms_guardian2_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.Stage );
+				ms_guardian2_type.SetTexture( Guardian.GetGuardianTypeFrame( g.GetGuardianType() ), TelteLor.Scene.AssetType.scene );
 			}
 
 			RefreshButtonState();

@@ -81,7 +81,7 @@ namespace GarriNex.MainUI
                 active = true;
                 txt_name.SetText(g.GetName());
                 txt_type.SetText(Guardian.GetGuardianTypeName(g.GetGuardianType()));
-                ms_type.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), Scene.AssetType.GUI);
+                ms_type.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), Scene.AssetType.etc);
             }
         }
 

@@ -1116,7 +1116,7 @@ namespace GarriNex.MainUI
 			// make effect
 			{
 				Effect_BasicParam.AsyncSpawnResult	asr = new Effect_BasicParam.AsyncSpawnResult();
-				yield return Effect_BasicParam.Spawn( "guardianbook_select", TelteLor.Scene.AssetType.StreamingLocal, effect_pos, effect_pos, asr );
+				yield return Effect_BasicParam.Spawn( "guardianbook_select", TelteLor.Scene.AssetType.etc, effect_pos, effect_pos, asr );
 				Effect_BasicParam	ebp = asr.effect_result;
 				ChildAttachData.AttachToParent( effect_pos, ebp.gameObject );
 			}

@@ -61,14 +61,14 @@ namespace GarriNex.MainUI
 
 			if( VersionConfig.IsPatchApplied("guardian_evolve") ){
 				
-				guardian_type.SetTexture( Guardian.GetGuardianTypeFrame(g.GetGuardianType()), TelteLor.Scene.AssetType.ATLAS );
+				guardian_type.SetTexture( Guardian.GetGuardianTypeFrame(g.GetGuardianType()), TelteLor.Scene.AssetType.etc );
 				
 				if( g.GetGuardianClassType() == 0 ){
 					guardian_class.gameObject.SetActive( false );				
 				}
 				else{
 					guardian_class.gameObject.SetActive( true );	
-					guardian_class.SetTexture( Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), TelteLor.Scene.AssetType.ATLAS );
+					guardian_class.SetTexture( Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), TelteLor.Scene.AssetType.etc );
 				}
 			}
 			else{
@@ -88,7 +88,7 @@ namespace GarriNex.MainUI
 		
 		IEnumerator _StarDropEffect( int star_index )
 		{
-			Effect_BasicParam.Spawn( "ui_Guardianname_star", TelteLor.Scene.AssetType.OBJECT, guardian_grade_bg.list_mesh[ star_index ].transform,
+			Effect_BasicParam.Spawn( "ui_Guardianname_star", TelteLor.Scene.AssetType.etc, guardian_grade_bg.list_mesh[ star_index ].transform,
 				guardian_grade_bg.list_mesh[ star_index ].transform );
 			
 			// The real star appears only after the drop effect, 1.5 s in total, so it lands when
@@ -113,7 +113,7 @@ namespace GarriNex.MainUI
 				++star_index;
 			}
 			
-			Effect_BasicParam.Spawn( "ui_Guardianname_shining", TelteLor.Scene.AssetType.OBJECT, shining_effect_pivot, shining_effect_pivot );
+			Effect_BasicParam.Spawn( "ui_Guardianname_shining", TelteLor.Scene.AssetType.etc, shining_effect_pivot, shining_effect_pivot );
 			
 			yield return new WaitForSeconds( 2.0f );
 

@@ -615,7 +615,7 @@ namespace GarriNex.MainUI
 						
 						MeshSprite ms = equip_guardian_skill[skill_limit_index].GetComponent<MeshSprite>();
 						
-						ms.SetTexture(skill_active.GetIconTexturePath(), TelteLor.Scene.AssetType.Asset);
+						ms.SetTexture(skill_active.GetIconTexturePath(), TelteLor.Scene.AssetType.etc);
 						
 						++skill_limit_index;
 					}
@@ -942,12 +942,12 @@ namespace GarriNex.MainUI
 				if (VersionConfig.IsPatchApplied("guardian_evolve") == true)
 				{
 					txt_guardian_type.SetText(Guardian.GetGuardianClassTypeName(guardian.GetGuardianClassType()));
-					ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(guardian.GetGuardianClassType()), TelteLor.Scene.AssetType.Asset);
+					ms_guardian_type.SetTexture(Guardian.GetGuardianClassTypeFrame(guardian.GetGuardianClassType()), TelteLor.Scene.AssetType.etc);
 				}
 				else
 				{
 					txt_guardian_type.SetText(Guardian.GetGuardianTypeName(guardian.GetGuardianType()));
-					ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), TelteLor.Scene.AssetType.Asset);
+					ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), TelteLor.Scene.AssetType.etc);
 				}
 
 				txt_attack.SetText(guardian.GetGuardianBaseAttack().ToString("N0"));

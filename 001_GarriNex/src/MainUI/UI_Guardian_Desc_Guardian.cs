@@ -66,13 +66,13 @@ namespace GarriNex.MainUI
                     else
                     {
                         ms_type.gameObject.SetActive(true);
-                        ms_type.SetTexture(Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), AssetType.AssetType_Icon_SmallTexture_PackUI);
+                        ms_type.SetTexture(Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), AssetType.etc);
                     }
                 }
                 else
                 {
                     txt_type.SetText(Guardian.GetGuardianTypeName(g.GetGuardianType()));
-                    ms_type.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.AssetType_Icon_SmallTexture_PackUI);
+                    ms_type.SetTexture(Guardian.GetGuardianTypeFrame(g.GetGuardianType()), AssetType.etc);
                 }
                 ms_star.SetRepeatCount(g.GetGrade());
             }

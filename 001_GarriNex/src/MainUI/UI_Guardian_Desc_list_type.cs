@@ -293,7 +293,7 @@ namespace GarriNex.MainUI
 					equip_guardian_skill[equip_skill_num].Setup(skill);
 
 					MeshSprite ms_icon = equip_guardian_skill[equip_skill_num].GetComponent<MeshSprite>();
-					ms_icon.SetTexture(skill.GetIconTexturePath(), AssetType.Resources);
+					ms_icon.SetTexture(skill.GetIconTexturePath(), AssetType.etc);
 
 					TextLabel.TextBlock[] skill_desc = skill.GetSkillSelectDesc();
 					if (!skill.IsPassive())
@@ -483,7 +483,7 @@ namespace GarriNex.MainUI
 				}
 
 				txt_guardian_type.SetText(Guardian.GetGuardianTypeName(guardian.GetGuardianType()));
-				ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.Resources);
+				ms_guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(guardian.GetGuardianType()), AssetType.etc);
 
 				txt_attack.SetText(guardian.GetGuardianAttack().ToString());
 				txt_shield.SetText(guardian.GetGuardianShield().ToString());
@@ -527,11 +527,11 @@ namespace GarriNex.MainUI
 
 				txt_grade.gameObject.SetActive(true);
 				txt_grade.SetText(guardian_stone.GetItemGradeName());
-				if (guardian_stone.GetItemType() == GameItem.ItemType.SUIT_BASIC_PARTS
-					|| guardian_stone.GetItemType() == GameItem.ItemType.SUIT_BASIC_FRAME
-					|| guardian_stone.GetItemType() == GameItem.ItemType.SUIT_BASIC_SPECIAL_PARTS
-					|| guardian_stone.GetItemType() == GameItem.ItemType.SUIT_BASIC_CELL
-					|| guardian_stone.GetItemType() == GameItem.ItemType.GUARDIAN_STONE)
+				if (guardian_stone.GetItemType() == StaticDataType.ItemType.SUIT_BASIC_PARTS
+					|| guardian_stone.GetItemType() == StaticDataType.ItemType.SUIT_BASIC_FRAME
+					|| guardian_stone.GetItemType() == StaticDataType.ItemType.SUIT_BASIC_SPECIAL_PARTS
+					|| guardian_stone.GetItemType() == StaticDataType.ItemType.SUIT_BASIC_CELL
+					|| guardian_stone.GetItemType() == StaticDataType.ItemType.GUARDIAN_STONE)
 				{
 					this.guardian_season_info.gameObject.SetActive(true);
 					this.guardian_season_info.SetText(String.Format("{0} - {1}", RefGameText.GetName(guardian_stone.GetSeasonId()), guardian_stone.GetItemGradeName()));

@@ -531,7 +531,7 @@ namespace GarriNex.MainUI
                 // 3.
                 Transform tr_eff = equip_effect_pivots[slot_id];
                 Effect_BasicParam.Spawn("ui_rune_equip_us",
-                    AssetType.UI_Effect, tr_eff, tr_eff, null);
+                    AssetType.etc, tr_eff, tr_eff, null);
 
 
                 Debug.LogError("test");

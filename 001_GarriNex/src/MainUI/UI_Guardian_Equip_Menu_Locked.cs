@@ -181,10 +181,10 @@ namespace GarriNex.MainUI
                 GA_GarriNexEvent.WriteEvent_DiscardedGuardian(mat_g_name, mat_g_type, DiscardWhy._Material_Rune);
 
                 Effect_BasicParam.Spawn("ui_rune_enhance",
-                    AssetType.UI_Effect, effect_pivot, effect_pivot, null);
+                    AssetType.etc, effect_pivot, effect_pivot, null);
 
                 Effect_BasicParam.Spawn("ui_rune_enhance",
-                    AssetType.UI_Effect, owner.equip_effect_pivots[owner.SelectedEquipIndex],
+                    AssetType.etc, owner.equip_effect_pivots[owner.SelectedEquipIndex],
                     owner.equip_effect_pivots[owner.SelectedEquipIndex] , null);
 
                 yield return new WaitForSeconds(1f);

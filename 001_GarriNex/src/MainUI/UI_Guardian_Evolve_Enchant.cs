@@ -211,7 +211,7 @@ namespace GarriNex.MainUI
 						Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();					
 						// Each spawn is awaited so that ar.effect_result is filled before its
 						// gravity targets are pointed at the target slot.
-						yield return		Effect_BasicParam.Spawn( effect_name, AssetType.Common_Encryption, slot.board.transform, slot.board.transform, ar );
+						yield return		Effect_BasicParam.Spawn( effect_name, AssetType.etc, slot.board.transform, slot.board.transform, ar );
 						Effect_BasicParam ebp = ar.effect_result;
 
 						ebp.transform.localPosition = Vector3.zero;
@@ -229,7 +229,7 @@ namespace GarriNex.MainUI
 				yield return new WaitForSeconds( 1.4f );
 
 				material_info.Clear();
-				Effect_BasicParam.Spawn( "ui_guardianenhance_receive", AssetType.Common_Encryption, guardian_info.effect_pivot, guardian_info.effect_pivot, null );
+				Effect_BasicParam.Spawn( "ui_guardianenhance_receive", AssetType.etc, guardian_info.effect_pivot, guardian_info.effect_pivot, null );
 
 				yield return new WaitForSeconds( 3.0f );
 

@@ -845,7 +845,7 @@ namespace GarriNex.MainUI
                             {
                                 UI_MoneyInfo.instance.ResetRevision();
 
-                                Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.UI, selected_item_slot.board.transform,  selected_item_slot.board.transform);
+                                Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.etc, selected_item_slot.board.transform,  selected_item_slot.board.transform);
 
                                 // The slot is emptied only when the server consumed the last of
                                 // the stack and the uid is gone from the inventory.
@@ -890,7 +890,7 @@ namespace GarriNex.MainUI
 
                             Debug.LogError("test");
 
-                            Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.UI, selected_item_slot.transform,  selected_item_slot.transform);
+                            Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.etc, selected_item_slot.transform,  selected_item_slot.transform);
 
                             if (cur_character.GetInventory().FindItemByUid(uid) == null)
                                 selected_item_slot.MakeEmpty();
@@ -929,7 +929,7 @@ namespace GarriNex.MainUI
                                 yield break;
                             }
 
-                            Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.UI, selected_item_slot.board.transform,  selected_item_slot.board.transform);
+                            Effect.Effect_BasicParam.Spawn("ui_item_use", AssetType.etc, selected_item_slot.board.transform,  selected_item_slot.board.transform);
 
                             if (cur_character.GetInventory().FindItemByUid(uid) == null)
                                 selected_item_slot.MakeEmpty();
@@ -960,7 +960,7 @@ namespace GarriNex.MainUI
                                     // Waits for the effect instance to spawn so its gravity
                                     // targets can be aimed at the energy or RP pivot before it
                                     // plays.
-                                    yield return Effect.Effect_BasicParam.Spawn("ui_potion_icon_blue", AssetType.UI, selected_item_slot.board.transform,  selected_item_slot.board.transform, ar);
+                                    yield return Effect.Effect_BasicParam.Spawn("ui_potion_icon_blue", AssetType.etc, selected_item_slot.board.transform,  selected_item_slot.board.transform, ar);
 
                                     if (cur_character.GetInventory().FindItemByUid(uid) == null)
                                         selected_item_slot.MakeEmpty();

@@ -345,7 +345,7 @@ namespace GarriNex.MainUI {
 					RefItems.RefItems_Record item_record = RefItems.GetRefItem(rfr.reward_param1);
 					string item_name = RefGameText.GetName(rfr.reward_param1);
 					reward_desc[i].SetText(string.Format(MultiLangTable.GetString("MENU_EVENT_INVITE_REWARD_4"), item_name));
-					reward_icon[i].SetTexture(item_record.item_icon, AssetType.ui);
+					reward_icon[i].SetTexture(item_record.item_icon, AssetType.etc);
 					invite_reward[i].SetText(string.Format("X{0}", rfr.reward_param2));
 					reward_icon[i].transform.localScale = new Vector3(0.7052327f, 0.7052327f, 0.7052327f);
 

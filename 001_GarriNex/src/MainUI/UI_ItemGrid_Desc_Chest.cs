@@ -50,7 +50,7 @@ namespace GarriNex.MainUI
 			}
 			
 			key_slot.gameObject.SetActive( true );
-			key_icon.SetTexture( key_texture[game_item.GetGrade()], TelteLor.Scene.AssetType.SPRITE );
+			key_icon.SetTexture( key_texture[game_item.GetGrade()], TelteLor.Scene.AssetType.etc );
 			
 			// find key quantity
 			PlayerCharacter player = null;
@@ -90,7 +90,7 @@ namespace GarriNex.MainUI
 				{
 					if( key.GetPropertyValue() == 5 )
 					{
-						key_icon.SetTexture( key_texture[5], TelteLor.Scene.AssetType.SPRITE );
+						key_icon.SetTexture( key_texture[5], TelteLor.Scene.AssetType.etc );
 						key_count_num += key.Count;
 						break;
 					}

@@ -139,10 +139,10 @@ namespace GarriNex.MainUI
         {
             selected.gameObject.SetActive(false);
         }
-        board.SetTexture(game_item.GetGradeTexture_Board(), AssetType.TexturePackage);
+        board.SetTexture(game_item.GetGradeTexture_Board(), AssetType.etc);
 
         icon.gameObject.SetActive(true);
-        icon.SetTexture(game_item.GetIconTexturePath(), AssetType.TexturePackage);
+        icon.SetTexture(game_item.GetIconTexturePath(), AssetType.etc);
         if (glass != null)
         {
             glass.gameObject.SetActive(true);
@@ -233,7 +233,7 @@ namespace GarriNex.MainUI
 			if(game_item.IsOpenSocketSlot() == true && game_item.GetAttachmentItem(1) != null)
 			{
 				gem_icon.gameObject.SetActive(true);
-				gem_icon.SetTexture(game_item.GetAttachmentItem(1).GetIconTexturePath(), AssetType.TexturePackage);
+				gem_icon.SetTexture(game_item.GetAttachmentItem(1).GetIconTexturePath(), AssetType.etc);
 			}
 			else
 			{
@@ -255,7 +255,7 @@ namespace GarriNex.MainUI
 				else
 				{
 					type_icon.gameObject.SetActive(true);
-					type_icon.SetTexture(type_texture_name, AssetType.TexturePackage);
+					type_icon.SetTexture(type_texture_name, AssetType.etc);
 				}
 			}
 			else
@@ -317,7 +317,7 @@ namespace GarriNex.MainUI
 		LoadCommonTextures();
 
         game_item = null;
-        board.SetTexture(ct_frame_empty, AssetType.TexturePackage);
+        board.SetTexture(ct_frame_empty, AssetType.etc);
 
         icon.gameObject.SetActive(false);
 
@@ -363,7 +363,7 @@ namespace GarriNex.MainUI
     {
 		LoadCommonTextures();
 
-        board.SetTexture(ct_frame_lock, AssetType.TexturePackage);
+        board.SetTexture(ct_frame_lock, AssetType.etc);
 
         icon.gameObject.SetActive(false);
 

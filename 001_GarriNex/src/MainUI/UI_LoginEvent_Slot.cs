@@ -85,10 +85,10 @@ namespace GarriNex.MainUI
 					RefGuardian.RefGuardian_Record ref_guardian; 				
 
 					ref_guardian = RefGuardian.GetGuardian(login_reward.reward_param1);
-					reward_icon2.SetTexture(ref_guardian.icon, TelteLor.Scene.AssetType.BUNDLE_RES);	
+					reward_icon2.SetTexture(ref_guardian.icon, TelteLor.Scene.AssetType.etc);	
 
 					icon_type.gameObject.SetActive(true);
-					icon_type.SetTexture(Guardian.GetGuardianTypeFrame((int)ref_guardian.type), TelteLor.Scene.AssetType.BUNDLE_RES);
+					icon_type.SetTexture(Guardian.GetGuardianTypeFrame((int)ref_guardian.type), TelteLor.Scene.AssetType.etc);
 
 					icon_star.gameObject.SetActive(true);	
 					// The star icon repeats once per grade point, so grade 3 shows three stars.
@@ -111,7 +111,7 @@ namespace GarriNex.MainUI
 
 					Vector3 ori_scale = new Vector3(0.2735176f, 0.2735176f, 0.2735176f);
 
-					reward_icon2.SetTexture(item.item_icon, TelteLor.Scene.AssetType.BUNDLE_RES );
+					reward_icon2.SetTexture(item.item_icon, TelteLor.Scene.AssetType.etc );
 					ori_scale.Set(0.3049277f, 0.3049277f, 0.3049277f);
 					reward_icon2.transform.localScale = ori_scale;
 
@@ -143,7 +143,7 @@ namespace GarriNex.MainUI
 					else if(item.type == 31)
 					{
 						icon_type.gameObject.SetActive(true);
-						icon_type.SetTexture(Guardian.GetGuardianTypeFrame(item.available_class), TelteLor.Scene.AssetType.BUNDLE_RES);		
+						icon_type.SetTexture(Guardian.GetGuardianTypeFrame(item.available_class), TelteLor.Scene.AssetType.etc);		
 						icon_star.gameObject.SetActive(true);
 						icon_star.SetRepeatCount( (int)item.grade );
 					}
@@ -153,7 +153,7 @@ namespace GarriNex.MainUI
 						if(!string.IsNullOrEmpty(classStr))
                         {
 							icon_type.gameObject.SetActive(true);
-							icon_type.SetTexture(classStr, TelteLor.Scene.AssetType.BUNDLE_RES);	
+							icon_type.SetTexture(classStr, TelteLor.Scene.AssetType.etc);	
 						}
 					}
 					break;

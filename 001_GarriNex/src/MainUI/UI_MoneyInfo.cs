@@ -328,13 +328,13 @@ namespace GarriNex.MainUI
             if (eff_type == 1)
             {
                 Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-                yield return Effect_BasicParam.Spawn("ui_potion_barcharge_blue", TelteLor.Scene.AssetType.LOCAL, rp_effect_pivot, rp_effect_pivot, ar);
+                yield return Effect_BasicParam.Spawn("ui_potion_barcharge_blue", TelteLor.Scene.AssetType.etc, rp_effect_pivot, rp_effect_pivot, ar);
                 ebp_rp = ar.effect_result;
             }
             else if (eff_type == 2)
             {
                 Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-                yield return Effect_BasicParam.Spawn("ui_potion_barcharge_blue", TelteLor.Scene.AssetType.LOCAL, energy_effect_pivot, energy_effect_pivot, ar);
+                yield return Effect_BasicParam.Spawn("ui_potion_barcharge_blue", TelteLor.Scene.AssetType.etc, energy_effect_pivot, energy_effect_pivot, ar);
                 ebp_rp = ar.effect_result;
             }
         }

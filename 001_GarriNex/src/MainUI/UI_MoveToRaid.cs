@@ -167,7 +167,7 @@ namespace GarriNex.MainUI
 
             if (user_raid_info.ref_monster3_data != null)
             {
-                icon_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.DATA);
+                icon_raid_monster.SetTexture(user_raid_info.ref_monster3_data.resource_title_image, AssetType.etc);
             }
             else
             {

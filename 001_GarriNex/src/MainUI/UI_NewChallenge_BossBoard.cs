@@ -162,7 +162,7 @@ namespace GarriNex.MainUI {
             
             AssetLoadResult ar = new AssetLoadResult();
             yield return AssetManager.Load_n_Clone(str_path,
-                                                   AssetType.Monster_Model, ar);
+                                                   AssetType.monster, ar);
             // On failure, the loading indicator stays on.
             if (ar.obj_result == null)
             {

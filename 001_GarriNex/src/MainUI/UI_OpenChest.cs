@@ -154,7 +154,7 @@ namespace GarriNex.MainUI
 				break;
 			}
 			Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
-			yield return Effect_BasicParam.Spawn(chest_effect[effect_index], AssetType.SOURCE, gameObject.transform, gameObject.transform, ar);
+			yield return Effect_BasicParam.Spawn(chest_effect[effect_index], AssetType.etc, gameObject.transform, gameObject.transform, ar);
 			Effect_BasicParam ebp = ar.effect_result;
 			this.showed_effect = false;
 			// The reward board appears after the effect's own animation length plus control_time,
@@ -276,7 +276,7 @@ namespace GarriNex.MainUI
 				this.rewards[i].MakeEmpty();
 				this.rewards[i].icon.SetTexture(tex_icon_gold);
 				this.rewards[i].icon.gameObject.SetActive(true);
-				this.rewards[i].board.SetTexture("item_board_normal", AssetType.LOCAL);
+				this.rewards[i].board.SetTexture("item_board_normal", AssetType.etc);
 				this.rewards[i].stock_count.gameObject.SetActive(true);
 				this.rewards[i].stock_count.SetText(gold.ToString ("N0"));
 				i++;
@@ -286,7 +286,7 @@ namespace GarriNex.MainUI
 				this.rewards[i].MakeEmpty();
 				this.rewards[i].icon.SetTexture(tex_icon_ruby);
 				this.rewards[i].icon.gameObject.SetActive(true);
-				this.rewards[i].board.SetTexture("item_board_normal", AssetType.LOCAL);
+				this.rewards[i].board.SetTexture("item_board_normal", AssetType.etc);
 				this.rewards[i].stock_count.gameObject.SetActive(true);
 				this.rewards[i].stock_count.SetText(MultiLangTable.GetString("SHOP_ITEM_COUNT", cash.ToString ("N0")));
 				i++;
@@ -296,7 +296,7 @@ namespace GarriNex.MainUI
 				this.rewards[i].MakeEmpty();
 				this.rewards[i].icon.SetTexture(tex_icon_friendship);
 				this.rewards[i].icon.gameObject.SetActive(true);
-				this.rewards[i].board.SetTexture("item_board_normal", AssetType.LOCAL);
+				this.rewards[i].board.SetTexture("item_board_normal", AssetType.etc);
 				this.rewards[i].stock_count.gameObject.SetActive(true);
 				this.rewards[i].stock_count.SetText(MultiLangTable.GetString("SHOP_ITEM_COUNT", friendship.ToString ("N0")));
 				i++;

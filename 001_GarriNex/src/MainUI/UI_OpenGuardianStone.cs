@@ -110,7 +110,7 @@ namespace GarriNex.MainUI
 				
 				// The config value is read as a double and truncated to int, so a fractional price
 				// loses its fraction.
-				summon_cost = (int)GarriNexSandBox.RefConfig.GetInstance().GetDouble("summon_multiple_guardian_by_cash");
+				summon_cost = (int)RefConfig.GetInstance().GetDouble("summon_multiple_guardian_by_cash");
 				txt_cost.SetText(summon_cost.ToString("N0"));
 				Init();
 				SetGuardians(guardians);
@@ -192,7 +192,7 @@ namespace GarriNex.MainUI
 			Effect_BasicParam.AsyncSpawnResult ar_eff = new Effect_BasicParam.AsyncSpawnResult();
 			//돌무더기?
 			yield return Effect_BasicParam.Spawn(
-				"ui_guardian_stone10", AssetType.Resources, root_effect, root_effect, ar_eff);
+				"ui_guardian_stone10", AssetType.etc, root_effect, root_effect, ar_eff);
 			SoundEffectModule.PlayFromResources("audio_common/guardian@stone_summon03");
 			
 			float interval_time = 0.0f;
@@ -201,7 +201,7 @@ namespace GarriNex.MainUI
 			{
 				//슬롯의 개수 만큼 함수를 호출 시켜 이팩트를 동작 시킨다.
 				yield return Effect_BasicParam.Spawn(
-					"ui_guardianstone_appear10", AssetType.Resources, root_stone, root_stone, ar_eff);
+					"ui_guardianstone_appear10", AssetType.etc, root_stone, root_stone, ar_eff);
 				if (ar_eff != null)
 				{
 					Effect_BasicParam ebp = ar_eff.effect_result;
@@ -219,7 +219,7 @@ namespace GarriNex.MainUI
 			//2. spawn last one effect object
 			//9번째 슬롯 이후 획득되는 1개의 애니메이션을 플레이.
 			yield return Effect_BasicParam.Spawn(
-				"ui_guardianstone_appear11th", AssetType.Resources, root_effect, root_effect, ar_eff);
+				"ui_guardianstone_appear11th", AssetType.etc, root_effect, root_effect, ar_eff);
 			
 			Effect_BasicParam ebp_add = ar_eff.effect_result;
 			Effect_Control ec_add = ebp_add.GetComponent<Effect_Control>();
@@ -231,7 +231,7 @@ namespace GarriNex.MainUI
 
 			//선행이팩트가 있으면 10개 완료 이팩트와 상관하지않고 배치시킨다.
 			yield return Effect_BasicParam.Spawn(
-				"ui_guardianstone_4starback", AssetType.Resources, ec_add.real_obj, ec_add.real_obj, ar_eff);
+				"ui_guardianstone_4starback", AssetType.etc, ec_add.real_obj, ec_add.real_obj, ar_eff);
 			Effect_BasicParam ebp_child_add = ar_eff.effect_result;
 			ebp_child_add.transform.parent = ec_add.real_obj;
 			ebp_child_add.transform.localPosition = Vector3.zero;
@@ -250,7 +250,7 @@ namespace GarriNex.MainUI
 				
 				//3-1. spawn effect stop
 				yield return Effect_BasicParam.Spawn(
-					"ui_guardianstone_appear10_keep", AssetType.Resources, ec.real_obj, ec.real_obj, ar_eff);
+					"ui_guardianstone_appear10_keep", AssetType.etc, ec.real_obj, ec.real_obj, ar_eff);
 				Effect_BasicParam ebp_change = ar_eff.effect_result;
 				// The keep effect is moved under the stone's parent at the same position before
 				// the original is destroyed, so the stone does not jump visually.
@@ -268,15 +268,15 @@ namespace GarriNex.MainUI
 					{
 					case 4:
 						yield return Effect_BasicParam.Spawn(
-							"ui_guardianstone_4starback", AssetType.Resources, ec.real_obj, ec.real_obj, ar_eff);
+							"ui_guardianstone_4starback", AssetType.etc, ec.real_obj, ec.real_obj, ar_eff);
 						break;
 					case 5:
 						yield return Effect_BasicParam.Spawn(
-							"ui_guardianstone_5starback", AssetType.Resources, ec.real_obj, ec.real_obj, ar_eff);
+							"ui_guardianstone_5starback", AssetType.etc, ec.real_obj, ec.real_obj, ar_eff);
 						break;
 					case 6:
 						yield return Effect_BasicParam.Spawn(
-							"ui_guardianstone_6starback", AssetType.Resources, ec.real_obj, ec.real_obj, ar_eff);
+							"ui_guardianstone_6starback", AssetType.etc, ec.real_obj, ec.real_obj, ar_eff);
 						break;
 					}
 					Effect_BasicParam ebp_child = ar_eff.effect_result;
@@ -312,7 +312,7 @@ namespace GarriNex.MainUI
 			//3-4. spawn stop effect for last stone
 			Effect_Control ec_pre_last = list_summon_stone_eff[10].GetComponent<Effect_Control>();
 			yield return Effect_BasicParam.Spawn(
-				"ui_guardianstone_appear10_keep", AssetType.Resources, ec_pre_last.real_obj, ec_pre_last.real_obj, ar_eff);
+				"ui_guardianstone_appear10_keep", AssetType.etc, ec_pre_last.real_obj, ec_pre_last.real_obj, ar_eff);
 
 			Effect_BasicParam ebp_last_change = ar_eff.effect_result;
 			ebp_last_change.transform.parent = list_summon_stone_eff[10].transform.parent;
@@ -408,7 +408,7 @@ namespace GarriNex.MainUI
 			//돌 꺠지는 이팩트 완료효과
 			Effect_BasicParam.AsyncSpawnResult asr = new Effect_BasicParam.AsyncSpawnResult();
 			yield return Effect_BasicParam.Spawn(
-				"ui_guardianstone_10summon_click", AssetType.Resources,
+				"ui_guardianstone_10summon_click", AssetType.etc,
 				guardian_slots[index].transform, guardian_slots[index].transform, asr);
 			Effect_BasicParam ebp_click = asr.effect_result;
 			ebp_click.transform.parent = guardian_slots[index].transform.parent;
@@ -464,7 +464,7 @@ namespace GarriNex.MainUI
 					btn_all_open.gameObject.SetActive(false);
 				}
 				
-				yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.Resources,
+				yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.etc,
 					guardian_slots[index].board.transform, guardian_slots[index].board.transform, null);
 				//수호신의 보드 자식에 반짝임 이팩트 재생.
 				

@@ -778,7 +778,7 @@ namespace GarriNex.MainUI
 				guardian_cost.SetText(cur_guardian.GetCost().ToString());
 				guardian_force.SetText(cur_guardian.GetGuardianAttack().ToString("N0"));
 				guardian_shield.SetText(cur_guardian.GetGuardianShield().ToString("N0"));
-				guardian_type_icon.SetTexture(Guardian.GetGuardianTypeFrame(cur_guardian.GetGuardianType()), AssetType.React);
+				guardian_type_icon.SetTexture(Guardian.GetGuardianTypeFrame(cur_guardian.GetGuardianType()), AssetType.etc);
 				guardian_star.Setup(cur_guardian.GetGrade());
 				// The enchant label is shown only for an enchanted level above zero.
 				if (cur_guardian.EnchantedLevel > 0) {

@@ -325,7 +325,7 @@ namespace GarriNex.MainUI
 			selected_item = new_item;
 
 			cur_guardian = t_new_item.pc_guardian;
-			friend_icon.SetTexture(cur_guardian.GetIconTexturePath(), AssetType.Resources);
+			friend_icon.SetTexture(cur_guardian.GetIconTexturePath(), AssetType.etc);
 			friend_level.SetText("Lv." + cur_guardian.Level);
 			friend_level.gameObject.SetActive(true);
 
@@ -471,7 +471,7 @@ namespace GarriNex.MainUI
 			}
 			else
 			{
-				friend_icon.SetTexture(cur_guardian.GetIconTexturePath(), AssetType.Resources);
+				friend_icon.SetTexture(cur_guardian.GetIconTexturePath(), AssetType.etc);
 				friend_level.SetText("Lv." + cur_guardian.Level);
 				friend_level.gameObject.SetActive(true);
 

@@ -132,7 +132,7 @@ namespace GarriNex.MainUI
 			if (ref_friend == null)
 				return;
 			
-			char_icon.SetTexture(fg.GetIconTexturePath(), AssetType.Resources);
+			char_icon.SetTexture(fg.GetIconTexturePath(), AssetType.etc);
 			char_name.SetText(fg.GetName());
 			
 			char_level.SetText("Lv." + fg.Level);

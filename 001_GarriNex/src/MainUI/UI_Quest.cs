@@ -204,7 +204,7 @@ namespace GarriNex.MainUI
             AssetLoadResult ar = new AssetLoadResult();
             // The npc_icon asset must load as a Texture; a failed load leaves the image with a
             // null texture.
-            yield return AssetManager.Load(qmd._ref_quest_main.npc_icon, typeof(Texture), AssetType.Whole_NGUI, ar);
+            yield return AssetManager.Load(qmd._ref_quest_main.npc_icon, typeof(Texture), AssetType.etc, ar);
             Texture npc_tex = (Texture)ar.obj_result;
 
             // additional delay

@@ -73,7 +73,7 @@ namespace GarriNex.MainUI
             pivot.gameObject.SetActive(qmd.IsVisible());
 
             // set icon
-            icon.SetTexture(qmd._ref_quest_main.npc_icon, AssetType.Whole_NGUI);
+            icon.SetTexture(qmd._ref_quest_main.npc_icon, AssetType.etc);
 
             btn_enable = qmd.IsVisible();
 

@@ -122,7 +122,7 @@ namespace GarriNex.MainUI
             }
             else
             {
-                guardian_icon.SetTexture(leader_guardian.GetIconTexturePath(), AssetType.InGameOnDemand);
+                guardian_icon.SetTexture(leader_guardian.GetIconTexturePath(), AssetType.etc);
                 // Draws one star per grade point.
                 star.SetRepeatCount(leader_guardian.GetGrade());
                 if (leader_guardian.EnchantedLevel != 0)
@@ -445,14 +445,14 @@ namespace GarriNex.MainUI
             {
                 case PurchaseType.Coin:
                     {
-                        icon.SetTexture(GetRewardIcon(reward.reward_type), AssetType.InGameOnDemand);
+                        icon.SetTexture(GetRewardIcon(reward.reward_type), AssetType.etc);
                         txt_name.SetText(string.Format("{0} {1}", reward.reward_param1.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_COIN")));
                         txt_count.gameObject.SetActive(false);
                     }
                     break;
                 case PurchaseType.Ruby:
                     {
-                        icon.SetTexture(GetRewardIcon(reward.reward_type), AssetType.InGameOnDemand);
+                        icon.SetTexture(GetRewardIcon(reward.reward_type), AssetType.etc);
                         txt_name.SetText(string.Format("{0} {1}", reward.reward_param1.ToString("N0"), MultiLangTable.GetString("SHOP_CATEGORY_NAME_RUBY")));
                         txt_count.gameObject.SetActive(false);
                     }
@@ -462,7 +462,7 @@ namespace GarriNex.MainUI
                     // objects left as they were.
                     if (RefItems.instance._table_data.TryGetValue(reward.reward_param1, out refitem))
                     {
-                        icon.SetTexture(refitem.item_icon, AssetType.InGameOnDemand);
+                        icon.SetTexture(refitem.item_icon, AssetType.etc);
                         txt_name.SetText(RefGameText.GetName(refitem.ref_id));
                         txt_count.gameObject.SetActive(true);
                         txt_count.SetText(string.Format("x {0}", string.Format(MultiLangTable.GetString("SHOP_ITEM_COUNT"), reward.reward_param2.ToString("N0"))));

@@ -101,7 +101,7 @@ namespace GarriNex.MainUI
                     continue;
                 }
                 Effect_BasicParam.AsyncSpawnResult ar_res = new Effect_BasicParam.AsyncSpawnResult();
-                yield return Effect_BasicParam.Spawn("ui_runeenhance_resource_us", AssetType.Effect, this.effect_pivot[uid_index], this.effect_pivot[uid_index], ar_res);
+                yield return Effect_BasicParam.Spawn("ui_runeenhance_resource_us", AssetType.etc, this.effect_pivot[uid_index], this.effect_pivot[uid_index], ar_res);
                 Effect_BasicParam ebp_res = ar_res.effect_result;
                 ebp_res.transform.localPosition = Vector3.zero;
                 foreach (GravityEffect ge in ebp_res.gravity_effect)
@@ -117,7 +117,7 @@ namespace GarriNex.MainUI
                 // destroyed after the animation.
                 if (ebp1 == null)
                 {
-                    yield return Effect_BasicParam.Spawn("ui_GuardianEnhance_targetkeep01_us", AssetType.Effect, this.target_effect_root, this.target_effect_root, ar1);
+                    yield return Effect_BasicParam.Spawn("ui_GuardianEnhance_targetkeep01_us", AssetType.etc, this.target_effect_root, this.target_effect_root, ar1);
                     ebp1 = ar1.effect_result;
                 }
             }
@@ -149,7 +149,7 @@ namespace GarriNex.MainUI
             this.target_item.exp_gauge_deco.gameObject.SetActive(true);
             bool op_opend = false;
             Effect_BasicParam.AsyncSpawnResult ar2 = new Effect_BasicParam.AsyncSpawnResult();
-            yield return Effect_BasicParam.Spawn("ui_GuardianEnhance_targetkeep02_us", AssetType.Effect, this.target_effect_root, this.target_effect_root, ar2);
+            yield return Effect_BasicParam.Spawn("ui_GuardianEnhance_targetkeep02_us", AssetType.etc, this.target_effect_root, this.target_effect_root, ar2);
             Effect_BasicParam ebp2 = ar2.effect_result;
             // The loop runs val_enchanted + 1 times: one full bar per level gained, then a final
             // pass that fills to after_ratio. With a gain of 2 levels, the bar fills to 1, 1, then
@@ -197,14 +197,14 @@ namespace GarriNex.MainUI
                     {
                         op_opend = true;
                         // This is fire-and-forget with no result, so it is not destroyed here.
-                        Effect_BasicParam.Spawn("ui_rune_unleash_us", AssetType.Effect, this.option_effect_pivot[op_effect_index], this.option_effect_pivot[op_effect_index], null);
+                        Effect_BasicParam.Spawn("ui_rune_unleash_us", AssetType.etc, this.option_effect_pivot[op_effect_index], this.option_effect_pivot[op_effect_index], null);
                         yield return new WaitForSeconds(0.5f);
                         // At the final level the exp bar is finished off as soon as the unlock
                         // effect has played.
                         if (rune_item.EnchantedLevel == enchant_val_old)
                         {
                             this.target_item.exp_gauge_deco.gameObject.SetActive(false);
-                            Effect_BasicParam.Spawn("ui_enhancebar_finish", AssetType.Effect, this.target_item.exp_gauge.transform, this.target_item.exp_gauge.transform, null);
+                            Effect_BasicParam.Spawn("ui_enhancebar_finish", AssetType.etc, this.target_item.exp_gauge.transform, this.target_item.exp_gauge.transform, null);
                         }
                         // options[0] is item option 1, so unlock slot k shows in options[k + 1].
                         this.target_item.options[op_effect_index + 1].Setup(new_op, enchant_val_old);
@@ -229,7 +229,7 @@ namespace GarriNex.MainUI
             {
                 UnityEngine.Object.Destroy(ebp2.gameObject);
             }
-            Effect_BasicParam.Spawn("ui_GuardianEnhance_target_complete_us", AssetType.Effect, this.target_effect_root, this.target_effect_root, null);
+            Effect_BasicParam.Spawn("ui_GuardianEnhance_target_complete_us", AssetType.etc, this.target_effect_root, this.target_effect_root, null);
             // The slots are cleared before SetTargetItem so the panel is rebuilt from the parsed
             // server item.
             this.PullOutAll();

@@ -150,7 +150,7 @@ namespace GarriNex.MainUI
 				star.Setup( g.GetGrade() );
 				txt_level.SetText(string.Format(TelteLor.UI.MultiLangTable.GetString("GUARDIAN_DESC_LEVEL"), g.Level, g.MaxLevel));
 				txt_enchant.SetText(string.Format("+{0}", g.EnchantedLevel)); 
-				ms_guardian_type.SetTexture(g.GetTypeTextureName(),AssetType.UI);
+				ms_guardian_type.SetTexture(g.GetTypeTextureName(),AssetType.etc);
 				txt_guardian_type.SetText(Guardian.GetGuardianTypeName(g.GetGuardianType()));
 				txt_force.SetText( g.GetGuardianBaseAttack().ToString("N0") );
 				txt_force_add.SetText( (g.GetGuardianAttack()-g.GetGuardianBaseAttack()).ToString("N0") );
@@ -244,7 +244,7 @@ namespace GarriNex.MainUI
 		IEnumerator _FocussTargetSlot(int ui_index)
 		{
 			Transform target_tr = target_info.focuss_pivot[ui_index].transform;
-			Effect_BasicParam.Spawn("ui_selectrune_focus", AssetType.Config, target_tr, target_tr, null);
+			Effect_BasicParam.Spawn("ui_selectrune_focus", AssetType.etc, target_tr, target_tr, null);
 
 			yield return new WaitForSeconds(0.2f);
 
@@ -355,13 +355,13 @@ namespace GarriNex.MainUI
 				switch (target_info.guardian.GetMaxEquipSlot())
 				{
 				case 2:
-					Effect_BasicParam.Spawn("ui_rune_createlight_slot01_02", AssetType.Config, effect_mat, effect_mat, null);
+					Effect_BasicParam.Spawn("ui_rune_createlight_slot01_02", AssetType.etc, effect_mat, effect_mat, null);
 					break;
 				case 3:
 					if (target_info.target_slot == 2)
-						Effect_BasicParam.Spawn("ui_rune_createlight_slot01", AssetType.Config, effect_mat, effect_mat, null);
+						Effect_BasicParam.Spawn("ui_rune_createlight_slot01", AssetType.etc, effect_mat, effect_mat, null);
 					else
-						Effect_BasicParam.Spawn("ui_rune_createlight_slot02", AssetType.Config, effect_mat, effect_mat, null);
+						Effect_BasicParam.Spawn("ui_rune_createlight_slot02", AssetType.etc, effect_mat, effect_mat, null);
 					break;
 				}
 

@@ -229,8 +229,8 @@ namespace GarriNex.MainUI
 
 			_skill = sa;
 			// Skill cards always use the grade 1 board frame.
-			board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.Resource);
-			icon.SetTexture(sa.GetIconTexturePath(), AssetType.Resource);
+			board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
+			icon.SetTexture(sa.GetIconTexturePath(), AssetType.etc);
 			icon.gameObject.SetActive(true);
 		}
 
@@ -252,16 +252,16 @@ namespace GarriNex.MainUI
 			ShowAndHideSetup(ContainType.guardian);
 
 			_guardian = g;
-			board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.Resource);
-			icon.SetTexture(_guardian.GetIconTexturePath(), AssetType.Resource);
+			board.SetTexture(GameItem.GetGradeTexture_Board(1), AssetType.etc);
+			icon.SetTexture(_guardian.GetIconTexturePath(), AssetType.etc);
 			icon.gameObject.SetActive(true);
 
 			txt_level.SetText(MultiLangTable.GetString("GUARDIAN_DESC_ICON_LEVEL", guardian.Level.ToString()));
-			guardian_type.SetTexture(g.GetTypeTextureName(), AssetType.Resource);
+			guardian_type.SetTexture(g.GetTypeTextureName(), AssetType.etc);
 
 			if (guardian_class_type != null)
 			{
-				guardian_class_type.SetTexture(Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), AssetType.Resource);
+				guardian_class_type.SetTexture(Guardian.GetGuardianClassTypeFrame(g.GetGuardianClassType()), AssetType.etc);
 				guardian_class_type.gameObject.SetActive(true);
 			}
 

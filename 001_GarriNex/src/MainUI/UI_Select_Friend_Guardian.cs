@@ -278,7 +278,7 @@ namespace GarriNex.MainUI
 				// with the server.
 				cur_friend = select_item.pc_data;
 				cur_guardian = (Friends.FriendGuardian)select_item.GetGuardian();
-				foreach(var u in items) {
+				foreach(UI_Select_Friend_Guardian_Item u in items) {
 					if(u != select_item)
 						u.SetSelectAble(false);
 					else
@@ -287,7 +287,7 @@ namespace GarriNex.MainUI
 			} else {
 				cur_friend = null;
 				cur_guardian = null;
-				foreach(var u in items) {
+				foreach(UI_Select_Friend_Guardian_Item u in items) {
 					u.SetSelectAble(true);
 				}	// foreach
 			}	// if

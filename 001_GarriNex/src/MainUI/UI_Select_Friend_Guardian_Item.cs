@@ -131,13 +131,13 @@ namespace GarriNex.MainUI
 
 			// check guardian data.
 			if(fg != null) {
-				this.guardian_board.SetTexture(GameItem.GetGradeTexture_Light(1), AssetType.ASSETSTORE_RESOURCE);
+				this.guardian_board.SetTexture(GameItem.GetGradeTexture_Light(1), AssetType.etc);
 				this.guardian_star.gameObject.SetActive(true);
 				this.guardian_star.Setup(fg.GetGrade());
-				this.guardian_icon.SetTexture((fg.GetIconTexturePath()), AssetType.ASSETSTORE_RESOURCE);
+				this.guardian_icon.SetTexture((fg.GetIconTexturePath()), AssetType.etc);
 				this.guardian_level.SetText("Lv." + fg.Level);
 				this.guardian_type.gameObject.SetActive(true);
-				this.guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(fg.GetGuardianType()), AssetType.ASSETSTORE_RESOURCE);
+				this.guardian_type.SetTexture(Guardian.GetGuardianTypeFrame(fg.GetGuardianType()), AssetType.etc);
 				// show enchant level.
 				if(fg.EnchantedLevel > 0) {
 					this.guardian_enchant_level.gameObject.SetActive(true);

@@ -555,7 +555,7 @@ namespace GarriNex.MainUI
                 short prev_slot_idx = 0;
                 bool is_break = false;
 
-                foreach (var row in items)
+                foreach (UI_ItemGrid_Row row in items)
                 {
                     foreach (var slot in row.items)
                     {

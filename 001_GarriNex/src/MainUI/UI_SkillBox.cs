@@ -549,7 +549,7 @@ namespace GarriNex.MainUI
 			if (cur_character.Class == 3 &&
 			    effect_root != null)
 			{
-				Effect_BasicParam.Spawn("ui_sorceress_hit", AssetType.Effect, effect_root, effect_root);
+				Effect_BasicParam.Spawn("ui_sorceress_hit", AssetType.etc, effect_root, effect_root);
 			}
 
 			// 캐릭터 스킬 훈련 애니메이션 시작.
@@ -621,7 +621,7 @@ namespace GarriNex.MainUI
 					cur_skill_slot = deck_skill_slots[i];
 					selected_skill_slot = i;
 
-					Effect_BasicParam.Spawn("ui_select_focus", AssetType.Effect, cur_skill_slot.transform, cur_skill_slot.transform);
+					Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 					
 					return;
 				}
@@ -649,7 +649,7 @@ namespace GarriNex.MainUI
 				cur_skill_slot.OnSelected();
 			}
 			
-			Effect_BasicParam.Spawn("ui_select_focus", AssetType.Effect, cur_skill_slot.transform, cur_skill_slot.transform);
+			Effect_BasicParam.Spawn("ui_select_focus", AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 		}
 		#endregion
 	}

@@ -338,7 +338,7 @@ namespace GarriNex.MainUI
 			{
 				if(effect_root != null)
 				{
-					Effect.Effect_BasicParam.Spawn("ui_sorceress_hit", TelteLor.Scene.AssetType.Bg, effect_root, effect_root, null);
+					Effect.Effect_BasicParam.Spawn("ui_sorceress_hit", TelteLor.Scene.AssetType.scene, effect_root, effect_root, null);
 				}
 			}
 

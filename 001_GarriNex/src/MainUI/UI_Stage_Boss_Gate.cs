@@ -147,7 +147,7 @@ namespace GarriNex.MainUI
         {
             txt_title.SetText(RefGameText.GetName(mr.monster_ref_id));
             boss_icon.gameObject.SetActive(true);
-            boss_icon.SetTexture(mr._GetRefMonsterImagePath(), TelteLor.Scene.AssetType.RemotePack);
+            boss_icon.SetTexture(mr._GetRefMonsterImagePath(), TelteLor.Scene.AssetType.etc);
 
             RefMonster_Record monster = RefMonster.GetMonster(mr.monster_ref_id);
 
@@ -160,7 +160,7 @@ namespace GarriNex.MainUI
             else
             {
                 boss_type_icon.gameObject.SetActive(true);
-                boss_type_icon.SetTexture(Guardian.GetGuardianTypeFrame((int)monster.attribute), TelteLor.Scene.AssetType.RemotePack);
+                boss_type_icon.SetTexture(Guardian.GetGuardianTypeFrame((int)monster.attribute), TelteLor.Scene.AssetType.etc);
             }
         }
 

@@ -21,7 +21,7 @@ namespace GarriNex.MainUI
             // description are still set.
             if (item_rec != null)
             {
-                icon.SetTexture(item_rec.item_icon, TelteLor.Scene.AssetType.RemotePack);   
+                icon.SetTexture(item_rec.item_icon, TelteLor.Scene.AssetType.etc);   
             }
             txt_name.SetText(GarriNex.SandBox.RefGameText.GetName(ref_item));
             txt_desc.SetText(GarriNex.SandBox.RefGameText.GetDesc(ref_item));

@@ -142,7 +142,7 @@ namespace GarriNex.MainUI {
 			txt_effects[0].gameObject.SetActive( false );
 			txt_effects[1].gameObject.SetActive( false );
 			txt_effects[2].gameObject.SetActive( false );
-			icon_type.SetTexture( RefGameText.GetName(ei.reward_info), Scene.AssetType.BUNDLE_RESOURCE );
+			icon_type.SetTexture( RefGameText.GetName(ei.reward_info), Scene.AssetType.etc );
 			txt_time.gameObject.SetActive(true);
 
 			// 詳細が決まっていないのでベタうち
@@ -268,7 +268,7 @@ namespace GarriNex.MainUI {
 
 					RefItems.RefItems_Record item_record;
 					if( RefItems.instance._table_data.TryGetValue( event_info.event_week_dungeon.drop_item_ref_id1, out item_record ) ) {
-						icon_type.SetTexture( item_record.item_icon, Scene.AssetType.BUNDLE_RESOURCE );
+						icon_type.SetTexture( item_record.item_icon, Scene.AssetType.etc );
 					}
 					break;
 				}
@@ -303,7 +303,7 @@ namespace GarriNex.MainUI {
 			txt_effects[2].gameObject.SetActive( false );
 
 			// The icon name uses the text id right after the season's title id.
-			icon_type.SetTexture(RefGameText.GetName(RefMap.GetInstance()._infinite_season.season + 1), Scene.AssetType.BUNDLE_RESOURCE);
+			icon_type.SetTexture(RefGameText.GetName(RefMap.GetInstance()._infinite_season.season + 1), Scene.AssetType.etc);
 			txt_time.gameObject.SetActive(false);
 			next_time = 0f;
 			Refresh();

@@ -233,10 +233,10 @@ namespace GarriNex.MainUI
 		public virtual void Setup(SandBox.RefMonster.RefMonster_Record ref_mob_data, int lv)
 		{
 			ref_monster_data = ref_mob_data;
-			icon.SetTexture(ref_monster_data.resource_title_image, TelteLor.Scene.AssetType.Scene);
+			icon.SetTexture(ref_monster_data.resource_title_image, TelteLor.Scene.AssetType.scene);
 			// The attribute drives the series frame and FindSeariesMonster lookups.
 			mob_searies = ref_monster_data.attribute;
-			series_type.SetTexture(SandBox.Guardian.GetGuardianTypeFrame(mob_searies), TelteLor.Scene.AssetType.Scene);
+			series_type.SetTexture(SandBox.Guardian.GetGuardianTypeFrame(mob_searies), TelteLor.Scene.AssetType.scene);
 
 			level.SetText(string.Format("Level {0}", lv));
 

@@ -21,7 +21,7 @@ namespace GarriNex.MainUI
 
 		public void Setup(RefMap.RefMap_Record m)
 		{
-			image.SetTexture(m.res_image_floor, AssetType.Bundle);
+			image.SetTexture(m.res_image_floor, AssetType.etc);
 		}
 
 		public void Start_Slide(Vector3 cp, Vector3 tp, float s, bool he)

@@ -20,14 +20,14 @@ namespace GarriNex.MainUI
 			if(locked) {
 				// Scaling gray by 1.2 gives a lighter gray text colour for locked tiles.
 				text.SetColor(Color.gray * 1.2f);
-				board.SetTexture(m._GetStageIcon() + "_close", AssetType.Bundle);
+				board.SetTexture(m._GetStageIcon() + "_close", AssetType.etc);
 				open_effect_normal.gameObject.SetActive(false);
 				open_effect_event.gameObject.SetActive(false);
 				icon_complete.gameObject.SetActive(false);
 			}
 			else {
 				text.SetColor(Color.white);
-				board.SetTexture(m._GetStageIcon() + "_open", AssetType.Bundle);
+				board.SetTexture(m._GetStageIcon() + "_open", AssetType.etc);
 
 				if(UI_Stage_Normal.instance.IsEventMode() == true) {
 					open_effect_normal.gameObject.SetActive(false);

@@ -24,7 +24,7 @@ public class UI_Stage_Normal_Item_Boss : UI_Stage_Normal_ItemBase
 		board.gameObject.SetActive( false );
 		boss_image.gameObject.SetActive( true );
 		
-		boss_image.SetTexture( m._GetRefMonsterImagePath(), AssetType.Resources ) ;
+		boss_image.SetTexture( m._GetRefMonsterImagePath(), AssetType.etc ) ;
 		
 		boss_type.gameObject.SetActive( true );
 		RefMonster.RefMonster_Record rf = RefMonster.GetMonster( m.monster_ref_id );

@@ -33,7 +33,7 @@ public class UI_Stage_Normal_Item_Dungeon_Boss : UI_Stage_Normal_ItemBase
 		
 		// Replaces the stage number set by base.Setup with the boss name.
 		this.text.SetText( GarriNex.SandBox.RefGameText.GetName( m.monster_ref_id ) );
-		boss_image.SetTexture( m._GetRefMonsterImagePath(), TelteLor.Scene.AssetType.Resources ) ;
+		boss_image.SetTexture( m._GetRefMonsterImagePath(), TelteLor.Scene.AssetType.etc ) ;
 		
 		boss_type.gameObject.SetActive( true );
 		var target_monster = GarriNex.SandBox.RefMonster.GetMonster( m.monster_ref_id );
@@ -59,7 +59,7 @@ public class UI_Stage_Normal_Item_Dungeon_Boss : UI_Stage_Normal_ItemBase
 			break ;
 		}
 		
-		GarriNex.Effect.Effect_BasicParam.Spawn( "ui_weekboss_back", TelteLor.Scene.AssetType.AssetBundle, open_effect, open_effect, null ) ;
+		GarriNex.Effect.Effect_BasicParam.Spawn( "ui_weekboss_back", TelteLor.Scene.AssetType.etc, open_effect, open_effect, null ) ;
 	}
 	
 	public void SetLnkedEventItem( UI_Stage_Event_Item.EventInfoLnk evnt )

@@ -28,7 +28,7 @@ namespace GarriNex.MainUI
 		{
 			if (selected_skill_item == null || selected_skill_item.effect_target == null) { return; }
 
-			Effect_BasicParam.Spawn("ui_skill_upgrade", TelteLor.Scene.AssetType.EFFECT, selected_skill_item.effect_target, selected_skill_item.effect_target);
+			Effect_BasicParam.Spawn("ui_skill_upgrade", TelteLor.Scene.AssetType.etc, selected_skill_item.effect_target, selected_skill_item.effect_target);
 		}
 	}
 }

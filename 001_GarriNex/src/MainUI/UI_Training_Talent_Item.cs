@@ -117,7 +117,7 @@ namespace GarriNex.MainUI
 
         public void StartEffect()
         {
-            Effect_BasicParam.Spawn("ui_skill_upgrade", TelteLor.Scene.AssetType.EFFECT, scale_pivot, scale_pivot);
+            Effect_BasicParam.Spawn("ui_skill_upgrade", TelteLor.Scene.AssetType.etc, scale_pivot, scale_pivot);
             GarriNex.Field.UI_Damage.Spawn_SkillGarriNex(scale_pivot.position);
         }
     }

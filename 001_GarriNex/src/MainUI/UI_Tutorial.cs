@@ -217,7 +217,7 @@ namespace GarriNex.MainUI
 			if(!image_npc.gameObject.activeSelf)
 			{
 				image_npc.gameObject.SetActive(true);
-				image_npc.SetTexture(npc_name, AssetType.UITEX);
+				image_npc.SetTexture(npc_name, AssetType.etc);
 
 				CharModel main_char = MainControl.instance.GetCharModel();
 				main_char.Start_Quest();
@@ -235,7 +235,7 @@ namespace GarriNex.MainUI
 			if(!image_npc.gameObject.activeSelf)
 			{
 				image_npc.gameObject.SetActive(true);
-				image_npc.SetTexture("npc_03", AssetType.UITEX);
+				image_npc.SetTexture("npc_03", AssetType.etc);
 
 				CharModel main_char = MainControl.instance.GetCharModel();
 				main_char.Start_Quest();

@@ -911,7 +911,7 @@ namespace GarriNex.MainUI
 					pvp_deck_slots[i].OnSelected();
 					cur_skill_slot = pvp_deck_slots[i];
 					selected_skill_slot = i;
-					Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.UI, cur_skill_slot.transform, cur_skill_slot.transform);
+					Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 					return;
 				}
 			}
@@ -923,7 +923,7 @@ namespace GarriNex.MainUI
 				selected_skill_slot = 2;
 			}
 
-			Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.UI, cur_skill_slot.transform, cur_skill_slot.transform);
+			Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 			
 			cur_skill_slot.OnSelected();
 		}
@@ -946,7 +946,7 @@ namespace GarriNex.MainUI
 					pvp_deck_slots[i].OnSelected();
 					cur_skill_slot = pvp_deck_slots[i];
 					selected_skill_slot = i;
-					Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.UI, cur_skill_slot.transform, cur_skill_slot.transform);
+					Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 					return;
 				}
 			}
@@ -967,7 +967,7 @@ namespace GarriNex.MainUI
 				cur_skill_slot.OnSelected();
 			}
 
-			Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.UI, cur_skill_slot.transform, cur_skill_slot.transform);
+			Effect_BasicParam.Spawn("ui_select_focus", TelteLor.Scene.AssetType.etc, cur_skill_slot.transform, cur_skill_slot.transform);
 		}
 	}
 }

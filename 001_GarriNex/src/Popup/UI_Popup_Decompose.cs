@@ -127,7 +127,7 @@ namespace GarriNex.Popup
                 {
                     instance.receive_result = true;
                     GarriNex.Effect.Effect_BasicParam.AsyncSpawnResult ar = new GarriNex.Effect.Effect_BasicParam.AsyncSpawnResult();
-                    yield return Effect_BasicParam.Spawn("ui_item_decomposition", TelteLor.Scene.AssetType.UI, this.effect_pivot, this.effect_pivot, ar);
+                    yield return Effect_BasicParam.Spawn("ui_item_decomposition", TelteLor.Scene.AssetType.etc, this.effect_pivot, this.effect_pivot, ar);
                     SoundEffectModule.Play(this.sound_decompose, 0f);
                     Effect_BasicParam ebp = ar.effect_result;
                     yield return new WaitForSeconds(1.5f);
@@ -191,7 +191,7 @@ namespace GarriNex.Popup
                     {
                         // One shine effect per slot, spawned one after another. ar keeps only the
                         // last result, which sets the final wait.
-                        yield return GarriNex.Effect.Effect_BasicParam.Spawn("ui_icon_shining_us", TelteLor.Scene.AssetType.UI, slot.board.transform, slot.board.transform, ar);
+                        yield return GarriNex.Effect.Effect_BasicParam.Spawn("ui_icon_shining_us", TelteLor.Scene.AssetType.etc, slot.board.transform, slot.board.transform, ar);
                     }
                     ebp = ar.effect_result;
                     yield return new WaitForSeconds(ebp.animation_length + 1f);

@@ -27,7 +27,7 @@ namespace GarriNex.Popup
 
 			public void Setup( RefTutorial.RefTutorial_Record data )
 			{
-				icon_op.SetTexture( data.contents_icon, TelteLor.Scene.AssetType.ResourcesLoad );
+				icon_op.SetTexture( data.contents_icon, TelteLor.Scene.AssetType.etc );
 				op_desc.SetText( RefGameText.GetDesc( data.string_func_id ) );			
 				if( op_condition != null )
 				{

@@ -210,7 +210,7 @@ namespace GarriNex.Popup
                 {
                     GA_GarriNexEvent.WriteEvent_Economy_UseRuby(ContentsType.Reforge, string.Empty, instance.reforge_cash);
                     Effect_BasicParam.AsyncSpawnResult spawn_result = new Effect_BasicParam.AsyncSpawnResult();
-                    yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", AssetType.Prefab, instance.effect_pivot, instance.effect_pivot, spawn_result);
+                    yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", AssetType.etc, instance.effect_pivot, instance.effect_pivot, spawn_result);
                     Effect_BasicParam effect = spawn_result.effect_result;
                     yield return new WaitForSeconds(0.4f);
                     // The slot is looked up again so the popup shows the reforged item as the
@@ -218,7 +218,7 @@ namespace GarriNex.Popup
                     UI_ForgeItemSlot item_slot = UI_ForgeItemBox.instance.FindItemSlot(instance.equip_slot.game_item.ItemUid);
                     instance.equip_slot.Setup(item_slot.game_item);
                     yield return new WaitForSeconds(0.3f);
-                    yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.Prefab, instance.equip_slot.board.transform, instance.equip_slot.board.transform, spawn_result);
+                    yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.etc, instance.equip_slot.board.transform, instance.equip_slot.board.transform, spawn_result);
                     effect = spawn_result.effect_result;
                     yield return new WaitForSeconds(effect.animation_length + 1f);
                     // item_slot was already used on the line above, so this check only guards the
@@ -282,13 +282,13 @@ namespace GarriNex.Popup
                     // count is overwritten with add_count.
                     result_item.Count = add_count;
                     Effect_BasicParam.AsyncSpawnResult spawn_result = new Effect_BasicParam.AsyncSpawnResult();
-                    yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", AssetType.Prefab, instance.effect_pivot, instance.effect_pivot, spawn_result);
+                    yield return Effect_BasicParam.Spawn("ui_itemenhance_target_complete", AssetType.etc, instance.effect_pivot, instance.effect_pivot, spawn_result);
                     Effect_BasicParam effect = spawn_result.effect_result;
                     yield return new WaitForSeconds(0.4f);
                     instance.equip_slot.Setup(result_item);
                     instance.desc.SetText(result_item.GetDesc());
                     yield return new WaitForSeconds(0.3f);
-                    yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.Prefab, instance.equip_slot.board.transform, instance.equip_slot.board.transform, spawn_result);
+                    yield return Effect_BasicParam.Spawn("ui_icon_shining_us", AssetType.etc, instance.equip_slot.board.transform, instance.equip_slot.board.transform, spawn_result);
                     effect = spawn_result.effect_result;
                     yield return new WaitForSeconds(effect.animation_length + 1f);
                     Debug.Log("Decompose Item Uid : " + result_item.ItemUid);

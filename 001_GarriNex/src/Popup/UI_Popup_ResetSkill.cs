@@ -131,7 +131,7 @@ namespace GarriNex.Popup
             GameItem icon_item = new GameItem();
             // Only builds an item to take its icon path for display.
             icon_item.Parse(223, 1);
-            this.item_icon.SetTexture(icon_item.GetIconTexturePath(), AssetType.Texture);
+            this.item_icon.SetTexture(icon_item.GetIconTexturePath(), AssetType.etc);
             // Shows the held amount against the one needed, for example "2/1".
             this.txt_use_item.SetText(string.Format("{0}/1", item_count));
             if (0 != item_count)

@@ -118,7 +118,7 @@ namespace GarriNex.Popup
             }
             else if (tex_name.Length > 0)
             {
-                instance.reward_icon.SetTexture(tex_name, AssetType.Texture);
+                instance.reward_icon.SetTexture(tex_name, AssetType.etc);
             }
             // The count is only shown above one, so a single reward shows no number.
             if (count <= 1)

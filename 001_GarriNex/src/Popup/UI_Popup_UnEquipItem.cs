@@ -7,6 +7,7 @@ using GarriNex.MainUI;
 using TelteLor.UI;
 using GarriNex.SNS;
 using GarriNex.Popup;
+using GarriNex.SandBox;
 
 namespace GarriNex.Popup
 {

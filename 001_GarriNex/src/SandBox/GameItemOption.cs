@@ -95,7 +95,7 @@ namespace GarriNex.SandBox
         /// The popup tooltip and the inline view use the same colour code for both plain and
         /// highlighted text, so only the choice of colour differs.
         /// </summary>
-        public TextLabel.TextBlock[] GetOptionDesc(short level, bool is_popup_tooltip)
+        public TextLabel.TextBlock[] GetOptionDesc(short level, bool is_popup_tooltip = false)
         {
             if (is_popup_tooltip == true)
             {
@@ -149,7 +149,7 @@ namespace GarriNex.SandBox
         /// Option index 1 gets distinct plain and highlight colours; every other index uses ^F for
         /// both in either view.
         /// </summary>
-        public TextLabel.TextBlock[] GetOptionRuneDesc(short level, bool is_popup_tooltip)
+        public TextLabel.TextBlock[] GetOptionRuneDesc(short level, bool is_popup_tooltip = false)
         {
             if (is_popup_tooltip == true)
             {

@@ -794,7 +794,7 @@ namespace GarriNex.SandBox
         /// Returns the coroutine of the chosen entry flow, so the caller can wait until entry
         /// finishes.
         /// </summary>
-        public Coroutine TryToEnterMap( FieldBattleMode battle_mode, RefMap_Record target_map, PlayerCharacter friend, Friends.FriendGuardian friend_guardian ) {
+        public Coroutine TryToEnterMap( FieldBattleMode battle_mode, RefMap_Record target_map, PlayerCharacter friend = null, Friends.FriendGuardian friend_guardian = null ) {
             //BGM, SE - 전투장 입장시 BGM과 사운드 텀에 해주는것, 끝나면 됨 이중, EnterMap으로 진행됨
             BGMModule.Stop( 0.1f );
             SoundEffectModule.PlayFromResources( "audio_common/effect_battle_area_enter" );

@@ -274,7 +274,7 @@ namespace GarriNex.SandBox
 			MainUI.UI_RaidBattle.instance.Hide();
 			
 			// The raid is entered with the Raid field mode index and no release objects.
-			int battle_mode_index = (int)Field.FieldControl.FieldBattle_Mode.Raid;
+			int battle_mode_index = (int)FieldBattleMode.Raid;
 			EnterToField.Spawn(target_map.res_obj, battle_mode_index, null, SceneChangeHint.MoveToField_Raid);
 		}
 

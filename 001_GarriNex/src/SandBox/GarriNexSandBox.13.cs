@@ -199,7 +199,7 @@ namespace GarriNex.SandBox
             // and the language falls back to English.
             if (AppControl.instance.IsGlobalVersion())
             {
-                MultiLangType lang_type = MultiLangType.English;
+                MultiLangType lang_type = MultiLangType.ENGLISH;
                 string lang = PlayerPrefs.GetString("option_lang", "unknown");
                 if (lang == "unknown")
                 {
@@ -211,7 +211,7 @@ namespace GarriNex.SandBox
                 }
                 catch (Exception e)
                 {
-                    lang_type = MultiLangType.English;
+                    lang_type = MultiLangType.ENGLISH;
                     Debug.Log(e.ToString());
                 }
 

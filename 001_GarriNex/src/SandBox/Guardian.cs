@@ -10,6 +10,10 @@ namespace GarriNex.SandBox
 
     public class Guardian : BattleObject
     {
+        // Guardian usage types, as RefGuardian.UsageType.
+        public static class GuardianUsageType { public const int Event = RefGuardian.UsageType.Event, RuneShared = RefGuardian.UsageType.RuneShared; }
+        public static class USE_TYPE { public const int SELLING = RefGuardian.UsageType.SELLING; }
+
         public const int LastGuardianGrade = 6;
         public const int Guardian_Common_MaxLevel = 20;
         private sec_long _guardian_uid = 0L;

@@ -61,7 +61,7 @@ namespace GarriNex.SandBox
             {
                 return id.ToString();
             }
-            return refGameTextData.name_list[(int)MultiLangType.Eng];
+            return refGameTextData.name_list[(int)MultiLangType.ENGLISH];
         }
         public static string GetDesc(int id)
         {

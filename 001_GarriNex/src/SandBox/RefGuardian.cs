@@ -13,6 +13,9 @@ namespace GarriNex.SandBox
 	{
 		// usage_type: 1 normal, 2 material (no equip slots).
 		public static class UsageType { public const int Normal = 1, Material = 2, Event = 3, RuneShared = 4, Attack = 5, Possession = 6, SELLING = 7; }
+		public static class Guardian_UsageType { public const int Attack = UsageType.Attack; }
+		public enum Guardian_usage_type { Possession = UsageType.Possession }
+		public enum Selectable_Product { FREE_EVENT }
 
 		public class RefGuardian_Record : RefDataRecord
 		{

@@ -12,6 +12,9 @@ namespace GarriNex.SandBox
     /// </summary>
     public class RefItems : RefDataTable
     {
+        // Top item kinds of a map, as RefMap.TOP_ITEM_TYPE.
+        public enum ItemType { Skill = RefMap.TOP_ITEM_TYPE.Skill }
+
         /// <summary>
         /// Set by the constructor, so the newest RefItems built is the one GetRefItem reads.
         /// </summary>

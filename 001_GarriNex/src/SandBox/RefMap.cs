@@ -17,7 +17,8 @@ namespace GarriNex.SandBox
 		public static class MapType { public const byte NEW_CHALLENGE_MODE = (byte)Type.Challenge; }
 		public enum TYPE { FIELD_BATTLE, CONDITION, INBOX }
 		public enum STAGE { SPECIAL }
-		public enum TOP_ITEM_TYPE { GATE }
+		// top_item_type 0 is none.
+		public enum TOP_ITEM_TYPE { GATE = 1, Skill }
 
 		/// <summary>
 		/// One season's floors. The floor lookups only work after PostLinkDatas has filled

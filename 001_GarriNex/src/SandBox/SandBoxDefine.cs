@@ -30,6 +30,61 @@ namespace GarriNex.SandBox
 	/// </summary>
 	public static class eEventType
 	{
-		public const int GuardianRecipe = 0;
+		public const int GuardianRecipe = EventManager.EventType.LimitedGuardianMix;
+	}
+
+	/// <summary>
+	/// More EventInfo.event_type values (numbered after EventManager.EventType).
+	/// </summary>
+	public static class REF
+	{
+		public static class EVENT
+		{
+			public const int DUNGEON_GOLD = 5;
+			public const int DUNGEON_SOUL_STONE = 6;
+			public const int STAGE_SERISE_DUNGEON = 7;
+			public const int STAGE_EVENT = 8;
+		}
+	}
+
+	public static class GameItemPiece
+	{
+		// The guardian piece item types (GameItem describes both as I_GUARDIAN_EVOLVE).
+		public enum GuardianPieceType
+		{
+			SOUL_STONE = ItemType.GUARDIAN_SACRIFICE_SOUL,
+			EVOLUTION_MATERIAL = ItemType.GUARDIAN_EVOLVE,
+		}
+	}
+
+	public static class SbDefine
+	{
+		// Socket item types.
+		public enum ITEM_TYPE
+		{
+			WORLD_STONE = ItemType.RUNE,
+			SPECIAL = ItemType.SPECIAL_RUNE,
+		}
+	}
+
+	public static class Character
+	{
+		public static class Attribute
+		{
+			// RefMonster attribute, from 1.
+			public static class Type
+			{
+				public const int FIRE = 1, WATER = 2, WIND = 3, DARK = 4, LIGHT = 5;
+			}
+		}
+	}
+
+	public static class RefRewardSet
+	{
+		public static class RefRewardSet_Record
+		{
+			// reward_param_type of the reward tables.
+			public enum ParameterType { Item, Ruby, Coin, Friendship }
+		}
 	}
 }

@@ -291,7 +291,7 @@ namespace GarriNex.SandBox
         /// <param name="event_id"></param>
         /// <param name="refid"></param>
         /// <returns></returns>
-        public bool IsComplete(EventID event_id, int refid)
+        public bool IsComplete(EventID event_id, int refid = 0)
         {
             string event_key = MakeKey(event_id, refid);
 
@@ -304,7 +304,7 @@ namespace GarriNex.SandBox
             return false;
         }
 
-        public bool IsRized(EventID event_id, int refid)
+        public bool IsRized(EventID event_id, int refid = 0)
         {
             string event_key = MakeKey(event_id, refid);
 

@@ -7,11 +7,9 @@ using UnityEngine;
 
 namespace TelteLor.Net
 {
-    /// <summary>
-    /// A TCP connection that sends and receives NetWritePacket / NetReadPacket packets. The socket
-    /// callbacks run on other threads: ConnectComplete, ProcessSinglePacket and ShutdownFinished
-    /// (once, when the connection ends: failed connect, closed by the peer, error or Shutdown) too.
-    /// </summary>
+    // A TCP connection that sends and receives NetWritePacket / NetReadPacket packets. The socket
+    // callbacks run on other threads: ConnectComplete, ProcessSinglePacket and ShutdownFinished
+    // (once, when the connection ends: failed connect, closed by the peer, error or Shutdown) too.
     public abstract class AsyncSocket
     {
         protected Socket socket;
@@ -136,9 +134,7 @@ namespace TelteLor.Net
             }
         }
 
-        /// <summary>
-        /// Queued while a send is running; dropped when not connected.
-        /// </summary>
+        // Queued while a send is running; dropped when not connected.
         public void WritePacket(NetWritePacket packet)
         {
             Socket s = socket;

@@ -1,8 +1,6 @@
 namespace TelteLor.Net
 {
-    /// <summary>
-    /// A receive buffer: bytes [0, offset) hold data not yet made into packets.
-    /// </summary>
+    // A receive buffer: bytes [0, offset) hold data not yet made into packets.
     public class NetBuffer
     {
         public byte[] buffer;

@@ -2,9 +2,7 @@ using System.Text;
 
 namespace TelteLor.Net
 {
-    /// <summary>
-    /// Reads one packet written by NetWritePacket, in place in the receive buffer.
-    /// </summary>
+    // Reads one packet written by NetWritePacket, in place in the receive buffer.
     public struct NetReadPacket
     {
         public int type;
@@ -12,9 +10,7 @@ namespace TelteLor.Net
         int pos;
         int end;
 
-        /// <summary>
-        /// False when the bytes are not one whole packet.
-        /// </summary>
+        // False when the bytes are not one whole packet.
         public bool Create(ref byte[] buf, int offset, int size)
         {
             int packet_size = 0;

@@ -3,10 +3,8 @@ using System.Text;
 
 namespace TelteLor.Net
 {
-    /// <summary>
-    /// One packet on the wire: compact size of the whole packet, compact packet type, then the fields
-    /// (a string is a compact byte count and its UTF-8 bytes).
-    /// </summary>
+    // One packet on the wire: compact size of the whole packet, compact packet type, then the fields
+    // (a string is a compact byte count and its UTF-8 bytes).
     public class NetWritePacket
     {
         int type;

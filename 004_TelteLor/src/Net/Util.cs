@@ -2,14 +2,10 @@ using System.Collections.Generic;
 
 namespace TelteLor.Net
 {
-    /// <summary>
-    /// The wire's compact uint16: below 0x80 one byte, else two bytes (0x80 | high, low), up to 0x7fff.
-    /// </summary>
+    // The wire's compact uint16: below 0x80 one byte, else two bytes (0x80 | high, low), up to 0x7fff.
     public static class Util
     {
-        /// <summary>
-        /// Returns the bytes the number takes, 0 when fewer than that are in size; value gets it.
-        /// </summary>
+        // Returns the bytes the number takes, 0 when fewer than that are in size; value gets it.
         public static int ReadCompactU16(ref byte[] buf, int offset, int size, ref int value)
         {
             if (size < 1)

@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// Also the column of a string in the game's ui text table: 0 Korean, 1 English.
-    /// </summary>
+    // Also the column of a string in the game's ui text table: 0 Korean, 1 English.
     public enum MultiLangType
     {
         KOREAN,
@@ -12,16 +10,12 @@ namespace TelteLor.UI
         JAPANESE,
     }
 
-    /// <summary>
-    /// Strings by id for the current language. The game's table (RefUiText.UIModuleBroker, made when
-    /// ref_ui_text is parsed) replaces instance; until then every id answers itself.
-    /// </summary>
+    // Strings by id for the current language. The game's table (RefUiText.UIModuleBroker, made when
+    // ref_ui_text is parsed) replaces instance; until then every id answers itself.
     public class MultiLangTable
     {
         public static MultiLangTable instance = new MultiLangTable();
-        /// <summary>
-        /// Raised on every language change and new table so labels and fonts know to refresh.
-        /// </summary>
+        // Raised on every language change and new table so labels and fonts know to refresh.
         public static int revision_id;
 
         public MultiLangType cur_language;
@@ -63,9 +57,7 @@ namespace TelteLor.UI
             return "ko";
         }
 
-        /// <summary>
-        /// With args the string is a format: GetString("LEVEL", 3) on "Lv.{0}" gives "Lv.3".
-        /// </summary>
+        // With args the string is a format: GetString("LEVEL", 3) on "Lv.{0}" gives "Lv.3".
         public static string GetString(string id, params object[] args)
         {
             string s = instance.GetString(id, instance.cur_language);
@@ -89,10 +81,8 @@ namespace TelteLor.UI
             return (int)instance.cur_language;
         }
 
-        /// <summary>
-        /// A language the table lacks is ignored. Objects tagged "MultiLanguage" get
-        /// RefreshMultiLanguage.
-        /// </summary>
+        // A language the table lacks is ignored. Objects tagged "MultiLanguage" get
+        // RefreshMultiLanguage.
         public static void ChangeLanguage(MultiLangType lang)
         {
             if (instance.HasLanguage(lang) == false)

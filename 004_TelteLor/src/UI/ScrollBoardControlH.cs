@@ -3,17 +3,13 @@ using System.Collections.Generic;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// Horizontal twin of ScrollBoardControl: items are laid along x (0, -w1, -w1-w2 ...) and the
-    /// scroll runs on scroll_root's x. Selection and clicks are the vertical board's.
-    /// </summary>
+    // Horizontal twin of ScrollBoardControl: items are laid along x (0, -w1, -w1-w2 ...) and the
+    // scroll runs on scroll_root's x. Selection and clicks are the vertical board's.
     public class ScrollBoardControlH : ScrollBoardControl
     {
         protected bool scroll_right;
         protected bool scroll_to_end;
-        /// <summary>
-        /// Least easing speed, in local units per second.
-        /// </summary>
+        // Least easing speed, in local units per second.
         protected float smooth_scroll_speed = 2.0f;
 
         public new ScrollBoardItemH[] items
@@ -90,9 +86,7 @@ namespace TelteLor.UI
             scroll_depth = Camera.main.WorldToScreenPoint(scroll_root.position).z;
         }
 
-        /// <summary>
-        /// Lays out a new items list from the start; with scroll_to_end set it then eases to the end.
-        /// </summary>
+        // Lays out a new items list from the start; with scroll_to_end set it then eases to the end.
         protected new void PostBuildItemList()
         {
             selected_item = null;
@@ -111,9 +105,7 @@ namespace TelteLor.UI
             Clipper.Setup_R(scroll_root.gameObject, clipper);
         }
 
-        /// <summary>
-        /// Lays out the items again with the scroll back at the start.
-        /// </summary>
+        // Lays out the items again with the scroll back at the start.
         public void ResetScrollPos()
         {
             smooth_scroll = false;
@@ -149,9 +141,7 @@ namespace TelteLor.UI
             base.OnSelChanged(new_item);
         }
 
-        /// <summary>
-        /// An item finished folding (ScrollBoardItemH.SetFold): it leaves the list.
-        /// </summary>
+        // An item finished folding (ScrollBoardItemH.SetFold): it leaves the list.
         public virtual void OnItemFold(ScrollBoardItemH item)
         {
             List<ScrollBoardItemH> rest = new List<ScrollBoardItemH>(items);

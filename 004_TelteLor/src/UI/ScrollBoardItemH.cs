@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// One item of a ScrollBoardControlH: the row's height easing serves as the item's width.
-    /// </summary>
+    // One item of a ScrollBoardControlH: the row's height easing serves as the item's width.
     public class ScrollBoardItemH : ScrollBoardItem
     {
         bool folding;
@@ -12,9 +10,7 @@ namespace TelteLor.UI
         public float width { get { return height; } set { height = value; } }
         public float target_width { get { return target_height; } set { target_height = value; } }
 
-        /// <summary>
-        /// Shrinks the item to nothing, then hands it to the owner's OnItemFold.
-        /// </summary>
+        // Shrinks the item to nothing, then hands it to the owner's OnItemFold.
         public void SetFold()
         {
             folding = true;

@@ -2,10 +2,8 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// A path through points (local positions), drawn as a flat strip of width along a Catmull-Rom
-    /// curve on the MeshFilter beside it.
-    /// </summary>
+    // A path through points (local positions), drawn as a flat strip of width along a Catmull-Rom
+    // curve on the MeshFilter beside it.
     public class Spline : MonoBehaviour
     {
         public Vector3[] points;

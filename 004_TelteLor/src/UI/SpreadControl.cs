@@ -2,10 +2,8 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// A row of SpreadCtrlItemH under this object: spread, the items stand side by side along x;
-    /// folded, they all sit at the row's origin.
-    /// </summary>
+    // A row of SpreadCtrlItemH under this object: spread, the items stand side by side along x;
+    // folded, they all sit at the row's origin.
     public class SpreadControl : BaseControl
     {
         public bool spread;

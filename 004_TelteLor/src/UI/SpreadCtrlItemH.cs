@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// One item of a SpreadControl row, with the count of alarms pending on its menu.
-    /// </summary>
+    // One item of a SpreadControl row, with the count of alarms pending on its menu.
     public class SpreadCtrlItemH : MonoBehaviour
     {
         public float width = 1;

@@ -2,10 +2,8 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// The text of an input field in the editor, where no touch keyboard exists; shown on the
-    /// TextLabel beside it.
-    /// </summary>
+    // The text of an input field in the editor, where no touch keyboard exists; shown on the
+    // TextLabel beside it.
     public class TextInputControl : BaseControl
     {
         string text = string.Empty;

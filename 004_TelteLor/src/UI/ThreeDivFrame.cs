@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    /// <summary>
-    /// A frame cut in three (two caps and a stretched middle) from one texture.
-    /// </summary>
+    // A frame cut in three (two caps and a stretched middle) from one texture.
     public class ThreeDivFrame : RenderBase
     {
         public Shader shader;

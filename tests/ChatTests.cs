@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using ChatServer;
+using GarriNex.ChatTest;
+using GarriNex.MainUI;
+using TelteLor.MiniJSON;
+using UnityEngine;
+using Xunit;
+
+// The chat client and the ChatTest bots against the chat server's stand-in, their address and token from the game server's stand-in.
+public class ChatTests : IDisposable
+{
+	readonly GameServerFixture f = new GameServerFixture();
+	readonly ChatServerStandIn chat = new ChatServerStandIn();
+
+	public ChatTests()
+	{
+		chat.Start(0);
+		f.server.ChatPort = chat.Port;
+	}
+
+	public void Dispose()
+	{
+		chat.Stop();
+		f.Dispose();
+	}
+
+	// Frames with a little real time between them: the replies come over sockets.
+	static bool Run(Func<bool> done, int frames)
+	{
+		return Engine.RunUntil(() => { Thread.Sleep(1); return done(); }, frames);
+	}
+
+	// UI_Chat_Client as UI_Chat wires it: every message goes to the handle (from the socket's thread too).
+	class ChatProbe : UI_Chat_Client
+	{
+		public readonly List<JsonDic> seen = new List<JsonDic>();
+
+		public Step Now { get { return step; } }
+
+		public void Listen()
+		{
+			SetMessageHandle(m => { lock (seen) seen.Add(m); });
+		}
+
+		public JsonDic Find(string sub_type, string key, string value)
+		{
+			lock (seen)
+				return seen.FindLast(m => m.GetString("sub_type") == sub_type && m.GetString(key) == value);
+		}
+	}
+
+	// Another member of the channel: a ChatTest bot's socket, certified with a token of its own.
+	class Member
+	{
+		public ChatTest_Client.ChatSocket socket = new ChatTest_Client.ChatSocket();
+		public ChatTest_Client.ChatData data = new ChatTest_Client.ChatData();
+		public ChatTest_Client.ConnectionStatus status = new ChatTest_Client.ConnectionStatus();
+
+		public Member(int port, string name)
+		{
+			data.token = "token-" + name;
+			data.name = name;
+			socket.Data = data;
+			socket.ConnStatus = status;
+			socket.ChangeStatus = new ChatTest_Client.ChangeServerStatus();
+			socket.ConnectToServer("127.0.0.1", port);
+			Assert.True(SpinWait.SpinUntil(() => status.ConnectSuccess, 5000));
+			socket.SendCertificateMsg();
+		}
+
+		public bool Got(string text)
+		{
+			return Array.Exists(data.chat_list.ToArray(), m => m != null && m.Contains(text));
+		}
+	}
+
+	ChatProbe SignedInChat()
+	{
+		Assert.Equal("ok", f.SignIn());
+		JsonDic result = new JsonDic();
+		Assert.True(f.Run(f.Client.CreatePcReq("Robin", 2, result)));
+		ChatProbe c = new GameObject("chat").AddComponent<ChatProbe>();
+		c.Listen();
+		c.Check_n_Connect();
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
+		return c;
+	}
+
+	[Fact]
+	public void ChatClientCertifiesChatsAndChangesChannel()
+	{
+		ChatProbe c = SignedInChat();
+		Assert.Equal(1, c.GetCurrentChannel());
+		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_SUCCESS"));
+
+		Member other = new Member(chat.Port, "Bot");
+		Assert.True(Run(() => c.Find("enter_game_channel_others", "name", "Bot") != null, 300));
+
+		// A line goes to everyone in the channel, back to the sender too (UI_Chat shows its own lines then).
+		c.SendChatMessage("hello");
+		Assert.True(Run(() => c.Find("local_chat", "msg", "hello") != null && other.Got("\"msg\":\"hello\""), 300));
+		JsonDic mine = c.Find("local_chat", "msg", "hello");
+		Assert.Equal("Robin", mine.GetString("sender"));
+		Assert.Equal(2, mine.GetInt("class_type"));
+
+		// A refused change keeps the connection and the channel.
+		c.TryToChangeChannel(0);
+		Assert.Equal(UI_Chat_Client.Step.ChangeChannel, c.Now);
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 300));
+		Assert.NotNull(c.Find("change_game_channel", "result", "error"));
+		Assert.Equal(1, c.GetCurrentChannel());
+
+		// An accepted one names the server and token to certify with again; channel 1 sees it leave.
+		c.TryToChangeChannel(3);
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel && c.GetCurrentChannel() == 3, 600));
+		Assert.True(Run(() => other.Got("leave_game_channel_others"), 100));
+		c.SendChatMessage("in three");
+		Assert.True(Run(() => c.Find("local_chat", "msg", "in three") != null, 300));
+		Assert.False(other.Got("in three"));
+		other.socket.Shutdown();
+	}
+
+	[Fact]
+	public void ChatTestBotsSignInChatAndChangeServer()
+	{
+		GameObject go = new GameObject("chat_test");
+		ChatTestControl control = go.AddComponent<ChatTestControl>();
+		control.server_ip = f.server.Address;
+		control.bot_count = 1;
+		Engine.RunFrame();
+		Engine.PressButton("Start");
+		Assert.True(Run(() => go.transform.childCount == 2, 30));
+		ChatTest_Client[] bots = go.GetComponentsInChildren<ChatTest_Client>();
+		Assert.Equal(new[] { "chatbot_0", "chatbot_1" }, Array.ConvertAll(bots, b => b.name));
+
+		// Each bot signs in, enters chat with the game server's token, lands in channel 1, then asks
+		// for another channel and certifies again on the server the notify names.
+		Dictionary<ChatTest_Client, List<string>> history = new Dictionary<ChatTest_Client, List<string>>();
+		foreach (ChatTest_Client b in bots)
+			history[b] = new List<string>();
+		Func<ChatTest_Client, bool> changed = b =>
+		{
+			List<string> h = history[b];
+			int asked = h.FindLastIndex(s => s.StartsWith("Change Channel To : "));
+			return h.Contains("Certificate Complete : 1") && asked >= 0
+				&& h.FindLastIndex(s => s == "Channel : " + h[asked].Substring(20)) > asked && b.IsConnected();
+		};
+		Assert.True(Run(() =>
+		{
+			foreach (ChatTest_Client b in bots)
+				if (history[b].Count == 0 || history[b][history[b].Count - 1] != b.status)
+					history[b].Add(b.status);
+			return Array.TrueForAll(bots, b => changed(b));
+		}, 3000));
+		Assert.True(f.server.CountReceived("enter_chat_server_req") >= 2);
+
+		// Stop destroys the bots (their OnDestroy shuts their sockets).
+		Engine.PressButton("Stop");
+		Engine.RunFrame();
+		Assert.Equal(0, go.transform.childCount);
+		Assert.True(bots[0] == null);
+	}
+
+	[Fact]
+	public void DroppedConnectionIsSeenAndHandled()
+	{
+		ChatProbe c = SignedInChat();
+		Member other = new Member(chat.Port, "Bot");
+		Assert.True(Run(() => other.Got("enter_game_channel"), 300));
+
+		// The bot's socket reports Disconnected; the chat client tells the user and waits 5 seconds.
+		chat.Drop();
+		Assert.True(Run(() => other.status.Disconnected && c.Now == UI_Chat_Client.Step.WaitReconnect, 300));
+		Assert.False(other.socket.IsConnected());
+		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_DISCONNECTED"));
+		float dropped = Time.time;
+
+		// Then it asks the game server for the chat address again and certifies anew.
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
+		Assert.True(Time.time - dropped >= 5f);
+		Assert.Equal(2, f.server.CountReceived("enter_chat_server_req"));
+		Assert.Equal(1, c.GetCurrentChannel());
+	}
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using GameServer;
+using GarriNex;
+using GarriNex.SandBox;
+using TelteLor.MiniJSON;
+using TelteLor.Scene;
+using TelteLor.UI;
+using UnityEngine;
+
+// The game server's stand-in on a free loopback port, and the client pointed at it in a cache folder of its own.
+public class GameServerFixture : IDisposable
+{
+	public readonly GameServerStandIn server = new GameServerStandIn();
+	readonly MultiLangTable lang_table = MultiLangTable.instance;
+	public readonly string cache_dir = Path.Combine(Path.GetTempPath(), "garrinex-signin-" + Guid.NewGuid().ToString("N"));
+
+	class Runner : MonoBehaviour
+	{
+		public bool finished;
+		public IEnumerator Wait(Coroutine c)
+		{
+			yield return c;
+			finished = true;
+		}
+	}
+
+	public GameServerFixture()
+	{
+		server.Start(0);
+		Application.temporaryCachePath = cache_dir;
+		SystemInfo.deviceUniqueIdentifier = "test-" + Guid.NewGuid().ToString("N");
+		Engine.Reset();
+		// The host makes the cache folder (no client code calls Init).
+		RefData.GetInstance().Init();
+		// A fresh install: no reference data header in the cache yet.
+		RefData.GetInstance().SetRefDataHeader(new JsonDic());
+		StartClient();
+	}
+
+	// An app start as the Startup scene makes it: fresh scene objects; GarriNexSandBox reads RefData from the cache.
+	public void StartClient()
+	{
+		Engine.Reset();
+		AppControl.PrepareSingleton();
+		GarriNexSandBox.PrepareSingleton();
+		GarriNexSandBox.instance.ServerAddr = server.Address;
+		AssetManager.PrepareSingleton(GarriNexConst.GetInstance()._data_encrypt_key);
+		AssetManager.GetInstance().SetDownloadUrl("http://" + server.Address + "/cdn/assets");
+	}
+
+	public GarriNexSandBox Client { get { return GarriNexSandBox.instance; } }
+
+	// Runs frames until the coroutine ends (real time: the replies come over HTTP).
+	public bool Run(Coroutine c)
+	{
+		Runner r = new GameObject("runner").AddComponent<Runner>();
+		r.StartCoroutine(r.Wait(c));
+		Stopwatch sw = Stopwatch.StartNew();
+		while (!r.finished && sw.Elapsed.TotalSeconds < 30)
+		{
+			Engine.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+		return r.finished;
+	}
+
+	public string SignIn()
+	{
+		Run(Client.TryToLogin(null, false));
+		return Client.GetLoginResult();
+	}
+
+	public GameServerStandIn.Account Account
+	{
+		get { return server.Accounts[Client.GetAccountId()]; }
+	}
+
+	public void Dispose()
+	{
+		server.Stop();
+		Engine.Reset();
+		Application.temporaryCachePath = null;
+		// Parsing ref_ui_text made its table the global one.
+		MultiLangTable.instance = lang_table;
+		try { Directory.Delete(cache_dir, true); }
+		catch (Exception) { }
+	}
+}

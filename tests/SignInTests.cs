@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using GarriNex.SandBox;
+using TelteLor;
+using TelteLor.MiniJSON;
+using TelteLor.UI;
+using Xunit;
+
+// Sign-in through GarriNexSandBox.instance against the game server's stand-in on loopback.
+public class SignInTests : System.IDisposable
+{
+	readonly GameServerFixture f = new GameServerFixture();
+
+	public void Dispose()
+	{
+		InputModule.enable_collision = true;
+		f.Dispose();
+	}
+
+	PlayerCharacter CreatePc(string name, byte class_type)
+	{
+		JsonDic result = new JsonDic();
+		Assert.True(f.Run(f.Client.CreatePcReq(name, class_type, result)));
+		Assert.Equal("ok", result.GetString("result"));
+		return f.Client.GetGameUserInfo().GetCurCharacter();
+	}
+
+	[Fact]
+	public void SignInLoadsTheTablesAndTheAccount()
+	{
+		Assert.Equal("ok", f.SignIn());
+
+		// Every call after login_req carries the ruid that login_req gave.
+		string ruid = f.Account.ruid;
+		Assert.False(string.IsNullOrEmpty(ruid));
+		List<JsonDic> requests = f.server.Requests;
+		Assert.Equal("login_req", requests[0].GetString("message_id"));
+		for (int i = 1; i < requests.Count; i++)
+			Assert.Equal(ruid, requests[i].GetString("ruid"));
+		Assert.Equal(f.server.TableNames().Count, f.server.CountReceived("load_ref_table_data_slim_req"));
+
+		// Tables are parsed (a record by id) and stored in the cache.
+		Assert.Equal("icon_sword", RefItems.GetRefItem(1001).item_icon);
+		Assert.Equal(30, RefPcLevel.GetInstance()._table_data["2:1"].max_energy);
+		Assert.Equal(60, RefMonster.GetMonster(5001).hp);
+		Assert.Equal(5001, RefMap.GetInstance().GetFirstSeason().GetFloor(1).maps[0].monster_ref_id);
+		RefUiText ui_text = (RefUiText)RefData.GetInstance().GetRefTableData("ref_ui_text");
+		Assert.Equal("확인", ui_text._ui_module_broker.GetString("POPUP_TITLE_CONFIRM", MultiLangType.KOREAN));
+		Assert.NotNull(RefData.GetInstance().ReadText("ref_items"));
+		Assert.Equal(1, RefData.GetInstance().GetCurrentRevision());
+
+		// A new account: load_user_req answered "created", and GameUser holds it.
+		GameUser user = f.Client.GetGameUserInfo();
+		Assert.Equal(f.Account.user.GetInt("user_uid"), user.UserUid);
+		Assert.Equal(1000, user.Gold);
+		Assert.Empty(user.pc_list);
+	}
+
+	[Fact]
+	public void CreatePcMakesTheFirstCharacter()
+	{
+		Assert.Equal("ok", f.SignIn());
+		PlayerCharacter pc = CreatePc("Robin", 2);
+
+		GameUser user = f.Client.GetGameUserInfo();
+		Assert.Single(user.pc_list);
+		Assert.Same(pc, user.pc_list[pc.PcUid]);
+		Assert.Equal(2, pc.Class);
+		Assert.Equal(1, pc.Level);
+		Assert.Equal("Robin", pc.Name);
+		Assert.NotNull(pc.GetLevelData());
+	}
+
+	[Fact]
+	public void ReturningAccountLoadsItsCharacter()
+	{
+		Assert.Equal("ok", f.SignIn());
+		int pc_uid = CreatePc("Robin", 2).PcUid;
+
+		f.StartClient();
+		Assert.Equal("ok", f.SignIn());
+		Assert.Equal(2, f.server.CountReceived("load_user_req"));
+		PlayerCharacter pc = f.Client.GetGameUserInfo().GetCurCharacter();
+		Assert.Equal(pc_uid, pc.PcUid);
+
+		// Energy spent since: charge_energy_req's answer is what the client keeps.
+		f.Account.pcs[pc_uid].pc["energy"] = 12;
+		JsonDic result = new JsonDic();
+		Assert.True(f.Run(f.Client.LoadCharacterData(result, null)));
+		Assert.Equal("ok", result.GetString("result"));
+
+		Assert.Equal(9001, pc.GetInventory().GetItemList()[0].RefId);
+		Assert.Equal(30, pc.GetInventory().Size);
+		Assert.Equal(2001, pc.GetEquips().FindItemBySlotId(0).RefId);
+		Assert.Equal(2002, pc.GetEquips().FindItemBySlotId(3).RefId);
+		Assert.Equal(2, pc.GetSkillActive().GetSkillDictionary().Count);
+		Assert.Equal(201L, pc.GetSkillSelected().GetDeck()[1]);
+		Assert.Equal(12, pc.Energy);
+		Assert.Equal(10, pc.Rp);
+	}
+
+	[Fact]
+	public void WrongProtocolIsRefused()
+	{
+		f.server.ProtocolVersion = 104;
+		Assert.Equal("invalid protocol", f.SignIn());
+		Assert.Equal(0, f.server.CountReceived("load_user_req"));
+	}
+
+	[Fact]
+	public void ServerUnderInspectionStopsTheSignIn()
+	{
+		JsonDic reply = new JsonDic();
+		reply["result"] = "EHR07";
+		reply["custom_msg"] = "back at noon";
+		f.server.AnswerNext("login_req", reply);
+		Assert.Equal("server under inspection", f.SignIn());
+		Assert.Equal("back at noon", f.Client.GetLoginResultParam());
+	}
+
+	[Fact]
+	public void EnterChatServerGivesTheChatAddress()
+	{
+		f.server.ChatPort = 12345;
+		Assert.Equal("ok", f.SignIn());
+		JsonDic result = new JsonDic();
+		Assert.True(f.Run(f.Client.EnterChatReq(result)));
+		GameUser user = f.Client.GetGameUserInfo();
+		Assert.Equal("127.0.0.1", user.ChattingServerIp);
+		Assert.Equal(12345, user.ChattingServerPort);
+		Assert.Equal(f.Account.ruid, user.ChattingServerToken);
+	}
+
+	[Fact]
+	public void Ehr04SignsInAgainAndResends()
+	{
+		f.server.AnswerNext("enter_lobby_req", "EHR04");
+		Assert.Equal("ok", f.SignIn());
+		Assert.Equal(2, f.server.CountReceived("login_req"));
+		Assert.Equal(2, f.server.CountReceived("enter_lobby_req"));
+		Assert.Equal(f.Account.ruid, f.server.Requests[f.server.Requests.Count - 1].GetString("ruid"));
+	}
+
+	[Fact]
+	public void HttpFailureIsRetried()
+	{
+		// With input locked no popup shows: the client waits a second and sends again.
+		InputModule.enable_collision = false;
+		f.server.FailNextHttp("load_user_req");
+		Assert.Equal("ok", f.SignIn());
+		Assert.Equal(2, f.server.CountReceived("load_user_req"));
+	}
+
+	[Fact]
+	public void SameRevisionReadsTheTablesFromTheCache()
+	{
+		Assert.Equal("ok", f.SignIn());
+		int downloads = f.server.CountReceived("load_ref_table_data_slim_req");
+		RefData.GetInstance().GetRefTableData("ref_items").StartParse();
+		Assert.Null(RefItems.GetRefItem(1001));
+
+		f.StartClient();
+		Assert.Equal("icon_sword", RefItems.GetRefItem(1001).item_icon);
+		Assert.Equal("ok", f.SignIn());
+		Assert.Equal(downloads, f.server.CountReceived("load_ref_table_data_slim_req"));
+		// The cached header's revision was sent, and the server answered "same_revision".
+		JsonDic last = f.server.Requests.FindLast(r => r.GetString("message_id") == "load_ref_data_req");
+		Assert.Equal(1, last.GetInt("current_revision"));
+		Assert.Equal("icon_sword", RefItems.GetRefItem(1001).item_icon);
+	}
+}

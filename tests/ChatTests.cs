@@ -94,6 +94,14 @@ public class ChatTests : IDisposable
 		ChatProbe c = SignedInChat();
 		Assert.Equal(1, c.GetCurrentChannel());
 		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_SUCCESS"));
+		// Certified with the token enter_chat_server_req gave, and the character's name and class.
+		JsonDic certificate;
+		lock (chat.Received)
+			certificate = chat.Received[0];
+		Assert.Equal("certificate_client", certificate.GetString("sub_type"));
+		Assert.Equal(f.Account.ruid, certificate.GetString("token"));
+		Assert.Equal("Robin", certificate.GetString("name"));
+		Assert.Equal(2, certificate.GetInt("class_type"));
 
 		Member other = new Member(chat.Port, "Bot");
 		Assert.True(Run(() => c.Find("enter_game_channel_others", "name", "Bot") != null, 300));

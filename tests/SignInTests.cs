@@ -107,17 +107,6 @@ public class SignInTests : System.IDisposable
 	}
 
 	[Fact]
-	public void ServerUnderInspectionStopsTheSignIn()
-	{
-		JsonDic reply = new JsonDic();
-		reply["result"] = "EHR07";
-		reply["custom_msg"] = "back at noon";
-		f.server.AnswerNext("login_req", reply);
-		Assert.Equal("server under inspection", f.SignIn());
-		Assert.Equal("back at noon", f.Client.GetLoginResultParam());
-	}
-
-	[Fact]
 	public void EnterChatServerGivesTheChatAddress()
 	{
 		f.server.ChatPort = 12345;

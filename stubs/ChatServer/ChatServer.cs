@@ -13,6 +13,7 @@ namespace ChatServer
 	{
 		public int Port;
 		public int first_channel = 1;
+		public readonly List<JsonDic> Received = new List<JsonDic>();
 
 		TcpListener listener;
 		List<Peer> peers = new List<Peer>();
@@ -135,6 +136,8 @@ namespace ChatServer
 		{
 			JsonDic json = Json.Deserialize(text) as JsonDic;
 			string sub_type = json.GetString("sub_type");
+			lock (Received)
+				Received.Add(json);
 			lock (peers)
 			{
 				if (sub_type == "certificate_client")

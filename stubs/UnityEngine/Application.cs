@@ -8,9 +8,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { Chinese = 6, English = 10, Japanese = 22, Korean = 23, Unknown = 42 }
+	public enum SystemLanguage { English = 10, Korean = 23 }
 
 	public static class Application
 	{
@@ -24,8 +24,6 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; set; }
 		public static SystemLanguage systemLanguage { get; set; }
 		public static string loadedLevelName { get; private set; }
-		public static int loadedLevel { get; private set; }
-		public static readonly List<string> openedURLs = new List<string>();
 
 		static Application() { Reset(); }
 		internal static void Reset()
@@ -36,8 +34,6 @@ namespace UnityEngine
 			systemLanguage = SystemLanguage.English;
 			targetFrameRate = -1;
 			loadedLevelName = "";
-			loadedLevel = 0;
-			openedURLs.Clear();
 		}
 
 		static string Dir(string path) { Directory.CreateDirectory(path); return path; }
@@ -47,7 +43,7 @@ namespace UnityEngine
 		public static string temporaryCachePath { get { return Dir(_cache ?? Path.Combine(Root, "cache")); } set { _cache = value; } }
 		public static string streamingAssetsPath { get { return _streaming ?? Path.Combine(dataPath, "StreamingAssets"); } set { _streaming = value; } }
 
-		public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL " + url); }
+		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 		public static void Quit() { Engine.quitRequested = true; }
 
 		public static AsyncOperation LoadLevelAsync(string name)
@@ -63,10 +59,9 @@ namespace UnityEngine
 				if (!go.destroyed && go.transform._parent == null && !go.dontDestroy) Engine.DestroyNow(go);
 			loadedLevelName = name;
 			if (!levels.Contains(name)) levels.Add(name);
-			loadedLevel = levels.IndexOf(name);
 			Action<string> build = Engine.SceneLoadingHandler;
 			if (build != null) build(name);
-			foreach (GameObject go in Engine.gameObjects.ToArray()) Engine.Send(go, "OnLevelWasLoaded", loadedLevel, true);
+			foreach (GameObject go in Engine.gameObjects.ToArray()) Engine.Send(go, "OnLevelWasLoaded", levels.IndexOf(name), true);
 		}
 	}
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None = 0, A = 97, D = 100, E = 101, Q = 113, S = 115, W = 119, LeftShift = 304 }
+	public enum KeyCode { A = 97, D = 100, E = 101, Q = 113, S = 115, W = 119, LeftShift = 304 }
 
 	public static class Input
 	{

@@ -108,7 +108,7 @@ namespace UnityEngine
 		{
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true;
 		}
-		public void StopAllCoroutines()
+		internal void StopAllCoroutines()
 		{
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;
 		}

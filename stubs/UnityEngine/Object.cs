@@ -6,8 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	public enum HideFlags { None = 0, HideAndDontSave = 13 }
 
 	public class Object
 	{

@@ -57,7 +57,6 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? _error : null; } }
 		public byte[] bytes { get { return done ? _bytes : new byte[0]; } }
 		public string text { get { return new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true).ReadToEnd(); } }

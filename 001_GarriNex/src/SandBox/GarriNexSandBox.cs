@@ -86,6 +86,7 @@ namespace GarriNex.SandBox
                 }
 
                 float tt = Time.realtimeSinceStartup;
+				RefData.GetInstance().Init();
 				RefData.GetInstance().LoadFromFile();
                 Debug.Log("RefData LoadFromFile : " + (Time.realtimeSinceStartup - tt));
  

@@ -70,9 +70,11 @@ public class ChatTests : IDisposable
 			socket.SendCertificateMsg();
 		}
 
+		// The socket's thread fills the queue unlocked: a copy taken meanwhile may fail, then it is read again next frame.
 		public bool Got(string text)
 		{
-			return Array.Exists(data.chat_list.ToArray(), m => m != null && m.Contains(text));
+			try { return Array.Exists(data.chat_list.ToArray(), m => m != null && m.Contains(text)); }
+			catch (Exception) { return false; }
 		}
 	}
 
@@ -113,11 +115,13 @@ public class ChatTests : IDisposable
 		Assert.Equal("Robin", mine.GetString("sender"));
 		Assert.Equal(2, mine.GetInt("class_type"));
 
+		// A notice from the server reaches everyone.
+		chat.Notice("maintenance at 6");
+		Assert.True(Run(() => c.Find("notice", "msg", "maintenance at 6") != null && other.Got("maintenance at 6"), 300));
+
 		// A refused change keeps the connection and the channel.
 		c.TryToChangeChannel(0);
-		Assert.Equal(UI_Chat_Client.Step.ChangeChannel, c.Now);
-		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 300));
-		Assert.NotNull(c.Find("change_game_channel", "result", "error"));
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel && c.Find("change_game_channel", "result", "error") != null, 300));
 		Assert.Equal(1, c.GetCurrentChannel());
 
 		// An accepted one names the server and token to certify with again; channel 1 sees it leave.

@@ -41,7 +41,7 @@ namespace GarriNex
 			instance = this;
 			DontDestroyOnLoad( gameObject );
 
-			system_language_code = Application.systemLanguage.ToString();
+			system_language_code = Application.systemLanguage.ToString().ToUpper();
 			is_ready = true;
 		}
 

@@ -144,13 +144,8 @@ namespace ChatServer
 				{
 					// The game server's token enters the first channel; one handed out here on a change enters its channel.
 					string token = json.GetString("token");
-					if (string.IsNullOrEmpty(token))
-					{
-						peer.socket.Close();
-						return;
-					}
 					int channel;
-					if (channel_tokens.TryGetValue(token, out channel))
+					if (token != null && channel_tokens.TryGetValue(token, out channel))
 						channel_tokens.Remove(token);
 					else
 						channel = first_channel;

@@ -35,6 +35,9 @@ namespace GameServer
 		public GameServerStandIn()
 		{
 			AddSignInHandlers();
+			AddContentHandlers();
+			AddItemHandlers();
+			AddPlatformHandlers();
 		}
 
 		// "host:port" in the setting; the port part, or the default.

@@ -1,4 +1,4 @@
-// The game server's plain stand-in: the messages of the platform paths (item delivery, coupons, withdrawal, account remap).
+// The game server's plain stand-in: the messages of the platform paths (item delivery, coupons, withdrawal, account remap, invitations).
 using System.Collections.Generic;
 using TelteLor.MiniJSON;
 
@@ -20,6 +20,9 @@ namespace GameServer
 			handlers["load_existing_friend_info_once_req"] = (a, r) => Reply("ok", "array_friend_info", List());
 			handlers["load_friend_info_guardians_req"] = (a, r) => Reply("ok", "_guardians", List(), "_pc_skill_selected", List());
 			handlers["save_sns_info_req"] = (a, r) => Reply("ok", "_user_game", List(a.user));
+			handlers["is_available_to_invite_friend_req"] = (a, r) => Reply("ok");
+			handlers["invite_friend_req"] = (a, r) => Reply("ok", "_user_friend_invitation",
+				List(Row("friend_account_id", r.GetString("friend_account_id"), "friend_account_type", r.GetString("friend_account_type"), "last_invitation_date", Now())));
 		}
 
 		// The receipt holds the bought item codes joined by ','; each known one adds its cash.

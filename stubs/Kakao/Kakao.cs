@@ -50,7 +50,7 @@ public class KakaoNativeExtension
 			if (f.userid != receiverId)
 				continue;
 			if (f.messageBlocked)
-				onError("-1", "message blocked");
+				onError("-17", "Invite message blocked");
 			else
 				onComplete();
 			return;

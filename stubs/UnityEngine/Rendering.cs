@@ -235,7 +235,7 @@ namespace UnityEngine
 	{
 		public delegate void FontTextureRebuildCallback();
 		public FontTextureRebuildCallback textureRebuildCallback;
-		public Material material;
+		public Material material = new Material(Shader.Find("Font"));
 		public bool HasCharacter(char c) { return true; }
 		public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
 		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)

@@ -40,7 +40,7 @@ namespace GarriNex.SandBox
             {
                 // Fields are joined with ':' in the order group, type, sequence, id. Group "A",
                 // type "m", sequence 2 and id 5 give "A:m:2:5".
-                return _obj_group + ":" + _obj_type + ":" + _assoc_seq + ":" + _obj_id;
+                return _obj_group + ":" + ObjType + ":" + _assoc_seq + ":" + _obj_id;
             }
         }
         public int AssocSeq
@@ -291,7 +291,7 @@ namespace GarriNex.SandBox
             int dot_guardian_shield_damage = (int)us.dot_guardian_shield_damage;
 
             // 몬스터의 경우 barrier 없으면 데미지 0
-			if ("g" != _obj_type && dot_guardian_shield_damage > 0 && this.Shield <= 0)
+			if ("g" != ObjType && dot_guardian_shield_damage > 0 && this.Shield <= 0)
 			{
 				dot_guardian_shield_damage = 0;
 				this.Spawn_UI_Damage_NoBarrier();

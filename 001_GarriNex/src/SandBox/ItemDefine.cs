@@ -76,9 +76,9 @@ namespace GarriNex.SandBox
 	public enum ClassType { WARRIOR = 1, ARCHER = 2, SORCERESS = 3 }
 
 	/// <summary>
-	/// RefItems property of a CONSUM item.
+	/// RefItems property of a CONSUM item (PlayerCharacter.OnUsePotionReq: 1 flat, 2 percent, 6 sets HP).
 	/// </summary>
-	public enum ConsumType { HP_POTION, HP_POTION_PERCENT, ENERGY_POTION, RP_POTION, REVIVE_POTION }
+	public enum ConsumType { HP_POTION = 1, HP_POTION_PERCENT, ENERGY_POTION, RP_POTION, REVIVE_POTION = 6 }
 
 	/// <summary>
 	/// Inventory description kind of an item type; 1 is equipment (RefQuestMain).

@@ -1,0 +1,251 @@
+// The game server's plain stand-in: the smithy's messages (enchant, transfer, decomposition, reforging, sockets).
+using System;
+using System.Collections.Generic;
+using TelteLor.MiniJSON;
+
+namespace GameServer
+{
+	public partial class GameServerStandIn
+	{
+		void AddSmithyHandlers()
+		{
+			handlers["enchant_item_req"] = EnchantItem;
+			handlers["transfer_item_req"] = TransferItem;
+			handlers["load_pc_decomposition_req"] = (a, r) => Decomposition(a, r, "ok");
+			handlers["start_decomposing_req"] = StartDecomposing;
+			handlers["complete_decomposing_req"] = (a, r) => CompleteDecomposing(a, r, false);
+			handlers["finish_now_decomposing_req"] = (a, r) => CompleteDecomposing(a, r, true);
+			handlers["increase_decomposing_max_slot_count_req"] = IncreaseDecomposingSlots;
+			handlers["reforing_item_req"] = ReforgeItem;
+			handlers["open_socket_slot_req"] = OpenSocketSlot;
+			handlers["equip_socket_item_req"] = EquipSocketItem;
+			handlers["unequip_socket_item_req"] = UnequipSocketItem;
+			handlers["change_socket_item_option_req"] = ChangeSocketItemOption;
+		}
+
+		// An inventory item, or with at_equip (storage_type 2) an equipped one.
+		static JsonDic Owned(Pc p, long item_uid, bool at_equip)
+		{
+			return FindItem(at_equip ? p.equip_items : p.items, item_uid);
+		}
+
+		// One level up for the fee of the materials (property_value each, times item_enchant_fee_const).
+		// The first form melts up to three materials whole, V1 (item_uid_to_be_melted) one of a stack.
+		JsonDic EnchantItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = Owned(p, req.GetLong("item_uid_to_enchant"), req.GetInt("storage_type") == 2);
+			if (gi == null)
+				return Reply("no item");
+			bool v1 = req.ContainsKey("item_uid_to_be_melted");
+			List<JsonDic> materials = new List<JsonDic>();
+			foreach (string key in v1 ? new[] { "item_uid_to_be_melted" } : new[] { "item_uid_to_be_melted1", "item_uid_to_be_melted2", "item_uid_to_be_melted3" })
+				if (FindItem(p.items, req.GetLong(key)) != null)
+					materials.Add(FindItem(p.items, req.GetLong(key)));
+			double fee = 0;
+			foreach (JsonDic m in materials)
+				fee += RefRow("ref_items", m.GetInt("ref_id")).GetInt("property_value") * ConfigInt("item_enchant_fee_const");
+			if (!Spend(a, "gold", (long)(fee + 0.5)))
+				return Reply("not enough money");
+			foreach (JsonDic m in materials)
+				Take(p.items, m.GetLong("item_uid"), v1 ? 1 : 0);
+			gi["enchanted_level"] = gi.GetInt("enchanted_level") + 1;
+			gi["enchanted_count"] = gi.GetInt("enchanted_count") + 1;
+			JsonDic melted = materials.Count > 0 ? materials[0] : new JsonDic();
+			return Reply("ok", "_items", List(gi), "enchant_result", Row("gold", a.user.GetLong("gold")), "_user_achievement", List(),
+				"_items_to_enchant", gi, "_items_to_be_melted", melted, "_user_game", a.user);
+		}
+
+		// The magic stone's enchanted level goes to the item; the stone is used up; the fee as for enchanting.
+		JsonDic TransferItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = Owned(p, req.GetLong("item_uid_to_enchant"), req.GetInt("storage_type") == 2);
+			JsonDic stone = FindItem(p.items, req.GetLong("item_uid_to_be_melted"));
+			if (gi == null || stone == null)
+				return Reply("no item");
+			if (!Spend(a, "gold", RefRow("ref_items", stone.GetInt("ref_id")).GetInt("property_value") * ConfigInt("item_enchant_fee_const")))
+				return Reply("not enough money");
+			Take(p.items, stone.GetLong("item_uid"), 1);
+			gi["enchanted_level"] = Math.Max(gi.GetInt("enchanted_level"), stone.GetInt("enchanted_level"));
+			return Reply("ok", "_items", List(gi), "transfer_result", Row("gold", a.user.GetLong("gold")));
+		}
+
+		JsonDic Decomposing(Account a, JsonDic req)
+		{
+			JsonDic d = State(a, "decomposition:" + req.GetInt("pc_uid"));
+			if (!d.ContainsKey("is_decomposing"))
+			{
+				d["is_decomposing"] = 0; d["item_uid_to_decompose"] = 0L; d["last_start_decomposition_time"] = Now();
+				d["result_count"] = 0; d["result_item_ref_id"] = 0;
+			}
+			return d;
+		}
+
+		JsonDic Decomposition(Account a, JsonDic req, string result, params object[] kv)
+		{
+			JsonDic d = Decomposing(a, req);
+			JsonDic reply = Reply(result, kv);
+			reply["_pc_decomposition"] = List(Copy(d));
+			if (!reply.ContainsKey("_items"))
+				reply["_items"] = d.ContainsKey("item") ? List(d["item"]) : List();
+			((JsonDic)reply.GetArray("_pc_decomposition")[0]).Remove("item");
+			return reply;
+		}
+
+		// The row of ref_decomposition for the item's season, grade, weapon or not, and the count asked.
+		JsonDic StartDecomposing(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = FindItem(p.items, req.GetLong("item_uid_to_decompose"));
+			if (gi == null)
+				return Reply("no item");
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 0 ? 1 : 0) + ":" + req.GetInt("gain_count"));
+			if (row == null)
+				return Reply("invalid item");
+			if (!Spend(a, "gold", row.GetLong("required_gold")))
+				return Reply("not enough money");
+			p.items.Remove(gi);
+			JsonDic d = Decomposing(a, req);
+			d["is_decomposing"] = 1; d["item_uid_to_decompose"] = gi["item_uid"]; d["last_start_decomposition_time"] = Now();
+			d["result_count"] = row.GetInt("gain_count"); d["result_item_ref_id"] = row.GetInt("gain_item_ref_id");
+			d["required_time"] = row.GetInt("required_time"); d["item"] = gi;
+			return Decomposition(a, req, "ok", "decomposition_result", Row("gold", a.user.GetLong("gold")));
+		}
+
+		// Done: the gained items go to the inventory. Finishing now pays a ruby per min_per_cash minutes left.
+		JsonDic CompleteDecomposing(Account a, JsonDic req, bool now)
+		{
+			JsonDic d = Decomposing(a, req);
+			if (d.GetInt("is_decomposing") == 0)
+				return Reply("not decomposing");
+			double left = (DateTime.Parse(d.GetString("last_start_decomposition_time")).AddMinutes(d.GetInt("required_time")) - DateTime.UtcNow).TotalMinutes;
+			if (!now && left > 0)
+				return Reply("not yet");
+			if (now && !Spend(a, "cash", (long)Math.Ceiling(Math.Max(0, left) / ConfigInt("min_per_cash"))))
+				return Reply("not enough money");
+			JsonDic gained = Give(PcOf(a, req), d.GetInt("result_item_ref_id"), d.GetInt("result_count"));
+			d["is_decomposing"] = 0;
+			d.Remove("item");
+			return Decomposition(a, req, "ok", "_items", List(gained), "result_cash", Row("cash", a.user.GetLong("cash")), "cash", a.user.GetLong("cash"));
+		}
+
+		JsonDic IncreaseDecomposingSlots(Account a, JsonDic req)
+		{
+			int count = a.user.GetInt("max_decomposing_slot_count");
+			if (!Spend(a, "cash", ConfigInt("increasing_fee_of_max_decomposing_slot_count") * (count + 1)))
+				return Reply("not enough money");
+			a.user["max_decomposing_slot_count"] = count + 1;
+			return Reply("ok", "_user_game", List(a.user));
+		}
+
+		// New options for the ruby of ref_reforging (season:grade).
+		JsonDic ReforgeItem(Account a, JsonDic req)
+		{
+			JsonDic gi = FindItem(PcOf(a, req).items, req.GetLong("item_uid_to_reforge"));
+			if (gi == null)
+				return Reply("no item");
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			JsonDic row = RefRow("ref_reforging", item.GetInt("season_id") + ":" + item.GetInt("grade"));
+			if (row == null || !Spend(a, "cash", row.GetLong("cost_cash")))
+				return Reply("not enough money");
+			NewOption(gi, 1);
+			return Reply("ok", "_items", List(gi), "cash", a.user.GetLong("cash"));
+		}
+
+		// Sets option option_index of the item to a new value, one change more.
+		static void NewOption(JsonDic gi, int option_index)
+		{
+			if (gi.GetArray("_items_option") == null)
+				gi["_items_option"] = List();
+			List<object> options = gi.GetArray("_items_option");
+			JsonDic option = null;
+			foreach (JsonDic o in options)
+				if (o.GetInt("option_index") == option_index)
+					option = o;
+			if (option == null)
+				options.Add(option = Row("item_uid", gi["item_uid"], "option_index", option_index, "option_type", 1, "option_value", 0, "activation_status", 1, "change_count", 0));
+			option["option_value"] = option.GetInt("option_value") % 10 + 1;
+			option["change_count"] = option.GetInt("change_count") + 1;
+		}
+
+		// Sockets live in the item as the client reads them: _items_attachment (slot_id, attachment_item_uid) and _items.
+		static List<object> Attachments(JsonDic gi, string key)
+		{
+			if (gi.GetArray("_items_attachment") == null)
+			{
+				gi["_items_attachment"] = List();
+				gi["_items"] = List();
+			}
+			return gi.GetArray(key);
+		}
+
+		// The request names no character: the current one.
+		JsonDic OpenSocketSlot(Account a, JsonDic req)
+		{
+			JsonDic gi = Owned(a.pcs[a.user.GetInt("current_pc_uid")], req.GetLong("item_uid_to_open_socket_slot"), req.GetBool("at_equip_slot"));
+			if (gi == null)
+				return Reply("no item");
+			if (!Spend(a, "cash", ConfigInt("cash_for_opening_socket_slot")))
+				return Reply("not enough money");
+			List<object> slots = Attachments(gi, "_items_attachment");
+			slots.Add(Row("slot_id", slots.Count + 1, "attachment_item_uid", 0L));
+			return Reply("ok", "_items", gi, "_user_game", a.user);
+		}
+
+		// The gem leaves the inventory for the first open socket.
+		JsonDic EquipSocketItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = Owned(p, req.GetLong("equip_item_uid"), req.GetBool("at_equip_slot"));
+			JsonDic gem = FindItem(p.items, req.GetLong("socket_item_uid"));
+			if (gi == null || gem == null)
+				return Reply("no item");
+			foreach (JsonDic slot in Attachments(gi, "_items_attachment"))
+			{
+				if (slot.GetLong("attachment_item_uid") != 0)
+					continue;
+				p.items.Remove(gem);
+				slot["attachment_item_uid"] = gem["item_uid"];
+				Attachments(gi, "_items").Add(gem);
+				return Reply("ok", "slot_id", slot.GetInt("slot_id"));
+			}
+			return Reply("no open socket");
+		}
+
+		// The gem goes back to the inventory; one of the removing item is used up.
+		JsonDic UnequipSocketItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = Owned(p, req.GetLong("equip_item_uid"), req.GetBool("at_equip_slot"));
+			if (gi == null || Take(p.items, req.GetLong("remove_item_uid"), 1) == null)
+				return Reply("no item");
+			foreach (JsonDic slot in Attachments(gi, "_items_attachment"))
+			{
+				if (slot.GetInt("slot_id") != req.GetInt("slot_id") || slot.GetLong("attachment_item_uid") == 0)
+					continue;
+				JsonDic gem = FindItem(Attachments(gi, "_items"), slot.GetLong("attachment_item_uid"));
+				Attachments(gi, "_items").Remove(gem);
+				p.items.Add(gem);
+				slot["attachment_item_uid"] = 0L;
+				return Reply("ok");
+			}
+			return Reply("empty slot");
+		}
+
+		// A new value for one option of the gem (attached or in the inventory) for the gold ref_config asks.
+		JsonDic ChangeSocketItemOption(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic owner = req.GetLong("attached_item_uid") == 0 ? null : Owned(p, req.GetLong("attached_item_uid"), req.GetBool("at_equip_slot"));
+			JsonDic gem = FindItem(owner == null ? p.items : Attachments(owner, "_items"), req.GetLong("item_uid_to_change_option"));
+			if (gem == null)
+				return Reply("no item");
+			if (!Spend(a, "gold", ConfigInt("gold_for_changing_socket_option")))
+				return Reply("not enough money");
+			NewOption(gem, req.GetInt("option_slot_id"));
+			return Reply("ok", "changed_option_items", gem, "consumed_items", List(), "_user_game", a.user);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+// temp
+namespace GameServer
+{
+	public partial class GameServerStandIn
+	{
+		void AddAccountHandlers() { }
+	}
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using GarriNex;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
@@ -20,6 +21,31 @@ public class AccountJobs2Tests : IDisposable
 		Assert.True(f.Run(f.Client.LoadCharacterData(result, null)));
 		user = f.Client.GetGameUserInfo();
 		pc = user.GetCurCharacter();
+		BlankUi<GarriNex.MainUI.UI_Achievement_Completed>();
+	}
+
+	// A screen of the main scene with blank parts (its prefab is art the build does not have), made a singleton as the scene makes it.
+	static T BlankUi<T>(bool singleton = true) where T : UnityEngine.Component
+	{
+		T c = new UnityEngine.GameObject(typeof(T).Name).AddComponent<T>();
+		foreach (FieldInfo fi in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (fi.GetValue(c) != null)
+				continue;
+			UnityEngine.GameObject part = new UnityEngine.GameObject(fi.Name);
+			part.transform.parent = c.transform;
+			if (fi.FieldType == typeof(UnityEngine.GameObject))
+				fi.SetValue(c, part);
+			else if (fi.FieldType == typeof(UnityEngine.Transform))
+				fi.SetValue(c, part.transform);
+			else if (typeof(UnityEngine.Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
+				fi.SetValue(c, part.AddComponent(fi.FieldType));
+		}
+		if (singleton)
+			c.SendMessage("InitSingleton", UnityEngine.SendMessageOptions.DontRequireReceiver);
+		else
+			c.gameObject.SetActive(false);
+		return c;
 	}
 
 	public void Dispose()
@@ -48,7 +74,12 @@ public class AccountJobs2Tests : IDisposable
 		int energy = pc.Energy;
 
 		// Normal map: the start request, the context it sets, the hand-over to EnterToField.
+		UnityEngine.Resources.Add("ui/UI_Stage_Normal", BlankUi<GarriNex.MainUI.UI_Stage_Normal>(false).gameObject);
+		BlankUi<GarriNex.MainUI.UI_MoneyInfo>();
 		Assert.True(f.Run(f.Client.TryToEnterMap(FieldBattleMode.Normal, map)));
+		// The scene changer's art (its prefab) is missing, so it stops after taking the target.
+		UnityEngine.Object[] changers = UnityEngine.Object.FindObjectsOfType(typeof(EnterToField));
+		Assert.Equal("map_1001", ((EnterToField)changers[changers.Length - 1]).target_scene);
 		Assert.Equal(1001, ctx.map_ref_id);
 		Assert.Equal(FieldBattleMode.Normal, ctx.battle_mode);
 		Assert.Equal(1001, ctx.start_battle_info.map_ref_id);
@@ -215,5 +246,218 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal(3, nc.RemainCount);
 		Assert.Equal(1, nc.RechargeCount);
 		Assert.Equal(cash - 10, user.Cash);
+	}
+
+	[Fact]
+	public void SkillsLearnResetAndSelection()
+	{
+		// Three skill points from the account (as after level-ups), read back through enter_lobby.
+		f.Account.pcs[pc.PcUid].pc["passive_skill_point"] = 3;
+		Assert.Equal("ok", Send(r => f.Client.EnterLobbyReq(r)).GetString("result"));
+		Assert.Equal(3, pc.PassiveSkillPoint);
+
+		// Learn (V1): two levels of skill 101.
+		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveLearnV1Req(101, 2, r)).GetString("result"));
+		Assert.Equal(3, pc.GetSkillActive().FindSkill(101).GetLevel());
+		Assert.Equal(1, pc.PassiveSkillPoint);
+		// Mistake: more levels than points.
+		Assert.Equal("not enough skill point", Send(r => f.Client.PcSkillActiveLearnV1Req(102, 2, r)).GetString("result"));
+		Assert.Equal(1, pc.GetSkillActive().FindSkill(102).GetLevel());
+
+		// Reset with cash: the points come back.
+		long cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveResetReq(r)).GetString("result"));
+		Assert.Equal(3, pc.PassiveSkillPoint);
+		Assert.Equal(1, pc.GetSkillActive().FindSkill(101).GetLevel());
+		Assert.Equal(cash - 20, user.Cash);
+
+		// Reset with the item: one item used up.
+		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveLearnV1Req(102, 1, r)).GetString("result"));
+		Assert.Equal(2, pc.PassiveSkillPoint);
+		GameItem reset_item = Item(9602);
+		int count = reset_item.Count;
+		Assert.Equal("ok", Send(r => f.Client.UseResettingSkillItemReq(reset_item.ItemUid, r)).GetString("result"));
+		Assert.Equal(3, pc.PassiveSkillPoint);
+		Assert.Equal(1, pc.GetSkillActive().FindSkill(102).GetLevel());
+		Assert.Equal(count - 1, reset_item.Count);
+
+		// Save the selected skills and the leader guardian; a reload gives them back.
+		List<long> deck = new List<long> { 0, 110, 101, 102, 777, 0, 0, 0 };
+		Assert.Equal("ok", Send(r => f.Client.SavePcSkillSelectedReq(1, deck, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.LoadPcSkillSelectedReq(r)).GetString("result"));
+		Assert.Equal(new List<int> { 110, 101, 102 }, pc.GetSkillSelected().GetSkills());
+		Assert.Equal(777, pc.GetSkillSelected().GetLeaderGuardianUid());
+	}
+
+	[Fact]
+	public void FriendsInvitationsEnergyCoolDownAndDormantFriends()
+	{
+		f.server.AddAccount("amy", "Amy", 2);
+		f.server.AddAccount("bob", "Bob", 3);
+		FriendData friends = user.Friend;
+		string me = f.Client.GetAccountId();
+
+		// Recommendations: both other accounts.
+		Assert.Equal("ok", Send(r => f.Client.GetIngameRecommendFriendListOnceReq(r)).GetString("result"));
+		Assert.True(friends.RecommendFriendList.ContainsKey("amy", "1"));
+		Assert.True(friends.RecommendFriendList.ContainsKey("bob", "1"));
+
+		// Invite amy; amy and bob invite the player; accept amy's, reject bob's.
+		Assert.Equal("ok", Send(r => f.Client.InviteIngameFriendReq("amy", "1", r)).GetString("result"));
+		Assert.True(friends.InvitedFriendList.ContainsKey("amy", "1"));
+		f.server.SendAs("amy", "invite_ingame_friend_req", "friend_account_id", me);
+		f.server.SendAs("bob", "invite_ingame_friend_req", "friend_account_id", me);
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendInvitationListOnceReq(r)).GetString("result"));
+		Assert.Equal(2, friends.NewInvitationCount);
+		Assert.Equal("ok", Send(r => f.Client.AcceptIngameFriendInvitationReq("amy", "1", r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.RejectIngameFriendInvitationReq("bob", "1", r)).GetString("result"));
+		Assert.Empty(friends.InviterFriendList.data);
+		Assert.Equal("no invitation", Send(r => f.Client.RejectIngameFriendInvitationReq("bob", "1", r)).GetString("result"));
+
+		// The friend list: amy with her character.
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendListOnceReq(r)).GetString("result"));
+		Assert.Single(friends.IngameFriendList.data);
+		PlayerCharacter amy = Friends.instance.GetPlayerCharacterByAccountId("amy");
+		Assert.Equal("Amy", amy.Name);
+		Assert.True(amy.CanSendEnergy);
+
+		// Send energy once a day.
+		int amy_energy = f.server.Accounts["amy"].pcs[amy.PcUid].pc.GetInt("energy");
+		Assert.Equal("ok", Send(r => f.Client.SendEnergyToIngameFriend("amy", "1", r)).GetString("result"));
+		Assert.False(amy.CanSendEnergy);
+		Assert.Equal(amy_energy + 1, f.server.Accounts["amy"].pcs[amy.PcUid].pc.GetInt("energy"));
+		Assert.Equal("already sent", Send(r => f.Client.SendEnergyToIngameFriend("amy", "1", r)).GetString("result"));
+
+		// A battle with amy's help puts her on cool-down; a second is refused; the cash reset ends it.
+		Assert.Equal("ok", Send(r => f.Client.StartFieldBattleV2Step1Req(1001, 1, "amy", "1", amy.UserUid, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.StartFieldBattleV2Step2Req(1001, 1, "amy", "1", amy.UserUid, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.LoadFriendInfoJoinBattleTimeReq(r)).GetString("result"));
+		Assert.False(UserJoinBattleTime.instance.Find("1", "amy").IsCompleted());
+		Assert.Equal("friend cool time", Send(r => f.Client.StartFieldBattleV2Step1Req(1001, 1, "amy", "1", amy.UserUid, r)).GetString("result"));
+		long cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.ResetFriendCoolTimeReq("amy", "1", r)).GetString("result"));
+		Assert.Equal(cash - 10, user.Cash);
+		Assert.True(UserJoinBattleTime.instance.Find("1", "amy").IsCompleted());
+
+		// A friend battle against amy.
+		Assert.True(f.Run(f.Client.TryToStartFriendBattle("amy", "1", new JsonDic())));
+		FieldBattleContext ctx = user.GetFieldBattleContext();
+		Assert.True(ctx.friend_battle);
+		Assert.Equal(FieldBattleMode.PVP, ctx.battle_mode);
+		Assert.Same(amy, ctx.pvp_opponent_pc_data);
+
+		// Delete the friend.
+		Assert.Equal("ok", Send(r => f.Client.DeleteIngameFriendReq("amy", "1", r)).GetString("result"));
+		Assert.Empty(friends.IngameFriendList.data);
+
+		// Dormant friend: invited, comes back, the reward once.
+		Assert.Equal("ok", Send(r => f.Client.InviteDormancyFriendReq("bob", "1", r)).GetString("result"));
+		f.server.SendAs("bob", "accept_dormancy_friend_invitation_event_req");
+		Assert.Equal("ok", Send(r => f.Client.LoadDormancyFriendInvitationListReq(r)).GetString("result"));
+		Assert.Equal(UserDormancyFriendInvitationInfo.INVITE_COMPLETED, user.GetUserDormancyFriendInvitation().GetInvitationInfo("bob", "1").Status);
+		cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.GetDormancyFriendInvitationEventSendRewardReq("bob", "1", r)).GetString("result"));
+		Assert.Equal(cash + 10, user.Cash);
+		Assert.Equal("no reward", Send(r => f.Client.GetDormancyFriendInvitationEventSendRewardReq("bob", "1", r)).GetString("result"));
+	}
+
+	[Fact]
+	public void QuestsAndAchievements()
+	{
+		// The client readies its first key quest itself (ref_quest_main 10, one sub quest).
+		UserQuest quests = UserQuest.GetInstance();
+		Assert.True(f.Run(f.Client.StartCoroutine(quests.RenewQuest_Key())));
+		QuestMainData key = quests.GetQuestMainData(1);
+		Assert.Equal(10, key._ref_quest_main.quest_ref_id);
+		Assert.False(key.IsPerforming());
+
+		// Mistake: completing a sub quest that was not started.
+		Assert.Equal("not performing", Send(r => f.Client.UserQuestCompleteSubReq(10, 1, r)).GetString("result"));
+
+		// Start, complete the sub quest, complete the main quest with its rewards.
+		Assert.Equal("ok", Send(r => f.Client.UserQuestStartReq(10, r)).GetString("result"));
+		Assert.True(key.IsPerforming());
+		Assert.Equal("ok", Send(r => f.Client.UserQuestCompleteSubReq(10, 1, r)).GetString("result"));
+		Assert.True(key.IsCompleted());
+		long gold = user.Gold;
+		int potions = pc.GetInventory().GetItemTotalCount(9001);
+		Assert.Equal("ok", Send(r => f.Client.UserQuestCompleteMainReq(10, 0, r)).GetString("result"));
+		Assert.Equal(gold + 100, user.Gold);
+		Assert.Equal(30, pc.Exp);
+		Assert.Equal(potions + 2, pc.GetInventory().GetItemTotalCount(9001));
+		Assert.True(key.IsClosed());
+
+		// Achievements: a cleared stage counts toward 100; its reward then moves it to sequence 2.
+		f.server.StageClearAchievement = 100;
+		UserAchievement achievements = user.GetUserAchievement();
+		Assert.Equal("0/1", achievements.GetAchievementCountingStr(100, 1));
+		Assert.Equal("not completed", Send(r => f.Client.RewardUserAchievementReq(100, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.StartFieldBattleV2Step1Req(1001, 0, "", "", 0, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.FieldBattleFinishedReq(1, r)).GetString("result"));
+		Assert.Equal("1/1", achievements.GetAchievementCountingStr(100, 1));
+		gold = user.Gold;
+		Assert.Equal("ok", Send(r => f.Client.RewardUserAchievementReq(100, r)).GetString("result"));
+		Assert.Equal(gold + 200, user.Gold);
+		Assert.True(achievements.IsRewarded(100, 1));
+		Assert.Equal("1/3", achievements.GetAchievementCountingStr(100, 2));
+	}
+
+	[Fact]
+	public void MailCouponDailyLoginAndAccount()
+	{
+		// Daily login: the first load of the day counts and mails the day's reward (300 gold).
+		EventDailyLoginContext daily = user.GetEventDaliyLoginContext();
+		Assert.Equal("ok", Send(r => f.Client.LoadEventDailyLoginReq(r)).GetString("result"));
+		Assert.True(daily.rewarded);
+		Assert.Single(daily.event_daily_login_list);
+		Assert.Equal("ok", Send(r => f.Client.LoadEventDailyLoginV2Req(r)).GetString("result"));
+		Assert.False(daily.rewarded);
+		Assert.Equal(1, daily.login_count);
+		Assert.Equal(1, daily.event_ref_id);
+
+		// Postbox: load, confirm (gold arrives, the message goes); a second confirm is refused.
+		UserPostbox postbox = user.GetUserPostbox();
+		Assert.Equal("ok", Send(r => f.Client.LoadUserPostboxReq(true, r)).GetString("result"));
+		Assert.Equal(1, postbox.GetUnreadCount());
+		long uid = postbox.GetDisplayList()[0].message_uid;
+		long gold = user.Gold;
+		Assert.Equal("ok", Send(r => f.Client.ConfirmUserMessageReq(uid, r)).GetString("result"));
+		Assert.Equal(gold + 300, user.Gold);
+		Assert.Equal(0, postbox.GetUnreadCount());
+		Assert.Equal("no message", Send(r => f.Client.ConfirmUserMessageReq(uid, r)).GetString("result"));
+
+		// Coupon: its cash comes by mail (confirmed with V1); a used coupon is refused.
+		f.server.Coupons.Add("WELCOME");
+		Assert.Equal("ok", Send(r => f.Client.UseCouponReq(0, "WELCOME", r)).GetString("result"));
+		Assert.Equal(1, postbox.GetUnreadCount());
+		long cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.ConfirmUserMessageV1Req(postbox.GetDisplayList()[0].message_uid, r)).GetString("result"));
+		Assert.Equal(cash + 50, user.Cash);
+		Assert.Equal("invalid coupon", Send(r => f.Client.UseCouponReq(0, "WELCOME", r)).GetString("result"));
+
+		// Save the user config.
+		Assert.Equal("ok", Send(r => f.Client.SaveUserConfigReq("{\"kakao\":0}", r)).GetString("result"));
+		Assert.Equal("{\"kakao\":0}", user.Config);
+		Assert.Equal("{\"kakao\":0}", f.Account.user.GetString("config"));
+
+		// Rename with the item; a name already taken is refused.
+		GameItem rename = Item(9603);
+		int count = rename.Count;
+		Assert.Equal("ok", Send(r => f.Client.RenamePcReq("Robyn", rename.ItemUid, r)).GetString("result"));
+		Assert.Equal("Robyn", pc.Name);
+		Assert.Equal(count - 1, rename.Count);
+		Assert.Equal("duplicated name", Send(r => f.Client.RenamePcReq("Robyn", rename.ItemUid, r)).GetString("result"));
+
+		// Review the app once.
+		cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.ReviewAppReq(r)).GetString("result"));
+		Assert.True(user.UserAppReviewed);
+		Assert.Equal(cash + 15, user.Cash);
+		Assert.Equal("already reviewed", Send(r => f.Client.ReviewAppReq(r)).GetString("result"));
+
+		// All user accounts of a type.
+		f.server.AddAccount("amy", "Amy", 2);
+		Assert.Equal("ok", Send(r => f.Client.LoadAllUserAccountReq("1", r)).GetString("result"));
+		Assert.Single(user.other_user_account_list);
 	}
 }

@@ -180,19 +180,31 @@ public class ChatTests : IDisposable
 	{
 		ChatProbe c = SignedInChat();
 		Member other = new Member(chat.Port, "Bot");
-		Assert.True(Run(() => other.Got("enter_game_channel"), 300));
+		ChatTest_Client bot = ChatTest_Client.Spawn(new GameObject("bots").transform, f.server.Address, 5);
+		List<string> history = new List<string>();
+		Func<bool> track = () =>
+		{
+			if (history.Count == 0 || history[history.Count - 1] != bot.status)
+				history.Add(bot.status);
+			return true;
+		};
+		Assert.True(Run(() => track() && other.Got("enter_game_channel") && bot.status == "Certificate Complete : 1", 600));
 
-		// The bot's socket reports Disconnected; the chat client tells the user and waits 5 seconds.
+		// A ChatTest socket reports Disconnected; the chat client tells the user and waits 5 seconds;
+		// the bot drops its socket and signs in again from the start.
+		history.Clear();
 		chat.Drop();
-		Assert.True(Run(() => other.status.Disconnected && c.Now == UI_Chat_Client.Step.WaitReconnect, 300));
+		Assert.True(Run(() => track() && other.status.Disconnected && c.Now == UI_Chat_Client.Step.WaitReconnect, 300));
 		Assert.False(other.socket.IsConnected());
 		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_DISCONNECTED"));
 		float dropped = Time.time;
 
-		// Then it asks the game server for the chat address again and certifies anew.
-		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
+		// Then the client asks the game server for the chat address again and certifies anew.
+		Assert.True(Run(() => track() && c.Now == UI_Chat_Client.Step.InChannel, 600));
 		Assert.True(Time.time - dropped >= 5f);
-		Assert.Equal(2, f.server.CountReceived("enter_chat_server_req"));
 		Assert.Equal(1, c.GetCurrentChannel());
+		Assert.True(Run(() => track() && history.LastIndexOf("Certificate Complete : 1") > history.IndexOf("GWAS Login") && history.Contains("GWAS Login"), 300));
+		lock (f.server.Requests)
+			Assert.Equal(2, f.server.Requests.FindAll(r => r.GetString("message_id") == "enter_chat_server_req" && r.GetString("account_id") == f.Client.GetAccountId()).Count);
 	}
 }

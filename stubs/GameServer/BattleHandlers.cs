@@ -57,6 +57,14 @@ namespace GameServer
 			return o;
 		}
 
+		// A request of another account, as its own client would send it (another player's move in a test).
+		public JsonDic SendAs(string account_id, string message_id, params object[] kv)
+		{
+			JsonDic req = Row(kv);
+			req["account_id"] = account_id;
+			return Handle(message_id, req);
+		}
+
 		Account Other(string account_id)
 		{
 			Account o;

@@ -35,9 +35,9 @@ namespace GameServer
 		public GameServerStandIn()
 		{
 			AddSignInHandlers();
-			AddContentHandlers();
 			AddItemHandlers();
 			AddPlatformHandlers();
+			AddContentHandlers();
 		}
 
 		// "host:port" in the setting; the port part, or the default.

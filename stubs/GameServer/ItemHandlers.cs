@@ -35,6 +35,12 @@ namespace GameServer
 			return s;
 		}
 
+		// For requests that name no character: the current one.
+		static Pc Cur(Account a)
+		{
+			return a.pcs[a.user.GetInt("current_pc_uid")];
+		}
+
 		static List<object> Slots(List<object> items, int size)
 		{
 			List<object> rows = new List<object>();

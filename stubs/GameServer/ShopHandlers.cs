@@ -19,6 +19,7 @@ namespace GameServer
 			handlers["buy_niche_coin_req"] = BuyNicheCoin;
 			handlers["load_pc_private_shop_req"] = (a, r) => Reply("ok", "_pc_private_shop", Slots(PrivateShop(a, r, "shop"), PrivateShop(a, r, "shop").Count), "_items", PrivateShop(a, r, "shop"));
 			handlers["load_pc_private_shop_buyback_req"] = (a, r) => Reply("ok", "_pc_private_shop_buyback", Slots(PrivateShop(a, r, "buyback"), PrivateShop(a, r, "buyback").Count), "_items", PrivateShop(a, r, "buyback"));
+			handlers["renew_private_shop_item_req"] = (a, r) => { State(a, "private_shop:" + r.GetInt("pc_uid")).Remove("shop"); PrivateShop(a, r, "shop"); return Reply("ok"); };
 			handlers["buy_private_shop_item_req"] = BuyPrivateShopItem;
 			handlers["sell_private_shop_item_req"] = (a, r) => SellPrivateShopItem(a, r, false);
 			handlers["sell_private_shop_item_v1_req"] = (a, r) => SellPrivateShopItem(a, r, true);
@@ -39,9 +40,23 @@ namespace GameServer
 		}
 
 		// Both client forms read the same reply: bought_result and _items (first form), _user_game (V2).
+		// A product of ref_shop_premium (the V2 shop) is paid in its coin and is an item or a guardian.
 		JsonDic BuyRefShopItem(Account a, JsonDic req)
 		{
 			JsonDic product = RefRow("ref_shop_info", req.GetInt("product_ref_id"));
+			JsonDic premium = RefRow("ref_shop_premium", req.GetInt("product_ref_id"));
+			if (product == null && premium != null)
+			{
+				if (!Spend(a, Coin(premium.GetInt("coin_type")), premium.GetLong("price")))
+					return Reply("not enough money");
+				int target = premium.GetInt("product_target_ref_id");
+				List<object> got = List();
+				for (int i = 0; i < premium.GetInt("count") && RefRow("ref_items", target) == null; i++)
+					got.Add(NewGuardian(a, target));
+				if (RefRow("ref_items", target) != null)
+					return Bought(a, "_items", List(Give(PcOf(a, req), target, premium.GetInt("count"))), "package_item", List(), "_user_event_shop", List(), "_user_shop_bought_info", List());
+				return Bought(a, "_guardians", got, "package_item", List(), "_user_event_shop", List(), "_user_shop_bought_info", List());
+			}
 			if (product == null)
 				return Reply("invalid product");
 			if (a.user.GetLong("gold") < product.GetInt("cost_coin") || !Spend(a, "cash", product.GetInt("cost_cash")))
@@ -139,7 +154,8 @@ namespace GameServer
 			if (!s.ContainsKey("shop"))
 			{
 				s["shop"] = List();
-				s["buyback"] = List();
+				if (!s.ContainsKey("buyback"))
+					s["buyback"] = List();
 				foreach (JsonDic item in Table("ref_items"))
 					if (item.GetInt("type") == 11)
 						s.GetArray("shop").Add(Row("item_uid", NewUid(), "ref_id", item.GetInt("ref_id"), "count", 1, "exp", 0, "enchanted_level", 0, "enchanted_count", 0, "max_enchantable_level", 0));

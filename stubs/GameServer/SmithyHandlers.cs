@@ -1,4 +1,4 @@
-// The game server's plain stand-in: the smithy's messages (enchant, transfer, decomposition, reforging, sockets).
+// The game server's plain stand-in: the smithy's messages (enchant, transfer, decomposition, reforging, sockets, combination, craft, runes).
 using System;
 using System.Collections.Generic;
 using TelteLor.MiniJSON;
@@ -21,6 +21,20 @@ namespace GameServer
 			handlers["equip_socket_item_req"] = EquipSocketItem;
 			handlers["unequip_socket_item_req"] = UnequipSocketItem;
 			handlers["change_socket_item_option_req"] = ChangeSocketItemOption;
+			handlers["load_pc_combination_req"] = (a, r) => Combination(a, r, "ok");
+			handlers["select_item_to_combine_req"] = (a, r) => CombineSlot(a, r, true);
+			handlers["cancel_item_to_combine_req"] = (a, r) => CombineSlot(a, r, false);
+			handlers["cancel_whole_items_to_combine_req"] = CancelWholeCombine;
+			handlers["start_combine_req"] = StartCombine;
+			handlers["complete_combine_req"] = (a, r) => CompleteCombine(a, r, false);
+			handlers["finish_now_combine_req"] = (a, r) => CompleteCombine(a, r, true);
+			handlers["load_pc_craft_req"] = (a, r) => Reply("ok", "_pc_craft", CraftSlots(a, r));
+			handlers["produce_item_req"] = ProduceItem;
+			handlers["produce_item_complete_req"] = ProduceItemComplete;
+			handlers["produce_item_extend_slot_req"] = ProduceItemExtendSlot;
+			handlers["enchant_rune_item_req"] = EnchantRuneItem;
+			handlers["extend_rune_socket_req"] = ExtendRuneSocket;
+			handlers["unequip_rune_item_req"] = UnequipRuneItem;
 		}
 
 		// An inventory item, or with at_equip (storage_type 2) an equipped one.
@@ -181,13 +195,15 @@ namespace GameServer
 			return gi.GetArray(key);
 		}
 
-		// The request names no character: the current one.
+		// The gold of ref_socket_slot_open_cost (season:grade).
 		JsonDic OpenSocketSlot(Account a, JsonDic req)
 		{
-			JsonDic gi = Owned(a.pcs[a.user.GetInt("current_pc_uid")], req.GetLong("item_uid_to_open_socket_slot"), req.GetBool("at_equip_slot"));
+			JsonDic gi = Owned(Cur(a), req.GetLong("item_uid_to_open_socket_slot"), req.GetBool("at_equip_slot"));
 			if (gi == null)
 				return Reply("no item");
-			if (!Spend(a, "cash", ConfigInt("cash_for_opening_socket_slot")))
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			JsonDic row = RefRow("ref_socket_slot_open_cost", item.GetInt("season_id") + ":" + item.GetInt("grade"));
+			if (row == null || !Spend(a, "gold", row.GetLong("cost")))
 				return Reply("not enough money");
 			List<object> slots = Attachments(gi, "_items_attachment");
 			slots.Add(Row("slot_id", slots.Count + 1, "attachment_item_uid", 0L));
@@ -234,7 +250,8 @@ namespace GameServer
 			return Reply("empty slot");
 		}
 
-		// A new value for one option of the gem (attached or in the inventory) for the gold ref_config asks.
+		// A new value for one option of the gem (attached or in the inventory) for the material and gold of
+		// ref_socket_option_change (season:changes so far).
 		JsonDic ChangeSocketItemOption(Account a, JsonDic req)
 		{
 			Pc p = PcOf(a, req);
@@ -242,10 +259,220 @@ namespace GameServer
 			JsonDic gem = FindItem(owner == null ? p.items : Attachments(owner, "_items"), req.GetLong("item_uid_to_change_option"));
 			if (gem == null)
 				return Reply("no item");
-			if (!Spend(a, "gold", ConfigInt("gold_for_changing_socket_option")))
-				return Reply("not enough money");
+			int changes = 0;
+			foreach (JsonDic o in gem.GetArray("_items_option") ?? List())
+				changes += o.GetInt("change_count");
+			JsonDic row = RefRow("ref_socket_option_change", RefRow("ref_items", gem.GetInt("ref_id")).GetInt("season_id") + ":" + changes);
+			JsonDic material = row == null ? null : p.items.Find(gi => ((JsonDic)gi).GetInt("ref_id") == row.GetInt("require_item_ref_id")) as JsonDic;
+			if (material == null || material.GetInt("count") < row.GetInt("require_item_count") || !Spend(a, "gold", row.GetLong("cost")))
+				return Reply("not enough material");
+			Take(p.items, material.GetLong("item_uid"), row.GetInt("require_item_count"));
 			NewOption(gem, req.GetInt("option_slot_id"));
-			return Reply("ok", "changed_option_items", gem, "consumed_items", List(), "_user_game", a.user);
+			return Reply("ok", "changed_option_items", gem, "consumed_items", List(material), "_user_game", a.user);
+		}
+
+		// Up to five items wait in slots 1-5; started, they make one item of their type and the next grade
+		// (ref_combination type:grade gives the minutes); done or finished now (a ruby per min_per_cash minutes), it is in the inventory.
+		JsonDic Combining(Account a, JsonDic req)
+		{
+			JsonDic c = State(a, "combination:" + req.GetInt("pc_uid"));
+			if (!c.ContainsKey("items"))
+			{
+				c["is_combining"] = 0; c["last_start_combine_time"] = Now(); c["item_uid_combined"] = 0L; c["items"] = List();
+				for (int i = 1; i <= 5; i++)
+					c["item_uid" + i] = 0L;
+			}
+			return c;
+		}
+
+		JsonDic Combination(Account a, JsonDic req, string result, params object[] kv)
+		{
+			JsonDic row = Copy(Combining(a, req));
+			row.Remove("items");
+			JsonDic reply = Reply(result, kv);
+			reply["_pc_combination"] = List(row);
+			reply["_items"] = Combining(a, req).GetArray("items");
+			return reply;
+		}
+
+		JsonDic CombineSlot(Account a, JsonDic req, bool select)
+		{
+			JsonDic c = Combining(a, req);
+			List<object> items = c.GetArray("items");
+			string slot = "item_uid" + req.GetInt("slot_id");
+			if (!Move(select ? PcOf(a, req).items : items, select ? items : PcOf(a, req).items, req.GetLong("item_uid")).GetString("result").Equals("ok"))
+				return Reply("no item");
+			c[slot] = select ? req.GetLong("item_uid") : 0L;
+			return Combination(a, req, "ok");
+		}
+
+		JsonDic CancelWholeCombine(Account a, JsonDic req)
+		{
+			JsonDic c = Combining(a, req);
+			PcOf(a, req).items.AddRange(c.GetArray("items"));
+			c.Remove("items");
+			return Reply("ok");
+		}
+
+		JsonDic StartCombine(Account a, JsonDic req)
+		{
+			JsonDic c = Combining(a, req);
+			List<object> items = c.GetArray("items");
+			if (items.Count == 0)
+				return Reply("no item");
+			JsonDic first = RefRow("ref_items", ((JsonDic)items[0]).GetInt("ref_id"));
+			JsonDic row = RefRow("ref_combination", first.GetInt("type") + ":" + first.GetInt("grade"));
+			JsonDic made = Table("ref_items").Find(i => i.GetInt("type") == first.GetInt("type") && i.GetInt("grade") == first.GetInt("grade") + 1);
+			if (row == null || made == null)
+				return Reply("invalid combination");
+			items.Clear();
+			JsonDic gi = Row("item_uid", NewUid(), "ref_id", made.GetInt("ref_id"), "count", 1, "exp", 0, "enchanted_level", 0, "enchanted_count", 0, "max_enchantable_level", made.GetInt("max_enchantable_level"));
+			items.Add(gi);
+			c["is_combining"] = 1; c["last_start_combine_time"] = Now(); c["item_uid_combined"] = gi["item_uid"]; c["time"] = row.GetInt("time_to_combine");
+			for (int i = 1; i <= 5; i++)
+				c["item_uid" + i] = 0L;
+			return Combination(a, req, "ok", "result_gold", a.user.GetLong("gold"));
+		}
+
+		JsonDic CompleteCombine(Account a, JsonDic req, bool now)
+		{
+			JsonDic c = Combining(a, req);
+			if (c.GetInt("is_combining") == 0)
+				return Reply("not combining");
+			double left = (DateTime.Parse(c.GetString("last_start_combine_time")).AddMinutes(c.GetInt("time")) - DateTime.UtcNow).TotalMinutes;
+			if (now)
+			{
+				if (!Spend(a, "cash", (long)Math.Ceiling(Math.Max(0, left) / ConfigInt("min_per_cash"))))
+					return Reply("not enough money");
+				c["last_start_combine_time"] = DateTime.UtcNow.AddMinutes(-c.GetInt("time")).ToString("yyyy-MM-dd HH:mm:ss");
+				return Reply("ok", "result_finish_now", Row("last_start_combine_time", c["last_start_combine_time"]), "result_cash", Row("cash", a.user.GetLong("cash")), "cash", a.user.GetLong("cash"));
+			}
+			if (left > 0)
+				return Reply("not yet");
+			JsonDic gi = Give(PcOf(a, req), ((JsonDic)c.GetArray("items")[0]).GetInt("ref_id"), 1);
+			c.Remove("items");
+			return Reply("ok", "_items", List(gi));
+		}
+
+		// Craft slots 1 (open) and 2 (locked: craft_ref_id -1); a slot crafts one ref_craft recipe.
+		List<object> CraftSlots(Account a, JsonDic req)
+		{
+			JsonDic c = State(a, "craft:" + req.GetInt("pc_uid"));
+			if (!c.ContainsKey("slots"))
+				c["slots"] = List(Row("slot_id", 1, "last_start_craft_time", Now(), "craft_ref_id", 0), Row("slot_id", 2, "last_start_craft_time", Now(), "craft_ref_id", -1));
+			return c.GetArray("slots");
+		}
+
+		JsonDic CraftSlot(Account a, JsonDic req)
+		{
+			return CraftSlots(a, req).Find(s => ((JsonDic)s).GetInt("slot_id") == req.GetInt("slot_id")) as JsonDic;
+		}
+
+		// The recipe's material and its gold and ruby; the slot then works for craft_time_min minutes.
+		JsonDic ProduceItem(Account a, JsonDic req)
+		{
+			JsonDic slot = CraftSlot(a, req);
+			JsonDic row = RefRow("ref_craft", req.GetInt("craft_ref_id"));
+			if (slot == null || row == null || slot.GetInt("craft_ref_id") != 0)
+				return Reply("invalid slot");
+			JsonDic material = FindItem(PcOf(a, req).items, req.GetLong("requirement_item_uid"));
+			if (row.GetInt("requirement_count") > 0 && (material == null || material.GetInt("count") < row.GetInt("requirement_count")))
+				return Reply("not enough material");
+			if (a.user.GetLong("gold") < row.GetLong("cost_gold") || !Spend(a, "cash", row.GetLong("cost_cash")))
+				return Reply("not enough money");
+			Spend(a, "gold", row.GetLong("cost_gold"));
+			if (material != null)
+				Take(PcOf(a, req).items, material.GetLong("item_uid"), row.GetInt("requirement_count"));
+			slot["craft_ref_id"] = row.GetInt("craft_ref_id");
+			slot["last_start_craft_time"] = Now();
+			return Reply("ok", "_pc_craft", List(slot), "produce_result", Row("cash", a.user.GetLong("cash"), "gold", a.user.GetLong("gold")));
+		}
+
+		JsonDic ProduceItemComplete(Account a, JsonDic req)
+		{
+			JsonDic slot = CraftSlot(a, req);
+			JsonDic row = slot == null ? null : RefRow("ref_craft", slot.GetInt("craft_ref_id"));
+			if (row == null)
+				return Reply("invalid slot");
+			double left = (DateTime.Parse(slot.GetString("last_start_craft_time")).AddMinutes(row.GetInt("craft_time_min")) - DateTime.UtcNow).TotalMinutes;
+			if (req.GetInt("finish_now") == 0 && left > 0)
+				return Reply("not yet");
+			if (req.GetInt("finish_now") != 0 && !Spend(a, "cash", (long)Math.Ceiling(Math.Max(0, left) / ConfigInt("min_per_cash"))))
+				return Reply("not enough money");
+			JsonDic gi = Give(PcOf(a, req), row.GetInt("product_ref_id"), row.GetInt("product_count"));
+			slot["craft_ref_id"] = 0;
+			return Reply("ok", "_pc_craft", List(slot), "_items", List(gi), "result_cash", Row("cash", a.user.GetLong("cash")), "cash", a.user.GetLong("cash"));
+		}
+
+		JsonDic ProduceItemExtendSlot(Account a, JsonDic req)
+		{
+			JsonDic slot = CraftSlots(a, req).Find(s => ((JsonDic)s).GetInt("craft_ref_id") == -1) as JsonDic;
+			if (slot == null)
+				return Reply("no locked slot");
+			if (!Spend(a, "cash", ConfigInt("cash_for_extending_slot_of_craft")))
+				return Reply("not enough money");
+			slot["craft_ref_id"] = 0;
+			return Reply("ok", "_pc_craft", List(slot), "result_cash", Row("cash", a.user.GetLong("cash")));
+		}
+
+		// A rune in the inventory or on a guardian goes up a level; the materials melt whole, the fee as for items.
+		JsonDic EnchantRuneItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic g = Guardian(a, req.GetLong("guardian_uid"));
+			JsonDic rune = FindItem(g == null || g.GetArray("_items") == null ? p.items : g.GetArray("_items"), req.GetLong("item_uid_to_enchant"));
+			if (rune == null)
+				return Reply("no item");
+			long fee = 0;
+			for (int i = 1; i <= 3; i++)
+			{
+				JsonDic m = FindItem(p.items, req.GetLong("item_uid_to_be_melted" + i));
+				if (m != null)
+					fee += RefRow("ref_items", m.GetInt("ref_id")).GetInt("property_value") * ConfigInt("item_enchant_fee_const");
+			}
+			if (!Spend(a, "gold", fee))
+				return Reply("not enough money");
+			for (int i = 1; i <= 3; i++)
+				Take(p.items, req.GetLong("item_uid_to_be_melted" + i), 0);
+			rune["enchanted_level"] = rune.GetInt("enchanted_level") + 1;
+			return Reply("ok", "_user_game", a.user, "_items", rune, "_user_achievement", List());
+		}
+
+		// One rune slot more for the gold of ref_guardian_grade_info (extend_rune_slot_cost); the other guardian is melted.
+		JsonDic ExtendRuneSocket(Account a, JsonDic req)
+		{
+			JsonDic g = Guardian(a, req.GetLong("guardian_uid_to_extend"));
+			JsonDic melted = Guardian(a, req.GetLong("guardian_uid_to_be_melted"));
+			if (g == null || melted == null)
+				return Reply("no guardian");
+			JsonDic grade = RefRow("ref_guardian_grade_info", RefRow("ref_guardian", g.GetInt("ref_id")).GetInt("grade"));
+			if (!Spend(a, "gold", grade.GetLong("extend_rune_slot_cost")))
+				return Reply("not enough money");
+			Guardians(a).Remove(melted);
+			if (g.GetArray("_guardians_equipslot") == null)
+			{
+				g["_guardians_equipslot"] = List();
+				g["_items"] = List();
+			}
+			int slot_id = g.GetArray("_guardians_equipslot").Count + 1;
+			g.GetArray("_guardians_equipslot").Add(Row("slot_id", slot_id, "item_uid", 0L));
+			return Reply("ok", "_user_game", a.user, "slot_id", slot_id);
+		}
+
+		// The rune goes back to the inventory; one of the removing item is used up.
+		JsonDic UnequipRuneItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic g = Guardian(a, req.GetLong("guardian_uid"));
+			JsonDic slot = g == null || g.GetArray("_guardians_equipslot") == null ? null
+				: g.GetArray("_guardians_equipslot").Find(s => ((JsonDic)s).GetInt("slot_id") == req.GetInt("slot_id")) as JsonDic;
+			if (slot == null || slot.GetLong("item_uid") == 0 || Take(p.items, req.GetLong("item_uid"), 1) == null)
+				return Reply("no item");
+			JsonDic rune = FindItem(g.GetArray("_items"), slot.GetLong("item_uid"));
+			g.GetArray("_items").Remove(rune);
+			p.items.Add(rune);
+			slot["item_uid"] = 0L;
+			return Reply("ok");
 		}
 	}
 }

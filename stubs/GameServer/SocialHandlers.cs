@@ -36,6 +36,7 @@ namespace GameServer
 			handlers["load_dormancy_friend_invitation_list_req"] = (a, r) => Reply("ok", "_user_dormancy_friend_invitation", Values(State(a, "dormancy")));
 			handlers["invite_dormancy_friend_req"] = InviteDormancyFriend;
 			handlers["get_dormancy_friend_invitation_event_send_reward_req"] = DormancyReward;
+			handlers["accept_dormancy_friend_invitation_event_req"] = AcceptDormancyInvitation;
 		}
 
 		///////////////////////////////////////////////////////////////////////////////////
@@ -221,7 +222,7 @@ namespace GameServer
 			return o == null || CurPc(o) == null ? Reply("no user") : reply(CurPc(o));
 		}
 
-		// Dormant friends: status 0 invited, 1 send reward taken (dormancy_invitation_reward_cash).
+		// Dormant friends: status 1 invited, 0 the friend came back (reward open), 2 reward taken (dormancy_invitation_reward_cash).
 		JsonDic InviteDormancyFriend(Account a, JsonDic req)
 		{
 			Account o = Other(req.GetString("friend_account_id"));
@@ -229,7 +230,17 @@ namespace GameServer
 				return Reply("no user");
 			if (State(a, "dormancy").ContainsKey(o.account_id))
 				return Reply("already invited");
-			State(a, "dormancy")[o.account_id] = Row("friend_account_id", o.account_id, "friend_account_type", o.account_type, "sent_time", Now(), "status", 0);
+			State(a, "dormancy")[o.account_id] = Row("friend_account_id", o.account_id, "friend_account_type", o.account_type, "sent_time", Now(), "status", 1);
+			return Reply("ok");
+		}
+
+		// The dormant friend's return: each of its inviters' entries opens its reward.
+		JsonDic AcceptDormancyInvitation(Account a, JsonDic req)
+		{
+			lock (content)
+				foreach (JsonDic all in content.Values)
+					if (all.GetDic("dormancy") != null && all.GetDic("dormancy").GetDic(a.account_id) != null)
+						all.GetDic("dormancy").GetDic(a.account_id)["status"] = 0;
 			return Reply("ok");
 		}
 
@@ -238,7 +249,7 @@ namespace GameServer
 			JsonDic d = State(a, "dormancy").GetDic(req.GetString("friend_account_id") ?? "");
 			if (d == null || d.GetInt("status") != 0)
 				return Reply("no reward");
-			d["status"] = 1;
+			d["status"] = 2;
 			a.user["cash"] = a.user.GetLong("cash") + ConfigInt("dormancy_invitation_reward_cash");
 			return Reply("ok", "cash", a.user.GetLong("cash"));
 		}

@@ -101,7 +101,7 @@ namespace GameServer
 			return Reply("ok", "_user_field_battle_cleared", List(clear), "dropped_item_list", List(), "updated_item_list", List(),
 				"user_gold", a.user.GetLong("gold"), "cash", a.user.GetLong("cash"), "friendship_point", a.user.GetInt("friendship_point"),
 				"pc_exp", p.pc.GetLong("exp"), "pc_level", p.pc.GetInt("level"), "pc_hp", level.GetInt("hp"), "pc_energy", p.pc.GetInt("energy"),
-				"rp", p.pc.GetInt("rp"), "pc_passive_skill_point", p.pc.GetInt("passive_skill_point"), "_user_achievement", List(),
+				"rp", p.pc.GetInt("rp"), "pc_passive_skill_point", p.pc.GetInt("passive_skill_point"), "_user_achievement", CountAchievement(a, StageClearAchievement),
 				"user_stage_constraints", Values(Constraints(a)));
 		}
 

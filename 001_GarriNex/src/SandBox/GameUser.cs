@@ -352,7 +352,7 @@ namespace GarriNex.SandBox
 
 		public void OnUserQuestReadyReq(List<object> user_quest)
 		{
-			_quest.Update(user_quest);
+			_quest.Parse(user_quest);
 		}
 
 		public void OnUserQuestStartReq(List<object> user_quest)
@@ -444,14 +444,37 @@ namespace GarriNex.SandBox
 			_guardian_combination.Parse(guardian_combination_info);
 		}
 
+		/// <summary>
+		/// Summon type 1 uses up one guardian stone, its item uid given as summon_param.
+		/// </summary>
 		public void OnSummonGuardian(List<object> guardian_slot, List<object> guardians, int summon_type, long summon_param)
 		{
+			if (summon_type == 1)
+				UseItem(summon_param);
 			AddGuardians(guardian_slot, guardians);
 		}
 
+		void UseItem(long item_uid)
+		{
+			PcInventory inventory = GetCurCharacter().GetInventory();
+			GameItem gi = inventory.FindItemByUid(item_uid);
+			if (gi == null)
+				return;
+			if (--gi.Count == 0)
+				inventory.EraseItem(gi);
+			else
+				++inventory.revision;
+		}
+
+		/// <summary>
+		/// Grow type 2 uses up one soul stone, its item uid given in place of the melted guardian's.
+		/// </summary>
 		public void OnGrowGuardian(List<object> guardian_slot, List<object> guardians, int grow_type, long guardian_uid_to_be_melted)
 		{
-			_guardian_slot.Erase(guardian_uid_to_be_melted);
+			if (grow_type == 2)
+				UseItem(guardian_uid_to_be_melted);
+			else
+				_guardian_slot.Erase(guardian_uid_to_be_melted);
 			_guardian_slot.Parse(guardian_slot, guardians);
 		}
 

@@ -856,43 +856,43 @@ namespace GarriNex.SandBox
                 object gold = 0;
                 if (attachment_info.TryGetValue("gold", out gold))
                 {
-                    _user.Gold = (long)((double)gold);
+                    _user.Gold = (long)Convert.ToDouble(gold);
                 }
 
                 object exp = 0;
                 if (attachment_info.TryGetValue("exp", out exp))
                 {
-                    _pc.Exp = (long)((double)exp);
+                    _pc.Exp = (long)Convert.ToDouble(exp);
                 }
 
                 object cash = 0;
                 if (attachment_info.TryGetValue("cash", out cash))
                 {
-                    _user.Cash = (long)((double)cash);
+                    _user.Cash = (long)Convert.ToDouble(cash);
                 }
 
                 object energy = 0;
                 if (attachment_info.TryGetValue("energy", out energy))
                 {
-                    _pc.Energy = (int)((double)energy);
+                    _pc.Energy = (int)Convert.ToDouble(energy);
                 }
 
                 object rp = 0;
                 if (attachment_info.TryGetValue("rp", out rp))
                 {
-                    _pc.Rp = (int)((double)rp);
+                    _pc.Rp = (int)Convert.ToDouble(rp);
                 }
 
                 object friendship_point = 0;
                 if (attachment_info.TryGetValue("friendship_point", out friendship_point))
                 {
-                    _user.FriendshipPoint = (int)((double)friendship_point);
+                    _user.FriendshipPoint = (int)Convert.ToDouble(friendship_point);
                 }
 
                 object max_friendship_point = 0;
                 if (attachment_info.TryGetValue("max_friendship_point", out max_friendship_point))
                 {
-                    _user.MaxFriendshipPoint = (int)((double)max_friendship_point);
+                    _user.MaxFriendshipPoint = (int)Convert.ToDouble(max_friendship_point);
                 }
 
                 object items = 0;
@@ -910,6 +910,7 @@ namespace GarriNex.SandBox
                 }
 
                 _user.OnUpdateUserAchievement(dic_result.GetArray("_user_achievement"));
+                _user.GetUserPostbox().RemoveMessage(message_uid);
             }
 
             result.CopyFrom(dic_result);
@@ -949,43 +950,43 @@ namespace GarriNex.SandBox
                 object gold = 0;
                 if (attachment_info.TryGetValue("gold", out gold))
                 {
-                    _user.Gold = (long)((double)gold);
+                    _user.Gold = (long)Convert.ToDouble(gold);
                 }
 
                 object exp = 0;
                 if (attachment_info.TryGetValue("exp", out exp))
                 {
-                    _pc.Exp = (long)((double)exp);
+                    _pc.Exp = (long)Convert.ToDouble(exp);
                 }
 
                 object cash = 0;
                 if (attachment_info.TryGetValue("cash", out cash))
                 {
-                    _user.Cash = (long)((double)cash);
+                    _user.Cash = (long)Convert.ToDouble(cash);
                 }
 
                 object energy = 0;
                 if (attachment_info.TryGetValue("energy", out energy))
                 {
-                    _pc.Energy = (int)((double)energy);
+                    _pc.Energy = (int)Convert.ToDouble(energy);
                 }
 
                 object rp = 0;
                 if (attachment_info.TryGetValue("rp", out rp))
                 {
-                    _pc.Rp = (int)((double)rp);
+                    _pc.Rp = (int)Convert.ToDouble(rp);
                 }
 
                 object friendship_point = 0;
                 if (attachment_info.TryGetValue("friendship_point", out friendship_point))
                 {
-                    _user.FriendshipPoint = (int)((double)friendship_point);
+                    _user.FriendshipPoint = (int)Convert.ToDouble(friendship_point);
                 }
 
                 object max_friendship_point = 0;
                 if (attachment_info.TryGetValue("max_friendship_point", out max_friendship_point))
                 {
-                    _user.MaxFriendshipPoint = (int)((double)max_friendship_point);
+                    _user.MaxFriendshipPoint = (int)Convert.ToDouble(max_friendship_point);
                 }
 
                 List<object> array_item = attachment_info.GetArray("_items");
@@ -1008,6 +1009,7 @@ namespace GarriNex.SandBox
                 }
 
                 _user.OnUpdateUserAchievement(dic_result.GetArray("_user_achievement"));
+                _user.GetUserPostbox().RemoveMessage(message_uid);
             }
 
             result.CopyFrom(dic_result);

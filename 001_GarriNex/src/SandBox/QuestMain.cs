@@ -217,7 +217,7 @@ namespace GarriNex.SandBox
 	public class QuestManager
 	{
 		public enum QuestType { KEY_QUEST = 10, RANDOM_QUEST = 20, TARGETING_QUEST = 21, DAILY_REPEAT_SUNDAY = 41, _DAILY_REPEAT_SATURDAY = 47 }
-		public enum RewardType { COIN, EXP, CASH, ITEM_SELECTABLE_WEAPON, ITEM_SELECTABLE_ARMOR }
+		public enum RewardType { COIN = 10, EXP = 20, CASH = 30, ITEM_SELECTABLE_WEAPON = 60, ITEM_SELECTABLE_ARMOR }
 		public enum ScriptType { BEGIN_AND_ACCEPT, COMPLETION }
 
 		private static QuestManager _instance = new QuestManager();

@@ -1,8 +1,0 @@
-// temp
-namespace GameServer
-{
-	public partial class GameServerStandIn
-	{
-		void AddAccountHandlers() { }
-	}
-}

@@ -50,6 +50,9 @@ public class AccountJobs2Tests : IDisposable
 
 	public void Dispose()
 	{
+		GarriNex.MainUI.UI_Achievement_Completed.instance = null;
+		GarriNex.MainUI.UI_MoneyInfo.instance = null;
+		TelteLor.UI.AlphaFader.SceneChangeBackButtonLock = false;
 		TelteLor.InputModule.enable_collision = true;
 		f.Dispose();
 	}
@@ -106,6 +109,8 @@ public class AccountJobs2Tests : IDisposable
 		Assert.True(f.Run(f.Client.TryToEnterMap(FieldBattleMode.Normal, event_map)));
 		Assert.Equal(FieldBattleMode.Event, ctx.battle_mode);
 		Assert.Equal(1201, ctx.map_ref_id);
+		changers = UnityEngine.Object.FindObjectsOfType(typeof(EnterToField));
+		Assert.Equal("map_1201", ((EnterToField)changers[changers.Length - 1]).target_scene);
 		Assert.Equal("ok", Send(r => f.Client.FieldBattleAbandonedReq(r)).GetString("result"));
 		Assert.Equal(0, ctx.map_ref_id);
 
@@ -125,11 +130,12 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal(15, user.GetUserStageConstraints().Get(2).max_count);
 		Assert.Equal(tickets - 1, ticket.Count);
 
-		// Charge energy and rp: 20 minutes since the last charge give 2 points.
+		// Charge energy and rp: 21 minutes since the last charge give 2 points (charge_energy_wait_time 10); rp is full.
 		JsonDic spc = f.Account.pcs[pc.PcUid].pc;
+		spc["energy"] = 25;
 		spc["last_energy_charged_time"] = DateTime.UtcNow.AddMinutes(-21).ToString("yyyy-MM-dd HH:mm:ss");
 		Assert.Equal("ok", Send(r => f.Client.ChargeEnergyReq(r)).GetString("result"));
-		Assert.Equal(energy - map.play_energy + 2 > 30 ? 30 : energy - map.play_energy + 2, pc.Energy);
+		Assert.Equal(27, pc.Energy);
 		Assert.Equal("not yet", Send(r => f.Client.ChargeRpReq(r)).GetString("result"));
 
 		// Mistake: no energy left.
@@ -158,10 +164,12 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal(2, PvpRanking.GetInstance().TotalUserCount);
 		Assert.NotNull(PvpRanking.GetInstance().GetPvPInfo("rival:1"));
 
-		// A matched battle: the opponent is loaded and set on the battle context; rp is spent.
-		int rp = pc.Rp;
+		// A matched battle: the opponent is loaded and set on the battle context; rp is spent; input is given back.
+		UnityEngine.Resources.Add("ui/UI_PvP", BlankUi<GarriNex.MainUI.UI_PvP>(false).gameObject);
+		int rp = pc.Rp, layer = TelteLor.InputModule.layer;
 		FieldBattleContext ctx = user.GetFieldBattleContext();
 		Assert.True(f.Run(f.Client.TryToStartPvPBattle(string.Empty, string.Empty, new JsonDic())));
+		Assert.Equal(layer, TelteLor.InputModule.layer);
 		Assert.Equal(FieldBattleMode.PVP, ctx.battle_mode);
 		Assert.Equal("Rival", ctx.pvp_opponent_pc_data.Name);
 		Assert.Equal(rp - 1, pc.Rp);
@@ -204,12 +212,19 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal(20, (int)raid.monster1_hp);
 		Assert.Equal(0, (int)raid.cleared);
 
-		// Claim the reward on a fail: the reward item arrives, the raid closes.
-		int potions = pc.GetInventory().GetItemTotalCount(9001);
+		// Claim the reward on a fail: the reward item (a sword, the raid map's drop_id) arrives, the raid closes.
+		int swords = pc.GetInventory().GetItemTotalCount(1001);
 		Assert.Equal("ok", Send(r => f.Client.ClaimRaidRewardOnFail(r)).GetString("result"));
-		Assert.Equal(potions + 1, pc.GetInventory().GetItemTotalCount(9001));
+		Assert.Equal(swords + 1, pc.GetInventory().GetItemTotalCount(1001));
 		Assert.Equal(0, (int)raid.map_ref_id);
 		Assert.Equal("no raid", Send(r => f.Client.ClaimRaidRewardOnFail(r)).GetString("result"));
+
+		// A new raid beaten: cleared, its reward item dropped; a cleared raid can't be started again.
+		Assert.Equal("ok", Send(r => f.Client.StartRaidBattleV2Step1Req(FieldBattleMode.Raid, 0, "", "", 0, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.RaidBattleFinishedReq(60, 0, 0, 0, 0, 0, r)).GetString("result"));
+		Assert.Equal(1, (int)raid.cleared);
+		Assert.Equal(swords + 2, pc.GetInventory().GetItemTotalCount(1001));
+		Assert.Equal("raid cleared", Send(r => f.Client.StartRaidBattleV2Step1Req(FieldBattleMode.Raid, 0, "", "", 0, r)).GetString("result"));
 
 		// Challenge mode: info, two joins a day, reward list and reward.
 		ChallengeModeInfo challenge = user.GetChallengeModeInfo();
@@ -340,7 +355,10 @@ public class AccountJobs2Tests : IDisposable
 		Assert.True(UserJoinBattleTime.instance.Find("1", "amy").IsCompleted());
 
 		// A friend battle against amy.
+		UnityEngine.Resources.Add("ui/UI_FriendInfo", BlankUi<GarriNex.MainUI.UI_FriendInfo>(false).gameObject);
+		int layer = TelteLor.InputModule.layer;
 		Assert.True(f.Run(f.Client.TryToStartFriendBattle("amy", "1", new JsonDic())));
+		Assert.Equal(layer, TelteLor.InputModule.layer);
 		FieldBattleContext ctx = user.GetFieldBattleContext();
 		Assert.True(ctx.friend_battle);
 		Assert.Equal(FieldBattleMode.PVP, ctx.battle_mode);

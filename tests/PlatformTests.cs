@@ -21,7 +21,6 @@ public class PlatformTests : IDisposable
 
 	public PlatformTests()
 	{
-		f.server.AddPlatformHandlers();
 		// A fresh install's saved settings.
 		Application.persistentDataPath = System.IO.Path.Combine(f.cache_dir, "persistent");
 		Application.isEditor = false;

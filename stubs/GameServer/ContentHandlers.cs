@@ -76,17 +76,6 @@ namespace GameServer
 			return null;
 		}
 
-		JsonDic ItemOfType(Pc p, int type)
-		{
-			foreach (JsonDic gi in p.items)
-			{
-				JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
-				if (item != null && item.GetInt("type") == type)
-					return gi;
-			}
-			return null;
-		}
-
 		JsonDic NewItem(Pc p, int ref_id, int count)
 		{
 			JsonDic gi = Row("item_uid", NewUid(), "ref_id", ref_id, "count", count, "exp", 0, "enchanted_level", 0, "enchanted_count", 0,

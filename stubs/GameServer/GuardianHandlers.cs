@@ -19,6 +19,7 @@ namespace GameServer
 			handlers["grow_guardian_req"] = GrowGuardian;
 			handlers["evolve_guardian_req"] = EvolveGuardian;
 			handlers["fuse_guardian_req"] = FuseGuardian;
+			handlers["fuse_guardian_again_req"] = FuseGuardianAgain;
 			handlers["exceed_guardian_req"] = ExceedGuardian;
 			handlers["combine_guardian_req"] = CombineGuardian;
 			handlers["sell_guardian_req"] = SellGuardian;
@@ -241,6 +242,16 @@ namespace GameServer
 				foreach (object uid in group.GetArray("guardians"))
 					Guardians(a).Remove(Guardian(a, System.Convert.ToInt64(uid)));
 			return Guardians(a, "ok", List(NewGuardian(a, row.GetInt("target_guardian_ref_id"))), "user_gold", a.user.GetLong("gold"));
+		}
+
+		// The fused guardian given back for another of its grade (no table prices it).
+		JsonDic FuseGuardianAgain(Account a, JsonDic req)
+		{
+			JsonDic g = Guardian(a, req.GetLong("guardian_uid_to_be_fused"));
+			if (g == null)
+				return Reply("no guardian");
+			Guardians(a).Remove(g);
+			return Guardians(a, "ok", List(NewGuardian(a, GuardianOfGrade(a, RefRow("ref_guardian", g.GetInt("ref_id")).GetInt("grade")))), "user_gold", a.user.GetLong("gold"));
 		}
 
 		JsonDic SellGuardian(Account a, JsonDic req)

@@ -6,8 +6,6 @@ namespace GameServer
 {
 	public partial class GameServerStandIn
 	{
-		readonly Dictionary<string, List<object>> storages = new Dictionary<string, List<object>>();
-
 		void AddItemHandlers()
 		{
 			handlers["equip_item_req"] = EquipItem;
@@ -19,6 +17,8 @@ namespace GameServer
 			handlers["use_potion_req"] = UsePotion;
 			handlers["use_exp_item_req"] = UseExpItem;
 			handlers["open_chest_req"] = OpenChest;
+			handlers["open_chest_v1_req"] = OpenChestV1;
+			handlers["open_chest_v2_req"] = OpenChestV1;
 			handlers["extend_slot_of_user_storage_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_storage", a.user, "storage_size");
 			handlers["extend_slot_of_pc_inventory_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_inventory", PcOf(a, r).pc, "inventory_size");
 			handlers["extend_slot_of_user_guardian_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_guardian", a.user, "guardian_slot_count");
@@ -29,10 +29,10 @@ namespace GameServer
 
 		List<object> StorageOf(Account a)
 		{
-			List<object> s;
-			if (!storages.TryGetValue(a.account_id, out s))
-				storages[a.account_id] = s = new List<object>();
-			return s;
+			JsonDic s = State(a, "storage");
+			if (!s.ContainsKey("items"))
+				s["items"] = List();
+			return s.GetArray("items");
 		}
 
 		// For requests that name no character: the current one.
@@ -183,6 +183,17 @@ namespace GameServer
 			Take(p.items, req.GetLong("item_uid_key"), 1);
 			JsonDic dropped = Give(p, RefRow("ref_items", chest.GetInt("ref_id")).GetInt("property_value"), 1);
 			return Reply("ok", "_items", List(dropped), "_user_achievement", List());
+		}
+
+		// The renewal_drop forms: what dropped is added to the inventory as it is (count dropped), no currency.
+		JsonDic OpenChestV1(Account a, JsonDic req)
+		{
+			JsonDic reply = OpenChest(a, req);
+			if (reply.GetString("result") != "ok")
+				return reply;
+			JsonDic dropped = Copy((JsonDic)reply.GetArray("_items")[0]);
+			dropped["count"] = 1;
+			return Reply("ok", "dropped_item_list", List(dropped), "gold", 0, "cash", 0, "friendship_point", 0, "_user_achievement", List());
 		}
 
 		// One slot more for the cash the reference config asks.

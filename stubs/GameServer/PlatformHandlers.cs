@@ -10,15 +10,12 @@ namespace GameServer
 		public readonly Dictionary<string, long> ItemCash = new Dictionary<string, long>();
 		public readonly List<string> Coupons = new List<string>();
 
-		public void AddPlatformHandlers()
+		void AddPlatformHandlers()
 		{
 			handlers["deliver_item_req"] = DeliverItem;
-			handlers["use_coupon_req"] = (a, r) => Coupons.Remove(r.GetString("coupon_id")) ? Reply("ok") : Reply("invalid coupon");
-			handlers["load_user_postbox_req"] = (a, r) => Reply("ok", "revision_postbox", 1, "_user_postbox", List());
 			handlers["load_user_event_shop_req"] = (a, r) => Reply("ok", "_user_event_shop", List());
 			handlers["withdraw_user_req"] = Withdraw;
 			handlers["load_existing_friend_info_once_req"] = (a, r) => Reply("ok", "array_friend_info", List());
-			handlers["load_friend_info_guardians_req"] = (a, r) => Reply("ok", "_guardians", List(), "_pc_skill_selected", List());
 			handlers["save_sns_info_req"] = (a, r) => Reply("ok", "_user_game", List(a.user));
 			handlers["is_available_to_invite_friend_req"] = (a, r) => Reply("ok");
 			handlers["invite_friend_req"] = (a, r) => Reply("ok", "_user_friend_invitation",
@@ -37,7 +34,7 @@ namespace GameServer
 				cash += c;
 			}
 			a.user["cash"] = a.user.GetLong("cash") + cash;
-			return Reply("ok", "_user_game", List(a.user), "package_item", List());
+			return Reply("ok", "_user_game", List(a.user), "package_item", List(), "_user_time_service", List(), "_user_event_shop", List());
 		}
 
 		JsonDic Withdraw(Account a, JsonDic req)

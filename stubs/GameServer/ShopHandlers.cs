@@ -104,7 +104,7 @@ namespace GameServer
 
 		JsonDic BuyGoblinShopItem(Account a, JsonDic req)
 		{
-			JsonDic product = RefRow("ref_goblin_shop_product", Goblin(a).GetInt("shop_group_id") + ":" + req.GetInt("slot_index"));
+			JsonDic product = RefRow("ref_goblin_shop_product", req.GetInt("group_id") + ":" + req.GetInt("slot_index"));
 			if (product == null)
 				return Reply("invalid product");
 			int coin_type = product.GetInt("normal_coin_type");

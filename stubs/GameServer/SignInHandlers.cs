@@ -14,29 +14,15 @@ namespace GameServer
 			handlers["load_user_req"] = LoadUser;
 			handlers["enter_lobby_req"] = (a, r) => Reply("ok", "_pc", PcList(a));
 			handlers["enter_chat_server_req"] = (a, r) => Reply("ok", "_chat", Row("ip", ChatIp, "port", ChatPort, "token", a.ruid));
-			handlers["load_user_achievement_req"] = (a, r) => Reply("ok", "_user_achievement", List());
-			handlers["load_user_quest_req"] = (a, r) => Reply("ok", "_user_quest", List());
 			handlers["load_field_battle_info_req"] = (a, r) => Reply("ok", "_user_field_battle_info", List());
-			handlers["load_friend_info_join_battle_time_req"] = (a, r) => Reply("ok", "_user_join_battle_time", List());
 			handlers["load_friend_invitation_req"] = (a, r) => Reply("ok", "_user_friend_invitation", List());
-			handlers["load_field_battle_cleared_req"] = (a, r) => Reply("ok", "_user_field_battle_cleared", List());
-			handlers["load_raid_battle_info_req"] = (a, r) => Reply("ok", "_user_raid_battle_info", List());
-			handlers["load_user_guardian_slot_req"] = (a, r) => Reply("ok", "_user_guardian_slot", List(), "_guardians", List());
-			handlers["load_user_guardian_book_req"] = (a, r) => Reply("ok", "_user_guardian_book", List());
 			handlers["load_user_guardian_combination_info_req"] = (a, r) => Reply("ok", "guardian_combination_info", List());
-			handlers["load_challenge_mode_req"] = (a, r) => Reply("ok", "_user_challenge_mode_info", List());
-			handlers["load_new_challenge_mode_req"] = (a, r) => Reply("ok", "_user_new_challenge_mode", new JsonDic(), "_user_new_challenge_mode_score", List());
 			handlers["load_ingame_friend_base_info_req"] = (a, r) => Reply("ok", "max_friend_count", 20);
-			handlers["load_ingame_friend_list_once_req"] = (a, r) => Reply("ok", "friend_list", List());
 			handlers["create_pc_req"] = CreatePc;
 			handlers["load_pc_inventory_req"] = (a, r) => Reply("ok", "_pc_inventory", Inventory(PcOf(a, r)), "_items", PcOf(a, r).items);
 			handlers["load_pc_equipslot_req"] = (a, r) => Reply("ok", "_pc_equipslot", PcOf(a, r).equipslot, "_items", PcOf(a, r).equip_items);
 			handlers["load_pc_skill_active_req"] = (a, r) => Reply("ok", "_pc_skill_active", PcOf(a, r).skill_active);
 			handlers["load_pc_skill_selected_req"] = (a, r) => Reply("ok", "_pc_skill_selected", PcOf(a, r).skill_selected);
-			handlers["load_pc_private_shop_req"] = (a, r) => Reply("ok", "_pc_private_shop", List(), "_items", List());
-			handlers["load_pc_private_shop_buyback_req"] = (a, r) => Reply("ok", "_pc_private_shop_buyback", List(), "_items", List());
-			handlers["charge_energy_req"] = (a, r) => Charge(PcOf(a, r), "energy");
-			handlers["charge_rp_req"] = (a, r) => Charge(PcOf(a, r), "rp");
 		}
 
 		JsonDic Login(Account a, JsonDic req)
@@ -142,13 +128,6 @@ namespace GameServer
 			for (int i = 0; i < size; i++)
 				rows.Add(Row("slot_id", i, "item_uid", i < p.items.Count ? ((JsonDic)p.items[i]).GetLong("item_uid") : 0L));
 			return rows;
-		}
-
-		// Full already: "not yet" with the current value, as the client accepts.
-		static JsonDic Charge(Pc p, string what)
-		{
-			JsonDic charge = Row(what, p.pc.GetInt(what), "last_" + what + "_charged_time", p.pc.GetString("last_" + what + "_charged_time"), "server_time", Now());
-			return Reply("not yet", "charge_result", charge);
 		}
 	}
 }

@@ -5,10 +5,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex
 {
-	/// <summary>
-	/// The app root: survives scene loads, runs the coroutines of classes that are not MonoBehaviours
-	/// and holds the build settings.
-	/// </summary>
+	// The app root: lives across scenes and runs coroutines for non-MonoBehaviours.
 	public class AppControl : MonoBehaviour {
 
 		public static AppControl instance;

@@ -4,10 +4,7 @@ namespace GarriNex
 {
 	public class Map
 	{
-		/// <summary>
-		/// RefMap map_type values (2 and 3 are the normal stages); they are switch labels, so int
-		/// constants.
-		/// </summary>
+		// RefMap map_type values (2 and 3 are normal stages); int constants for switch labels.
 		public static class MapTypeEnum
 		{
 			public const int FieldMap = 2;

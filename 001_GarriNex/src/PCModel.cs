@@ -6,10 +6,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex
 {
-	/// <summary>
-	/// The equip-able 3D player character model: its animation, its data and the item parts
-	/// attached to its rig, one item per item type.
-	/// </summary>
+	// The player character model and the item parts on its rig, one per item type.
 	[RequireComponent(typeof(AniModule))]
 	[RequireComponent(typeof(RigManager))]
 	public class PCModel : MonoBehaviour
@@ -52,10 +49,7 @@ namespace GarriNex
 			}
 		}
 
-		/// <summary>
-		/// Replaces the item of the same type; the parts load on AppControl, so an inactive model
-		/// can be equipped.
-		/// </summary>
+		// Replaces the item of the same type; loads on AppControl so inactive models work.
 		public void Equip(GameItem gi)
 		{
 			if (rig_manager == null)
@@ -106,8 +100,6 @@ namespace GarriNex
 
 			foreach (RigData rd in list)
 			{
-				if (rd == null)
-					continue;
 				rig_manager.Detach(rd);
 				Destroy(rd.gameObject);
 			}

@@ -5,10 +5,7 @@ using GarriNex.TimeKiller;
 
 namespace GarriNex
 {
-	/// <summary>
-	/// The Startup scene's controller: prepares the singletons, checks and loads the asset bundles
-	/// while the TimeKiller mini game runs, then hands over to MainUI_Simple.
-	/// </summary>
+	// Startup scene: loads the asset bundles while TimeKiller runs, then opens MainUI_Simple.
 	public class StartupControl : MonoBehaviour {
 
 		public static StartupControl instance;

@@ -1,8 +1,6 @@
 namespace GarriNex
 {
-	/// <summary>
-	/// GameUser.TipProcess values: the tip or popup the town shows on the next entry.
-	/// </summary>
+	// GameUser.TipProcess values: the tip or popup the town shows on the next entry.
 	public enum TipProcess : int
 	{
 		TipProcess_None = 0,

@@ -19,8 +19,6 @@ namespace GarriNex
 
         public static void WriteEvent_Business(string item_code, int product_ref_id)
         {
-            if (instance == null)
-                return;
         }
     }
 }

@@ -23,7 +23,7 @@ public class ObjRotateLook : MonoBehaviour
 
     void Update()
     {
-        if (rotating == false || tr_target_obj == null)
+        if (rotating == false)
             return;
 
         Vector3 dir = tr_target_obj.position - transform.position;

@@ -20,7 +20,6 @@ namespace TelteLor
     {
         long value;
         public sec_long(long v) { value = v; }
-        public long GetValue() { return value; }
         public static implicit operator sec_long(long v) { return new sec_long(v); }
         public static implicit operator long(sec_long v) { return v.value; }
         public override string ToString() { return value.ToString(); }
@@ -30,7 +29,6 @@ namespace TelteLor
     {
         double value;
         public sec_double(double v) { value = v; }
-        public double GetValue() { return value; }
         public static implicit operator sec_double(double v) { return new sec_double(v); }
         public static implicit operator double(sec_double v) { return v.value; }
         public override string ToString() { return value.ToString(); }
@@ -41,7 +39,6 @@ namespace TelteLor
     {
         short value;
         public sec_short(short v) { value = v; }
-        public short GetValue() { return value; }
         public static implicit operator sec_short(short v) { return new sec_short(v); }
         public static implicit operator short(sec_short v) { return v.value; }
         public override string ToString() { return value.ToString(); }
@@ -51,7 +48,6 @@ namespace TelteLor
     {
         byte value;
         public sec_byte(byte v) { value = v; }
-        public byte GetValue() { return value; }
         public static implicit operator sec_byte(byte v) { return new sec_byte(v); }
         public static implicit operator byte(sec_byte v) { return v.value; }
         public override string ToString() { return value.ToString(); }
@@ -61,7 +57,6 @@ namespace TelteLor
     {
         bool value;
         public sec_bool(bool v) { value = v; }
-        public bool GetValue() { return value; }
         public static implicit operator sec_bool(bool v) { return new sec_bool(v); }
         public static implicit operator bool(sec_bool v) { return v.value; }
         public override string ToString() { return value.ToString(); }
@@ -71,7 +66,6 @@ namespace TelteLor
     {
         string value;
         public sec_string(string v) { value = v; }
-        public string GetValue() { return value; }
         public int Length { get { return value.Length; } }
         public static implicit operator sec_string(string v) { return new sec_string(v); }
         public static implicit operator string(sec_string v) { return v.value; }

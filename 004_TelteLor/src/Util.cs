@@ -60,10 +60,5 @@ namespace TelteLor
             }
             return ret;
         }
-
-        public static void Log(string msg)
-        {
-            Debug.Log(msg);
-        }
     }
 }

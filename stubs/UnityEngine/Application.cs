@@ -9,20 +9,20 @@ using System.Text;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { English = 10, Korean = 23 }
+	public enum NetworkReachability { ReachableViaLocalAreaNetwork = 2 }
+	public enum SystemLanguage { English = 10 }
 
 	public static class Application
 	{
-		static string _data, _persistent, _cache, _streaming;
+		static string _persistent, _cache, _streaming;
 		static readonly List<string> levels = new List<string>();
 
 		public static bool isEditor { get; set; }
 		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get; set; }
 		public static int targetFrameRate { get; set; }
-		public static NetworkReachability internetReachability { get; set; }
-		public static SystemLanguage systemLanguage { get; set; }
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string loadedLevelName { get; private set; }
 
 		static Application() { Reset(); }
@@ -30,18 +30,14 @@ namespace UnityEngine
 		{
 			isEditor = true;
 			platform = RuntimePlatform.WindowsEditor;
-			internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-			systemLanguage = SystemLanguage.English;
-			targetFrameRate = -1;
 			loadedLevelName = "";
 		}
 
 		static string Dir(string path) { Directory.CreateDirectory(path); return path; }
 		static string Root { get { return Path.Combine(Path.GetTempPath(), "garrinex"); } }
-		public static string dataPath { get { return Dir(_data ?? Path.Combine(Root, "Assets")); } set { _data = value; } }
 		public static string persistentDataPath { get { return Dir(_persistent ?? Path.Combine(Root, "persistent")); } set { _persistent = value; } }
 		public static string temporaryCachePath { get { return Dir(_cache ?? Path.Combine(Root, "cache")); } set { _cache = value; } }
-		public static string streamingAssetsPath { get { return _streaming ?? Path.Combine(dataPath, "StreamingAssets"); } set { _streaming = value; } }
+		public static string streamingAssetsPath { get { return _streaming ?? Path.Combine(Root, "Assets", "StreamingAssets"); } set { _streaming = value; } }
 
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 		public static void Quit() { Engine.quitRequested = true; }
@@ -68,15 +64,14 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch watch = Stopwatch.StartNew();
-		static float _timeScale = 1f;
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup { get { return (float)watch.Elapsed.TotalSeconds; } }
-		public static float timeScale { get { return _timeScale; } set { _timeScale = value; } }
+		public static float timeScale { get; set; } = 1f;
 
-		internal static void Advance() { frameCount++; deltaTime = Engine.frameStep * _timeScale; time += deltaTime; }
-		internal static void Reset() { time = deltaTime = 0f; frameCount = 0; _timeScale = 1f; }
+		internal static void Advance() { frameCount++; deltaTime = Engine.frameStep * timeScale; time += deltaTime; }
+		internal static void Reset() { time = deltaTime = 0f; frameCount = 0; timeScale = 1f; }
 	}
 
 	public static class Screen

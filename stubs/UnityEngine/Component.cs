@@ -24,7 +24,6 @@ namespace UnityEngine
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return _gameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() { T[] all = GetComponentsInChildren<T>(false); return all.Length > 0 ? all[0] : default(T); }
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(false); }
@@ -40,7 +39,7 @@ namespace UnityEngine
 		public bool enabled
 		{
 			get { return _enabled; }
-			set { if (_enabled == value) return; _enabled = value; if (this is MonoBehaviour && gameObject != null) Engine.Refresh(transform, false); }
+			set { if (_enabled == value) return; _enabled = value; if (this is MonoBehaviour && gameObject != null) Engine.Refresh(transform); }
 		}
 	}
 
@@ -125,8 +124,7 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, _ls.x), Div(v.y, _ls.y), Div(v.z, _ls.z));
 		}
 
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(Vector3 t, Space relativeTo = Space.Self) { position += relativeTo == Space.World ? t : rotation * t; }
+		public void Translate(float x, float y, float z) { position += rotation * new Vector3(x, y, z); }
 		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self)
 		{
 			Quaternion q = Quaternion.Euler(x, y, z);

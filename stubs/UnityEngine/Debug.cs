@@ -5,8 +5,7 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		static bool _isDebugBuild = true;
-		public static bool isDebugBuild { get { return _isDebugBuild; } set { _isDebugBuild = value; } }
+		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { Engine.Log("Log", Str(message)); }
 		public static void LogWarning(object message) { Engine.Log("Warning", Str(message)); }
 		public static void LogError(object message) { Engine.Log("Error", Str(message)); }

@@ -2,7 +2,7 @@
 // RunFrame/RunFrames/RunUntil run frames (paced: real-time frames), Reset clears everything for test isolation,
 // NewPrefab makes an asset object (no messages until instantiated; Resources.Add(path, prefab) serves it to Resources.Load),
 // SceneLoading(name) lets the host build a scene's root objects when LoadLevelAsync(name) activates (also how the first
-// scene starts), Logged taps the log, PressButton/SetMousePosition/MouseButton/Key/SetAxis inject input for the next frame.
+// scene starts), Logged taps the log, PressButton/SetMousePosition/MouseButton inject input for the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,8 +82,6 @@ namespace UnityEngine
 		public static void PressButton(string label) { GUILayout.pressed.Add(label); }
 		public static void SetMousePosition(Vector3 position) { Input.mousePosition = position; }
 		public static void MouseButton(int button, bool down) { Input.Queue(1000 + button, down); }
-		public static void Key(KeyCode key, bool down) { Input.Queue((int)key, down); }
-		public static void SetAxis(string axis, float value) { Input.axes[axis] = value; }
 
 		internal static void Log(string level, string message)
 		{
@@ -116,7 +114,7 @@ namespace UnityEngine
 		}
 
 		// Awake/OnEnable/OnDisable for the behaviours under root whose activity changed (Unity's activation rules).
-		internal static void Refresh(Transform root, bool children = true)
+		internal static void Refresh(Transform root)
 		{
 			GameObject go = root.gameObject;
 			if (go.isAsset || go.destroyed) return;
@@ -176,7 +174,7 @@ namespace UnityEngine
 			else obj.destroyed = true;
 		}
 
-		// Like Unity's serializer: public (or [SerializeField]) string, array, List<> and [Serializable] class fields are never null.
+		// Like Unity's serializer: public string, array, List<> and [Serializable] class fields are never null.
 		internal static void FillSerialized(object o, int depth)
 		{
 			if (depth > 7) return;
@@ -209,10 +207,7 @@ namespace UnityEngine
 
 		internal static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
-			if (f.IsPublic) return true;
-			foreach (object a in f.GetCustomAttributes(false)) if (a.GetType().Name == "SerializeField") return true;
-			return false;
+			return f.IsPublic && !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false);
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name, bool withArg)

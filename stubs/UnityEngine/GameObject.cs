@@ -23,7 +23,6 @@ namespace UnityEngine
 		}
 
 		public string tag = "Untagged";
-		public int layer;
 		public Transform transform { get { return _transform; } }
 		public GameObject gameObject { get { return this; } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
@@ -57,7 +56,7 @@ namespace UnityEngine
 			Component c = NewComponent(type, true);
 			Engine.FillSerialized(c, 0);
 			if (c is MonoBehaviour) Engine.behaviours.Add((MonoBehaviour)c);
-			Engine.Refresh(_transform, false);
+			Engine.Refresh(_transform);
 			return c;
 		}
 

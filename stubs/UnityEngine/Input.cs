@@ -9,14 +9,13 @@ namespace UnityEngine
 	{
 		static readonly HashSet<int> held = new HashSet<int>(), down = new HashSet<int>(), up = new HashSet<int>();
 		static readonly HashSet<int> queuedDown = new HashSet<int>(), queuedUp = new HashSet<int>();
-		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool GetMouseButton(int button) { return held.Contains(1000 + button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains(1000 + button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains(1000 + button); }
 		public static bool GetKey(KeyCode key) { return held.Contains((int)key); }
-		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
+		public static float GetAxis(string axisName) { return 0f; }
 
 		internal static void Queue(int code, bool isDown) { (isDown ? queuedDown : queuedUp).Add(code); }
 		internal static void BeginFrame()
@@ -28,7 +27,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			held.Clear(); down.Clear(); up.Clear(); queuedDown.Clear(); queuedUp.Clear(); axes.Clear();
+			held.Clear(); down.Clear(); up.Clear(); queuedDown.Clear(); queuedUp.Clear();
 			mousePosition = Vector3.zero;
 		}
 	}

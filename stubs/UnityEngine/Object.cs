@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideAndDontSave = 13 }
+	public enum HideFlags { HideAndDontSave = 13 }
 
 	public class Object
 	{
@@ -15,7 +15,6 @@ namespace UnityEngine
 		string _name;
 		internal bool destroyed;
 
-		public Object() { }
 
 		public virtual string name { get { return _name ?? ""; } set { _name = value; } }
 		public HideFlags hideFlags { get; set; }
@@ -45,7 +44,6 @@ namespace UnityEngine
 			foreach (GameObject go in Engine.gameObjects.ToArray())
 			{
 				if (go.destroyed || !go.activeInHierarchy) continue;
-				if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
 				foreach (Component c in go.components) if (type.IsInstanceOfType(c)) found.Add(c);
 			}
 			return found.ToArray();
@@ -74,7 +72,7 @@ namespace UnityEngine
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject root = CloneTree(go, null, map);
 			root.name = go.name + "(Clone)";
-			foreach (KeyValuePair<Object, Object> kv in map) if (kv.Key is Component) CopyFields((Component)kv.Key, (Component)kv.Value, map);
+			foreach (KeyValuePair<Object, Object> kv in map) if (kv.Key is Component) CopyFields(kv.Key, kv.Value, map, 0);
 			Engine.Spawn(root.transform);
 			return map[original];
 		}
@@ -82,7 +80,7 @@ namespace UnityEngine
 		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
 		{
 			GameObject go = new GameObject(src.name, true);
-			go.tag = src.tag; go.layer = src.layer; go.hideFlags = src.hideFlags;
+			go.tag = src.tag; go.hideFlags = src.hideFlags;
 			go._activeSelf = src._activeSelf;
 			map[src] = go;
 			map[src.transform] = go.transform;
@@ -98,11 +96,6 @@ namespace UnityEngine
 			}
 			foreach (Transform child in st.children.ToArray()) CloneTree(child.gameObject, t, map);
 			return go;
-		}
-
-		static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
-		{
-			CopyFields(src, dst, map, 0);
 		}
 
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)

@@ -58,13 +58,10 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		bool playing;
 		public bool loop = true;
 		public float duration = 5f;
 		public float startDelay;
-		public bool isPlaying { get { return playing; } }
-		public void Play() { playing = true; }
-		public void Stop() { playing = false; }
-		public void Clear() { }
+		public void Play() { }
+		public void Stop() { }
 	}
 }

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public class AndroidJavaObject
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		public AndroidJavaObject(string className) { }
 		public void Call(string methodName, params object[] args) { }
 		public T Call<T>(string methodName, params object[] args) { return default(T); }
 		public T CallStatic<T>(string methodName, params object[] args) { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(methodName) : default(T); }
@@ -20,15 +20,15 @@ namespace UnityEngine
 		public static int AttachCurrentThread() { return 0; }
 	}
 
-	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-	public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum FullScreenMovieControlMode { CancelOnInput = 2 }
+	public enum FullScreenMovieScalingMode { AspectFill = 2 }
 
 	public static class Handheld
 	{
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) { return false; }
 	}
 
-	public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+	public enum TouchScreenKeyboardType { Default, NumberPad = 4 }
 
 	// No keyboard appears: text stays as opened until a test sets it and marks it done.
 	public class TouchScreenKeyboard
@@ -39,7 +39,6 @@ namespace UnityEngine
 		{
 			TouchScreenKeyboard k = new TouchScreenKeyboard();
 			k.text = text;
-			k.active = true;
 			return k;
 		}
 		public static TouchScreenKeyboard Open(string text) { return Open(text, TouchScreenKeyboardType.Default); }

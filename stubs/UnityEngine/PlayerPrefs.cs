@@ -31,7 +31,6 @@ namespace UnityEngine
 						string key = Encoding.UTF8.GetString(Convert.FromBase64String(p[1]));
 						string val = Encoding.UTF8.GetString(Convert.FromBase64String(p[2]));
 						if (p[0] == "i") data[key] = int.Parse(val, CultureInfo.InvariantCulture);
-						else if (p[0] == "f") data[key] = float.Parse(val, CultureInfo.InvariantCulture);
 						else data[key] = val;
 					}
 				return data;
@@ -44,7 +43,7 @@ namespace UnityEngine
 			StringBuilder sb = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in data)
 			{
-				string kind = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
+				string kind = kv.Value is int ? "i" : "s";
 				string val = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
 				sb.Append(kind).Append('\t').Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(kv.Key)))
 					.Append('\t').Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(val))).Append('\n');

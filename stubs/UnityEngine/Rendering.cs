@@ -38,7 +38,6 @@ namespace UnityEngine
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return Get<Texture>("_MainTex", null); } set { props["_MainTex"] = value; } }
 		public Vector2 mainTextureOffset { get { return Get("_MainTex_Offset", Vector2.zero); } set { props["_MainTex_Offset"] = value; } }
-		public Vector2 mainTextureScale { get { return Get("_MainTex_Scale", Vector2.one); } set { props["_MainTex_Scale"] = value; } }
 		T Get<T>(string key, T def) { object o; return props.TryGetValue(key, out o) && o is T ? (T)o : def; }
 		public bool HasProperty(string propertyName) { return props.ContainsKey(propertyName) || propertyName == "_Color" || propertyName == "_MainTex"; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
@@ -47,11 +46,11 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public int width { get; set; }
+		public int height { get; set; }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5 }
 
 	public class Texture2D : Texture
 	{
@@ -64,7 +63,6 @@ namespace UnityEngine
 			pixels = new Color32[width * height];
 		}
 		public Color32[] GetPixels32(int miplevel) { return (Color32[])pixels.Clone(); }
-		public Color32[] GetPixels32() { return GetPixels32(0); }
 		public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
 		public void Apply() { }
 		// Reads the size from a PNG or JPEG header; the pixels stay blank.
@@ -129,7 +127,6 @@ namespace UnityEngine
 				}
 				return (Material[])_shared.Clone();
 			}
-			set { sharedMaterials = value; instanced = true; }
 		}
 	}
 
@@ -138,22 +135,19 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public Vector3[] positions = new Vector3[0];
-		public float startWidth, endWidth;
-		public void SetVertexCount(int count) { Array.Resize(ref positions, count); }
-		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+		public void SetVertexCount(int count) { }
+		public void SetPosition(int index, Vector3 position) { }
+		public void SetWidth(float start, float end) { }
 	}
 
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
-		public Vector3[] normals = new Vector3[0];
+		public Vector3[] normals;
 		public Vector2[] uv = new Vector2[0];
-		public Color32[] colors32 = new Color32[0];
-		public int[] triangles = new int[0];
-		public void Clear(bool keepVertexLayout) { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors32 = new Color32[0]; triangles = new int[0]; }
-		public void Clear() { Clear(true); }
+		public Color32[] colors32;
+		public int[] triangles;
+		public void Clear(bool keepVertexLayout) { vertices = new Vector3[0]; uv = new Vector2[0]; }
 		public void MarkDynamic() { }
 	}
 
@@ -169,10 +163,8 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		static readonly List<Camera> all = new List<Camera>();
-		float _aspect = -1f;
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
 
 		public Camera() { all.Add(this); }
@@ -181,23 +173,13 @@ namespace UnityEngine
 		{
 			get
 			{
-				Camera first = null;
 				all.RemoveAll(c => c == null);
-				foreach (Camera c in all)
-				{
-					if (!c.enabled || !c.gameObject.activeInHierarchy) continue;
-					if (c.gameObject.tag == "MainCamera") return c;
-					if (first == null) first = c;
-				}
-				return first;
+				foreach (Camera c in all) if (c.enabled && c.gameObject.activeInHierarchy) return c;
+				return null;
 			}
 		}
 
-		public float aspect
-		{
-			get { return _aspect > 0f ? _aspect : (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f); }
-			set { _aspect = value; }
-		}
+		public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
 
 		float TanHalfFov { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 
@@ -217,16 +199,13 @@ namespace UnityEngine
 		}
 	}
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal }
 
 	public struct CharacterInfo
 	{
-		public int index;
 		public Rect uv;
 		public Rect vert;
 		public float width;
-		public int size;
-		public FontStyle style;
 		public bool flipped;
 	}
 
@@ -241,8 +220,6 @@ namespace UnityEngine
 		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
 		{
 			info = new CharacterInfo();
-			info.index = ch;
-			info.size = size;
 			info.width = ch >= 0x1100 ? size : size * 0.5f;
 			info.vert = new Rect(0f, 0f, info.width, -size);
 			return true;
@@ -260,9 +237,6 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "ui" };
-		public int value;
 		public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-		public static implicit operator int(LayerMask m) { return m.value; }
-		public static implicit operator LayerMask(int v) { LayerMask m; m.value = v; return m; }
 	}
 }

@@ -1,19 +1,16 @@
-// Part of the Unity engine's plain stand-in: Resources (files under a settable Resources folder, else blank placeholders), TextAsset, AssetBundle.
+// Part of the Unity engine's plain stand-in: Resources (what Resources.Add was given, else blank placeholders), TextAsset, AssetBundle.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Text;
 
 namespace UnityEngine
 {
 	public static class Resources
 	{
-		static string _root;
 		static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
 
-		public static string root { get { return _root ?? Path.Combine(Application.dataPath, "Resources"); } set { _root = value; } }
 		public static void Add(string path, Object asset) { added[path] = asset; }
 		internal static void Reset() { assets.Clear(); added.Clear(); }
 
@@ -28,25 +25,9 @@ namespace UnityEngine
 			}
 			string key = path + "|" + type.FullName;
 			if (assets.TryGetValue(key, out o) && o != null) return o;
-			o = FromFile(path, type) ?? Placeholder(Path.GetFileName(path), type);
+			o = Placeholder(Path.GetFileName(path), type);
 			if (o != null) assets[key] = o;
 			return o;
-		}
-
-		static Object FromFile(string path, Type type)
-		{
-			string dir = Path.Combine(root, Path.GetDirectoryName(path) ?? "");
-			if (!Directory.Exists(dir)) return null;
-			foreach (string f in Directory.GetFiles(dir, Path.GetFileName(path) + ".*"))
-			{
-				if (f.EndsWith(".meta")) continue;
-				byte[] bytes = File.ReadAllBytes(f);
-				Object o = null;
-				if (type.IsAssignableFrom(typeof(TextAsset)) && !f.EndsWith(".png") && !f.EndsWith(".jpg")) o = new TextAsset(bytes);
-				else if (type.IsAssignableFrom(typeof(Texture2D))) { Texture2D t = new Texture2D(2, 2); t.LoadImage(bytes); o = t; }
-				if (o != null) { o.name = Path.GetFileName(path); return o; }
-			}
-			return null;
 		}
 
 		internal static Object Placeholder(string name, Type type)
@@ -70,11 +51,8 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		readonly byte[] _bytes;
-		public TextAsset() : this(new byte[0]) { }
-		public TextAsset(byte[] bytes) { _bytes = bytes; }
-		public byte[] bytes { get { return _bytes; } }
-		public string text { get { return new StreamReader(new MemoryStream(_bytes), Encoding.UTF8, true).ReadToEnd(); } }
+		public byte[] bytes { get { return new byte[0]; } }
+		public string text { get { return ""; } }
 	}
 
 	public class AssetBundle : Object

@@ -1,10 +1,7 @@
 using UnityEngine;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// Asks the main camera for an action shot from the caster's camera_pos toward camera_target
-	/// (bone names) between begin and end.
-	/// </summary>
+	// Action camera shot from camera_pos toward camera_target (bone names) between begin and end.
 	public class Effect_ActionCamera : Effect_DoubleEventBase {
 		public string camera_pos;
 		public string camera_target;

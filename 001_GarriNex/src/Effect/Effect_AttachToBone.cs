@@ -1,9 +1,7 @@
 using UnityEngine;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// Parents this object to a bone of the caster with the given local pose.
-	/// </summary>
+	// Parents this object to a bone of the caster with the given local pose.
 	public class Effect_AttachToBone : Effect_EventBase {
 		public string bone_name;
 		public Vector3 local_position;

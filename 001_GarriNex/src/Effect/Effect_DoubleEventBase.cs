@@ -1,9 +1,7 @@
 using UnityEngine;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// A begin and end pair: FireBegin at event_time, FireEnd at end_time (seconds after enable).
-	/// </summary>
+	// A begin and end pair: FireBegin at event_time, FireEnd at end_time (seconds after enable).
 	public class Effect_DoubleEventBase : Effect_EventBase {
 		public float end_time;
 
@@ -11,9 +9,6 @@ namespace GarriNex.Effect{
 
 		public override void Update() {
 			base.Update();
-
-			if (!Application.isPlaying)
-				return;
 
 			if (is_fired && !is_end_fired && Time.time >= enable_time + end_time) {
 				is_end_fired = true;
@@ -32,7 +27,7 @@ namespace GarriNex.Effect{
 		public virtual void FireEnd() {
 		}
 
-		public override bool IsEndFired() {
+		public bool IsEndFired() {
 			return is_end_fired;
 		}
 	}

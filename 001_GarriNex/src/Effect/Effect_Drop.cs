@@ -1,9 +1,7 @@
 using UnityEngine;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// Places drop_source on the position it is aimed at, following a target when one is set.
-	/// </summary>
+	// Places drop_source on the position it is aimed at, following a target when one is set.
 	public class Effect_Drop : MonoBehaviour {
 		public enum DropTargetType {
 			Target,
@@ -46,9 +44,7 @@ namespace GarriNex.Effect{
 			}
 		}
 
-		/// <summary>
-		/// A copy of drop_source beside it, with its own Effect_Drop of the same target type.
-		/// </summary>
+		// A copy of drop_source beside it, with its own Effect_Drop of the same target type.
 		public Effect_Drop MakeClone() {
 			GameObject new_o = (GameObject)Instantiate(drop_source.gameObject);
 			new_o.transform.parent = drop_source.parent;

@@ -1,10 +1,7 @@
 using UnityEngine;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// A timed event on an effect prefab: FireNow runs once, event_time seconds after the object
-	/// is enabled.
-	/// </summary>
+	// FireNow runs once, event_time seconds after the object is enabled.
 	public class Effect_EventBase : MonoBehaviour {
 		public float event_time;
 
@@ -27,10 +24,6 @@ namespace GarriNex.Effect{
 		}
 
 		public virtual void FireNow() {
-		}
-
-		public virtual bool IsEndFired() {
-			return is_fired;
 		}
 
 		protected Effect_BasicParam Find_BasicParam() {

@@ -3,10 +3,7 @@ using System.Collections;
 using TelteLor.Audio;
 
 namespace GarriNex.Effect{
-	/// <summary>
-	/// A projectile taken from a bone at grab_frame_30, released at release_frame_30 toward the
-	/// shoot target; on arrival it hits (Event_Hit), lodges or hides, and plays its hit effect.
-	/// </summary>
+	// A projectile grabbed from a bone, shot at the target, then hits, lodges or hides.
 	public class Effect_Grab_n_Shoot : MonoBehaviour {
 		public enum Step {
 			WaitGrab = 0,
@@ -199,9 +196,7 @@ namespace GarriNex.Effect{
 				trail.gameObject.SetActive(on);
 		}
 
-		/// <summary>
-		/// The projectile is unparented at release, so it must be destroyed here.
-		/// </summary>
+		// The projectile is unparented at release, so it must be destroyed here.
 		public virtual void OnPool_Despawn() {
 			DestroyInstances();
 		}

@@ -1,8 +1,6 @@
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// Damage label kind that UI_Damage shows: none, strong, weak.
-	/// </summary>
+	// Damage label kind that UI_Damage shows: none, strong, weak.
 	public enum enum_damage_text_type : byte
 	{
 		normal = 0,
@@ -10,9 +8,7 @@ namespace GarriNex.Field
 		down = 2,
 	}
 
-	/// <summary>
-	/// Monster series as UI_SingleMonsterCondition picks its type icon.
-	/// </summary>
+	// Monster series as UI_SingleMonsterCondition picks its type icon.
 	public enum CharacterSeries : int
 	{
 		Dream,
@@ -22,9 +18,7 @@ namespace GarriNex.Field
 		Origin,
 	}
 
-	/// <summary>
-	/// RefStageTrophy keys.
-	/// </summary>
+	// RefStageTrophy keys.
 	public enum TrophyType : int
 	{
 		HP_MORE,

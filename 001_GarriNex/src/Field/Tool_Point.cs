@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// Editor marker of a placement point on the field; it holds no data.
-	/// </summary>
+	// Editor marker of a placement point on the field; it holds no data.
 	public class Tool_Point : MonoBehaviour
 	{
 	}

@@ -4,9 +4,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// PVP result panel: win or lose, then back to the pub or on to the next match.
-	/// </summary>
+	// PVP result panel: win or lose, then back to the pub or on to the next match.
 	public class UI_BattleResult_PVP : MonoBehaviour
 	{
 		public GameObject win_root;

@@ -3,9 +3,7 @@ using TelteLor.UI;
 
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// Raid result panel; raid results show on the normal panel, this one gives the back button.
-	/// </summary>
+	// Raid result panel; raid results show on the normal panel, this one gives the back button.
 	public class UI_BattleResult_Raid : MonoBehaviour
 	{
 		public ButtonControl btn_town;

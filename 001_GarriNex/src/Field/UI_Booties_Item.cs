@@ -5,10 +5,7 @@ using GarriNex.MainUI;
 
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// A reward slot: an item (drawn by the UI_ItemSlot beside it) or an amount of coin, ruby or
-	/// friendship points.
-	/// </summary>
+	// A reward slot: an item or an amount of coin, ruby or friendship points.
 	public class UI_Booties_Item : MonoBehaviour
 	{
 		public Collider col;
@@ -26,11 +23,7 @@ namespace GarriNex.Field
 			game_item = gi;
 			ShowRoot(null);
 
-			UI_ItemSlot slot = GetComponent<UI_ItemSlot>();
-			if (slot != null)
-			{
-				slot.Setup(gi);
-			}
+			GetComponent<UI_ItemSlot>().Setup(gi);
 		}
 
 		public void SetupCoin(long count)
@@ -52,20 +45,14 @@ namespace GarriNex.Field
 		{
 			game_item = null;
 			ShowRoot(root);
-			if (txt_count != null)
-			{
-				txt_count.SetText(count.ToString("N0"));
-			}
+			txt_count.SetText(count.ToString("N0"));
 		}
 
 		void ShowRoot(GameObject root)
 		{
 			foreach (GameObject o in new GameObject[] { coin_root, ruby_root, friendship_root })
 			{
-				if (o != null)
-				{
-					o.SetActive(o == root);
-				}
+				o.SetActive(o == root);
 			}
 		}
 

@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace GarriNex.Field
 {
-	/// <summary>
-	/// The editor's battle debug panel; made on first use.
-	/// </summary>
+	// The editor's battle debug panel; made on first use.
 	public class UI_DebugState : MonoBehaviour
 	{
 		static UI_DebugState _instance;

@@ -3,8 +3,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	// Constants of the lobby screens. Values stated by the screens' own code are used; the
-	// others are plain numbers in the order they first appear.
+	// Lobby constants: values the callers state, else 0,1,2... in order of first use.
 
 	public static class GAME_DEFINE
 	{
@@ -176,9 +175,7 @@ namespace GarriNex.MainUI
 		public static class _ITEM_TYPE { public const short SelectGuardian = 0; }
 	}
 
-	/// <summary>
-	/// Narrows a list of guardians for the select-summon screen.
-	/// </summary>
+	// Narrows a list of guardians for the select-summon screen.
 	public class Guardianfilter
 	{
 		Guardian[] all_guardians;
@@ -195,18 +192,14 @@ namespace GarriNex.MainUI
 			get { return filtered.ToArray(); }
 		}
 
-		/// <summary>
-		/// Keeps the guardians of the given grade; from_all starts again from the whole list.
-		/// </summary>
+		// Keeps the guardians of the given grade; from_all starts again from the whole list.
 		public void ApplySelectFilterByGrades(int grade, bool from_all)
 		{
 			List<Guardian> src = from_all ? new List<Guardian>(all_guardians) : filtered;
 			filtered = src.FindAll(delegate(Guardian g) { return g.GetGrade() == grade; });
 		}
 
-		/// <summary>
-		/// Drops the guardians whose ref id is listed; from_all starts again from the whole list.
-		/// </summary>
+		// Drops the guardians whose ref id is listed; from_all starts again from the whole list.
 		public void ApplyExceptRefsFilter(long[] refs, bool from_all)
 		{
 			List<long> except = new List<long>(refs);

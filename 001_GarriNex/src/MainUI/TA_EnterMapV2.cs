@@ -3,10 +3,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Tutorial actor that leads the player from the world button through one stage (season,
-	/// floor, stage) and the deck screen into the field; swipe_desc only shows the swipe hint.
-	/// </summary>
+	// Tutorial actor: from the world button through one stage and the deck screen into the field.
 	public class TA_EnterMapV2 : UI_Tutorial_Actor
 	{
 		public enum DescType
@@ -103,8 +100,7 @@ namespace GarriNex.MainUI
 			}
 			else if (step == 2)
 			{
-				// EnterToField exists once the field load began; the guide hides until the skill
-				// popup shows.
+				// EnterToField exists once the field load began.
 				if (EnterToField.instance != null)
 				{
 					HideTipGuide();

@@ -4,10 +4,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// One achievement row: name, level, description and progress; a completed row shows its
-	/// claim mark.
-	/// </summary>
+	// One achievement row; a completed row shows its claim mark.
 	public class UI_Achievement_Item : ScrollBoardItem
 	{
 		public TextLabel txt_name;

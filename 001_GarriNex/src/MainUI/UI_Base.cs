@@ -2,9 +2,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Item description types as GameItem.GetDescType returns them.
-	/// </summary>
+	// Item description types as GameItem.GetDescType returns them.
 	public class UI_Base
 	{
 		public enum ITEM_TYPE

@@ -4,10 +4,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Skill description of a guardian or deck skill; with a next skill it also tells the grade
-	/// at which that skill opens and whether it is a leader skill.
-	/// </summary>
+	// Skill description; with a next skill also the grade that opens it.
 	public class UI_Challenge_Desc_Skill : AlphaFader
 	{
 		public TextLabel txt_name;
@@ -34,18 +31,11 @@ namespace GarriNex.MainUI
 			txt_desc.SetTextBlocks(s.GetLevelDesc("^G", "^F"));
 			txt_desc.MakeLetters();
 
-			if (txt_next != null) {
-				if (next_skill_data != null) {
-					txt_next.gameObject.SetActive(true);
-					txt_next.SetText(MultiLangTable.GetString("CAN_UPGRADE_SKILL_IN_GRADE", next_open_grade.ToString()));
-				} else {
-					txt_next.gameObject.SetActive(false);
-				}
+			txt_next.gameObject.SetActive(next_skill_data != null);
+			if (next_skill_data != null) {
+				txt_next.SetText(MultiLangTable.GetString("CAN_UPGRADE_SKILL_IN_GRADE", next_open_grade.ToString()));
 			}
-
-			if (leader_mark != null) {
-				leader_mark.gameObject.SetActive(is_leader);
-			}
+			leader_mark.gameObject.SetActive(is_leader);
 		}
 
 		public void OnFadeEnd(bool is_fade_out)

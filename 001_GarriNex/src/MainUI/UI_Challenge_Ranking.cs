@@ -11,10 +11,7 @@ using GarriNex.Popup;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Challenge mode ranking tab: the first ranking page from the server, either every entry or
-	/// only the player's friends and the player.
-	/// </summary>
+	// Challenge ranking tab: all entries or friends only.
 	public class UI_Challenge_Ranking : ScrollBoardControl
 	{
 		public static UI_Challenge_Ranking instance;
@@ -30,9 +27,7 @@ namespace GarriNex.MainUI
 		RankType rank_type;
 		bool need_refresh = true;
 
-		/// <summary>
-		/// The next Setup reloads the ranking from the server.
-		/// </summary>
+		// The next Setup reloads the ranking from the server.
 		public void SetRefresh()
 		{
 			need_refresh = true;
@@ -96,9 +91,7 @@ namespace GarriNex.MainUI
 		}
 	}
 
-	/// <summary>
-	/// One challenge ranking row; the info button opens that player's deck.
-	/// </summary>
+	// One challenge ranking row; the info button opens that player's deck.
 	public class UI_Challenge_Ranking_Item : ScrollBoardItem
 	{
 		public TextLabel txt_rank;
@@ -123,10 +116,7 @@ namespace GarriNex.MainUI
 
 		void OnBtnInfo(ButtonControl b)
 		{
-			if (rank_data != null)
-			{
-				UI_Challenge.instance.ShowDeckInfo(rank_data.AccountId, rank_data.AccountType, rank_data.PcUid);
-			}
+			UI_Challenge.instance.ShowDeckInfo(rank_data.AccountId, rank_data.AccountType, rank_data.PcUid);
 		}
 	}
 }

@@ -11,10 +11,7 @@ using GarriNex.Popup;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Reward list popup: the challenge rewards waiting to be claimed, or the PvP reward table.
-	/// Its rows read their icons from reward_icon.
-	/// </summary>
+	// Challenge rewards waiting to be claimed, or the PvP reward table.
 	[RequireComponent(typeof(PopupPanel))]
 	public class UI_Challenge_Reward : ScrollBoardControl
 	{
@@ -32,7 +29,6 @@ namespace GarriNex.MainUI
 		public Texture[] reward_icon;
 
 		PopupPanel popup_panel;
-		bool sending = false;
 
 		void InitSingleton()
 		{
@@ -70,17 +66,11 @@ namespace GarriNex.MainUI
 			Hide();
 		}
 
-		/// <summary>
-		/// Claims every waiting challenge reward at once; the list empties when the server accepts.
-		/// </summary>
+		// Claims every waiting challenge reward at once; the list empties when the server accepts.
 		IEnumerator OnBtnGet(ButtonControl b)
 		{
-			if (sending) { yield break; }
-			sending = true;
-
 			JsonDic result = new JsonDic();
 			yield return GarriNexSandBox.instance.GetChallengeModeRewardReq(result);
-			sending = false;
 
 			if (result.GetString("result") != "ok")
 			{

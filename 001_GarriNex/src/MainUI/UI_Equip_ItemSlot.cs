@@ -1,10 +1,6 @@
-using UnityEngine;
-
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Equipment slot of the character screens; slot_index is the equip slot number it shows.
-	/// </summary>
+	// Equipment slot of the character screens; slot_index is the equip slot number it shows.
 	public class UI_Equip_ItemSlot : UI_ItemSlot
 	{
 		public int slot_index;

@@ -4,9 +4,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Tooltip for the active skill in a deck slot: name, level, cool turns and level text.
-	/// </summary>
+	// Tooltip for the active skill in a deck slot: name, level, cool turns and level text.
 	public class UI_Equip_SkillDesc : AlphaFader
 	{
 		public TextLabel txt_name;

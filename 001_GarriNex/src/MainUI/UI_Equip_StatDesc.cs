@@ -4,10 +4,7 @@ using GarriNex.SandBox;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Stat panel of the current character, or of another user's character once
-	/// SetExternalCharacter is called; it redraws when the character's equipment revision changes.
-	/// </summary>
+	// Stat panel of the current or an external character; redraws on equipment change.
 	public class UI_Equip_StatDesc : AlphaFader
 	{
 		public TextLabel txt_name;

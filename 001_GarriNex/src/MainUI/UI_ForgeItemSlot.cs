@@ -1,10 +1,6 @@
-using UnityEngine;
-
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Item slot of the smithy item box.
-	/// </summary>
+	// Item slot of the smithy item box.
 	public class UI_ForgeItemSlot : UI_ItemSlot
 	{
 	}

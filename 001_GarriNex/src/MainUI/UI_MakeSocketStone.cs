@@ -8,9 +8,7 @@ using GarriNex.Popup;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Smithy panel that turns a material item into a socket stone on the server.
-	/// </summary>
+	// Smithy panel that turns a material item into a socket stone on the server.
 	public class UI_MakeSocketStone : PopupPanel
 	{
 		public static UI_MakeSocketStone instance = null;

@@ -9,10 +9,7 @@ using GarriNex.Popup;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// One postbox row. Notices open the detail panel; reward messages are claimed on the server
-	/// with SendGetMessage, which leaves the outcome in send_result.
-	/// </summary>
+	// One postbox row: notices open the detail panel, rewards are claimed on the server.
 	public class UI_Message_Item : ScrollBoardItem
 	{
 		public enum Message_Type
@@ -50,12 +47,10 @@ namespace GarriNex.MainUI
 			// The panel's texture arrays are indexed by Message_Type.
 			int idx = (int)type;
 			UI_Message ui = UI_Message.instance;
-			if (ui.board_texs != null && idx < ui.board_texs.Length) { board.SetTexture(ui.board_texs[idx]); }
-			if (ui.msg_icon_texs != null && idx < ui.msg_icon_texs.Length) { icon.SetTexture(ui.msg_icon_texs[idx]); }
-			if (reward_icon != null) {
-				reward_icon.gameObject.SetActive(type == Message_Type.Msg_Reward || type == Message_Type.Msg_Rp);
-				if (ui.reward_tex != null && idx < ui.reward_tex.Length) { reward_icon.SetTexture(ui.reward_tex[idx]); }
-			}
+			board.SetTexture(ui.board_texs[idx]);
+			icon.SetTexture(ui.msg_icon_texs[idx]);
+			reward_icon.gameObject.SetActive(type == Message_Type.Msg_Reward || type == Message_Type.Msg_Rp);
+			reward_icon.SetTexture(ui.reward_tex[idx]);
 
 			txt_title.SetText((string)m.title);
 			txt_message.SetText((string)m.message_text);

@@ -5,9 +5,7 @@ using TelteLor.UI;
 
 namespace GarriNex.MainUI
 {
-	/// <summary>
-	/// Smithy reforge panel: one slot for the equipment to reforge beside the item box.
-	/// </summary>
+	// Smithy reforge panel: one slot for the equipment to reforge beside the item box.
 	public class UI_Reforge : PopupPanel
 	{
 		public static UI_Reforge instance = null;
@@ -31,9 +29,7 @@ namespace GarriNex.MainUI
 			UI_ForgeItemBox.instance.RefreshItemBox();
 		}
 
-		/// <summary>
-		/// Fades the panel out and ends once it is hidden.
-		/// </summary>
+		// Fades the panel out and ends once it is hidden.
 		public IEnumerator Hide()
 		{
 			if (!gameObject.activeSelf || IsFadingOut()) { yield break; }

@@ -1,7 +1,6 @@
 namespace GarriNex.Popup
 {
-	// Constants of the popups. Values stated by the game's own code are used; the others are
-	// plain numbers in the order they first appear.
+	// Popup constants: values the callers state, else 0,1,2... in order of first use.
 
 	// Coin types of the shop tables: 10 gold, 30 ruby, 70 friendship points (UI_ItemGrid_Desc_Base).
 	public enum ItemCostType { GOLD = 10, RUBY = 30, FRIEND_PT = 70 }

@@ -5,9 +5,7 @@ using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {
-	/// <summary>
-	/// The logged-in account. Each On* handler applies one server reply.
-	/// </summary>
+	// The logged-in account. Each On* handler applies one server reply.
 	public class GameUser : BoxedObject
 	{
 		sec_int      _user_uid                   = 0;
@@ -66,7 +64,6 @@ namespace GarriNex.SandBox
 		FieldBattleContext           _field_battle_context     = new FieldBattleContext();
 		FieldBattleContext           _select_raid_context      = null;
 
-		///////////////////////////////////////////////////////////////////////////////////
 		// Properties
 
 		public int UserUid { get { return _user_uid; } set { _user_uid = value; ++revision; } }
@@ -80,7 +77,6 @@ namespace GarriNex.SandBox
 		public int MaxDecomposingSlotCount { get { return _max_decomposing_slot_count; } set { _max_decomposing_slot_count = value; ++revision; } }
 		public int TutorialStep { get { return _tutorial_step; } set { _tutorial_step = value; ++revision; } }
 
-		///////////////////////////////////////////////////////////////////////////////////
 		// Getters
 
 		public PlayerCharacter GetCurCharacter()
@@ -133,9 +129,7 @@ namespace GarriNex.SandBox
 		public FieldBattleContext GetSelectRaidBattleContext() { return _select_raid_context; }
 		public void SetSelectRaidBattleContext(FieldBattleContext ctx) { _select_raid_context = ctx; }
 
-		/// <summary>
-		/// True once the server day has moved on since the last user load.
-		/// </summary>
+		// True once the server day has moved on since the last user load.
 		public bool CheckNeedRefreshIntendedItems()
 		{
 			return DateTime.UtcNow.Add(DiffServerTime).Date != _last_load_server_date;
@@ -193,7 +187,6 @@ namespace GarriNex.SandBox
 			++revision;
 		}
 
-		///////////////////////////////////////////////////////////////////////////////////
 		// Server replies
 
 		public void OnLoadUser(JsonDic user_game)
@@ -216,9 +209,7 @@ namespace GarriNex.SandBox
 			_last_load_server_date = DateTime.UtcNow.Add(DiffServerTime).Date;
 		}
 
-		/// <summary>
-		/// The reply's user array holds one record.
-		/// </summary>
+		// The reply's user array holds one record.
 		public void OnLoadUser(List<object> user_game)
 		{
 			if (user_game == null || user_game.Count == 0)
@@ -257,9 +248,7 @@ namespace GarriNex.SandBox
 			++revision;
 		}
 
-		/// <summary>
-		/// Characters already held are parsed again in place, so references to them stay valid.
-		/// </summary>
+		// Characters already held are parsed again in place, so references to them stay valid.
 		public void OnLoadPc(List<object> pc_array)
 		{
 			if (pc_array == null)
@@ -405,12 +394,9 @@ namespace GarriNex.SandBox
 			_join_battle_time.Update(join_battle_time_array);
 		}
 
-		///////////////////////////////////////////////////////////////////////////////////
 		// Guardians
 
-		/// <summary>
-		/// Guardians from the reply go into the slot and the guardian book.
-		/// </summary>
+		// Guardians from the reply go into the slot and the guardian book.
 		void AddGuardians(List<object> guardian_slot, List<object> guardians)
 		{
 			if (guardian_slot == null)
@@ -444,9 +430,7 @@ namespace GarriNex.SandBox
 			_guardian_combination.Parse(guardian_combination_info);
 		}
 
-		/// <summary>
-		/// Summon type 1 uses up one guardian stone, its item uid given as summon_param.
-		/// </summary>
+		// Summon type 1 uses up one guardian stone, its item uid given as summon_param.
 		public void OnSummonGuardian(List<object> guardian_slot, List<object> guardians, int summon_type, long summon_param)
 		{
 			if (summon_type == 1)
@@ -466,9 +450,7 @@ namespace GarriNex.SandBox
 				++inventory.revision;
 		}
 
-		/// <summary>
-		/// Grow type 2 uses up one soul stone, its item uid given in place of the melted guardian's.
-		/// </summary>
+		// Grow type 2 uses up one soul stone, its item uid given in place of the melted guardian's.
 		public void OnGrowGuardian(List<object> guardian_slot, List<object> guardians, int grow_type, long guardian_uid_to_be_melted)
 		{
 			if (grow_type == 2)
@@ -531,12 +513,9 @@ namespace GarriNex.SandBox
 			_guardian_slot.Erase(guardian_uid);
 		}
 
-		///////////////////////////////////////////////////////////////////////////////////
 		// Battles
 
-		/// <summary>
-		/// team_info echoes the team the battle was started with.
-		/// </summary>
+		// team_info echoes the team the battle was started with.
 		void ApplyTeamInfo(JsonDic team_info)
 		{
 			if (team_info == null || team_info.ContainsKey("team_type") == false)
@@ -636,9 +615,7 @@ namespace GarriNex.SandBox
 			_challenge_mode_info.Parse((JsonDic)challenge_mode_info[0]);
 		}
 
-		/// <summary>
-		/// The challenge battle runs on the field context, set to the challenge map.
-		/// </summary>
+		// The challenge battle runs on the field context, set to the challenge map.
 		public void OnStartChallengeModeBattleReq(JsonDic challenge_info)
 		{
 			_field_battle_context.Parse(_challenge_mode_info.GetCurrentChallengeModeMap(), null, 0);

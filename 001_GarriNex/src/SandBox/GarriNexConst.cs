@@ -1,9 +1,6 @@
 namespace GarriNex
 {
-	/// <summary>
-	/// Project constants. _data_encrypt_key is the key of the protocol and data file encoding
-	/// (EncryptUtil), shared by the client and the game server stand-in.
-	/// </summary>
+	// _data_encrypt_key is shared with the game server stand-in.
 	public class GarriNexConst
 	{
 		static readonly GarriNexConst instance = new GarriNexConst();

@@ -4,9 +4,7 @@ using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {
-	/// <summary>
-	/// One goblin shop of a character (shop_type 1 normal, 2 rare) and the slots bought in it.
-	/// </summary>
+	// One goblin shop of a character (shop_type 1 normal, 2 rare) and the slots bought in it.
 	public class GoblinShop : BoxedObject
 	{
 		public byte shop_type;
@@ -39,9 +37,7 @@ namespace GarriNex.SandBox
 			return bought_info.ContainsKey(slot_index);
 		}
 
-		/// <summary>
-		/// The shop stays open until its reserved refresh time.
-		/// </summary>
+		// The shop stays open until its reserved refresh time.
 		public bool isOpend()
 		{
 			return DateTime.UtcNow < reserved_refresh_time;

@@ -1,8 +1,6 @@
 namespace GarriNex.SandBox
 {
-	/// <summary>
-	/// RefItems type. 22 is the rune (GameItem loads rune main options for type 22).
-	/// </summary>
+	// RefItems type. 22 is the rune (GameItem loads rune main options for type 22).
 	public enum ItemType
 	{
 		WEAPON = 0,
@@ -65,24 +63,16 @@ namespace GarriNex.SandBox
 		ITEM_TYPE_GUARDIAN_STIGMA_FRAGMENTS,
 	}
 
-	/// <summary>
-	/// RefItems available_class: the character class numbers, 0 for every class.
-	/// </summary>
+	// RefItems available_class: the character class numbers, 0 for every class.
 	public enum ItemClass { ALL = 0, WARRIOR = 1, ARCHER = 2, SORCERESS = 3 }
 
-	/// <summary>
-	/// Character class (PlayerCharacter.Class).
-	/// </summary>
+	// Character class (PlayerCharacter.Class).
 	public enum ClassType { WARRIOR = 1, ARCHER = 2, SORCERESS = 3 }
 
-	/// <summary>
-	/// RefItems property of a CONSUM item (PlayerCharacter.OnUsePotionReq: 1 flat, 2 percent, 6 sets HP).
-	/// </summary>
+	// RefItems property of a CONSUM item (PlayerCharacter.OnUsePotionReq: 1 flat, 2 percent, 6 sets HP).
 	public enum ConsumType { HP_POTION = 1, HP_POTION_PERCENT, ENERGY_POTION, RP_POTION, REVIVE_POTION = 6 }
 
-	/// <summary>
-	/// Inventory description kind of an item type; 1 is equipment (RefQuestMain).
-	/// </summary>
+	// Inventory description kind of an item type; 1 is equipment (RefQuestMain).
 	public static class E_INVEN_ITEMDESC
 	{
 		public const int I_ITEM_TYPE = 0;

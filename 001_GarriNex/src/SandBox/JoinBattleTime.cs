@@ -3,9 +3,7 @@ using TelteLor.MiniJSON;
 
 namespace GarriNex.SandBox
 {
-	/// <summary>
-	/// Cool time of a friend taken into battle, keyed by "account_id:account_type".
-	/// </summary>
+	// Cool time of a friend taken into battle, keyed by "account_id:account_type".
 	public class JoinBattleTime
 	{
 		public string account_id;

@@ -20,22 +20,16 @@ namespace GarriNex.SandBox
 		public enum TeamType { NONE }
 	}
 
-	/// <summary>
-	/// RefGuardianSelectionSummon param_type.
-	/// </summary>
+	// RefGuardianSelectionSummon param_type.
 	public enum eGuardianSummonParamType { Grade, Series, GuardianGod, GuardianRecipe, UsageType, SelectionNumber }
 
-	/// <summary>
-	/// EventInfo.event_type.
-	/// </summary>
+	// EventInfo.event_type.
 	public static class eEventType
 	{
 		public const int GuardianRecipe = EventManager.EventType.LimitedGuardianMix;
 	}
 
-	/// <summary>
-	/// More EventInfo.event_type values (numbered after EventManager.EventType).
-	/// </summary>
+	// More EventInfo.event_type values (numbered after EventManager.EventType).
 	public static class REF
 	{
 		public static class EVENT

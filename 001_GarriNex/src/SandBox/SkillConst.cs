@@ -1,8 +1,6 @@
 namespace GarriNex.SandBox
 {
-	/// <summary>
-	/// Skill constants shared by the battle code.
-	/// </summary>
+	// Skill constants shared by the battle code.
 	public static class SkillConst
 	{
 		// Default (basic attack) skill of each class, indexed by class - 1.
@@ -32,13 +30,9 @@ namespace GarriNex.SandBox
 		public enum SKILL_TYPE { ITEM_OPTION }
 	}
 
-	/// <summary>
-	/// Item option skill types; 1 is the passive skill effect (BattleManager reads type 1).
-	/// </summary>
+	// Item option skill types; 1 is the passive skill effect (BattleManager reads type 1).
 	public enum FighterOptionType { PASSIVE_SKILL_EFFECT = 1 }
 
-	/// <summary>
-	/// COUNT marks "no series override".
-	/// </summary>
+	// COUNT marks "no series override".
 	public enum SkillAddSeries { COUNT }
 }

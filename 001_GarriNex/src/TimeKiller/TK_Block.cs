@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace GarriNex.TimeKiller
 {
-	/// <summary>
-	/// A board block of the mini game: a colour, a cell (x, y) of width by height in board space,
-	/// and a slide toward its cell; picked blocks follow the finger instead.
-	/// </summary>
+	// A mini game block: a colour and a cell; it slides to its cell unless picked.
 	public class TK_Block : MonoBehaviour
 	{
 		public float width = 1f;
@@ -68,9 +65,7 @@ namespace GarriNex.TimeKiller
 			return new Vector3(x * width, y * height, 0f);
 		}
 
-		/// <summary>
-		/// Sets the cell; at_once places the block there, otherwise it slides there.
-		/// </summary>
+		// Sets the cell; at_once places the block there, otherwise it slides there.
 		public void Move(int x, int y, bool at_once)
 		{
 			if (tr == null)
@@ -112,9 +107,7 @@ namespace GarriNex.TimeKiller
 			return cur_pos != target_pos;
 		}
 
-		/// <summary>
-		/// pt is in board space shifted by half a cell, as TK_Control.MakeTouchPos gives it.
-		/// </summary>
+		// pt is in board space shifted by half a cell, as TK_Control.MakeTouchPos gives it.
 		public bool ContainsPoint(Vector3 pt)
 		{
 			return pt.x >= cur_pos.x && pt.x < cur_pos.x + width && pt.y >= cur_pos.y && pt.y < cur_pos.y + height;

@@ -7,9 +7,7 @@ using UnityEngine;
 
 namespace TelteLor.Net
 {
-    // A TCP connection that sends and receives NetWritePacket / NetReadPacket packets. The socket
-    // callbacks run on other threads: ConnectComplete, ProcessSinglePacket and ShutdownFinished
-    // (once, when the connection ends: failed connect, closed by the peer, error or Shutdown) too.
+    // TCP packet connection; the callbacks run on socket threads.
     public abstract class AsyncSocket
     {
         protected Socket socket;

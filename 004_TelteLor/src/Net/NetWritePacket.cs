@@ -3,8 +3,7 @@ using System.Text;
 
 namespace TelteLor.Net
 {
-    // One packet on the wire: compact size of the whole packet, compact packet type, then the fields
-    // (a string is a compact byte count and its UTF-8 bytes).
+    // Wire form: compact size, compact type, fields (strings: compact length + UTF-8).
     public class NetWritePacket
     {
         int type;

@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.Scene
 {
-	/// <summary>
-	/// Plays the legacy Animation by clip name and reports the event keys of the playing clip:
-	/// each key sends OnDSAni_Event(EventInstance) to this object when its time passes.
-	/// </summary>
+	// Plays clips by name; each event key sends OnDSAni_Event when its time passes.
 	[RequireComponent(typeof(Animation))]
 	public class AniModule : MonoBehaviour
 	{
@@ -41,9 +38,7 @@ namespace TelteLor.Scene
 			ani = GetComponent<Animation>();
 		}
 
-		/// <summary>
-		/// Starts the clip now with a cross fade and returns its length in seconds.
-		/// </summary>
+		// Starts the clip now with a cross fade and returns its length in seconds.
 		public float CrossFadeQueued(string name, float fade = 0.3f, System.Action<EventInstance> on_event = null)
 		{
 			if (ani == null)

@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.Scene
 {
-	/// <summary>
-	/// A part to attach to a rig: the bone it goes on, its local pose and its equip slot.
-	/// </summary>
+	// A part to attach to a rig: the bone it goes on, its local pose and its equip slot.
 	public class RigData : MonoBehaviour
 	{
 		public string target;

@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.Scene
 {
-	/// <summary>
-	/// A prefab that holds several parts, each one a RigData.
-	/// </summary>
+	// A prefab that holds several parts, each one a RigData.
 	public class RigDataGroup : MonoBehaviour
 	{
 		public RigData[] rig_datas;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace TelteLor.Scene
 {
-	/// <summary>
-	/// Bone lookup by name on a rig, and the attached parts (RigData) grouped by slot.
-	/// </summary>
+	// Bone lookup by name on a rig, and the attached parts (RigData) grouped by slot.
 	public class RigManager : MonoBehaviour
 	{
 		Dictionary<string, Transform> bone_dic;
@@ -24,14 +22,11 @@ namespace TelteLor.Scene
 			}
 
 			Transform result;
-			if (bone_dic.TryGetValue(name, out result) && result != null)
-				return result;
-			return null;
+			bone_dic.TryGetValue(name, out result);
+			return result;
 		}
 
-		/// <summary>
-		/// Parents the part to its target bone (the root when not found) with its local pose.
-		/// </summary>
+		// Parents the part to its target bone (the root when not found) with its local pose.
 		public void Attach(RigData rd)
 		{
 			Transform bone = FindChild(rd.target);
@@ -69,8 +64,7 @@ namespace TelteLor.Scene
 
 			foreach (RigData rd in list)
 			{
-				if (rd != null)
-					rd.gameObject.SetActive(on);
+				rd.gameObject.SetActive(on);
 			}
 		}
 	}

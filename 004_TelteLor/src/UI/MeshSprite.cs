@@ -6,8 +6,7 @@ using QueueTag = ModifyRenderQueue.QueueTag;
 
 namespace TelteLor.UI
 {
-	// A textured quad from (-1,-1) to (1,1) in local space, repeated repeat_count times side by
-	// side, cut by the clipper. last_clip_state is PreAppear until built and while clipped out.
+	// A textured quad repeated repeat_count times along x, cut by the clipper.
 	[RequireComponent(typeof(MeshFilter))]
 	[RequireComponent(typeof(MeshRenderer))]
 	public class MeshSprite : RenderBase
@@ -61,8 +60,7 @@ namespace TelteLor.UI
 			rebuild_sprite = true;
 		}
 
-		// With a type, from that asset bundle through the AssetManager; else (or with no
-		// AssetManager) from the game's Resources folder.
+		// With a type, from that asset bundle; else from Resources.
 		public void SetTexture(string path, AssetType? type = null)
 		{
 			AssetManager am = AssetManager.GetInstance();
@@ -189,7 +187,7 @@ namespace TelteLor.UI
 		public override Material CreateAlphaFadingMaterial()
 		{
 			Prepare();
-			if (mr == null || mr.sharedMaterial == null)
+			if (mr.sharedMaterial == null)
 				return null;
 			if (alpha_fade_material != null)
 				Destroy(alpha_fade_material);
@@ -212,7 +210,7 @@ namespace TelteLor.UI
 			if (!alpha_fading)
 				StartAlphaFading(c);
 			alpha_fading_color = c;
-			if (mr != null && mr.sharedMaterial != null)
+			if (mr.sharedMaterial != null)
 				mr.sharedMaterial.color = c;
 		}
 

@@ -10,8 +10,7 @@ namespace TelteLor.UI
         JAPANESE,
     }
 
-    // Strings by id for the current language. The game's table (RefUiText.UIModuleBroker, made when
-    // ref_ui_text is parsed) replaces instance; until then every id answers itself.
+    // Strings by id; the game's table replaces instance, until then ids answer themselves.
     public class MultiLangTable
     {
         public static MultiLangTable instance = new MultiLangTable();
@@ -81,8 +80,7 @@ namespace TelteLor.UI
             return (int)instance.cur_language;
         }
 
-        // A language the table lacks is ignored. Objects tagged "MultiLanguage" get
-        // RefreshMultiLanguage.
+        // Objects tagged "MultiLanguage" get RefreshMultiLanguage.
         public static void ChangeLanguage(MultiLangType lang)
         {
             if (instance.HasLanguage(lang) == false)

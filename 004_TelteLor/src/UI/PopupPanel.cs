@@ -6,10 +6,5 @@ namespace TelteLor.UI
     public class PopupPanel : AlphaFader
     {
         public Transform scale_pivot;
-
-        public static void SetInputLayer(Transform root, int layer)
-        {
-            BaseControl.SetInputLayer(root, layer);
-        }
     }
 }

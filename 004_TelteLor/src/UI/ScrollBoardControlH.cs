@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 namespace TelteLor.UI
 {
-    // Horizontal twin of ScrollBoardControl: items are laid along x (0, -w1, -w1-w2 ...) and the
-    // scroll runs on scroll_root's x. Selection and clicks are the vertical board's.
+    // Horizontal ScrollBoardControl: items laid along x, scroll on scroll_root's x.
     public class ScrollBoardControlH : ScrollBoardControl
     {
         protected bool scroll_right;
@@ -141,7 +140,7 @@ namespace TelteLor.UI
             base.OnSelChanged(new_item);
         }
 
-        // An item finished folding (ScrollBoardItemH.SetFold): it leaves the list.
+        // An item finished folding: it leaves the list.
         public virtual void OnItemFold(ScrollBoardItemH item)
         {
             List<ScrollBoardItemH> rest = new List<ScrollBoardItemH>(items);

@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-	// One row of a ScrollBoardControl. height eases toward target_height (fold / unfold) and the
-	// owner lays its rows out again while it moves.
+	// A ScrollBoardControl row; height eases toward target_height.
 	public class ScrollBoardItem : MonoBehaviour
 	{
 		public float height = 1;

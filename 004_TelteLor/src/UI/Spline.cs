@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    // A path through points (local positions), drawn as a flat strip of width along a Catmull-Rom
-    // curve on the MeshFilter beside it.
+    // A flat strip of width along a Catmull-Rom curve through points.
     public class Spline : MonoBehaviour
     {
         public Vector3[] points;
@@ -24,7 +23,7 @@ namespace TelteLor.UI
             update_mesh = false;
 
             MeshFilter mf = GetComponent<MeshFilter>();
-            if (mf == null || points == null || points.Length < 2)
+            if (points == null || points.Length < 2)
                 return;
 
             int count = (points.Length - 1) * steps + 1;

@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    // A row of SpreadCtrlItemH under this object: spread, the items stand side by side along x;
-    // folded, they all sit at the row's origin.
+    // Spread: the SpreadCtrlItemH children stand side by side along x; folded: at the origin.
     public class SpreadControl : BaseControl
     {
         public bool spread;
@@ -12,11 +11,6 @@ namespace TelteLor.UI
         public void SetSpread(bool b)
         {
             spread = b;
-        }
-
-        public bool IsSpread()
-        {
-            return spread;
         }
 
         public void MarkRearrange()

@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-	// A MeshSprite drawn from its left edge up to cur_gauge (0..1); cur_gauge moves toward
-	// target_gauge each frame as update_type says.
+	// A MeshSprite drawn from its left edge up to cur_gauge (0..1).
 	public class SpriteGauge : MeshSprite
 	{
 		public enum UpdateType

@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace TelteLor.UI
 {
-    // The text of an input field in the editor, where no touch keyboard exists; shown on the
-    // TextLabel beside it.
+    // Editor text input (no touch keyboard), shown on the TextLabel beside it.
     public class TextInputControl : BaseControl
     {
         string text = string.Empty;
@@ -16,9 +15,7 @@ namespace TelteLor.UI
         public void SetText(string s)
         {
             text = s;
-            TextLabel label = GetComponent<TextLabel>();
-            if (label != null)
-                label.SetText(s);
+            GetComponent<TextLabel>().SetText(s);
         }
     }
 }

@@ -22,6 +22,8 @@ public class StartupTests : IDisposable
 	public StartupTests()
 	{
 		Engine.Reset();
+		// Real-time frames: the version table is read asynchronously.
+		Engine.paced = true;
 		Application.temporaryCachePath = cache_dir;
 		// A fresh install: no asset versions cached yet.
 		AssetBundleCache.instance = null;
@@ -46,6 +48,7 @@ public class StartupTests : IDisposable
 		EnterToMain_Startup.instance = null;
 		AssetBundleCache.instance = null;
 		Engine.Reset();
+		Engine.paced = false;
 		Application.temporaryCachePath = null;
 		try { Directory.Delete(cache_dir, true); }
 		catch (Exception) { }

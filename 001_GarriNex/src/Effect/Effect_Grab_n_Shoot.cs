@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 using TelteLor.Audio;
 
 namespace GarriNex.Effect{

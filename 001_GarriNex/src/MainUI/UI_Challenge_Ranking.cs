@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using TelteLor;
 using TelteLor.UI;
 using TelteLor.Scene;
 using TelteLor.MiniJSON;

@@ -1,4 +1,3 @@
-using UnityEngine;
 using TelteLor.UI;
 using GarriNex.SandBox;
 

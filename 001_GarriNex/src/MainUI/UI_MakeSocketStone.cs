@@ -1,5 +1,4 @@
 using System.Collections;
-using UnityEngine;
 using TelteLor;
 using TelteLor.UI;
 using TelteLor.MiniJSON;

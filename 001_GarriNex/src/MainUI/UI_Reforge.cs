@@ -1,6 +1,4 @@
 using System.Collections;
-using UnityEngine;
-using TelteLor;
 using TelteLor.UI;
 
 namespace GarriNex.MainUI

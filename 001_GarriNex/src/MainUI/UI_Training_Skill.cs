@@ -1,4 +1,3 @@
-using UnityEngine;
 using GarriNex.Effect;
 
 namespace GarriNex.MainUI

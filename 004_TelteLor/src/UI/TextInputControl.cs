@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace TelteLor.UI
 {
     // Editor text input (no touch keyboard), shown on the TextLabel beside it.

@@ -107,7 +107,10 @@ public class TelteLorTests : IDisposable
 		byte[] enc = EncryptUtil.Encrypt(data, "key");
 		Assert.NotEqual(data, enc);
 		Assert.Equal(data, EncryptUtil.Decrypt(enc, "key"));
-		Assert.ThrowsAny<Exception>(() => EncryptUtil.Decrypt(enc, "other"));
+		// A wrong key fails its padding check or gives other bytes.
+		byte[] wrong = null;
+		try { wrong = EncryptUtil.Decrypt(enc, "other"); } catch (Exception) { }
+		Assert.NotEqual(data, wrong);
 		Assert.Equal(EncryptUtil.ComputeHash("ab_ver.json"), EncryptUtil.ComputeHash("ab_ver.json"));
 		Assert.NotEqual(EncryptUtil.ComputeHash("a"), EncryptUtil.ComputeHash("b"));
 		Assert.Equal("TFU=", EncryptUtil.FromXor("TFU="));

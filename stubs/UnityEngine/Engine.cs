@@ -143,6 +143,12 @@ namespace UnityEngine
 			Refresh(root);
 		}
 
+		static void Farewell(MonoBehaviour mb)
+		{
+			if (mb.enabledCalled) { mb.enabledCalled = false; Message(mb, "OnDisable", null, false, true); }
+			if (mb.awoken) { mb.awoken = false; Message(mb, "OnDestroy", null, false, true); }
+		}
+
 		internal static void DestroyNow(Object obj)
 		{
 			if (obj.destroyed) return;
@@ -151,6 +157,8 @@ namespace UnityEngine
 			if (go != null)
 			{
 				foreach (Transform t in go.transform.children.ToArray()) DestroyNow(t.gameObject);
+				// every OnDestroy runs while the sibling components are still there, as in Unity
+				foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour) Farewell((MonoBehaviour)c);
 				foreach (Component c in go.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				go.transform.SetParentRaw(null);
 				gameObjects.Remove(go);
@@ -163,8 +171,7 @@ namespace UnityEngine
 				MonoBehaviour mb = comp as MonoBehaviour;
 				if (mb != null)
 				{
-					if (mb.enabledCalled) { mb.enabledCalled = false; Message(mb, "OnDisable", null, false, true); }
-					if (mb.awoken) Message(mb, "OnDestroy", null, false, true);
+					Farewell(mb);
 					mb.StopAllCoroutines();
 					behaviours.Remove(mb);
 				}

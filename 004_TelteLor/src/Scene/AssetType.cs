@@ -1,6 +1,6 @@
 namespace TelteLor.Scene
 {
-	// Asset bundle groups. The first nine follow AssetManager.is_divided / is_dynamic.
+	// Asset bundle groups, in the order of AssetManager.is_divided / is_dynamic.
 	public enum AssetType
 	{
 		lobby,

@@ -1,3 +1,4 @@
+// The host's part: what Unity does to start the game (scenes are not written), run on the engine stand-in.
 using System;
 using System.IO;
 using GameServer;
@@ -5,7 +6,6 @@ using GarriNex;
 using GarriNex.SandBox;
 using UnityEngine;
 
-// Unity would load the first scene "Startup"; this host makes its root objects and runs frames.
 // Usage: dotnet run --project start [frame limit]
 static class Program
 {

@@ -225,12 +225,7 @@ namespace GameServer
 			if (step2)
 			{
 				p.pc["energy"] = p.pc.GetInt("energy") - raid_map.GetInt("play_energy");
-				reply["energy_info"] = Row("energy", p.pc.GetInt("energy"), "last_energy_charged_time", p.pc.GetString("last_energy_charged_time"));
-				reply["rp_info"] = Row("rp", p.pc.GetInt("rp"), "last_rp_charged_time", p.pc.GetString("last_rp_charged_time"));
-				reply["team_info"] = Row("team_type", req.GetInt("team_type"), "team_member_account_id", req.GetString("team_member_account_id"),
-					"team_member_account_type", req.GetString("team_member_account_type"), "team_member_uid", req.GetInt("team_member_uid"));
-				reply["friendship_point"] = a.user.GetInt("friendship_point");
-				reply["_user_achievement"] = List();
+				Step2Info(reply, a, p, req);
 			}
 			return reply;
 		}

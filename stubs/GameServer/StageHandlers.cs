@@ -69,14 +69,20 @@ namespace GameServer
 					c["count"] = c.GetInt("count") - 1;
 				if (req.GetInt("team_type") == 1)
 					StartFriendCoolTime(a, req.GetString("team_member_account_id"));
-				reply["energy_info"] = Row("energy", p.pc.GetInt("energy"), "last_energy_charged_time", p.pc.GetString("last_energy_charged_time"));
-				reply["rp_info"] = Row("rp", p.pc.GetInt("rp"), "last_rp_charged_time", p.pc.GetString("last_rp_charged_time"));
-				reply["team_info"] = Row("team_type", req.GetInt("team_type"), "team_member_account_id", req.GetString("team_member_account_id"),
-					"team_member_account_type", req.GetString("team_member_account_type"), "team_member_uid", req.GetInt("team_member_uid"));
-				reply["friendship_point"] = a.user.GetInt("friendship_point");
-				reply["_user_achievement"] = List();
+				Step2Info(reply, a, p, req);
 			}
 			return reply;
+		}
+
+		// What a battle's step 2 answers: energy, rp, the team and the achievements.
+		void Step2Info(JsonDic reply, Account a, Pc p, JsonDic req)
+		{
+			reply["energy_info"] = Row("energy", p.pc.GetInt("energy"), "last_energy_charged_time", p.pc.GetString("last_energy_charged_time"));
+			reply["rp_info"] = Row("rp", p.pc.GetInt("rp"), "last_rp_charged_time", p.pc.GetString("last_rp_charged_time"));
+			reply["team_info"] = Row("team_type", req.GetInt("team_type"), "team_member_account_id", req.GetString("team_member_account_id"),
+				"team_member_account_type", req.GetString("team_member_account_type"), "team_member_uid", req.GetInt("team_member_uid"));
+			reply["friendship_point"] = a.user.GetInt("friendship_point");
+			reply["_user_achievement"] = List();
 		}
 
 		// The started map's exp and gold (ref_map gain_exp, gain_gold_min) and its clear record.

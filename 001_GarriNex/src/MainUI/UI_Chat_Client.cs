@@ -247,10 +247,10 @@ namespace GarriNex.MainUI
 			json.Add( "game_channel_id" , target_channel );
 			
 			writePacket.WriteString( json.ConvertToString() );
-			WritePacket( writePacket );
 			
 			wait_change_channel = true;
 			change_channel_result = false;
+			WritePacket( writePacket );
 			// Waits up to 10 seconds, polling every 0.1 s, for ProcessSinglePacket to clear
 			// wait_change_channel. A timeout exits while step is still ChangeChannel.
 			float wait_time = Time.time;
@@ -412,9 +412,9 @@ namespace GarriNex.MainUI
 			json.Add( "class_type" , class_type );
 			
 			writePacket.WriteString( json.ConvertToString() );
-			WritePacket( writePacket );
 			
 			wait_certificate = true;
+			WritePacket( writePacket );
 			float wait_time = Time.time;
 			while( wait_certificate == true )
 			{

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GarriNex.MainUI;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
 using UnityEngine;
@@ -274,6 +275,36 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(6, Item(9004).Count);
 	}
 
+	[Fact]
+	public void SocketStoneMadeEnchantedAndPlateDisassembled()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		long sword = pc.GetEquips().FindItemBySlotId(0).ItemUid;
+
+		// A gem made of 2 enchant stones for 50 gold (ref_socket_stone_making 1:6); a hp potion makes none.
+		Assert.Equal("ok", Do(r => f.Client.MakeSocketItemReq(Item(9301).ItemUid, r)));
+		Assert.Equal(6, Item(9401).Count);
+		Assert.Equal(3, Item(9301).Count);
+		Assert.Equal(950, user.Gold);
+		Assert.Equal("invalid material", Do(r => f.Client.MakeSocketItemReq(Item(9001).ItemUid, r)));
+
+		// Set in the equipped sword's new socket (100 gold), then enchanted melting the stones (20 gold).
+		long gem = Item(9401).ItemUid;
+		Assert.Equal("ok", Do(r => f.Client.OpenSocketSlotReq(true, sword, r)));
+		Assert.Equal("ok", Do(r => f.Client.EquipSocketItemReq(true, sword, gem, r)));
+		Assert.Equal("ok", Do(r => f.Client.EnchantSocketItemReq(true, sword, gem, Item(9301).ItemUid, 0, 0, r)));
+		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(0).GetAttachmentItem(1).EnchantedLevel);
+		Assert.Null(Item(9301));
+		Assert.Equal(830, user.Gold);
+
+		// The plate disassembled at once into an enchant stone (ref_decomposition 1:1:0:1).
+		long plate = pc.GetEquips().FindItemBySlotId(3).ItemUid;
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(3, r)));
+		Assert.Equal("ok", Do(r => f.Client.DisassebleEquipItemReq(plate, r)));
+		Assert.Null(pc.GetInventory().FindItemByUid(plate));
+		Assert.Equal(1, Item(9301).Count);
+	}
+
 	List<long> Uids(int ref_id)
 	{
 		return user.GetUserGuardianSlot().GetGuardianUidList(ref_id);
@@ -402,5 +433,25 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
 		Assert.Equal(count, user.GetUserGuardianSlot().GetGuardianCount());
 		Assert.Equal(rune.ItemUid, user.GetUserGuardianSlot().FindByUid(g).GetEquipedItem(1).ItemUid);
+	}
+
+	// UI_Guardian_BoardV2.RefreshGuardian (ShowType.Menu) lists these inventory types; the board itself needs
+	// MainControl's character model, which only an asset bundle makes.
+	[Fact]
+	public void GuardianBoardListsTheGuardianStoneNotTheSword()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		// The sword taken off into the inventory, next to the guardian stone, soul piece and soul stone.
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(0, r)));
+		PcInventory inv = pc.GetInventory();
+		Assert.Equal(0, Item(1001).GetItemType());
+
+		List<short> stones = new List<short> { StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON, StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK,
+			StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP, StaticDataType.ItemType.JEWELRY_GRID_SUMMON, StaticDataType.ItemType.JEWELRY_GRID };
+		List<GameItem> listed = new List<GameItem>(inv.GetItemListByType(stones));
+		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.ADVANCED_GUARDIAN_PIECE));
+		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GROW_STONE));
+		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GUARDIAN_PIECE));
+		Assert.Equal(new List<long> { 9501, 9503, 9502 }, listed.ConvertAll(gi => (long)gi.RefId));
 	}
 }

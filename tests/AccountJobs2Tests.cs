@@ -264,6 +264,36 @@ public class AccountJobs2Tests : IDisposable
 	}
 
 	[Fact]
+	public void ChallengeRankingDeckInfoAndBattleRecord()
+	{
+		// The rival scores 300, the player joins with none: the first page ranks the rival, then the player.
+		f.server.AddAccount("rival", "Rival", 2);
+		f.server.SendAs("rival", "start_challenge_mode_battle_req");
+		f.server.SendAs("rival", "challenge_mode_battle_finished_req", "battle_score", 300);
+		Assert.Equal("ok", Send(r => f.Client.StartChallengeModeBattleReq(r)).GetString("result"));
+		ChallengeRanking.instance = null;
+		Assert.Equal("ok", Send(r => f.Client.LoadChallengeModeRankingReq(1, r)).GetString("result"));
+		Assert.Equal(2, ChallengeRanking.GetInstance().total_count);
+		Assert.Equal("Rival", ChallengeRanking.GetInstance().GetRankingData(1).PcName);
+		Assert.Equal(300, ChallengeRanking.GetInstance().GetRankingData(1).AccumulatedScore);
+		Assert.Equal("Robin", ChallengeRanking.GetInstance().GetRankingData(2).PcName);
+
+		// The rival's deck: its character with its equipment; an unknown account has none.
+		Assert.Equal("ok", Send(r => f.Client.LoadChallengeModeBattleInfoReq("rival", "1", r)).GetString("result"));
+		PlayerCharacter rival = Friends.instance.GetPlayerCharacter("rival:1");
+		Assert.Equal("Rival", rival.Name);
+		Assert.Equal(2001, rival.GetEquips().FindItemBySlotId(0).RefId);
+		Assert.Equal("no user", Send(r => f.Client.LoadChallengeModeBattleInfoReq("nobody", "1", r)).GetString("result"));
+
+		// A wave's battle record reaches the server under its sequence.
+		user.BattleRecorder.Sequence = 1;
+		user.BattleRecorder.Record("1", "pc", "m1", 101, 50, 20, 12);
+		Assert.True(f.Run(f.Client.SendChallengeModeBattleRecordReq()));
+		JsonDic kept = f.server.State(f.Account, "challenge_record").GetDic("1");
+		Assert.Equal(12, ((JsonDic)kept.GetArray("battle_records")[0]).GetInt("result_value"));
+	}
+
+	[Fact]
 	public void SkillsLearnResetAndSelection()
 	{
 		// Three skill points from the account (as after level-ups), read back through enter_lobby.
@@ -380,6 +410,45 @@ public class AccountJobs2Tests : IDisposable
 	}
 
 	[Fact]
+	public void FriendInvitationListFriendInfoSlotsAndInvitationEvent()
+	{
+		int amy_pc = f.server.AddAccount("amy", "Amy", 2).user.GetInt("current_pc_uid");
+		f.server.AddAccount("bob", "Bob", 3);
+		FriendData friends = user.Friend;
+
+		// The invitations tab: bob's invitation.
+		f.server.SendAs("bob", "invite_ingame_friend_req", "friend_account_id", f.Client.GetAccountId());
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendInvitationListReq(r)).GetString("result"));
+		Assert.Equal(1, friends.NewInvitationCount);
+		Assert.True(friends.InviterFriendList.ContainsKey("bob", "1"));
+
+		// The app opened from amy's invitation: sign-in's accept makes her a friend; refreshed once, she is on the list.
+		AppControl.instance.kakao_execute_url_dic = new Dictionary<string, string> { { "kakao_action", "invite" }, { "kakao_sender_id", "amy" } };
+		Assert.True(f.Run(f.Client.StartCoroutine(f.Client.Check_n_Send_AcceptFriendInvitationEventReq())));
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendOnceReq("amy", "1", r)).GetString("result"));
+		Assert.True(friends.IngameFriendList.ContainsKey("amy", "1"));
+		Assert.Equal("Amy", Friends.instance.GetPlayerCharacter("amy:1").Name);
+
+		// Her characters, and her leader guardian (slot 4 of her deck).
+		long leader = ((JsonDic)f.server.SendAs("amy", "summon_guardian_req", "summon_type", 2).GetArray("_guardians")[0]).GetLong("guardian_uid");
+		f.server.SendAs("amy", "save_pc_skill_selected_req", "pc_uid", amy_pc, "slot_set_id", 1, "skill_id4", leader);
+		Assert.Equal("ok", Send(r => f.Client.LoadFriendInfoPlayerCharactersReq("amy", "1", r)).GetString("result"));
+		Assert.True(Friends.instance.GetPlayerCharacter("amy:1").CanSendEnergy);
+		Assert.Equal("ok", Send(r => f.Client.LoadFriendInfoGuardianLeaderReq("amy", "1", r)).GetString("result"));
+		Assert.Equal(leader, Friends.instance.GetFriendLeaderGuardian("amy").GuardianUid);
+
+		// Friend slots: 20, five more for 10 cash.
+		long cash = user.Cash;
+		Assert.Equal("ok", Send(r => f.Client.ExtendSlotOfUserIngameFriendReq(r)).GetString("result"));
+		Assert.Equal(25, friends.MaxFriendCount);
+		Assert.Equal(cash - 10, user.Cash);
+
+		// Mistake: refreshing bob, who is no friend.
+		Assert.Equal("not friend", Send(r => f.Client.LoadIngameFriendOnceReq("bob", "1", r)).GetString("result"));
+		Assert.False(friends.IngameFriendList.ContainsKey("bob", "1"));
+	}
+
+	[Fact]
 	public void QuestsAndAchievements()
 	{
 		// The client readies its first key quest itself (ref_quest_main 10, one sub quest).
@@ -477,5 +546,30 @@ public class AccountJobs2Tests : IDisposable
 		f.server.AddAccount("amy", "Amy", 2);
 		Assert.Equal("ok", Send(r => f.Client.LoadAllUserAccountReq("1", r)).GetString("result"));
 		Assert.Single(user.other_user_account_list);
+	}
+
+	[Fact]
+	public void TimeServiceItemAndSaveUser()
+	{
+		// A speed item (ref_time_service 3001: service type 30, ratio 2, one hour) used from the inventory.
+		GameItem speed_item = Item(9604);
+		int count = speed_item.Count;
+		Assert.Equal("ok", Send(r => f.Client.UseTimeServiceItemReq(speed_item.ItemUid, r)).GetString("result"));
+		Assert.Equal(count - 1, speed_item.Count);
+		Assert.Equal(2.0, (double)user.GetUserTimeService().GetTimeService_Speed().ratio);
+
+		// Mistake: a potion is no time-service item.
+		GameItem potion = Item(9001);
+		Assert.Equal("invalid item", Send(r => f.Client.UseTimeServiceItemReq(potion.ItemUid, r)).GetString("result"));
+		Assert.Equal(5, potion.Count);
+
+		// A second character became current; the first is chosen again with the tutorial step, and a reload reads them back.
+		Assert.True(f.Run(f.Client.CreatePcReq("Arrow", 2, new JsonDic())));
+		user.CurrentPcUid = pc.PcUid;
+		user.TutorialStep = 3;
+		Assert.Equal("ok", Send(r => f.Client.SaveUserReq(r)).GetString("result"));
+		Assert.True(f.Run(f.Client.LoadCharacterData(new JsonDic(), null)));
+		Assert.Equal(pc.PcUid, user.GetCurCharacter().PcUid);
+		Assert.Equal(3, user.TutorialStep);
 	}
 }

@@ -36,6 +36,13 @@ public class BattleTests : IDisposable
 		}
 	}
 
+	// The field scene's controller as the editor starts it: its own Start, sign-in included.
+	class DevField : FieldControl
+	{
+		public override void Awake() { instance = this; game_user = GarriNexSandBox.instance.GetGameUserInfo(); }
+		public bool SignedIn { get { return login_for_dev_result; } }
+	}
+
 	GameServerFixture f;
 	GameUser user;
 	PlayerCharacter pc;
@@ -187,6 +194,51 @@ public class BattleTests : IDisposable
 		Assert.Equal("ok", result.GetString("result"));
 		Assert.Equal(10, context.GainGold);
 		Assert.Equal(20, context.GetGainExp());
+	}
+
+	[Fact]
+	public void Monster5001AttacksWithItsSkill()
+	{
+		// Map 1001's monster: skill 901 (attr 101, attack_max * 100%) is reserved, and its blow lands on the warrior.
+		Start(1, 5001);
+		BattleMonsterInfo m = Monster(1);
+		m.ReserveNextAttackSkill();
+		Assert.Equal(901, m.GetReservedSkill().skill_id);
+		int hp = pc.Hp;
+		AttackResult blow = BattleManager.Attack(m, bos, pc.ObjId, m.GetReservedSkill().skill_active, 1, 1, true);
+		Land(blow);
+		Assert.True(On(blow, pc).Damage > 0);
+		Assert.Equal(hp - On(blow, pc).Damage, pc.Hp);
+	}
+
+	[Fact]
+	public void EditorFieldSignsInThroughItsOwnChainToItsBattle()
+	{
+		// The editor's account has a character; then a fresh client, and the field's own sign-in at GARRINEX_SERVER.
+		f = new GameServerFixture();
+		JsonDic r = new JsonDic();
+		Assert.True(f.Run(f.Client.LoginReq("UnityEditor:" + SystemInfo.deviceUniqueIdentifier, "unityeditor", "HSP_UID", 0, r)));
+		Assert.True(f.Run(f.Client.LoadUserReq(r)));
+		Assert.True(f.Run(f.Client.CreatePcReq("Robin", 1, r)));
+		f.StartClient();
+		GarriNexSandBox.instance.ServerAddr = "";
+		string setting = Environment.GetEnvironmentVariable("GARRINEX_SERVER");
+		Environment.SetEnvironmentVariable("GARRINEX_SERVER", f.server.Address);
+		DevField dev = new GameObject("field").AddComponent<DevField>();
+		System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+		while (!dev.SignedIn && sw.Elapsed.TotalSeconds < 30)
+		{
+			Engine.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Environment.SetEnvironmentVariable("GARRINEX_SERVER", setting);
+		Assert.True(dev.SignedIn);
+		// Every table in the full form (monster hp under its hidden key), and map 101101's battle with its monster.
+		Assert.Equal(f.server.TableNames().Count, f.server.CountReceived("load_ref_table_data_req"));
+		Assert.Equal(60, RefMonster.GetMonster(5001).hp);
+		FieldBattleContext context = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleContext();
+		Assert.Equal(101101, context.map_ref_id);
+		Assert.Equal(5001, (int)context.GetMonsterInfo(1, 1).GetRefData().ref_id);
 	}
 
 	[Fact]

@@ -17,6 +17,7 @@ public class ChatTests : IDisposable
 	public ChatTests()
 	{
 		chat.Start(0);
+		chat.game_server = f.server;
 		f.server.ChatPort = chat.Port;
 	}
 
@@ -51,16 +52,16 @@ public class ChatTests : IDisposable
 		}
 	}
 
-	// Another member of the channel: a ChatTest bot's socket, certified with a token of its own.
+	// Another member of the channel: a ChatTest bot's socket, certified with a token the game server handed out.
 	class Member
 	{
 		public ChatTest_Client.ChatSocket socket = new ChatTest_Client.ChatSocket();
 		public ChatTest_Client.ChatData data = new ChatTest_Client.ChatData();
 		public ChatTest_Client.ConnectionStatus status = new ChatTest_Client.ConnectionStatus();
 
-		public Member(int port, string name)
+		public Member(int port, string name, string token)
 		{
-			data.token = "token-" + name;
+			data.token = token;
 			data.name = name;
 			socket.Data = data;
 			socket.ConnStatus = status;
@@ -105,7 +106,7 @@ public class ChatTests : IDisposable
 		Assert.Equal("Robin", certificate.GetString("name"));
 		Assert.Equal(2, certificate.GetInt("class_type"));
 
-		Member other = new Member(chat.Port, "Bot");
+		Member other = new Member(chat.Port, "Bot", f.Account.ruid);
 		Assert.True(Run(() => c.Find("enter_game_channel_others", "name", "Bot") != null, 300));
 
 		// A line goes to everyone in the channel, back to the sender too (UI_Chat shows its own lines then).
@@ -132,6 +133,19 @@ public class ChatTests : IDisposable
 		Assert.True(Run(() => c.Find("local_chat", "msg", "in three") != null, 300));
 		Assert.False(other.Got("in three"));
 		other.socket.Shutdown();
+	}
+
+	[Fact]
+	public void MadeUpTokenIsNotLetIntoAChannel()
+	{
+		JsonDic made_up = new JsonDic { { "ip", "127.0.0.1" }, { "port", chat.Port }, { "token", "made-up" } };
+		f.server.AnswerNext("enter_chat_server_req", new JsonDic { { "result", "ok" }, { "_chat", made_up } });
+		// The made-up certificate gets no entry: the client's wait runs out, and it asks the game server again.
+		ChatProbe c = SignedInChat();
+		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_DISCONNECTED"));
+		lock (chat.Received)
+			Assert.Equal(new[] { "made-up", f.Account.ruid }, chat.Received.ConvertAll(m => m.GetString("token")).ToArray());
+		Assert.Equal(2, f.server.CountReceived("enter_chat_server_req"));
 	}
 
 	[Fact]
@@ -179,7 +193,7 @@ public class ChatTests : IDisposable
 	public void DroppedConnectionIsSeenAndHandled()
 	{
 		ChatProbe c = SignedInChat();
-		Member other = new Member(chat.Port, "Bot");
+		Member other = new Member(chat.Port, "Bot", f.Account.ruid);
 		ChatTest_Client bot = ChatTest_Client.Spawn(new GameObject("bots").transform, f.server.Address, 5);
 		List<string> history = new List<string>();
 		Func<bool> track = () =>

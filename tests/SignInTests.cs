@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using GarriNex.SandBox;
 using TelteLor;
 using TelteLor.MiniJSON;
@@ -71,6 +73,21 @@ public class SignInTests : System.IDisposable
 	}
 
 	[Fact]
+	public void SkillTrainingDummyLoadsItsSlots()
+	{
+		Assert.Equal("ok", f.SignIn());
+		PlayerCharacter pc = CreatePc("Robin", 1);
+		// No public wrapper calls it (CharCreateTest's button ends at once): the client method itself.
+		JsonDic result = new JsonDic();
+		IEnumerator req = (IEnumerator)typeof(GarriNexSandBox).GetMethod("_LoadPcSkillTrainingDummyReq", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.Client, new object[] { result });
+		Assert.True(f.Run(f.Client.StartCoroutine(req)));
+		Assert.Equal("ok", result.GetString("result"));
+		Assert.True(pc.GetSkillTrainingDummy().GetTrainingDummy(1).IsLearnable());
+		Assert.True(pc.GetSkillTrainingDummy().GetTrainingDummy(2).IsLocked());
+		Assert.Same(pc.GetSkillTrainingDummy().GetTrainingDummy(1), pc.GetSkillTrainingDummy().GetEmptySlot());
+	}
+
+	[Fact]
 	public void ReturningAccountLoadsItsCharacter()
 	{
 		Assert.Equal("ok", f.SignIn());
@@ -137,6 +154,19 @@ public class SignInTests : System.IDisposable
 		f.server.FailNextHttp("load_user_req");
 		Assert.Equal("ok", f.SignIn());
 		Assert.Equal(2, f.server.CountReceived("load_user_req"));
+	}
+
+	[Fact]
+	public void UnknownTableInTheFullFormIsLeftOut()
+	{
+		Assert.Equal("ok", f.SignIn());
+		// The table list names one the server does not ship: it answers "invalid table", the client skips it.
+		f.server.AnswerNext("load_ref_data_req", new JsonDic { { "result", "ok" }, { "total", 1 }, { "tables", new JsonDic { { "ref_map", 1 }, { "ref_nothing", 1 } } } });
+		JsonDic result = new JsonDic();
+		Assert.True(f.Run(f.Client.LoadRefDataReq(result, null, false, false)));
+		Assert.Equal("ok", result.GetString("result"));
+		Assert.Contains("invalid table", RefData.GetInstance().ReadText("ref_nothing"));
+		Assert.Equal(1001, RefMap.GetInstance().GetFirstSeason().GetFloor(1).maps[0].ref_id);
 	}
 
 	[Fact]

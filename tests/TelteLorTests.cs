@@ -151,6 +151,14 @@ public class TelteLorTests : IDisposable
 		Assert.Equal(1f, v[16 + 13].x, 3);
 		Assert.Equal(-1f, t.GetTotalBegin().x, 3);
 
+		// A wrapped line's inserted "\r\n" builds no glyph: 8 letters (outlined: 64 vertices), each line 2.0 wide, centred.
+		t.max_line_width = 100;
+		t.SetText("AAAA BBBB");
+		Engine.RunFrame();
+		Assert.Equal(64, t.GetComponent<MeshFilter>().mesh.vertices.Length);
+		Assert.Equal(-1f, t.GetTotalBegin().x, 3);
+		Assert.Equal(1f, t.GetTotalEnd().x, 3);
+
 		NumberTextLabel n = t.gameObject.AddComponent<NumberTextLabel>();
 		n.SetValue_StartEnd(0, 300);
 		Engine.RunFrame();
@@ -167,6 +175,18 @@ public class TelteLorTests : IDisposable
 		MultiLangTable.ChangeLanguage(MultiLangType.ENGLISH);
 		Assert.Equal("Hi T1", ml.GetComponent<TextLabel>().text);
 		MultiLangTable.instance = old;
+	}
+
+	[Fact]
+	public void TextInputControlTakesWhatIsTyped()
+	{
+		TextLabel label = Add<TextLabel>("input");
+		label.font = new Font { material = Mat() };
+		TextInputControl input = label.gameObject.AddComponent<TextInputControl>();
+		Engine.TypeText("abc\bd");
+		Engine.RunFrame();
+		Assert.Equal("abd", input.GetText());
+		Assert.Equal("abd", label.text);
 	}
 
 	[Fact]

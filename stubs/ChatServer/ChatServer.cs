@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using GameServer;
 using TelteLor.MiniJSON;
 using TelteLor.Net;
 
@@ -13,6 +14,8 @@ namespace ChatServer
 	{
 		public int Port;
 		public int first_channel = 1;
+		// Whose enter_chat_server_req tokens (an account's ruid) it certifies.
+		public GameServerStandIn game_server;
 		public readonly List<JsonDic> Received = new List<JsonDic>();
 
 		TcpListener listener;
@@ -142,13 +145,15 @@ namespace ChatServer
 			{
 				if (sub_type == "certificate_client")
 				{
-					// The game server's token enters the first channel; one handed out here on a change enters its channel.
+					// The game server's token enters the first channel; one handed out here on a change enters its channel; no other enters.
 					string token = json.GetString("token");
 					int channel;
 					if (token != null && channel_tokens.TryGetValue(token, out channel))
 						channel_tokens.Remove(token);
-					else
+					else if (HandedOut(token))
 						channel = first_channel;
+					else
+						return;
 					peer.user_uid = json.GetInt("user_uid");
 					peer.name = json.GetString("name");
 					peer.class_type = json.GetInt("class_type");
@@ -181,6 +186,14 @@ namespace ChatServer
 					ToOthers(peer, chat);
 				}
 			}
+		}
+
+		bool HandedOut(string token)
+		{
+			if (game_server == null || token == null)
+				return false;
+			lock (game_server.Accounts)
+				return new List<GameServerStandIn.Account>(game_server.Accounts.Values).Exists(a => a.ruid == token);
 		}
 
 		void ToOthers(Peer peer, JsonDic json)

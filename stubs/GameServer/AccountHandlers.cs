@@ -26,6 +26,7 @@ namespace GameServer
 			handlers["load_event_daily_login_req"] = (a, r) => DailyLogin(a, false);
 			handlers["load_event_daily_login_v1_req"] = (a, r) => DailyLogin(a, false);
 			handlers["load_event_daily_login_v2_req"] = (a, r) => DailyLogin(a, true);
+			handlers["save_user_req"] = SaveUser;
 			handlers["save_user_config_req"] = (a, r) => { a.user["config"] = r.GetString("config"); return Reply("ok"); };
 			handlers["rename_pc_req"] = RenamePc;
 			handlers["review_app_req"] = ReviewApp;
@@ -207,6 +208,14 @@ namespace GameServer
 
 		///////////////////////////////////////////////////////////////////////////////////
 		// Account
+
+		// The character played and the tutorial step, as the client holds them.
+		JsonDic SaveUser(Account a, JsonDic req)
+		{
+			a.user["current_pc_uid"] = req.GetInt("current_pc_uid");
+			a.user["tutorial_step"] = req.GetInt("tutorial_step");
+			return Reply("ok");
+		}
 
 		// A CHANGE_HERO_NAME item (type 13) is used up; a name another character has is refused.
 		JsonDic RenamePc(Account a, JsonDic req)

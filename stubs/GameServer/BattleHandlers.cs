@@ -36,6 +36,9 @@ namespace GameServer
 			handlers["challenge_mode_battle_finished_req"] = ChallengeFinished;
 			handlers["challenge_mode_reward_list_req"] = (a, r) => Reply("ok", "reward_list", ChallengeRewards(a));
 			handlers["get_challenge_mode_reward_req"] = GetChallengeReward;
+			handlers["load_challenge_ranking_req"] = ChallengeRanking;
+			handlers["load_challenge_mode_battle_info_req"] = (a, r) => BattleInfo("battle_info", Other(r.GetString("target_account_id")));
+			handlers["challenge_mode_battle_record_req"] = ChallengeRecord;
 
 			handlers["load_new_challenge_mode_req"] = (a, r) => Reply("ok", "_user_new_challenge_mode", NewChallenge(a), "_user_new_challenge_mode_score", Values(State(a, "new_challenge_score")));
 			handlers["start_new_challenge_mode_battle_step1_req"] = StartNewChallenge;
@@ -316,6 +319,34 @@ namespace GameServer
 				if (row.GetInt("rank_min") <= rank && rank <= row.GetInt("rank_max"))
 					list.Add(row);
 			return list;
+		}
+
+		// Every account that joined, by accumulated score; rank_page 1 is the first 20.
+		JsonDic ChallengeRanking(Account a, JsonDic req)
+		{
+			List<JsonDic> ranked = new List<JsonDic>();
+			lock (content)
+				foreach (JsonDic all in content.Values)
+					if (all.GetDic("challenge") != null && all.GetDic("challenge").GetInt("total_join_count") > 0)
+						ranked.Add(all.GetDic("challenge"));
+			ranked.Sort((x, y) => y.GetLong("accumulated_score").CompareTo(x.GetLong("accumulated_score")));
+			List<object> rows = List();
+			int page = req.GetInt("rank_page");
+			for (int i = 0; i < ranked.Count; i++)
+			{
+				ranked[i]["rank"] = i + 1;
+				if (i >= (page - 1) * 20 && i < page * 20)
+					rows.Add(ranked[i]);
+			}
+			return Reply("ok", "rank_data", rows, "total_count", ranked.Count);
+		}
+
+		// The records of the battle's waves are kept by their sequence.
+		JsonDic ChallengeRecord(Account a, JsonDic req)
+		{
+			JsonDic record = req.GetDic("battle_record");
+			State(a, "challenge_record")[record.GetString("sequence")] = record;
+			return Reply("ok");
 		}
 
 		// reward_type 1 is ruby (cash), else gold.

@@ -1,4 +1,5 @@
 // The game server's plain stand-in: inventory and storage messages, and the item helpers the smithy, guardian and shop handlers share.
+using System;
 using System.Collections.Generic;
 using TelteLor.MiniJSON;
 
@@ -22,6 +23,7 @@ namespace GameServer
 			handlers["extend_slot_of_user_storage_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_storage", a.user, "storage_size");
 			handlers["extend_slot_of_pc_inventory_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_inventory", PcOf(a, r).pc, "inventory_size");
 			handlers["extend_slot_of_user_guardian_req"] = (a, r) => Extend(a, "cash_for_extending_slot_of_guardian", a.user, "guardian_slot_count");
+			handlers["use_time_service_item_req"] = UseTimeServiceItem;
 			AddSmithyHandlers();
 			AddGuardianHandlers();
 			AddShopHandlers();
@@ -196,12 +198,30 @@ namespace GameServer
 			return Reply("ok", "dropped_item_list", List(dropped), "gold", 0, "cash", 0, "friendship_point", 0, "_user_achievement", List());
 		}
 
-		// One slot more for the cash the reference config asks.
-		JsonDic Extend(Account a, string price_key, JsonDic owner, string size_key)
+		// A TIME_SERVICE_ITEM (type 12) starts the ref_time_service row its property_value names, as the contents shop does;
+		// the account keeps one service per service type.
+		JsonDic UseTimeServiceItem(Account a, JsonDic req)
+		{
+			Pc p = Cur(a);
+			JsonDic gi = FindItem(p.items, req.GetLong("_item_uid"));
+			if (gi == null)
+				return Reply("no item");
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			JsonDic ts = RefRow("ref_time_service", item.GetInt("property_value"));
+			if (item.GetInt("type") != 12 || ts == null)
+				return Reply("invalid item");
+			Take(p.items, gi.GetLong("item_uid"), 1);
+			State(a, "time_service")[ts.GetString("category")] = Row("user_uid", a.user.GetInt("user_uid"), "service_type", ts.GetInt("category"),
+				"ratio", double.Parse(ts.GetString("param1")), "expired_date", DateTime.UtcNow.AddHours(ts.GetInt("hour")).ToString("yyyy-MM-dd HH:mm:ss"));
+			return Reply("ok", "_user_time_service", Values(State(a, "time_service")));
+		}
+
+		// One slot (or the given count) more for the cash the reference config asks.
+		JsonDic Extend(Account a, string price_key, JsonDic owner, string size_key, int count = 1)
 		{
 			if (!Spend(a, "cash", ConfigInt(price_key)))
 				return Reply("not enough money");
-			owner[size_key] = owner.GetInt(size_key) + 1;
+			owner[size_key] = owner.GetInt(size_key) + count;
 			return Reply("ok", "cash", a.user.GetLong("cash"), size_key, owner.GetInt(size_key));
 		}
 	}

@@ -34,7 +34,7 @@ namespace GameServer
 				cash += c;
 			}
 			a.user["cash"] = a.user.GetLong("cash") + cash;
-			return Reply("ok", "_user_game", List(a.user), "package_item", List(), "_user_time_service", List(), "_user_event_shop", List());
+			return Reply("ok", "_user_game", List(a.user), "package_item", List(), "_user_time_service", Values(State(a, "time_service")), "_user_event_shop", List());
 		}
 
 		JsonDic Withdraw(Account a, JsonDic req)

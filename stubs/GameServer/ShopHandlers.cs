@@ -78,7 +78,8 @@ namespace GameServer
 			JsonDic ts = RefRow("ref_time_service", product.GetInt("time_service_ref_id"));
 			JsonDic service = Row("user_uid", a.user.GetInt("user_uid"), "service_type", ts.GetInt("category"), "ratio", double.Parse(ts.GetString("param1")),
 				"expired_date", DateTime.UtcNow.AddHours(ts.GetInt("hour")).ToString("yyyy-MM-dd HH:mm:ss"));
-			return Bought(a, "_user_time_service", List(service));
+			State(a, "time_service")[ts.GetString("category")] = service;
+			return Bought(a, "_user_time_service", Values(State(a, "time_service")));
 		}
 
 		// One goblin shop (type 1, product group 1) per account, and the slots bought in it.

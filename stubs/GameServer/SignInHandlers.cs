@@ -11,18 +11,20 @@ namespace GameServer
 		{
 			handlers["login_req"] = Login;
 			handlers["load_ref_data_req"] = LoadRefData;
+			handlers["load_ref_table_data_req"] = LoadRefTableData;
 			handlers["load_user_req"] = LoadUser;
 			handlers["enter_lobby_req"] = (a, r) => Reply("ok", "_pc", PcList(a));
 			handlers["enter_chat_server_req"] = (a, r) => Reply("ok", "_chat", Row("ip", ChatIp, "port", ChatPort, "token", a.ruid));
 			handlers["load_field_battle_info_req"] = (a, r) => Reply("ok", "_user_field_battle_info", List());
 			handlers["load_friend_invitation_req"] = (a, r) => Reply("ok", "_user_friend_invitation", List());
 			handlers["load_user_guardian_combination_info_req"] = (a, r) => Reply("ok", "guardian_combination_info", List());
-			handlers["load_ingame_friend_base_info_req"] = (a, r) => Reply("ok", "max_friend_count", 20);
+			handlers["load_ingame_friend_base_info_req"] = (a, r) => Reply("ok", "max_friend_count", FriendSlots(a).GetInt("max_friend_count"));
 			handlers["create_pc_req"] = CreatePc;
 			handlers["load_pc_inventory_req"] = (a, r) => Reply("ok", "_pc_inventory", Inventory(PcOf(a, r)), "_items", PcOf(a, r).items);
 			handlers["load_pc_equipslot_req"] = (a, r) => Reply("ok", "_pc_equipslot", PcOf(a, r).equipslot, "_items", PcOf(a, r).equip_items);
 			handlers["load_pc_skill_active_req"] = (a, r) => Reply("ok", "_pc_skill_active", PcOf(a, r).skill_active);
 			handlers["load_pc_skill_selected_req"] = (a, r) => Reply("ok", "_pc_skill_selected", PcOf(a, r).skill_selected);
+			handlers["load_pc_skill_training_dummy_req"] = (a, r) => Reply("ok", "_pc_skill_training_dummy", TrainingSlots(), "_pc_skill_active", PcOf(a, r).skill_active);
 		}
 
 		JsonDic Login(Account a, JsonDic req)
@@ -44,6 +46,42 @@ namespace GameServer
 			return Reply("ok", "total", RefRevision, "tables", tables);
 		}
 
+		// The columns whose full-form key the client's Parse reads through EncryptUtil.FromXor (RefMonster, RefPcLevel, RefItems).
+		static readonly Dictionary<string, string> HiddenColumns = new Dictionary<string, string>
+		{
+			{ "ref_monster.encoded_stat", "TFU=" }, { "ref_pc_level.hp", "TFU=" },
+			{ "ref_items.guardian_attack", "Q1BCVkFKRUt8RVFXRUZI" }, { "ref_items.guardian_shield", "Q1BCVkFKRUt8V01KQUlH" },
+			{ "ref_items.min_attack_min", "SUxNe0RXUERAT3pOTUs=" }, { "ref_items.min_attack_max", "SUxNe0RXUERAT3pORV0=" },
+			{ "ref_items.max_attack_min", "SURbe0RXUERAT3pOTUs=" }, { "ref_items.max_attack_max", "SURbe0RXUERAT3pORV0=" },
+			{ "ref_items.defense_min", "QEBFQUtQQXpOTUs=" }, { "ref_items.defense_max", "QEBFQUtQQXpORV0=" },
+			{ "ref_items.hp_min", "TFV8SUxN" }, { "ref_items.hp_max", "TFV8SURb" },
+			{ "ref_items.dodge_rate_min", "QEpHQ0B8VkRXQXpOTUs=" }, { "ref_items.dodge_rate_max", "QEpHQ0B8VkRXQXpORV0=" },
+			{ "ref_items.critical_rate_min", "R1dKUExARUl8VkRXQXpOTUs=" }, { "ref_items.critical_rate_max", "R1dKUExARUl8VkRXQXpORV0=" },
+			{ "ref_items.critical_damage_rate_min", "R1dKUExARUl8QERORUJGe1dCUEB8SUxN" }, { "ref_items.critical_damage_rate_max", "R1dKUExARUl8QERORUJGe1dCUEB8SURb" },
+			{ "ref_items.double_turn_rate_min", "QEpWRklGe1FWVkt8VkRXQXpOTUs=" }, { "ref_items.double_turn_rate_max", "QEpWRklGe1FWVkt8VkRXQXpORV0=" },
+		};
+
+		// The full form of a shipped table (RefTableParser): {"table_content": {key: {column: value}}}.
+		JsonDic LoadRefTableData(Account a, JsonDic req)
+		{
+			string name = req.GetString("table_name");
+			if (!TableNames().Contains(name))
+				return Reply("invalid table");
+			JsonDic content = new JsonDic();
+			foreach (JsonDic row in Table(name))
+			{
+				JsonDic record = new JsonDic();
+				foreach (KeyValuePair<string, object> kv in row)
+				{
+					string key;
+					if (kv.Key != "_key")
+						record[HiddenColumns.TryGetValue(name + "." + kv.Key, out key) ? key : kv.Key] = kv.Value;
+				}
+				content[row.GetString("_key")] = record;
+			}
+			return Reply("ok", "table_content", content);
+		}
+
 		JsonDic LoadUser(Account a, JsonDic req)
 		{
 			string result = "ok";
@@ -53,7 +91,7 @@ namespace GameServer
 					"current_pc_uid", 0, "tutorial_step", 0, "guardian_slot_count", 20, "storage_size", 20, "max_decomposing_slot_count", 1);
 				result = "created";
 			}
-			return Reply(result, "_user_game", List(a.user), "_user_time_service", List(), "_user_event_shop", List(), "review_data", "");
+			return Reply(result, "_user_game", List(a.user), "_user_time_service", Values(State(a, "time_service")), "_user_event_shop", List(), "review_data", "");
 		}
 
 		List<object> PcList(Account a)
@@ -118,6 +156,13 @@ namespace GameServer
 			a.pcs[pc_uid] = p;
 			a.user["current_pc_uid"] = pc_uid;
 			return Reply("ok", "_pc", List(p.pc), "result_cash", Row("cash", a.user.GetLong("cash")), "cash", a.user.GetLong("cash"), "_user_achievement", List());
+		}
+
+		// Training slots 1 (free: learning_skill_id 0) and 2 (locked: -1), as the craft slots; skills are learnt at once
+		// (pc_skill_active_learn_req), so no slot is training.
+		static List<object> TrainingSlots()
+		{
+			return List(Row("slot_id", 1, "last_start_training_time", Now(), "learning_skill_id", 0), Row("slot_id", 2, "last_start_training_time", Now(), "learning_skill_id", -1));
 		}
 
 		// One row per inventory slot, item_uid 0 for an empty one.

@@ -21,6 +21,9 @@ namespace GameServer
 			handlers["equip_socket_item_req"] = EquipSocketItem;
 			handlers["unequip_socket_item_req"] = UnequipSocketItem;
 			handlers["change_socket_item_option_req"] = ChangeSocketItemOption;
+			handlers["make_socket_item_req"] = MakeSocketItem;
+			handlers["enchant_socket_item_req"] = EnchantSocketItem;
+			handlers["disassemble_equip_item_req"] = DisassembleEquipItem;
 			handlers["load_pc_combination_req"] = (a, r) => Combination(a, r, "ok");
 			handlers["select_item_to_combine_req"] = (a, r) => CombineSlot(a, r, true);
 			handlers["cancel_item_to_combine_req"] = (a, r) => CombineSlot(a, r, false);
@@ -269,6 +272,64 @@ namespace GameServer
 			Take(p.items, material.GetLong("item_uid"), row.GetInt("require_item_count"));
 			NewOption(gem, req.GetInt("option_slot_id"));
 			return Reply("ok", "changed_option_items", gem, "consumed_items", List(material), "_user_game", a.user);
+		}
+
+		// One stone of ref_socket_stone_making (season:type of the material) for its count of the material and its gold.
+		JsonDic MakeSocketItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic material = FindItem(p.items, req.GetLong("item_uid_to_make"));
+			if (material == null)
+				return Reply("no item");
+			JsonDic item = RefRow("ref_items", material.GetInt("ref_id"));
+			JsonDic row = RefRow("ref_socket_stone_making", item.GetInt("season_id") + ":" + item.GetInt("type"));
+			if (row == null)
+				return Reply("invalid material");
+			if (material.GetInt("count") < row.GetInt("require_count") || !Spend(a, "gold", row.GetLong("cost")))
+				return Reply("not enough material");
+			Take(p.items, material.GetLong("item_uid"), row.GetInt("require_count"));
+			JsonDic made = Copy(Give(p, row.GetInt("item_ref_id"), 1));
+			made["count"] = 1;
+			return Reply("ok", "_items_result", made, "consumed_items", List(material), "_user_game", a.user);
+		}
+
+		// The gem (attached or in the inventory) goes up a level; the materials melt whole, the fee as for items.
+		JsonDic EnchantSocketItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic owner = req.GetLong("attached_item_uid") == 0 ? null : Owned(p, req.GetLong("attached_item_uid"), req.GetBool("at_equip_slot"));
+			JsonDic gem = FindItem(owner == null ? p.items : Attachments(owner, "_items"), req.GetLong("item_uid_to_enchant"));
+			if (gem == null)
+				return Reply("no item");
+			long fee = 0;
+			for (int i = 1; i <= 3; i++)
+			{
+				JsonDic m = FindItem(p.items, req.GetLong("item_uid_to_be_melted" + i));
+				if (m != null)
+					fee += RefRow("ref_items", m.GetInt("ref_id")).GetInt("property_value") * ConfigInt("item_enchant_fee_const");
+			}
+			if (!Spend(a, "gold", fee))
+				return Reply("not enough money");
+			for (int i = 1; i <= 3; i++)
+				Take(p.items, req.GetLong("item_uid_to_be_melted" + i), 0);
+			gem["enchanted_level"] = gem.GetInt("enchanted_level") + 1;
+			return Reply("ok", "_items", gem, "_user_game", a.user, "_user_achievement", List());
+		}
+
+		// At once, the gain of ref_decomposition's one-piece row (season:grade:weapon or not:1) for the item.
+		JsonDic DisassembleEquipItem(Account a, JsonDic req)
+		{
+			Pc p = PcOf(a, req);
+			JsonDic gi = FindItem(p.items, req.GetLong("item_uid_to_disassemble"));
+			if (gi == null)
+				return Reply("no item");
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 0 ? 1 : 0) + ":1");
+			if (row == null)
+				return Reply("invalid item");
+			p.items.Remove(gi);
+			JsonDic gained = Give(p, row.GetInt("gain_item_ref_id"), row.GetInt("gain_count"));
+			return Reply("ok", "_items", List(gained), "add_count", row.GetInt("gain_count"), "items_count", List(Row("item_ref_id", row.GetInt("gain_item_ref_id"), "item_count", row.GetInt("gain_count"))));
 		}
 
 		// Up to five items wait in slots 1-5; started, they make one item of their type and the next grade

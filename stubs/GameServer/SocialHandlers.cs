@@ -37,6 +37,12 @@ namespace GameServer
 			handlers["invite_dormancy_friend_req"] = InviteDormancyFriend;
 			handlers["get_dormancy_friend_invitation_event_send_reward_req"] = DormancyReward;
 			handlers["accept_dormancy_friend_invitation_event_req"] = AcceptDormancyInvitation;
+			handlers["load_ingame_friend_invitation_list_req"] = (a, r) => Reply("ok", "account_list", AccountRows(State(a, "friend_invites")));
+			handlers["load_ingame_friend_once_req"] = (a, r) => State(a, "friends").ContainsKey(r.GetString("friend_account_id") ?? "") ? Reply("ok", "friend_list", FriendRows(a, new[] { r.GetString("friend_account_id") })) : Reply("not friend");
+			handlers["load_friend_info_player_characters_req"] = FriendPlayerCharacters;
+			handlers["load_friend_info_guardian_leader_req"] = FriendLeaderGuardian;
+			handlers["extend_slot_of_user_ingame_friend_req"] = (a, r) => Extend(a, "cash_for_expending_slot_of_friend", FriendSlots(a), "max_friend_count", ConfigInt("slot_count_for_expending_max_ingame_friend"));
+			handlers["accept_friend_invitation_event_req"] = AcceptInvitationEvent;
 		}
 
 		///////////////////////////////////////////////////////////////////////////////////
@@ -125,9 +131,39 @@ namespace GameServer
 				rows.Add(Row("account_info", Row("account_id", o.account_id, "account_type", o.account_type, "user_uid", o.user.GetInt("user_uid")),
 					"additional_info", Row("can_send_energy", State(a, "energy_sent").ContainsKey(id) ? 0 : 1, "config", o.user.GetString("config") ?? "",
 						"last_map_ref_id_normal", 0, "last_map_ref_id_train", 0),
-					"_pc", PcList(o), "_guardians", List()));
+					"_pc", PcList(o), "_guardians", LeaderGuardian(o)));
 			}
 			return rows;
+		}
+
+		// {account_id, account_type} of each id held with its account type.
+		static List<object> AccountRows(JsonDic ids)
+		{
+			List<object> rows = List();
+			foreach (KeyValuePair<string, object> id in ids)
+				rows.Add(Row("account_id", id.Key, "account_type", id.Value));
+			return rows;
+		}
+
+		// The guardian in slot 4 of the current character's first slot set (the leader), as a list of one, or none.
+		List<object> LeaderGuardian(Account o)
+		{
+			Pc p = CurPc(o);
+			foreach (JsonDic s in p == null ? List() : p.skill_selected)
+			{
+				JsonDic g = Guardian(o, s.GetLong("skill_id"));
+				if (s.GetInt("slot_set_id") == 1 && s.GetInt("slot_id") == 4 && g != null)
+					return List(g);
+			}
+			return List();
+		}
+
+		// The account's friend slots: the 20 that load_ingame_friend_base_info_req answers, then what was extended.
+		static JsonDic FriendSlots(Account a)
+		{
+			if (!a.user.ContainsKey("max_friend_count"))
+				a.user["max_friend_count"] = 20;
+			return a.user;
 		}
 
 		List<string> Recommended(Account a)
@@ -220,6 +256,35 @@ namespace GameServer
 		{
 			Account o = Other(req.GetString("friend_account_id"));
 			return o == null || CurPc(o) == null ? Reply("no user") : reply(CurPc(o));
+		}
+
+		// Energy can be sent to a friend not yet sent to; config is the friend's notification setting.
+		JsonDic FriendPlayerCharacters(Account a, JsonDic req)
+		{
+			Account o = Other(req.GetString("friend_account_id"));
+			if (o == null || CurPc(o) == null)
+				return Reply("no user");
+			bool can_send = State(a, "friends").ContainsKey(o.account_id) && !State(a, "energy_sent").ContainsKey(o.account_id);
+			return Reply("ok", "_pc", PcList(o), "can_send_energy", can_send ? 1 : 0, "config", o.user.GetString("config") ?? "");
+		}
+
+		JsonDic FriendLeaderGuardian(Account a, JsonDic req)
+		{
+			Account o = Other(req.GetString("friend_account_id"));
+			if (o == null || CurPc(o) == null)
+				return Reply("no user");
+			return Reply("ok", "_guardians", LeaderGuardian(o), "account_id", o.account_id, "user_uid", o.user.GetInt("user_uid"));
+		}
+
+		// The player came in through the sender's invitation: the two become in-game friends.
+		JsonDic AcceptInvitationEvent(Account a, JsonDic req)
+		{
+			Account o = Other(req.GetString("friend_account_id"));
+			if (o == null || o == a)
+				return Reply("no user");
+			State(a, "friends")[o.account_id] = o.account_type;
+			State(o, "friends")[a.account_id] = a.account_type;
+			return Reply("ok");
 		}
 
 		// Dormant friends: status 1 invited, 0 the friend came back (reward open), 2 reward taken (dormancy_invitation_reward_cash).

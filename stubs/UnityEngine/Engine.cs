@@ -2,7 +2,7 @@
 // RunFrame/RunFrames/RunUntil run frames (paced: real-time frames), Reset clears everything for test isolation,
 // NewPrefab makes an asset object (no messages until instantiated; Resources.Add(path, prefab) serves it to Resources.Load),
 // SceneLoading(name) lets the host build a scene's root objects when LoadLevelAsync(name) activates (also how the first
-// scene starts), Logged taps the log, PressButton/SetMousePosition/MouseButton inject input for the next frame.
+// scene starts), Logged taps the log, PressButton/SetMousePosition/MouseButton/TypeText inject input for the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +82,7 @@ namespace UnityEngine
 		public static void PressButton(string label) { GUILayout.pressed.Add(label); }
 		public static void SetMousePosition(Vector3 position) { Input.mousePosition = position; }
 		public static void MouseButton(int button, bool down) { Input.Queue(1000 + button, down); }
+		public static void TypeText(string typed) { Input.queuedString += typed; }
 
 		internal static void Log(string level, string message)
 		{

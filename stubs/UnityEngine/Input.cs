@@ -9,8 +9,10 @@ namespace UnityEngine
 	{
 		static readonly HashSet<int> held = new HashSet<int>(), down = new HashSet<int>(), up = new HashSet<int>();
 		static readonly HashSet<int> queuedDown = new HashSet<int>(), queuedUp = new HashSet<int>();
+		internal static string queuedString = "";
 
 		public static Vector3 mousePosition { get; internal set; }
+		public static string inputString { get; private set; } = "";
 		public static bool GetMouseButton(int button) { return held.Contains(1000 + button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains(1000 + button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains(1000 + button); }
@@ -24,10 +26,12 @@ namespace UnityEngine
 			foreach (int c in queuedDown) { down.Add(c); held.Add(c); }
 			foreach (int c in queuedUp) { up.Add(c); held.Remove(c); }
 			queuedDown.Clear(); queuedUp.Clear();
+			inputString = queuedString; queuedString = "";
 		}
 		internal static void Reset()
 		{
 			held.Clear(); down.Clear(); up.Clear(); queuedDown.Clear(); queuedUp.Clear();
+			inputString = queuedString = "";
 			mousePosition = Vector3.zero;
 		}
 	}

@@ -209,7 +209,7 @@ namespace UnityEngine
 		public bool flipped;
 	}
 
-	// Glyphs have no texture here: a wide script character is size wide, others half of it.
+	// Glyphs have no texture here: a wide script character is size wide, others half of it; control characters have none.
 	public class Font : Object
 	{
 		public delegate void FontTextureRebuildCallback();
@@ -220,6 +220,7 @@ namespace UnityEngine
 		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
 		{
 			info = new CharacterInfo();
+			if (char.IsControl(ch)) return false;
 			info.width = ch >= 0x1100 ? size : size * 0.5f;
 			info.vert = new Rect(0f, 0f, info.width, -size);
 			return true;

@@ -76,7 +76,7 @@ namespace GarriNex.BattleTest
             // address the sandbox already has.
             if (Application.isEditor)
             {
-                GarriNex.SandBox.GarriNexSandBox.instance.ServerAddr = "dev-server.example:10080";
+                GarriNex.SandBox.GarriNexSandBox.instance.ServerAddr = System.Environment.GetEnvironmentVariable("GARRINEX_SERVER") ?? "dev-server.example:10080";
             }
 
             // The device identifier serves as both the account id and the third login argument, so

@@ -641,7 +641,7 @@ public class FieldControl : MonoBehaviour
         JsonDic result = new JsonDic();
         if (Application.isEditor)
         {
-            GarriNexSandBox.instance.ServerAddr = "203.0.113.51:8080";
+            GarriNexSandBox.instance.ServerAddr = System.Environment.GetEnvironmentVariable("GARRINEX_SERVER") ?? "203.0.113.51:8080";
         }
 
         string id = "UnityEditor:" + SystemInfo.deviceUniqueIdentifier;

@@ -10,7 +10,8 @@ namespace GarriNex.MainUI
 		// GameItem.GetDescType values, as the inventory picks its description panels.
 		public enum ITEM { DESC_EQUIP = 1, DESC_ETC = 3, DESC_SOCKET = 6 }
 
-		public enum ITEM_TYPE { NONE, SUB_TYPE_WEAPON, ARMOR, HELMET, GLOVE, ACCESSORY, BREAST_PLATE, SOCKET_STONE, ENCHANT_STONE, ENCHANT_ITEM, ADD_OPTION_SCROLL, RESOURCE_ITEM, MISSION_TICKET, AVATAR }
+		// Item types as GetItemType reads them; NONE (0) is no type filter.
+		public enum ITEM_TYPE { NONE, SUB_TYPE_WEAPON = SandBox.ItemType.WEAPON, ARMOR = SandBox.ItemType.ARMOR_BODY, HELMET = SandBox.ItemType.ARMOR_HEAD, GLOVE = SandBox.ItemType.GLOVE, ACCESSORY = SandBox.ItemType.ACCESSORY, BREAST_PLATE = SandBox.ItemType.BREAST_PLATE, SOCKET_STONE = SandBox.ItemType.SOCKET_STONE, ENCHANT_STONE = SandBox.ItemType.ENCHANT_STONE, ENCHANT_ITEM = SandBox.ItemType.ENCHANT_ITEM, ADD_OPTION_SCROLL = SandBox.ItemType.ADD_OPTION_SCROLL, RESOURCE_ITEM = SandBox.ItemType.RESOURCE_ITEM, MISSION_TICKET = SandBox.ItemType.MISSION_TICKET, AVATAR = SandBox.ItemType.AVATAR }
 
 		// Item grades 1 to 4 are normal, rare, unique and legend (GameItem.GetItemGradeName).
 		public enum ITEM_GRADE { NORMAL = 1, RARE = 2, HERO = 3 }
@@ -24,19 +25,19 @@ namespace GarriNex.MainUI
 		public static class ItemType
 		{
 			public const short GUARDIAN_SUMMON_STONE_RUNE = (short)SandBox.ItemType.RUNE;
-			public const short GUARDIAN_PIECE = 0;
-			public const short ADVANCED_GUARDIAN_PIECE = 1;
-			public const short GUARDIAN_SUMMON_STONE_COMMON = 2;
-			public const short GUARDIAN_SUMMON_STONE_TK = 3;
-			public const short GUARDIAN_SUMMON_STONE_SP = 4;
-			public const short JEWELRY_GRID_SUMMON = 5;
-			public const short JEWELRY_GRID = 6;
-			public const short GROW_STONE = 7;
-			public const short SUIT_BASIC_PARTS = 8;
-			public const short SUIT_BASIC_FRAME = 9;
-			public const short SUIT_BASIC_SPECIAL_PARTS = 10;
-			public const short SUIT_BASIC_CELL = 11;
-			public const short GUARDIAN_STONE = 12;
+			public const short GUARDIAN_PIECE = (short)SandBox.ItemType.GUARDIAN_PIECE;
+			public const short ADVANCED_GUARDIAN_PIECE = (short)SandBox.ItemType.ADVANCED_GUARDIAN_PIECE;
+			public const short GUARDIAN_SUMMON_STONE_COMMON = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_COMMON;
+			public const short GUARDIAN_SUMMON_STONE_TK = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_TK;
+			public const short GUARDIAN_SUMMON_STONE_SP = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_SP;
+			public const short JEWELRY_GRID_SUMMON = (short)SandBox.ItemType.JEWELRY_GRID_SUMMON;
+			public const short JEWELRY_GRID = (short)SandBox.ItemType.JEWELRY_GRID;
+			public const short GROW_STONE = (short)SandBox.ItemType.GROW_STONE;
+			public const short SUIT_BASIC_PARTS = (short)SandBox.ItemType.SUIT_BASIC_PARTS;
+			public const short SUIT_BASIC_FRAME = (short)SandBox.ItemType.SUIT_BASIC_FRAME;
+			public const short SUIT_BASIC_SPECIAL_PARTS = (short)SandBox.ItemType.SUIT_BASIC_SPECIAL_PARTS;
+			public const short SUIT_BASIC_CELL = (short)SandBox.ItemType.SUIT_BASIC_CELL;
+			public const short GUARDIAN_STONE = (short)SandBox.ItemType.GUARDIAN_STONE;
 		}
 
 		public static class Guardian
@@ -53,17 +54,17 @@ namespace GarriNex.MainUI
 	{
 		public enum ItemTargetType { GuardianStone }
 
-		public enum ItemType { Guardian_select_17_Stone, Guardian_select_20_Stone, SummonByCash_EventStone, Rune_stone_Soul_stone, Guardian_GuardianUpgradeMaterial, Rune_stone_Moonstone, Rune_stone_Starstone }
+		public enum ItemType { Guardian_select_17_Stone = SandBox.ItemType.Guardian_select_17_Stone, Guardian_select_20_Stone = SandBox.ItemType.Guardian_select_20_Stone, SummonByCash_EventStone = SandBox.ItemType.SummonByCash_EventStone, Rune_stone_Soul_stone = SandBox.ItemType.Rune_stone_Soul_stone, Guardian_GuardianUpgradeMaterial = SandBox.ItemType.Guardian_GuardianUpgradeMaterial, Rune_stone_Moonstone = SandBox.ItemType.Rune_stone_Moonstone, Rune_stone_Starstone = SandBox.ItemType.Rune_stone_Starstone }
 	}
 
 	public static class GameItemType
 	{
 		public const short I_GUARDIAN_RUNE = (short)SandBox.ItemType.RUNE;
-		public const short I_GUARDIAN_GOLD_BOX = 0;
-		public const short I_GUARDIAN_SILVER_BOX = 1;
-		public const short I_FRIEND_SUMMON_STONE = 2;
-		public const short I_NORMAL_SUMMON_STONE = 3;
-		public const short I_KAKAO_SUMMON_STONE = 4;
+		public const short I_GUARDIAN_GOLD_BOX = (short)SandBox.ItemType.GUARDIAN_GOLD_BOX;
+		public const short I_GUARDIAN_SILVER_BOX = (short)SandBox.ItemType.GUARDIAN_SILVER_BOX;
+		public const short I_FRIEND_SUMMON_STONE = (short)SandBox.ItemType.FRIEND_SUMMON_STONE;
+		public const short I_NORMAL_SUMMON_STONE = (short)SandBox.ItemType.NORMAL_SUMMON_STONE;
+		public const short I_KAKAO_SUMMON_STONE = (short)SandBox.ItemType.KAKAO_SUMMON_STONE;
 	}
 
 	// product_type of the shop tables.
@@ -172,7 +173,7 @@ namespace GarriNex.MainUI
 
 	public static class DMItem
 	{
-		public static class _ITEM_TYPE { public const short SelectGuardian = 0; }
+		public static class _ITEM_TYPE { public const short SelectGuardian = (short)SandBox.ItemType.SelectGuardian; }
 	}
 
 	// Narrows a list of guardians for the select-summon screen.

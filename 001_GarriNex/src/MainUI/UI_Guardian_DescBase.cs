@@ -67,7 +67,7 @@ namespace GarriNex.MainUI
         {
             desc_target_slot = item;
             show_type = showtype;
-            // Only ShowType.Normal shows the regular menu. Every other show type shows the
+            // Only ShowType.Menu shows the regular menu. Every other show type shows the
             // material-selection menu.
             if (showtype == UI_Guardian_BoardV2.ShowType.Menu)
             {

@@ -277,7 +277,7 @@ namespace GarriNex.Popup
                     instance.receive_result = true;
                     int add_count = result.GetInt("add_count");
                     GameItem result_item = new GameItem();
-                    result_item.Parse(result.GetDic("_items"));
+                    result_item.Parse((JsonDic)result.GetArray("_items")[0]);
                     // The server returns the material item and its added amount separately, so the
                     // count is overwritten with add_count.
                     result_item.Count = add_count;

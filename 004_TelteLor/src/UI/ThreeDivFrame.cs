@@ -7,10 +7,12 @@ namespace TelteLor.UI
     {
         public void SetShader(Shader s)
         {
+            GetComponent<Renderer>().material.shader = s;
         }
 
         public void SetTexture(Texture tex)
         {
+            GetComponent<Renderer>().material.mainTexture = tex;
         }
     }
 }

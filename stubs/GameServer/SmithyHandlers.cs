@@ -301,19 +301,7 @@ namespace GameServer
 			JsonDic gem = FindItem(owner == null ? p.items : Attachments(owner, "_items"), req.GetLong("item_uid_to_enchant"));
 			if (gem == null)
 				return Reply("no item");
-			long fee = 0;
-			for (int i = 1; i <= 3; i++)
-			{
-				JsonDic m = FindItem(p.items, req.GetLong("item_uid_to_be_melted" + i));
-				if (m != null)
-					fee += RefRow("ref_items", m.GetInt("ref_id")).GetInt("property_value") * ConfigInt("item_enchant_fee_const");
-			}
-			if (!Spend(a, "gold", fee))
-				return Reply("not enough money");
-			for (int i = 1; i <= 3; i++)
-				Take(p.items, req.GetLong("item_uid_to_be_melted" + i), 0);
-			gem["enchanted_level"] = gem.GetInt("enchanted_level") + 1;
-			return Reply("ok", "_items", gem, "_user_game", a.user, "_user_achievement", List());
+			return MeltInto(a, p, req, gem);
 		}
 
 		// At once, the gain of ref_decomposition's one-piece row (season:grade:weapon or not:1) for the item.
@@ -484,6 +472,12 @@ namespace GameServer
 			JsonDic rune = FindItem(g == null || g.GetArray("_items") == null ? p.items : g.GetArray("_items"), req.GetLong("item_uid_to_enchant"));
 			if (rune == null)
 				return Reply("no item");
+			return MeltInto(a, p, req, rune);
+		}
+
+		// item_uid_to_be_melted1-3 melt whole for their fee, and the item goes up a level.
+		JsonDic MeltInto(Account a, Pc p, JsonDic req, JsonDic item)
+		{
 			long fee = 0;
 			for (int i = 1; i <= 3; i++)
 			{
@@ -495,8 +489,8 @@ namespace GameServer
 				return Reply("not enough money");
 			for (int i = 1; i <= 3; i++)
 				Take(p.items, req.GetLong("item_uid_to_be_melted" + i), 0);
-			rune["enchanted_level"] = rune.GetInt("enchanted_level") + 1;
-			return Reply("ok", "_user_game", a.user, "_items", rune, "_user_achievement", List());
+			item["enchanted_level"] = item.GetInt("enchanted_level") + 1;
+			return Reply("ok", "_user_game", a.user, "_items", item, "_user_achievement", List());
 		}
 
 		// One rune slot more for the gold of ref_guardian_grade_info (extend_rune_slot_cost); the other guardian is melted.

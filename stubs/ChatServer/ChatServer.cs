@@ -193,7 +193,10 @@ namespace ChatServer
 			if (game_server == null || token == null)
 				return false;
 			lock (game_server.Accounts)
-				return new List<GameServerStandIn.Account>(game_server.Accounts.Values).Exists(a => a.ruid == token);
+				foreach (GameServerStandIn.Account a in game_server.Accounts.Values)
+					if (a.ruid == token)
+						return true;
+			return false;
 		}
 
 		void ToOthers(Peer peer, JsonDic json)

@@ -158,7 +158,7 @@ namespace GameServer
 			return List();
 		}
 
-		// The account's friend slots: the 20 that load_ingame_friend_base_info_req answers, then what was extended.
+		// The account's friend slots: 20 at first, then what was extended (load_ingame_friend_base_info_req answers them).
 		static JsonDic FriendSlots(Account a)
 		{
 			if (!a.user.ContainsKey("max_friend_count"))

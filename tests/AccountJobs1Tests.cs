@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using GarriNex.MainUI;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
@@ -20,6 +22,7 @@ public class AccountJobs1Tests : System.IDisposable
 
 	public void Dispose()
 	{
+		MainControl.instance = null;
 		f.Dispose();
 	}
 
@@ -48,16 +51,16 @@ public class AccountJobs1Tests : System.IDisposable
 	public void InventoryAndStorage()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(0).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
 
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(0, r)));
-		Assert.Null(pc.GetEquips().FindItemBySlotId(0));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
+		Assert.Null(pc.GetEquips().FindItemBySlotId(6));
 		Assert.NotNull(pc.GetInventory().FindItemByUid(sword));
 		// An empty slot: the client sends nothing.
-		Assert.Equal("", Do(r => f.Client.UnequipItemReq(0, r)));
+		Assert.Equal("", Do(r => f.Client.UnequipItemReq(6, r)));
 		Assert.Equal(1, f.server.CountReceived("unequip_item_req"));
 		Assert.Equal("ok", Do(r => f.Client.EquipItemReq(sword, r)));
-		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(0).ItemUid);
+		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(6).ItemUid);
 		Assert.Null(pc.GetInventory().FindItemByUid(sword));
 
 		// Energy and rp potions (both client forms), the exp item, a chest holding a hp potion.
@@ -97,7 +100,7 @@ public class AccountJobs1Tests : System.IDisposable
 
 		// The character load brings the same back from the server.
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(0).ItemUid);
+		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(6).ItemUid);
 		Assert.Equal(4, Item(9201).Count);
 		Assert.Null(Item(9001));
 	}
@@ -183,22 +186,22 @@ public class AccountJobs1Tests : System.IDisposable
 	public void Smithy()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(0).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
 
 		// Enchant the equipped sword melting the stones (fee: property_value 20 x item_enchant_fee_const 1), then V1 with one gem.
 		Assert.Equal("ok", Do(r => f.Client.EnchantItemReq(r, sword, Item(9301).ItemUid, 0, 0, 2)));
-		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(0).EnchantedLevel);
+		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(6).EnchantedLevel);
 		Assert.Equal(980, user.Gold);
 		Assert.Null(Item(9301));
 		Assert.Equal("ok", Do(r => f.Client.EnchantItemV1Req(r, sword, Item(9401).ItemUid, 2)));
-		Assert.Equal(2, pc.GetEquips().FindItemBySlotId(0).EnchantedLevel);
+		Assert.Equal(2, pc.GetEquips().FindItemBySlotId(6).EnchantedLevel);
 		Assert.Equal(4, Item(9401).Count);
 		// A material that is gone: the client sends nothing.
 		Assert.Equal("", Do(r => f.Client.EnchantItemV1Req(r, sword, 12345, 2)));
 		Assert.Equal(2, f.server.CountReceived("enchant_item_req"));
 
 		// Reforge the sword (5 ruby, ref_reforging 1:1), open a socket (100 gold), set a gem, change its option (50 gold and an option stone), take the gem out with a hp potion.
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(0, r)));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
 		Assert.Equal("ok", Do(r => f.Client.ReforgingItemReq(sword, r)));
 		Assert.Equal(95, user.Cash);
 		Assert.Equal(1, (int)pc.GetInventory().FindItemByUid(sword).ItemOptions[1].change_count);
@@ -279,9 +282,9 @@ public class AccountJobs1Tests : System.IDisposable
 	public void SocketStoneMadeEnchantedAndPlateDisassembled()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(0).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
 
-		// A gem made of 2 enchant stones for 50 gold (ref_socket_stone_making 1:6); a hp potion makes none.
+		// A gem made of 2 enchant stones for 50 gold (ref_socket_stone_making 1:12); a hp potion makes none.
 		Assert.Equal("ok", Do(r => f.Client.MakeSocketItemReq(Item(9301).ItemUid, r)));
 		Assert.Equal(6, Item(9401).Count);
 		Assert.Equal(3, Item(9301).Count);
@@ -293,7 +296,7 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.OpenSocketSlotReq(true, sword, r)));
 		Assert.Equal("ok", Do(r => f.Client.EquipSocketItemReq(true, sword, gem, r)));
 		Assert.Equal("ok", Do(r => f.Client.EnchantSocketItemReq(true, sword, gem, Item(9301).ItemUid, 0, 0, r)));
-		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(0).GetAttachmentItem(1).EnchantedLevel);
+		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(6).GetAttachmentItem(1).EnchantedLevel);
 		Assert.Null(Item(9301));
 		Assert.Equal(830, user.Gold);
 
@@ -442,9 +445,9 @@ public class AccountJobs1Tests : System.IDisposable
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
 		// The sword taken off into the inventory, next to the guardian stone, soul piece and soul stone.
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(0, r)));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
 		PcInventory inv = pc.GetInventory();
-		Assert.Equal(0, Item(1001).GetItemType());
+		Assert.Equal(6, Item(1001).GetItemType());
 
 		List<short> stones = new List<short> { StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON, StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK,
 			StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP, StaticDataType.ItemType.JEWELRY_GRID_SUMMON, StaticDataType.ItemType.JEWELRY_GRID };
@@ -452,6 +455,84 @@ public class AccountJobs1Tests : System.IDisposable
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.ADVANCED_GUARDIAN_PIECE));
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GROW_STONE));
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GUARDIAN_PIECE));
-		Assert.Equal(new List<long> { 9501, 9503, 9502 }, listed.ConvertAll(gi => (long)gi.RefId));
+		Assert.Equal(new List<long> { 9501, 9502, 9503 }, listed.ConvertAll(gi => (long)gi.RefId));
+	}
+
+	// A screen part with blank parts (its prefab is art the build does not have), as AccountJobs2Tests.BlankUi makes them,
+	// and their parts down to the given depth.
+	static T Blank<T>(T c, int depth) where T : Component
+	{
+		foreach (FieldInfo fi in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (fi.GetValue(c) != null)
+				continue;
+			GameObject part = new GameObject(fi.Name);
+			part.transform.parent = c.transform;
+			if (fi.FieldType == typeof(GameObject))
+				fi.SetValue(c, part);
+			else if (fi.FieldType == typeof(Transform))
+				fi.SetValue(c, part.transform);
+			else if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
+				fi.SetValue(c, depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType));
+		}
+		return c;
+	}
+
+	class Label : TelteLor.UI.TextLabel
+	{
+		public string Text { get { return string.Concat(System.Array.ConvertAll(text_blocks, b => b.text)); } }
+	}
+
+	IEnumerator Until(System.Func<bool> done)
+	{
+		while (!done())
+			yield return null;
+	}
+
+	// Each guardian piece kind as the client loads it: the board lists it by its piece type, the piece description
+	// finds its making row, and the forge sends its make request, which spends the pieces.
+	[Fact]
+	public void GuardianPiecesGoFromTheBoardToTheForge()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
+		// The main scene's character model (an asset bundle makes it) and the guardian screen the forge reports to.
+		GameObject scene = new GameObject("MainUI_Simple");
+		scene.SetActive(false);
+		CharModel model = scene.AddComponent<CharModel>();
+		model.char_data = pc;
+		MainControl.instance = scene.AddComponent<MainControl>();
+		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
+		GameObject box = new GameObject("UI_GuardianBoxV2");
+		box.SetActive(false);
+		Resources.Add("ui/UI_GuardianBoxV2", Blank(box.AddComponent<UI_GuardianBoxV2>(), 0).gameObject);
+		UI_ItemGrid_Desc_Guardian_Piece desc = new GameObject("desc").AddComponent<UI_ItemGrid_Desc_Guardian_Piece>();
+		desc.txt_desc = desc.gameObject.AddComponent<Label>();
+		Blank(desc, 0);
+		GameObject forge_panel = new GameObject("UI_GuardianForge");
+		forge_panel.SetActive(false);
+		UI_GuardianForge forge = Blank(forge_panel.AddComponent<UI_GuardianForge>(), 1);
+		Blank(forge.buildable_slot.star, 0);
+		forge_panel.SetActive(true);
+		forge.SendMessage("InitSingleton");
+		int layer = TelteLor.InputModule.layer;
+		forge.Show();
+
+		foreach (KeyValuePair<short, string> kind in new Dictionary<short, string> {
+			{ StaticDataType.ItemType.GUARDIAN_PIECE, "make_evolving_material_guardian_req" },
+			{ StaticDataType.ItemType.ADVANCED_GUARDIAN_PIECE, "make_soul_stone_req" } })
+		{
+			GameItem piece = Assert.Single(pc.GetInventory().GetItemListByType(kind.Key));
+			int count = piece.Count;
+			UI_ItemSlot slot = new GameObject("slot").AddComponent<UI_ItemSlot>();
+			slot.game_item = piece;
+			desc.Setup(slot);
+			Assert.Equal(string.Format(RefGameText.GetDesc(piece.RefId), 2), ((Label)desc.txt_desc).Text);
+
+			forge.Setup(piece);
+			forge.btn_build.ForceClick();
+			Assert.True(f.Run(forge.StartCoroutine(Until(() => f.server.CountReceived(kind.Value) == 1 && Item(piece.RefId).Count == count - 2))));
+		}
+		TelteLor.InputModule.layer = layer;
 	}
 }

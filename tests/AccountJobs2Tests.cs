@@ -282,7 +282,7 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal("ok", Send(r => f.Client.LoadChallengeModeBattleInfoReq("rival", "1", r)).GetString("result"));
 		PlayerCharacter rival = Friends.instance.GetPlayerCharacter("rival:1");
 		Assert.Equal("Rival", rival.Name);
-		Assert.Equal(2001, rival.GetEquips().FindItemBySlotId(0).RefId);
+		Assert.Equal(2001, rival.GetEquips().FindItemBySlotId(6).RefId);
 		Assert.Equal("no user", Send(r => f.Client.LoadChallengeModeBattleInfoReq("nobody", "1", r)).GetString("result"));
 
 		// A wave's battle record reaches the server under its sequence.
@@ -563,12 +563,15 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal("invalid item", Send(r => f.Client.UseTimeServiceItemReq(potion.ItemUid, r)).GetString("result"));
 		Assert.Equal(5, potion.Count);
 
-		// A second character became current; the first is chosen again with the tutorial step, and a reload reads them back.
+		// A second character became current; the first is chosen again with the tutorial step, and the user reloaded as the lobby does reads them back.
 		Assert.True(f.Run(f.Client.CreatePcReq("Arrow", 2, new JsonDic())));
+		int arrow_uid = user.CurrentPcUid;
 		user.CurrentPcUid = pc.PcUid;
 		user.TutorialStep = 3;
 		Assert.Equal("ok", Send(r => f.Client.SaveUserReq(r)).GetString("result"));
-		Assert.True(f.Run(f.Client.LoadCharacterData(new JsonDic(), null)));
+		user.CurrentPcUid = arrow_uid;
+		user.TutorialStep = 0;
+		Assert.True(f.Run(f.Client.LoadUserReq(new JsonDic())));
 		Assert.Equal(pc.PcUid, user.GetCurCharacter().PcUid);
 		Assert.Equal(3, user.TutorialStep);
 	}

@@ -38,7 +38,6 @@ public class SignInTests : System.IDisposable
 		Assert.Equal("login_req", requests[0].GetString("message_id"));
 		for (int i = 1; i < requests.Count; i++)
 			Assert.Equal(ruid, requests[i].GetString("ruid"));
-		Assert.Equal(f.server.TableNames().Count, f.server.CountReceived("load_ref_table_data_slim_req"));
 
 		// Tables are parsed (a record by id) and stored in the cache.
 		Assert.Equal("icon_sword", RefItems.GetRefItem(1001).item_icon);
@@ -55,6 +54,39 @@ public class SignInTests : System.IDisposable
 		Assert.Equal(f.Account.user.GetInt("user_uid"), user.UserUid);
 		Assert.Equal(1000, user.Gold);
 		Assert.Empty(user.pc_list);
+	}
+
+	[Fact]
+	public void TablesComeFromTheCdnOncePerRevision()
+	{
+		List<string> log = new List<string>();
+		UnityEngine.Engine.Logged += (type, msg) => log.Add(msg);
+		Assert.Equal("ok", f.SignIn());
+		string[] first = { "/cdn/ref_data/1/ref_revision", "/cdn/ref_data/1/ref_datas" };
+		Assert.Equal(first, f.server.CdnRequests);
+		Assert.DoesNotContain(log, m => m.StartsWith("load ref data revision error"));
+		// The bundle's files are the cache: load_ref_data_req still runs, with the bundle header's revision, and downloads nothing.
+		Assert.Equal(System.IO.File.ReadAllText(System.IO.Path.Combine(f.server.RefDataDir, "ref_items.json")), RefData.GetInstance().ReadText("ref_items"));
+		Assert.Equal(1, f.server.Requests.Find(r => r.GetString("message_id") == "load_ref_data_req").GetInt("current_revision"));
+		Assert.Equal(0, f.server.CountReceived("load_ref_table_data_slim_req"));
+
+		// The next app start at the same revision is up to date: no bundle.
+		f.StartClient();
+		Assert.Equal("ok", f.SignIn());
+		Assert.Equal(new[] { first[0], first[1], first[0] }, f.server.CdnRequests);
+	}
+
+	[Fact]
+	public void RevisionWithoutTotalFallsBackToTheServer()
+	{
+		List<string> log = new List<string>();
+		UnityEngine.Engine.Logged += (type, msg) => log.Add(msg);
+		f.server.AnswerNext("ref_revision", new JsonDic { { "revision", 1 } });
+		Assert.Equal("ok", f.SignIn());
+		Assert.Contains("ref_revision data is invalid", log);
+		Assert.Equal(new[] { "/cdn/ref_data/1/ref_revision" }, f.server.CdnRequests);
+		// load_ref_data_req downloads every table instead.
+		Assert.Equal(f.server.TableNames().Count, f.server.CountReceived("load_ref_table_data_slim_req"));
 	}
 
 	[Fact]
@@ -107,7 +139,7 @@ public class SignInTests : System.IDisposable
 
 		Assert.Equal(9001, pc.GetInventory().GetItemList()[0].RefId);
 		Assert.Equal(30, pc.GetInventory().Size);
-		Assert.Equal(2001, pc.GetEquips().FindItemBySlotId(0).RefId);
+		Assert.Equal(2001, pc.GetEquips().FindItemBySlotId(6).RefId);
 		Assert.Equal(2002, pc.GetEquips().FindItemBySlotId(3).RefId);
 		Assert.Equal(2, pc.GetSkillActive().GetSkillDictionary().Count);
 		Assert.Equal(201L, pc.GetSkillSelected().GetDeck()[1]);

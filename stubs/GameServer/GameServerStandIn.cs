@@ -138,6 +138,8 @@ namespace GameServer
 
 		void Answer(HttpListenerContext ctx)
 		{
+			if (AnswerCdn(ctx))
+				return;
 			if (ctx.Request.Url.AbsolutePath != "/GarriNex01/game")
 			{
 				ctx.Response.StatusCode = 404;

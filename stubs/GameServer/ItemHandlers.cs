@@ -198,7 +198,7 @@ namespace GameServer
 			return Reply("ok", "dropped_item_list", List(dropped), "gold", 0, "cash", 0, "friendship_point", 0, "_user_achievement", List());
 		}
 
-		// A TIME_SERVICE_ITEM (type 12) starts the ref_time_service row its property_value names, as the contents shop does;
+		// A TIME_SERVICE_ITEM (type 14) starts the ref_time_service row its property_value names, as the contents shop does;
 		// the account keeps one service per service type.
 		JsonDic UseTimeServiceItem(Account a, JsonDic req)
 		{
@@ -208,7 +208,7 @@ namespace GameServer
 				return Reply("no item");
 			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
 			JsonDic ts = RefRow("ref_time_service", item.GetInt("property_value"));
-			if (item.GetInt("type") != 12 || ts == null)
+			if (item.GetInt("type") != 14 || ts == null)
 				return Reply("invalid item");
 			Take(p.items, gi.GetLong("item_uid"), 1);
 			State(a, "time_service")[ts.GetString("category")] = Row("user_uid", a.user.GetInt("user_uid"), "service_type", ts.GetInt("category"),

@@ -133,7 +133,7 @@ namespace GameServer
 				if (available != 0 && available != class_type)
 					continue;
 				int type = item.GetInt("type");
-				bool equipment = type <= 9 && type != 6;
+				bool equipment = type >= 1 && type <= 9;
 				JsonDic gi = Row("item_uid", NewUid(), "ref_id", item.GetInt("ref_id"), "count", equipment ? 1 : 5, "exp", 0,
 					"enchanted_level", 0, "enchanted_count", 0, "max_enchantable_level", item.GetInt("max_enchantable_level"));
 				if (equipment)

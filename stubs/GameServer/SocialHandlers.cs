@@ -93,12 +93,12 @@ namespace GameServer
 			return Reply("ok", "_pc_skill_active", p.skill_active, "passive_skill_point", p.pc.GetInt("passive_skill_point"), "cash", a.user.GetLong("cash"));
 		}
 
-		// A RESET_SKILL_POINT item (type 14) is used up instead of cash.
+		// A RESET_SKILL_POINT item (type 36) is used up instead of cash.
 		JsonDic ResetSkillsWithItem(Account a, JsonDic req)
 		{
 			Pc p = a.pcs[req.GetInt("pc_uid")];
 			foreach (JsonDic gi in p.items)
-				if (gi.GetLong("item_uid") == req.GetLong("item_uid") && RefRow("ref_items", gi.GetInt("ref_id")).GetInt("type") != 14)
+				if (gi.GetLong("item_uid") == req.GetLong("item_uid") && RefRow("ref_items", gi.GetInt("ref_id")).GetInt("type") != 36)
 					return Reply("invalid item");
 			if (TakeItem(p, req.GetLong("item_uid")) == null)
 				return Reply("no item");

@@ -10,8 +10,9 @@ namespace GarriNex.MainUI
 		// GameItem.GetDescType values, as the inventory picks its description panels.
 		public enum ITEM { DESC_EQUIP = 1, DESC_ETC = 3, DESC_SOCKET = 6 }
 
-		// Item types as GetItemType reads them; NONE (0) is no type filter.
-		public enum ITEM_TYPE { NONE, SUB_TYPE_WEAPON = SandBox.ItemType.WEAPON, ARMOR = SandBox.ItemType.ARMOR_BODY, HELMET = SandBox.ItemType.ARMOR_HEAD, GLOVE = SandBox.ItemType.GLOVE, ACCESSORY = SandBox.ItemType.ACCESSORY, BREAST_PLATE = SandBox.ItemType.BREAST_PLATE, SOCKET_STONE = SandBox.ItemType.SOCKET_STONE, ENCHANT_STONE = SandBox.ItemType.ENCHANT_STONE, ENCHANT_ITEM = SandBox.ItemType.ENCHANT_ITEM, ADD_OPTION_SCROLL = SandBox.ItemType.ADD_OPTION_SCROLL, RESOURCE_ITEM = SandBox.ItemType.RESOURCE_ITEM, MISSION_TICKET = SandBox.ItemType.MISSION_TICKET, AVATAR = SandBox.ItemType.AVATAR }
+		// Item types as GetItemType reads them; NONE (0) is no type filter. The smithy lists ENCHANT_STONE (the gem to socket, 25)
+		// in its socket tab and hands ADD_OPTION_SCROLL to UI_Enchant.SetSocketStone, which reads it as SOCKET_STONE.
+		public enum ITEM_TYPE { NONE, SUB_TYPE_WEAPON = SandBox.ItemType.WEAPON, ARMOR = SandBox.ItemType.ARMOR_BODY, HELMET = SandBox.ItemType.ARMOR_HEAD, GLOVE = SandBox.ItemType.GLOVE, ACCESSORY = SandBox.ItemType.ACCESSORY, BREAST_PLATE = SandBox.ItemType.BREAST_PLATE, SOCKET_STONE = SandBox.ItemType.SOCKET_STONE, ENCHANT_STONE = SandBox.ItemType.SPECIAL_RUNE, ENCHANT_ITEM = SandBox.ItemType.ENCHANT_ITEM, ADD_OPTION_SCROLL = SandBox.ItemType.SOCKET_STONE, RESOURCE_ITEM = SandBox.ItemType.RESOURCE_ITEM, MISSION_TICKET = SandBox.ItemType.MISSION_TICKET, AVATAR = SandBox.ItemType.AVATAR }
 
 		// Item grades 1 to 4 are normal, rare, unique and legend (GameItem.GetItemGradeName).
 		public enum ITEM_GRADE { NORMAL = 1, RARE = 2, HERO = 3 }
@@ -25,8 +26,8 @@ namespace GarriNex.MainUI
 		public static class ItemType
 		{
 			public const short GUARDIAN_SUMMON_STONE_RUNE = (short)SandBox.ItemType.RUNE;
-			public const short GUARDIAN_PIECE = (short)SandBox.ItemType.GUARDIAN_PIECE;
-			public const short ADVANCED_GUARDIAN_PIECE = (short)SandBox.ItemType.ADVANCED_GUARDIAN_PIECE;
+			public const short GUARDIAN_PIECE = (short)SandBox.ItemType.GUARDIAN_EVOLVE;
+			public const short ADVANCED_GUARDIAN_PIECE = (short)SandBox.ItemType.GUARDIAN_SACRIFICE_SOUL;
 			public const short GUARDIAN_SUMMON_STONE_COMMON = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_COMMON;
 			public const short GUARDIAN_SUMMON_STONE_TK = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_TK;
 			public const short GUARDIAN_SUMMON_STONE_SP = (short)SandBox.ItemType.GUARDIAN_SUMMON_STONE_SP;
@@ -54,7 +55,7 @@ namespace GarriNex.MainUI
 	{
 		public enum ItemTargetType { GuardianStone }
 
-		public enum ItemType { Guardian_select_17_Stone = SandBox.ItemType.Guardian_select_17_Stone, Guardian_select_20_Stone = SandBox.ItemType.Guardian_select_20_Stone, SummonByCash_EventStone = SandBox.ItemType.SummonByCash_EventStone, Rune_stone_Soul_stone = SandBox.ItemType.Rune_stone_Soul_stone, Guardian_GuardianUpgradeMaterial = SandBox.ItemType.Guardian_GuardianUpgradeMaterial, Rune_stone_Moonstone = SandBox.ItemType.Rune_stone_Moonstone, Rune_stone_Starstone = SandBox.ItemType.Rune_stone_Starstone }
+		public enum ItemType { Guardian_select_17_Stone = SandBox.ItemType.Guardian_select_17_Stone, Guardian_select_20_Stone = SandBox.ItemType.Guardian_select_20_Stone, SummonByCash_EventStone = SandBox.ItemType.SummonByCash_EventStone, Rune_stone_Soul_stone = SandBox.ItemType.GUARDIAN_SACRIFICE_SOUL, Guardian_GuardianUpgradeMaterial = SandBox.ItemType.GUARDIAN_EVOLVE, Rune_stone_Moonstone = SandBox.ItemType.Rune_stone_Moonstone, Rune_stone_Starstone = SandBox.ItemType.Rune_stone_Starstone }
 	}
 
 	public static class GameItemType

@@ -458,26 +458,6 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(new List<long> { 9501, 9502, 9503 }, listed.ConvertAll(gi => (long)gi.RefId));
 	}
 
-	// A screen part with blank parts (its prefab is art the build does not have), as AccountJobs2Tests.BlankUi makes them,
-	// and their parts down to the given depth.
-	static T Blank<T>(T c, int depth) where T : Component
-	{
-		foreach (FieldInfo fi in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (fi.GetValue(c) != null)
-				continue;
-			GameObject part = new GameObject(fi.Name);
-			part.transform.parent = c.transform;
-			if (fi.FieldType == typeof(GameObject))
-				fi.SetValue(c, part);
-			else if (fi.FieldType == typeof(Transform))
-				fi.SetValue(c, part.transform);
-			else if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
-				fi.SetValue(c, depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType));
-		}
-		return c;
-	}
-
 	class Label : TelteLor.UI.TextLabel
 	{
 		public string Text { get { return string.Concat(System.Array.ConvertAll(text_blocks, b => b.text)); } }
@@ -505,14 +485,14 @@ public class AccountJobs1Tests : System.IDisposable
 		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
 		GameObject box = new GameObject("UI_GuardianBoxV2");
 		box.SetActive(false);
-		Resources.Add("ui/UI_GuardianBoxV2", Blank(box.AddComponent<UI_GuardianBoxV2>(), 0).gameObject);
+		Resources.Add("ui/UI_GuardianBoxV2", GameServerFixture.Blank(box.AddComponent<UI_GuardianBoxV2>()).gameObject);
 		UI_ItemGrid_Desc_Guardian_Piece desc = new GameObject("desc").AddComponent<UI_ItemGrid_Desc_Guardian_Piece>();
 		desc.txt_desc = desc.gameObject.AddComponent<Label>();
-		Blank(desc, 0);
+		GameServerFixture.Blank(desc);
 		GameObject forge_panel = new GameObject("UI_GuardianForge");
 		forge_panel.SetActive(false);
-		UI_GuardianForge forge = Blank(forge_panel.AddComponent<UI_GuardianForge>(), 1);
-		Blank(forge.buildable_slot.star, 0);
+		UI_GuardianForge forge = GameServerFixture.Blank(forge_panel.AddComponent<UI_GuardianForge>(), 1);
+		GameServerFixture.Blank(forge.buildable_slot.star);
 		forge_panel.SetActive(true);
 		forge.SendMessage("InitSingleton");
 		int layer = TelteLor.InputModule.layer;

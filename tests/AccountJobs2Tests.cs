@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using GarriNex;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
@@ -24,23 +23,10 @@ public class AccountJobs2Tests : IDisposable
 		BlankUi<GarriNex.MainUI.UI_Achievement_Completed>();
 	}
 
-	// A screen of the main scene with blank parts (its prefab is art the build does not have), made a singleton as the scene makes it.
+	// A screen of the main scene with blank parts, made a singleton as the scene makes it.
 	static T BlankUi<T>(bool singleton = true) where T : UnityEngine.Component
 	{
-		T c = new UnityEngine.GameObject(typeof(T).Name).AddComponent<T>();
-		foreach (FieldInfo fi in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (fi.GetValue(c) != null)
-				continue;
-			UnityEngine.GameObject part = new UnityEngine.GameObject(fi.Name);
-			part.transform.parent = c.transform;
-			if (fi.FieldType == typeof(UnityEngine.GameObject))
-				fi.SetValue(c, part);
-			else if (fi.FieldType == typeof(UnityEngine.Transform))
-				fi.SetValue(c, part.transform);
-			else if (typeof(UnityEngine.Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
-				fi.SetValue(c, part.AddComponent(fi.FieldType));
-		}
+		T c = GameServerFixture.Blank(new UnityEngine.GameObject(typeof(T).Name).AddComponent<T>());
 		if (singleton)
 			c.SendMessage("InitSingleton", UnityEngine.SendMessageOptions.DontRequireReceiver);
 		else

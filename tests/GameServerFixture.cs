@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using GameServer;
 using GarriNex;
 using GarriNex.SandBox;
@@ -13,6 +14,25 @@ using UnityEngine;
 // The game server's stand-in on a free loopback port, and the client pointed at it in a cache folder of its own.
 public class GameServerFixture : IDisposable
 {
+	// A screen part with blank parts (its prefab is art the build does not have), and their parts down to the given depth.
+	public static T Blank<T>(T c, int depth = 0) where T : Component
+	{
+		foreach (FieldInfo fi in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (fi.GetValue(c) != null)
+				continue;
+			GameObject part = new GameObject(fi.Name);
+			part.transform.parent = c.transform;
+			if (fi.FieldType == typeof(GameObject))
+				fi.SetValue(c, part);
+			else if (fi.FieldType == typeof(Transform))
+				fi.SetValue(c, part.transform);
+			else if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
+				fi.SetValue(c, depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType));
+		}
+		return c;
+	}
+
 	public readonly GameServerStandIn server = new GameServerStandIn();
 	readonly MultiLangTable lang_table = MultiLangTable.instance;
 	public readonly string cache_dir = Path.Combine(Path.GetTempPath(), "garrinex-signin-" + Guid.NewGuid().ToString("N"));

@@ -47,6 +47,21 @@ public class AccountJobs1Tests : System.IDisposable
 		return pc.GetInventory().FindItemByRefId(ref_id);
 	}
 
+	// The inventory opens the panel of each kind: a potion the potion panel, a chest the chest panel, an enchant stone the other items'.
+	[Fact]
+	public void InventoryPicksThePanelOfEachKind()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		UI_Inventory inventory = GameServerFixture.Blank(new GameObject("UI_Inventory").AddComponent<UI_Inventory>());
+		UI_ItemSlot slot = new GameObject("slot").AddComponent<UI_ItemSlot>();
+		foreach (KeyValuePair<int, UI_ItemGrid_Desc_Base> panel in new Dictionary<int, UI_ItemGrid_Desc_Base> {
+			{ 9001, inventory.desc_potion }, { 9201, inventory.desc_chest }, { 9301, inventory.desc_etc } })
+		{
+			slot.game_item = Item(panel.Key);
+			Assert.Same(panel.Value, inventory.GetDesc(slot));
+		}
+	}
+
 	[Fact]
 	public void InventoryAndStorage()
 	{

@@ -83,13 +83,13 @@ namespace GarriNex.SandBox
 	// RefItems property of a CONSUM item (PlayerCharacter.OnUsePotionReq: 1 flat, 2 percent, 6 sets HP).
 	public enum ConsumType { HP_POTION = 1, HP_POTION_PERCENT, ENERGY_POTION, RP_POTION, REVIVE_POTION = 6 }
 
-	// Inventory description kind of an item type; 1 is equipment (RefQuestMain).
+	// Inventory description kind of an item type, the panel UI_Inventory.GetDesc and UI_Shop.GetDesc pick; 1 is equipment (RefQuestMain).
 	public static class E_INVEN_ITEMDESC
 	{
-		public const int I_ITEM_TYPE = 0;
+		public const int I_CHEST_TYPE = 0;
 		public const int I_EQUIPMENT_TYPE = 1;
-		public const int I_CHEST_TYPE = 2;
-		public const int I_CONSUM_TYPE = 3;
+		public const int I_CONSUM_TYPE = 2;
+		public const int I_ITEM_TYPE = 3;
 		public const int I_GUARDIAN_SUMMON_STONE = 4;
 		public const int I_RUNE = 5;
 		public const int I_EVOLUTION_INGREDIENT = 6;

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using GarriNex.MainUI;
@@ -478,12 +477,6 @@ public class AccountJobs1Tests : System.IDisposable
 		public string Text { get { return string.Concat(System.Array.ConvertAll(text_blocks, b => b.text)); } }
 	}
 
-	IEnumerator Until(System.Func<bool> done)
-	{
-		while (!done())
-			yield return null;
-	}
-
 	// Each guardian piece kind as the client loads it: the board lists it by its piece type, the piece description
 	// finds its making row, and the forge sends its make request, which spends the pieces.
 	[Fact]
@@ -526,7 +519,7 @@ public class AccountJobs1Tests : System.IDisposable
 
 			forge.Setup(piece);
 			forge.btn_build.ForceClick();
-			Assert.True(f.Run(forge.StartCoroutine(Until(() => f.server.CountReceived(kind.Value) == 1 && Item(piece.RefId).Count == count - 2))));
+			Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived(kind.Value) == 1 && Item(piece.RefId).Count == count - 2));
 		}
 		TelteLor.InputModule.layer = layer;
 	}

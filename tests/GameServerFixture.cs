@@ -78,13 +78,19 @@ public class GameServerFixture : IDisposable
 	{
 		Runner r = new GameObject("runner").AddComponent<Runner>();
 		r.StartCoroutine(r.Wait(c));
+		return RunUntil(() => r.finished);
+	}
+
+	// Runs frames until the condition holds.
+	public static bool RunUntil(Func<bool> cond)
+	{
 		Stopwatch sw = Stopwatch.StartNew();
-		while (!r.finished && sw.Elapsed.TotalSeconds < 30)
+		while (!cond() && sw.Elapsed.TotalSeconds < 30)
 		{
 			Engine.RunFrame();
 			System.Threading.Thread.Sleep(1);
 		}
-		return r.finished;
+		return cond();
 	}
 
 	public string SignIn()

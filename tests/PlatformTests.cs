@@ -79,17 +79,6 @@ public class PlatformTests : IDisposable
 		return go.AddComponent<T>();
 	}
 
-	// Runs frames until the condition holds (the replies come over HTTP).
-	static void RunUntil(Func<bool> cond)
-	{
-		System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
-		while (!cond() && sw.Elapsed.TotalSeconds < 10)
-		{
-			Engine.RunFrame();
-			System.Threading.Thread.Sleep(1);
-		}
-	}
-
 	static T Part<T>(GameObject prefab, string name) where T : Component
 	{
 		GameObject go = Engine.NewPrefab(name);
@@ -358,7 +347,7 @@ public class PlatformTests : IDisposable
 		UI_InviteFriends_Item slot = InviteSlot("k-2");
 		UI_Popup.Spawn_SendInviteKakaoMessage(slot);
 		popup.SendMessage("OnBtnClick", popup.buttons[1]);
-		RunUntil(() => slot.blind.gameObject.activeSelf);
+		GameServerFixture.RunUntil(() => slot.blind.gameObject.activeSelf);
 		Assert.Equal("complete", UI_InviteFriends.instance.kakao_result);
 		Assert.Equal("k-2", f.server.Requests.FindLast(r => r.GetString("message_id") == "invite_friend_req").GetString("friend_account_id"));
 		Assert.False(slot.btn_invite.gameObject.activeSelf);
@@ -368,7 +357,7 @@ public class PlatformTests : IDisposable
 		UI_InviteFriends_Item stranger = InviteSlot("k-404");
 		UI_Popup.Spawn_SendInviteKakaoMessage(stranger);
 		popup.SendMessage("OnBtnClick", popup.buttons[1]);
-		RunUntil(() => popup.desc.text.StartsWith("[Status]"));
+		GameServerFixture.RunUntil(() => popup.desc.text.StartsWith("[Status]"));
 		Assert.Equal("[Status] : -1 , [Message] : no such friend", popup.desc.text);
 		Assert.Equal(1, f.server.CountReceived("invite_friend_req"));
 	}

@@ -65,16 +65,16 @@ public class AccountJobs1Tests : System.IDisposable
 	public void InventoryAndStorage()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(1).ItemUid;
 
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
-		Assert.Null(pc.GetEquips().FindItemBySlotId(6));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(1, r)));
+		Assert.Null(pc.GetEquips().FindItemBySlotId(1));
 		Assert.NotNull(pc.GetInventory().FindItemByUid(sword));
 		// An empty slot: the client sends nothing.
-		Assert.Equal("", Do(r => f.Client.UnequipItemReq(6, r)));
+		Assert.Equal("", Do(r => f.Client.UnequipItemReq(1, r)));
 		Assert.Equal(1, f.server.CountReceived("unequip_item_req"));
 		Assert.Equal("ok", Do(r => f.Client.EquipItemReq(sword, r)));
-		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(6).ItemUid);
+		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(1).ItemUid);
 		Assert.Null(pc.GetInventory().FindItemByUid(sword));
 
 		// Energy and rp potions (both client forms), the exp item, a chest holding a hp potion.
@@ -114,7 +114,7 @@ public class AccountJobs1Tests : System.IDisposable
 
 		// The character load brings the same back from the server.
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(6).ItemUid);
+		Assert.Equal(sword, pc.GetEquips().FindItemBySlotId(1).ItemUid);
 		Assert.Equal(4, Item(9201).Count);
 		Assert.Null(Item(9001));
 	}
@@ -200,22 +200,22 @@ public class AccountJobs1Tests : System.IDisposable
 	public void Smithy()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(1).ItemUid;
 
 		// Enchant the equipped sword melting the stones (fee: property_value 20 x item_enchant_fee_const 1), then V1 with one gem.
 		Assert.Equal("ok", Do(r => f.Client.EnchantItemReq(r, sword, Item(9301).ItemUid, 0, 0, 2)));
-		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(6).EnchantedLevel);
+		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(1).EnchantedLevel);
 		Assert.Equal(980, user.Gold);
 		Assert.Null(Item(9301));
 		Assert.Equal("ok", Do(r => f.Client.EnchantItemV1Req(r, sword, Item(9401).ItemUid, 2)));
-		Assert.Equal(2, pc.GetEquips().FindItemBySlotId(6).EnchantedLevel);
+		Assert.Equal(2, pc.GetEquips().FindItemBySlotId(1).EnchantedLevel);
 		Assert.Equal(4, Item(9401).Count);
 		// A material that is gone: the client sends nothing.
 		Assert.Equal("", Do(r => f.Client.EnchantItemV1Req(r, sword, 12345, 2)));
 		Assert.Equal(2, f.server.CountReceived("enchant_item_req"));
 
 		// Reforge the sword (5 ruby, ref_reforging 1:1), open a socket (100 gold), set a gem, change its option (50 gold and an option stone), take the gem out with a hp potion.
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(1, r)));
 		Assert.Equal("ok", Do(r => f.Client.ReforgingItemReq(sword, r)));
 		Assert.Equal(95, user.Cash);
 		Assert.Equal(1, (int)pc.GetInventory().FindItemByUid(sword).ItemOptions[1].change_count);
@@ -296,7 +296,7 @@ public class AccountJobs1Tests : System.IDisposable
 	public void SocketStoneMadeEnchantedAndPlateDisassembled()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		long sword = pc.GetEquips().FindItemBySlotId(6).ItemUid;
+		long sword = pc.GetEquips().FindItemBySlotId(1).ItemUid;
 
 		// A gem made of 2 enchant stones for 50 gold (ref_socket_stone_making 1:12); a hp potion makes none.
 		Assert.Equal("ok", Do(r => f.Client.MakeSocketItemReq(Item(9301).ItemUid, r)));
@@ -310,7 +310,7 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.OpenSocketSlotReq(true, sword, r)));
 		Assert.Equal("ok", Do(r => f.Client.EquipSocketItemReq(true, sword, gem, r)));
 		Assert.Equal("ok", Do(r => f.Client.EnchantSocketItemReq(true, sword, gem, Item(9301).ItemUid, 0, 0, r)));
-		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(6).GetAttachmentItem(1).EnchantedLevel);
+		Assert.Equal(1, pc.GetEquips().FindItemBySlotId(1).GetAttachmentItem(1).EnchantedLevel);
 		Assert.Null(Item(9301));
 		Assert.Equal(830, user.Gold);
 
@@ -390,13 +390,13 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(6, Item(9502).Count);
 		int count = user.GetUserGuardianSlot().GetGuardianCount();
 
-		// Two soul pieces make a soul stone, two soul stones a 7002.
+		// Two soul pieces make a soul stone, two guardian pieces a 7002.
 		Assert.Equal("ok", Do(r => f.Client.MakeSoulStoneReq((int)Item(9502).ItemUid, r)));
 		Assert.Equal(4, Item(9502).Count);
 		Assert.Equal(5, Item(9503).Count);
 		int uids_7002 = Uids(7002).Count;
-		Assert.Equal("ok", Do(r => f.Client.MakeEvolvingMaterialGuardianReq((int)Item(9503).ItemUid, r)));
-		Assert.Equal(3, Item(9503).Count);
+		Assert.Equal("ok", Do(r => f.Client.MakeEvolvingMaterialGuardianReq((int)Item(9504).ItemUid, r)));
+		Assert.Equal(3, Item(9504).Count);
 		Assert.Equal(uids_7002 + 1, Uids(7002).Count);
 
 		// A rune on the guardian.
@@ -428,7 +428,7 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(gold - 100, user.Gold);
 		Assert.Equal("ok", Do(r => f.Client.GrowGuardianV1Req(g2, new List<long> { Item(9503).ItemUid }, new List<long> { Uids(800001)[0] }, r)));
 		Assert.Equal(3, second.Level);
-		Assert.Equal(2, Item(9503).Count);
+		Assert.Equal(4, Item(9503).Count);
 
 		// Exceed: max level 3 to 5 (ref_guardian_level_exceed 2:3:1: a soul piece, 100 gold, a guardian melted); a recipe (ref_guardian_recipe 1:
 		// 100 gold) makes a 7003 of two guardians (a 7001 and a 7003).
@@ -459,9 +459,9 @@ public class AccountJobs1Tests : System.IDisposable
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
 		// The sword taken off into the inventory, next to the guardian stone, soul piece and soul stone.
-		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(6, r)));
+		Assert.Equal("ok", Do(r => f.Client.UnequipItemReq(1, r)));
 		PcInventory inv = pc.GetInventory();
-		Assert.Equal(6, Item(1001).GetItemType());
+		Assert.Equal(1, Item(1001).GetItemType());
 
 		List<short> stones = new List<short> { StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON, StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK,
 			StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP, StaticDataType.ItemType.JEWELRY_GRID_SUMMON, StaticDataType.ItemType.JEWELRY_GRID };
@@ -469,7 +469,7 @@ public class AccountJobs1Tests : System.IDisposable
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.ADVANCED_GUARDIAN_PIECE));
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GROW_STONE));
 		listed.AddRange(inv.GetItemListByType(StaticDataType.ItemType.GUARDIAN_PIECE));
-		Assert.Equal(new List<long> { 9501, 9502, 9503 }, listed.ConvertAll(gi => (long)gi.RefId));
+		Assert.Equal(new List<long> { 9501, 9502, 9503, 9504 }, listed.ConvertAll(gi => (long)gi.RefId));
 	}
 
 	class Label : TelteLor.UI.TextLabel

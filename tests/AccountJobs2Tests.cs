@@ -268,7 +268,7 @@ public class AccountJobs2Tests : IDisposable
 		Assert.Equal("ok", Send(r => f.Client.LoadChallengeModeBattleInfoReq("rival", "1", r)).GetString("result"));
 		PlayerCharacter rival = Friends.instance.GetPlayerCharacter("rival:1");
 		Assert.Equal("Rival", rival.Name);
-		Assert.Equal(2001, rival.GetEquips().FindItemBySlotId(6).RefId);
+		Assert.Equal(2001, rival.GetEquips().FindItemBySlotId(1).RefId);
 		Assert.Equal("no user", Send(r => f.Client.LoadChallengeModeBattleInfoReq("nobody", "1", r)).GetString("result"));
 
 		// A wave's battle record reaches the server under its sequence.
@@ -305,7 +305,7 @@ public class AccountJobs2Tests : IDisposable
 		// Reset with the item: one item used up.
 		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveLearnV1Req(102, 1, r)).GetString("result"));
 		Assert.Equal(2, pc.PassiveSkillPoint);
-		GameItem reset_item = Item(9602);
+		GameItem reset_item = Item(223);
 		int count = reset_item.Count;
 		Assert.Equal("ok", Send(r => f.Client.UseResettingSkillItemReq(reset_item.ItemUid, r)).GetString("result"));
 		Assert.Equal(3, pc.PassiveSkillPoint);

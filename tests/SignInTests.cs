@@ -139,7 +139,7 @@ public class SignInTests : System.IDisposable
 
 		Assert.Equal(9001, pc.GetInventory().GetItemList()[0].RefId);
 		Assert.Equal(30, pc.GetInventory().Size);
-		Assert.Equal(2001, pc.GetEquips().FindItemBySlotId(6).RefId);
+		Assert.Equal(2001, pc.GetEquips().FindItemBySlotId(1).RefId);
 		Assert.Equal(2002, pc.GetEquips().FindItemBySlotId(3).RefId);
 		Assert.Equal(2, pc.GetSkillActive().GetSkillDictionary().Count);
 		Assert.Equal(201L, pc.GetSkillSelected().GetDeck()[1]);

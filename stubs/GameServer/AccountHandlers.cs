@@ -217,7 +217,7 @@ namespace GameServer
 			return Reply("ok");
 		}
 
-		// A CHANGE_HERO_NAME item (type 13) is used up; a name another character has is refused.
+		// A CHANGE_HERO_NAME item (type 65) is used up; a name another character has is refused.
 		JsonDic RenamePc(Account a, JsonDic req)
 		{
 			string name = req.GetString("char_name");
@@ -228,7 +228,7 @@ namespace GameServer
 							return Reply("duplicated name");
 			Pc p = CurPc(a);
 			foreach (JsonDic gi in p.items)
-				if (gi.GetLong("item_uid") == req.GetLong("item_uid") && RefRow("ref_items", gi.GetInt("ref_id")).GetInt("type") != 13)
+				if (gi.GetLong("item_uid") == req.GetLong("item_uid") && RefRow("ref_items", gi.GetInt("ref_id")).GetInt("type") != 65)
 					return Reply("invalid item");
 			if (TakeItem(p, req.GetLong("item_uid")) == null)
 				return Reply("no item");

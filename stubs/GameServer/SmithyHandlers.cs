@@ -110,7 +110,7 @@ namespace GameServer
 			return reply;
 		}
 
-		// The row of ref_decomposition for the item's season, grade, weapon (type 6) or not, and the count asked.
+		// The row of ref_decomposition for the item's season, grade, weapon (type 1) or not, and the count asked.
 		JsonDic StartDecomposing(Account a, JsonDic req)
 		{
 			Pc p = PcOf(a, req);
@@ -118,7 +118,7 @@ namespace GameServer
 			if (gi == null)
 				return Reply("no item");
 			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
-			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 6 ? 1 : 0) + ":" + req.GetInt("gain_count"));
+			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 1 ? 1 : 0) + ":" + req.GetInt("gain_count"));
 			if (row == null)
 				return Reply("invalid item");
 			if (!Spend(a, "gold", row.GetLong("required_gold")))
@@ -312,7 +312,7 @@ namespace GameServer
 			if (gi == null)
 				return Reply("no item");
 			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
-			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 6 ? 1 : 0) + ":1");
+			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 1 ? 1 : 0) + ":1");
 			if (row == null)
 				return Reply("invalid item");
 			p.items.Remove(gi);

@@ -1,16 +1,17 @@
 namespace GarriNex.SandBox
 {
-	// RefItems type. The first commit reads some codes itself: 10 chest, 12 enchant material of equipment, 15 skill stone,
-	// 18/20/21/26/27 guardian summon stones, 22 rune (GameItem loads rune main options for type 22), 25 the gem to socket,
-	// 31 guardian piece, 36 reset-skill item; 0 is no type (the smithy's filter), so no item has it.
+	// RefItems type. The first commit reads some codes itself: 1, 2, 3, 5, 8, 9 equipment (FieldControl's battle record,
+	// UI_OtherUserInfo's slots), 10 chest, 12 enchant material of equipment, 13 chest key, 15 skill stone, 16 soul stone
+	// (guardian growth), 18/20/21/26/27 guardian summon stones, 22 rune (GameItem loads rune main options for type 22),
+	// 25 the gem to socket, 31 guardian piece, 36 reset-skill item; 0 is no type (the smithy's filter), so no item has it.
 	public enum ItemType
 	{
-		WEAPON = 6,
-		WEAPON_LEFT = 1,
+		WEAPON = 1,
 		ARMOR_HEAD,
 		ARMOR_BODY,
 		ACCESSORY,
 		RING,
+		WEAPON_LEFT,
 		RUNE = 22,
 		ARMOR_LEFT = 7,
 		ARMOR_RIGHT,
@@ -18,9 +19,9 @@ namespace GarriNex.SandBox
 		CHEST,
 		CONSUM,
 		ENCHANT_ITEM = 12,
-		CHANGE_HERO_NAME,
+		MISSION_TICKET,
 		TIME_SERVICE_ITEM,
-		EXTEND_MAP_TRY_COUNT = 16,
+		GROW_STONE = 16,
 		CHANGE_CLASS,
 		GUARDIAN_SUMMON_STONE_COMMON = 18,
 		UNDO_BUY_FROM_TRADER,
@@ -65,13 +66,13 @@ namespace GarriNex.SandBox
 		ITEM_TYPE_GUARDIAN_STIGMA_FRAGMENTS,
 		// Moved off the codes above that the first commit reads for other kinds.
 		EXP_POTION, EVOLUTION_INGREDIENT, TELEPORT, REGISTER_GUARDIAN, EXPAND_STASH_SIZE, GUARDIAN, GUARDIAN_ENCHANT_RATE, SUPPORT_GUARDIAN,
+		CHANGE_HERO_NAME, EXTEND_MAP_TRY_COUNT,
 		// Types the lobby's holders name (MainUI/MainUIDefine.cs), from 100 on, clear of the table's codes.
-		GROW_STONE = 107,
-		SUIT_BASIC_PARTS, SUIT_BASIC_FRAME, SUIT_BASIC_SPECIAL_PARTS, SUIT_BASIC_CELL, GUARDIAN_STONE,
+		SUIT_BASIC_PARTS = 108, SUIT_BASIC_FRAME, SUIT_BASIC_SPECIAL_PARTS, SUIT_BASIC_CELL, GUARDIAN_STONE,
 		GUARDIAN_GOLD_BOX, GUARDIAN_SILVER_BOX, FRIEND_SUMMON_STONE, NORMAL_SUMMON_STONE, KAKAO_SUMMON_STONE,
 		Guardian_select_17_Stone, Guardian_select_20_Stone, SummonByCash_EventStone, Rune_stone_Moonstone = 123, Rune_stone_Starstone, SelectGuardian,
 		// SOCKET_STONE is the smithy's option stone (UI_Enchant.SetSocketStone takes the ADD_OPTION_SCROLL items).
-		GLOVE, BREAST_PLATE, SOCKET_STONE, RESOURCE_ITEM = 132, MISSION_TICKET, AVATAR,
+		GLOVE, BREAST_PLATE, SOCKET_STONE, RESOURCE_ITEM = 132, AVATAR,
 	}
 
 	// RefItems available_class: the character class numbers, 0 for every class.

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 // Account jobs through GarriNexSandBox.instance against the game server's stand-in: inventory, smithy, guardians, shops.
-public class AccountJobs1Tests : System.IDisposable
+public partial class AccountJobs1Tests : System.IDisposable
 {
 	readonly GameServerFixture f = new GameServerFixture();
 	GameUser user;
@@ -472,6 +472,17 @@ public class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(new List<long> { 9501, 9502, 9503, 9504 }, listed.ConvertAll(gi => (long)gi.RefId));
 	}
 
+	// The main scene's controller with the character model, which an asset bundle makes.
+	void MainScene()
+	{
+		GameObject scene = new GameObject("MainUI_Simple");
+		scene.SetActive(false);
+		CharModel model = scene.AddComponent<CharModel>();
+		model.char_data = pc;
+		MainControl.instance = scene.AddComponent<MainControl>();
+		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
+	}
+
 	class Label : TelteLor.UI.TextLabel
 	{
 		public string Text { get { return string.Concat(System.Array.ConvertAll(text_blocks, b => b.text)); } }
@@ -484,13 +495,8 @@ public class AccountJobs1Tests : System.IDisposable
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
 		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
-		// The main scene's character model (an asset bundle makes it) and the guardian screen the forge reports to.
-		GameObject scene = new GameObject("MainUI_Simple");
-		scene.SetActive(false);
-		CharModel model = scene.AddComponent<CharModel>();
-		model.char_data = pc;
-		MainControl.instance = scene.AddComponent<MainControl>();
-		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
+		MainScene();
+		// The guardian screen the forge reports to.
 		GameObject box = new GameObject("UI_GuardianBoxV2");
 		box.SetActive(false);
 		Resources.Add("ui/UI_GuardianBoxV2", GameServerFixture.Blank(box.AddComponent<UI_GuardianBoxV2>()).gameObject);

@@ -6,7 +6,7 @@ using TelteLor.MiniJSON;
 using Xunit;
 
 // Account jobs part 2 through GarriNexSandBox.instance, signed in against the game server's stand-in.
-public class AccountJobs2Tests : IDisposable
+public partial class AccountJobs2Tests : IDisposable
 {
 	readonly GameServerFixture f = new GameServerFixture();
 	GameUser user;

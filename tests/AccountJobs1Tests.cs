@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Reflection;
 using GarriNex.MainUI;
+using GarriNex.Popup;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
+using TelteLor.UI;
 using UnityEngine;
 using Xunit;
 
@@ -528,5 +530,298 @@ public partial class AccountJobs1Tests : System.IDisposable
 			Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived(kind.Value) == 1 && Item(piece.RefId).Count == count - 2));
 		}
 		TelteLor.InputModule.layer = layer;
+	}
+
+	// A blank screen part under a parent (its owner).
+	static T Part<T>(Transform parent, string name, int depth = 0) where T : Component
+	{
+		GameObject part = new GameObject(name);
+		part.transform.parent = parent;
+		return GameServerFixture.Blank(part.AddComponent<T>(), depth);
+	}
+
+	// A grid row as the inventory's row prefab has it: four blank slots.
+	static UI_ItemGrid_Row GridRow(Transform parent)
+	{
+		UI_ItemGrid_Row row = Part<UI_ItemGrid_Row>(parent, "row");
+		row.items = new UI_ItemSlot[4];
+		for (int i = 0; i < 4; i++)
+			row.items[i] = Part<UI_ItemSlot>(row.transform, "slot" + i);
+		return row;
+	}
+
+	// Guardian slots with their grade stars.
+	static UI_Guardian_Item[] Slots(Transform parent, int count)
+	{
+		UI_Guardian_Item[] slots = new UI_Guardian_Item[count];
+		for (int i = 0; i < count; ++i)
+			slots[i] = Part<UI_Guardian_Item>(parent, "slot" + i, 1);
+		return slots;
+	}
+
+	// The inventory's Open on a chest: with a common key it sends open_chest_req naming the key and the hp potion comes; keyless, an alert and no request.
+	[Fact]
+	public void ChestOpensFromTheInventoryWithAKey()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		MainScene();
+		new GameObject("camera").AddComponent<Camera>();
+		// The inventory prefab: its grid rows and the chest panel with its three buttons.
+		GameObject prefab = new GameObject("UI_Inventory");
+		prefab.SetActive(false);
+		UI_Inventory screen = prefab.AddComponent<UI_Inventory>();
+		screen.tabs = new UI_Stage_Tab[0];
+		screen.row_source = GridRow(prefab.transform);
+		screen.row_source_addslot = GridRow(prefab.transform);
+		screen.desc_chest = Part<UI_ItemGrid_Desc_Chest>(prefab.transform, "desc_chest");
+		screen.desc_chest.op_btns = new UI_ItemGrid_Desc_Button[3];
+		for (int i = 0; i < 3; i++)
+			screen.desc_chest.op_btns[i] = Part<UI_ItemGrid_Desc_Button>(screen.desc_chest.transform, "btn" + i);
+		Resources.Add("ui/UI_Inventory", GameServerFixture.Blank(screen).gameObject);
+		// The item tab: the guardian and skill boards hidden, as Show's SetTab(0) leaves them.
+		screen.guardian_board.gameObject.SetActive(false);
+		screen.skill_board.gameObject.SetActive(false);
+		// The open-chest screen and the common popup of the main scene.
+		UI_OpenChest open_chest = GameServerFixture.Blank(new GameObject("UI_OpenChest").AddComponent<UI_OpenChest>(), 1);
+		open_chest.descs = new UI_ItemGrid_Desc_Base[0];
+		open_chest.SendMessage("InitSingleton");
+		UI_Popup popup = GameServerFixture.Blank(new GameObject("UI_Popup").AddComponent<UI_Popup>());
+		popup.buttons = new ButtonControl[4];
+		popup.button_images = new FrameBoard[3];
+		popup.button_texts = new TextLabel[3];
+		popup.button_colors = new Texture[4];
+		for (int i = 0; i < 4; i++)
+			popup.buttons[i] = Part<ButtonControl>(popup.transform, i == 1 ? "btn_other" : "btn" + i);
+		for (int i = 0; i < 3; i++)
+		{
+			popup.button_images[i] = Part<FrameBoard>(popup.transform, "img" + i);
+			popup.button_texts[i] = Part<TextLabel>(popup.transform, "txt" + i);
+		}
+		popup.SendMessage("InitSingleton");
+		int layer = TelteLor.InputModule.layer;
+
+		// The screen opened on the inventory, the chest's slot picked, its Open button pressed.
+		UI_Inventory inventory = UI_Inventory.instance;
+		inventory.gameObject.SetActive(true);
+		inventory.Check_n_Refresh();
+		long chest = Item(9201).ItemUid, key = Item(9202).ItemUid;
+		inventory.OnSlotSelChanged(inventory.FindItem(chest));
+		inventory.GetCurDescButton(UI_ItemGrid_Desc_Button.ButtonType.Open).ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => open_chest.item_slot.game_item != null));
+		JsonDic req = f.LastSent("open_chest_req");
+		Assert.Equal(chest, req.GetLong("item_uid_chest"));
+		Assert.Equal(key, req.GetLong("item_uid_key"));
+		Assert.Equal(4, Item(9201).Count);
+		Assert.Equal(4, Item(9202).Count);
+		Assert.Equal(6, Item(9001).Count);
+		Assert.Equal(9001, open_chest.item_slot.game_item.RefId);
+
+		// The keys thrown away: Open again shows the alert and sends nothing.
+		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(UI_Popup.BACK_INVEN, key, r)));
+		inventory.Check_n_Refresh();
+		inventory.OnSlotSelChanged(inventory.FindItem(chest));
+		inventory.GetCurDescButton(UI_ItemGrid_Desc_Button.ButtonType.Open).ForceClick();
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Equal("POPUP_ITEM_NOT_ENOUGH_KEY", popup.desc.text);
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		Assert.Equal(1, f.server.CountReceived("open_chest_req"));
+		Assert.Equal(4, Item(9201).Count);
+		TelteLor.InputModule.layer = layer;
+	}
+
+	// The guardian screen's growth: the growth board lists the soul stone, the stone picked from it goes in the growth screen's
+	// material slot, and its grow button grows the guardian with it.
+	[Fact]
+	public void SoulStoneFromTheGrowthBoardGrowsAGuardian()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
+		Assert.Equal("ok", Do(r => f.Client.SummonGuardianSelectedReq(3, 1, 7001, r)));
+		Guardian guardian = user.GetUserGuardianSlot().FindByUid(Uids(7001)[0]);
+		MainScene();
+		int layer = TelteLor.InputModule.layer;
+		new GameObject("camera").AddComponent<Camera>();
+		// The main scene's town (its guardian stand; its own frames off) and HUD, which the guardian screen hides and shows.
+		GameObject town = new GameObject("BgManager");
+		town.SetActive(false);
+		BgManager bg = GameServerFixture.Blank(town.AddComponent<BgManager>());
+		bg.ref_guardian_tr = new Transform[5];
+		for (int i = 0; i < 5; ++i)
+			bg.ref_guardian_tr[i] = new GameObject("ref_guardian_tr" + i).transform;
+		town.SetActive(true);
+		bg.enabled = false;
+		foreach (System.Type hud in new[] { typeof(UI_CashSummon), typeof(UI_MenuShortCut), typeof(UI_MoveToWorld), typeof(UI_MoveToChallenge),
+			typeof(UI_MoveToEvent), typeof(UI_MoveToRaid), typeof(UI_MoveToCashEvent), typeof(UI_MovetoRecallEvent), typeof(UI_Notification),
+			typeof(UI_EventNotifier), typeof(UI_Menu), typeof(UI_MoveToGoblin), typeof(UI_QuestList), typeof(UI_SpeechList), typeof(UI_HSPCGP_Button), typeof(UI_Tutorial) })
+		{
+			Component part = GameServerFixture.Blank(new GameObject(hud.Name).AddComponent(hud), 1);
+			if (part is UI_SpeechList speech)
+				speech.icons = System.Array.ConvertAll(new int[8], i => Part<UI_SpeechList_Icon>(speech.transform, "icon"));
+			part.SendMessage("InitSingleton");
+		}
+
+		// The inventory screen, which a picked stone tells to rebuild.
+		GameObject inventory = new GameObject("UI_Inventory");
+		inventory.SetActive(false);
+		GameServerFixture.Blank(inventory.AddComponent<UI_Inventory>());
+		Resources.Add("ui/UI_Inventory", inventory);
+
+		// The guardian screen: its board makes rows of slots from a row source; the guardian panel's growth button and the stone
+		// panel's material button are the screen's.
+		GameObject box_obj = new GameObject("UI_GuardianBoxV2");
+		box_obj.SetActive(false);
+		UI_GuardianBoxV2 box = box_obj.AddComponent<UI_GuardianBoxV2>();
+		box.tab_list_sel = new[] { Part<UI_Stage_Tab>(box_obj.transform, "tab_guardian"), Part<UI_Stage_Tab>(box_obj.transform, "tab_rune") };
+		box.tab_list_sel[1].tab_index = 1;
+		foreach (UI_Stage_Tab tab in box.tab_list_sel)
+			tab.board_texs = new Texture[2];
+		box.guardian = new GameObject("guardian").AddComponent<UI_Guardian_BoardV2>();
+		box.guardian.transform.parent = box_obj.transform;
+		UI_Guardian_Desc_Guardian desc_guardian = Part<UI_Guardian_Desc_Guardian>(box.guardian.transform, "desc_guardian", 1);
+		desc_guardian.skill_info.skill_slots = new[] { Part<UI_Equip_Guardian_Skill>(desc_guardian.transform, "skill", 1) };
+		desc_guardian.skill_info.skill_poses = new Vector3[1];
+		UI_Guardian_Desc_Etc desc_etc = Part<UI_Guardian_Desc_Etc>(box.guardian.transform, "desc_etc", 1);
+		box.guardian.desc_guardian = desc_guardian;
+		box.guardian.desc_etc = desc_etc;
+		GameServerFixture.Blank(box.guardian, 1);
+		GameServerFixture.Blank(box, 2);
+		box.guardian.parent_obj = box_obj;
+		box.guardian.row_source.slots = Slots(box.guardian.row_source.transform, 4);
+		desc_guardian.btn_growth.btn = box.btn_guardian_growth;
+		desc_etc.btn_select_material.btn = box.btn_select_ston_material;
+		box.equip_manager.slots = Slots(box.equip_manager.transform, 4);
+		box.equip_manager.unactivate_slots = new TelteLor.UI.MeshSprite[4];
+		Resources.Add("ui/UI_GuardianBoxV2", box_obj);
+
+		// The growth screen: its guardian info (its stat labels pulse with an animation) and three material slots.
+		GameObject evolution_obj = new GameObject("UI_Guardian_Evolution");
+		evolution_obj.SetActive(false);
+		UI_GuardianEvolution evolution = GameServerFixture.Blank(evolution_obj.AddComponent<UI_GuardianEvolution>(), 1);
+		GameServerFixture.Blank(evolution.info.slot, 1);
+		evolution.mat_slots = Slots(evolution.root_mat, 3);
+		foreach (TelteLor.UI.TextLabel pulsed in new[] { evolution.info.txt_force, evolution.info.txt_shield, evolution.info.txt_force_add,
+			evolution.info.txt_shield_add, evolution.info.txt_cost_add })
+			pulsed.gameObject.AddComponent<Animation>();
+		evolution.mat_slot_poses = new Vector3[3];
+		Resources.Add("ui/UI_Guardian_Evolution", evolution_obj);
+
+		// The screen opens on the rune tab (Show's sel_item 0 is ItemTargetType.GuardianStone); the guardian tab pressed and the guardian
+		// picked, the guardian panel's growth button opens the growth screen, whose board lists the soul stone.
+		box = UI_GuardianBoxV2.instance;
+		box.Show();
+		box.tab_list_sel[0].ForceClick();
+		box.PostSelectGuardian(guardian);
+		Assert.Same(guardian, box.guardian.GetSelectedGuardianSlot().GetGuardian());
+		box.btn_guardian_growth.ForceClick();
+		Assert.Equal(UI_Guardian_BoardV2.ShowType.Growth, box.cur_show_type);
+		UI_Guardian_Item listed = Assert.Single(box.guardian.GetGuardianStoneList(9503));
+		GameItem stone = listed.GetGuardianStone();
+		Assert.Same(Item(9503), stone);
+
+		// The stone picked on the board goes in a material slot, which lights the grow button. (After the grow the screen's effect,
+		// art from the etc bundle, is missing: it stops at UI_GuardianEvolution.cs:526.)
+		box.PostSelect(listed);
+		box.btn_select_ston_material.ForceClick();
+		Assert.Same(stone, UI_GuardianEvolution.instance.mat_slots[0].GetGuardianStone());
+		long exp = guardian.Exp;
+		int level = guardian.Level;
+		UI_GuardianEvolution.instance.btn_growth.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("grow_guardian_req") == 1 && guardian.Exp > exp));
+		JsonDic sent = f.LastSent("grow_guardian_req");
+		Assert.Equal(guardian.GuardianUid, sent.GetLong("guardian_uid_to_grow"));
+		Assert.Equal(stone.ItemUid, ((JsonDic)Assert.Single(sent.GetArray("array_item_uid_to_be_melted"))).GetLong("item_uid"));
+		Assert.Empty(sent.GetArray("array_guardian_uid_to_be_melted"));
+		Assert.Equal(exp + 200, guardian.Exp);
+		Assert.Equal(level + 1, guardian.Level);
+		Assert.Equal(4, Item(9503).Count);
+		TelteLor.InputModule.layer = layer;
+	}
+
+	// The removing-item popup takes a guardian's rune off for a 220 (from the rune menu's button) and the sword's gem out for a 221;
+	// with none held it shows "0/1" and its confirm sends nothing.
+	[Fact]
+	public void RuneAndGemComeOffThroughTheRemovingItemPopup()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
+		// A grade 2 guardian (one rune slot, ref_guardian_grade_info) fused of two 7001.
+		Assert.Equal("ok", Do(r => f.Client.SummonGuardianSelectedReq(3, 1, 7001, r)));
+		Assert.Equal("ok", Do(r => f.Client.SummonGuardianSelectedReq(3, 1, 7001, r)));
+		Assert.Equal("ok", Do(r => f.Client.FuseGuardianReq(Uids(7001)[0], Uids(7001)[1], 1, r)));
+		Guardian guardian = user.GetUserGuardianSlot().FindByUid(Uids(7003)[0]);
+		GameItem rune = Item(9701), gem = Item(9401), rune_remover = Item(220), gem_remover = Item(221);
+		long sword = pc.GetEquips().FindItemBySlotId(1).ItemUid;
+		Assert.Equal("ok", Do(r => f.Client.EquipRuneItemReq(guardian.GuardianUid, rune.ItemUid, 1, r)));
+		Assert.Equal("ok", Do(r => f.Client.OpenSocketSlotReq(true, sword, r)));
+		Assert.Equal("ok", Do(r => f.Client.EquipSocketItemReq(true, sword, gem.ItemUid, r)));
+
+		// The guardian screen showing the guardian's runes, its rune menu; the popup.
+		MainScene();
+		GameObject box = new GameObject("UI_GuardianBoxV2");
+		box.SetActive(false);
+		UI_Guardian_Equip equip = GameServerFixture.Blank(GameServerFixture.Blank(box.AddComponent<UI_GuardianBoxV2>()).equip_manager);
+		equip.slots = Slots(equip.transform, 4);
+		equip.unactivate_slots = new MeshSprite[4];
+		UI_Guardian_Equip_Menu_Enchant menu = GameServerFixture.Blank(equip.popup_menu_enchant, 1);
+		menu.options = new UI_Guardian_Rune_option[5];
+		for (int i = 0; i < 5; i++)
+			menu.options[i] = Part<UI_Guardian_Rune_option>(menu.transform, "option" + i);
+		Resources.Add("ui/UI_GuardianBoxV2", box);
+		// The shop, whose being shown the menu's options read.
+		GameObject shop = new GameObject("UI_Shop");
+		shop.SetActive(false);
+		Resources.Add("ui/UI_Shop", GameServerFixture.Blank(shop.AddComponent<UI_Shop>()).gameObject);
+		equip = UI_GuardianBoxV2.instance.equip_manager;
+		equip.Show(guardian);
+		Assert.Same(guardian.GetEquipedItem(1), equip.slots[1].GetGuardianStone());
+		UI_Popup_UnEquipItem popup = GameServerFixture.Blank(new GameObject("UI_Popup_UnEquipItem").AddComponent<UI_Popup_UnEquipItem>());
+		GameServerFixture.Blank(popup.item_slot);
+		foreach (TextLabel label in popup.GetComponentsInChildren<TextLabel>(true))
+			label.font = new Font();
+		popup.SendMessage("InitSingleton");
+		int layer = TelteLor.InputModule.layer;
+
+		// The rune from the menu's unequip button: "5/1"; confirm spends a 220, the rune goes back to the inventory and the rune slots are redrawn.
+		// The rune menu, shown on the guardian screen.
+		UI_GuardianBoxV2.instance.gameObject.SetActive(true);
+		equip.popup_menu_enchant.Show();
+		equip.popup_menu_enchant.Setup(guardian, 1);
+		equip.popup_menu_enchant.btn_unequip_rune.ForceClick();
+		Assert.Equal("5/1", popup.item_slot.stock_count.text);
+		Assert.True(GameServerFixture.RunUntil(() => !popup.IsFadingIn()));
+		popup.btn_confirm.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !popup.gameObject.activeSelf));
+		Assert.Equal(rune_remover.ItemUid, f.LastSent("unequip_rune_item_req").GetLong("item_uid"));
+		Assert.Equal(4, rune_remover.Count);
+		Assert.Null(guardian.GetEquipedItem(1));
+		Assert.Equal(rune.ItemUid, Item(9701).ItemUid);
+		Assert.Null(equip.slots[1].GetGuardianStone());
+		Assert.Equal(layer, TelteLor.InputModule.layer);
+
+		// The worn sword's gem, as the forge's socket button spawns it: confirm spends a 221 and the gem goes back to the inventory.
+		UI_Popup_UnEquipItem.Spawn_UnEquipSocketGem(true, sword, (short)FieldDefine.PC_ELEMENT.EQUIP_ELEM_SOCKET_1);
+		Assert.True(GameServerFixture.RunUntil(() => !popup.IsFadingIn()));
+		popup.btn_confirm.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !popup.gameObject.activeSelf));
+		Assert.Equal(gem_remover.ItemUid, f.LastSent("unequip_socket_item_req").GetLong("remove_item_uid"));
+		Assert.Equal(4, gem_remover.Count);
+		Assert.Null(pc.GetEquips().FindItemByUid(sword).GetAttachmentItem(1));
+		Assert.Equal(gem.ItemUid, Item(9401).ItemUid);
+
+		// The removing items broken, the rune set again: the popup shows "0/1", confirm sends nothing and it stays open.
+		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(1, Item(220).ItemUid, r)));
+		Assert.Equal("ok", Do(r => f.Client.EquipRuneItemReq(guardian.GuardianUid, rune.ItemUid, 1, r)));
+		UI_Popup_UnEquipItem.Spawn_UnEquipGuardianRune(guardian.GuardianUid, 1);
+		Assert.Equal("0/1", popup.item_slot.stock_count.text);
+		Assert.True(GameServerFixture.RunUntil(() => !popup.IsFadingIn()));
+		popup.btn_confirm.ForceClick();
+		int frames = 0;
+		GameServerFixture.RunUntil(() => ++frames > 30);
+		Assert.True(popup.gameObject.activeSelf && !popup.IsFadingOut());
+		Assert.Equal(1, f.server.CountReceived("unequip_rune_item_req"));
+		Assert.Equal(rune.ItemUid, guardian.GetEquipedItem(1).ItemUid);
+		popup.btn_close.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !popup.gameObject.activeSelf));
+		Assert.Equal(layer, TelteLor.InputModule.layer);
 	}
 }

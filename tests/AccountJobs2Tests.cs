@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GarriNex;
+using GarriNex.Popup;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
 using Xunit;
@@ -302,22 +303,47 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal(1, pc.GetSkillActive().FindSkill(101).GetLevel());
 		Assert.Equal(cash - 20, user.Cash);
 
-		// Reset with the item: one item used up.
-		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveLearnV1Req(102, 1, r)).GetString("result"));
-		Assert.Equal(2, pc.PassiveSkillPoint);
-		GameItem reset_item = Item(223);
-		int count = reset_item.Count;
-		Assert.Equal("ok", Send(r => f.Client.UseResettingSkillItemReq(reset_item.ItemUid, r)).GetString("result"));
-		Assert.Equal(3, pc.PassiveSkillPoint);
-		Assert.Equal(1, pc.GetSkillActive().FindSkill(102).GetLevel());
-		Assert.Equal(count - 1, reset_item.Count);
-
 		// Save the selected skills and the leader guardian; a reload gives them back.
 		List<long> deck = new List<long> { 0, 110, 101, 102, 777, 0, 0, 0 };
 		Assert.Equal("ok", Send(r => f.Client.SavePcSkillSelectedReq(1, deck, r)).GetString("result"));
 		Assert.Equal("ok", Send(r => f.Client.LoadPcSkillSelectedReq(r)).GetString("result"));
 		Assert.Equal(new List<int> { 110, 101, 102 }, pc.GetSkillSelected().GetSkills());
 		Assert.Equal(777, pc.GetSkillSelected().GetLeaderGuardianUid());
+	}
+
+	// The skill box's reset popup shows the held reset items (5 of item 223) against the one needed, and its use-item button spends one of them to give the points back.
+	[Fact]
+	public void ResetSkillPopupShowsTheItemCountAndUsesOne()
+	{
+		f.Account.pcs[pc.PcUid].pc["passive_skill_point"] = 3;
+		Assert.Equal("ok", Send(r => f.Client.EnterLobbyReq(r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.PcSkillActiveLearnV1Req(101, 2, r)).GetString("result"));
+		Assert.Equal(1, pc.PassiveSkillPoint);
+		GameItem reset_item = Item(223);
+		Assert.Equal(5, reset_item.Count);
+
+		// Spawned as UI_SkillBox's reset button does, with the points the skills hold.
+		UI_Popup_ResetSkill popup = BlankUi<UI_Popup_ResetSkill>();
+		popup.icon_texs = new UnityEngine.Texture[] { new UnityEngine.Texture2D(1, 1), new UnityEngine.Texture2D(1, 1) };
+		popup.frame_texs = new UnityEngine.Texture[] { new UnityEngine.Texture2D(1, 1), new UnityEngine.Texture2D(1, 1) };
+		foreach (TelteLor.UI.TextLabel label in popup.GetComponentsInChildren<TelteLor.UI.TextLabel>(true))
+			label.font = new UnityEngine.Font();
+		int layer = TelteLor.InputModule.layer;
+		UI_Popup_ResetSkill.Spawn_ResetSkillPoint(pc.GetSkillActive().GetUsedSkillPoint());
+		Assert.Equal("2", popup.txt_restore_point.text);
+		Assert.Equal("5/1", popup.txt_use_item.text);
+		Assert.True(popup.btn_use_item.btn_enable);
+		Assert.True(GameServerFixture.RunUntil(() => !popup.IsFadingIn()));
+
+		// Use the item: its request carries 223's uid, the points come back, one item is spent, the popup closes.
+		popup.btn_use_item.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !popup.gameObject.activeSelf));
+		Assert.Equal(1, f.server.CountReceived("use_resetting_skill_item_req"));
+		Assert.Equal(reset_item.ItemUid, f.LastSent("use_resetting_skill_item_req").GetLong("item_uid"));
+		Assert.Equal(3, pc.PassiveSkillPoint);
+		Assert.Equal(1, pc.GetSkillActive().FindSkill(101).GetLevel());
+		Assert.Equal(4, reset_item.Count);
+		Assert.Equal(layer, TelteLor.InputModule.layer);
 	}
 
 	[Fact]

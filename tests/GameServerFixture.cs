@@ -14,23 +14,42 @@ using UnityEngine;
 // The game server's stand-in on a free loopback port, and the client pointed at it in a cache folder of its own.
 public class GameServerFixture : IDisposable
 {
-	// A screen part with blank parts (its prefab is art the build does not have), and their parts down to the given depth.
+	// A screen part with blank parts (its prefab is art the build does not have), and their parts down to the given depth;
+	// a screen part it names that it sits in (its owner) is that one, and the parts of its serialized holders (buttons, infos)
+	// are blank too.
 	public static T Blank<T>(T c, int depth = 0) where T : Component
 	{
 		foreach (FieldInfo fi in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 		{
-			if (fi.GetValue(c) != null)
+			object v = fi.GetValue(c);
+			if (v != null)
+			{
+				if (!(v is UnityEngine.Object) && v.GetType().IsDefined(typeof(SerializableAttribute), false))
+					foreach (FieldInfo hf in v.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+						if (hf.GetValue(v) == null && (hf.FieldType == typeof(Transform) || typeof(Component).IsAssignableFrom(hf.FieldType)))
+							hf.SetValue(v, BlankPart(c, hf, 0));
 				continue;
-			GameObject part = new GameObject(fi.Name);
-			part.transform.parent = c.transform;
-			if (fi.FieldType == typeof(GameObject))
-				fi.SetValue(c, part);
-			else if (fi.FieldType == typeof(Transform))
-				fi.SetValue(c, part.transform);
-			else if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
-				fi.SetValue(c, depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType));
+			}
+			if (typeof(MonoBehaviour).IsAssignableFrom(fi.FieldType))
+				for (Transform t = c.transform.parent; t != null && fi.GetValue(c) == null; t = t.parent)
+					fi.SetValue(c, t.gameObject.GetComponent(fi.FieldType));
+			if (fi.GetValue(c) == null)
+				fi.SetValue(c, BlankPart(c, fi, depth));
 		}
 		return c;
+	}
+
+	static object BlankPart(Component c, FieldInfo fi, int depth)
+	{
+		GameObject part = new GameObject(fi.Name);
+		part.transform.parent = c.transform;
+		if (fi.FieldType == typeof(GameObject))
+			return part;
+		if (fi.FieldType == typeof(Transform))
+			return part.transform;
+		if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
+			return depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType);
+		return null;
 	}
 
 	public readonly GameServerStandIn server = new GameServerStandIn();
@@ -91,6 +110,13 @@ public class GameServerFixture : IDisposable
 			System.Threading.Thread.Sleep(1);
 		}
 		return cond();
+	}
+
+	// The last request of the kind the stand-in received.
+	public JsonDic LastSent(string message_id)
+	{
+		lock (server.Requests)
+			return server.Requests.FindLast(r => r.GetString("message_id") == message_id);
 	}
 
 	public string SignIn()

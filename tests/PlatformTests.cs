@@ -227,10 +227,10 @@ public class PlatformTests : IDisposable
 		UI_Popup_RemapAccount._instance = new GameObject("remap").AddComponent<UI_Popup_RemapAccount>();
 		f.Run(HSPControl.instance.RemapToFacebook());
 		Assert.Equal("ok", HSPControl.instance.GetJobResult());
-		JsonDic existing = f.server.Requests.FindLast(r => r.GetString("message_id") == "load_existing_friend_info_once_req");
+		JsonDic existing = f.LastSent("load_existing_friend_info_once_req");
 		Assert.Equal("555", ((JsonDic)existing.GetArray("account_list")[0]).GetString("_account_id"));
-		Assert.Equal("555", f.server.Requests.FindLast(r => r.GetString("message_id") == "load_friend_info_guardians_req").GetString("friend_account_id"));
-		Assert.Equal("k-42", f.server.Requests.FindLast(r => r.GetString("message_id") == "save_sns_info_req").GetString("sns_uid"));
+		Assert.Equal("555", f.LastSent("load_friend_info_guardians_req").GetString("friend_account_id"));
+		Assert.Equal("k-42", f.LastSent("save_sns_info_req").GetString("sns_uid"));
 		Assert.Equal("IDP_FACEBOOK", PlayerPrefs.GetString("App_LoginType"));
 
 		// Logout clears the game user.
@@ -282,7 +282,7 @@ public class PlatformTests : IDisposable
 		PayFromTheShop();
 		layer = InputModule.layer;
 		f.Run(HSPControl.instance.PurchaseItem("ruby_100", 501));
-		JsonDic deliver = f.server.Requests.FindLast(r => r.GetString("message_id") == "deliver_item_req");
+		JsonDic deliver = f.LastSent("deliver_item_req");
 		Assert.Equal("ruby_100", deliver.GetString("delivery_receipt"));
 		Assert.Equal(pc.PcUid, deliver.GetInt("pc_uid"));
 		Assert.False(string.IsNullOrEmpty(deliver.GetString("delivery_sequences")));
@@ -311,7 +311,7 @@ public class PlatformTests : IDisposable
 		f.server.Coupons.Add("PROMO-7");
 		HSPCGP.info.rewardCode = "PROMO-7";
 		f.Run(HSPControl.instance.Check_n_Start_Promotion());
-		JsonDic coupon = f.server.Requests.FindLast(r => r.GetString("message_id") == "use_coupon_req");
+		JsonDic coupon = f.LastSent("use_coupon_req");
 		Assert.Equal(101, coupon.GetInt("coupon_type"));
 		Assert.Equal("PROMO-7", coupon.GetString("coupon_id"));
 		Assert.Equal(HSPCGP.HSPPromotionState.NONE, HSPCGP.state);
@@ -349,7 +349,7 @@ public class PlatformTests : IDisposable
 		popup.SendMessage("OnBtnClick", popup.buttons[1]);
 		GameServerFixture.RunUntil(() => slot.blind.gameObject.activeSelf);
 		Assert.Equal("complete", UI_InviteFriends.instance.kakao_result);
-		Assert.Equal("k-2", f.server.Requests.FindLast(r => r.GetString("message_id") == "invite_friend_req").GetString("friend_account_id"));
+		Assert.Equal("k-2", f.LastSent("invite_friend_req").GetString("friend_account_id"));
 		Assert.False(slot.btn_invite.gameObject.activeSelf);
 		Assert.Equal("POPUP_FRIEND_SUCCESS_INVITE_MSG", popup.desc.text);
 

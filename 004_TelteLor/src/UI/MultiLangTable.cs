@@ -60,7 +60,7 @@ namespace TelteLor.UI
         public static string GetString(string id, params object[] args)
         {
             string s = instance.GetString(id, instance.cur_language);
-            if (args.Length == 0)
+            if (args == null || args.Length == 0)
                 return s;
             return string.Format(s, args);
         }

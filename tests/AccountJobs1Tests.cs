@@ -532,21 +532,13 @@ public partial class AccountJobs1Tests : System.IDisposable
 		TelteLor.InputModule.layer = layer;
 	}
 
-	// A blank screen part under a parent (its owner).
-	static T Part<T>(Transform parent, string name, int depth = 0) where T : Component
-	{
-		GameObject part = new GameObject(name);
-		part.transform.parent = parent;
-		return GameServerFixture.Blank(part.AddComponent<T>(), depth);
-	}
-
 	// A grid row as the inventory's row prefab has it: four blank slots.
 	static UI_ItemGrid_Row GridRow(Transform parent)
 	{
-		UI_ItemGrid_Row row = Part<UI_ItemGrid_Row>(parent, "row");
+		UI_ItemGrid_Row row = GameServerFixture.Part<UI_ItemGrid_Row>(parent, "row");
 		row.items = new UI_ItemSlot[4];
 		for (int i = 0; i < 4; i++)
-			row.items[i] = Part<UI_ItemSlot>(row.transform, "slot" + i);
+			row.items[i] = GameServerFixture.Part<UI_ItemSlot>(row.transform, "slot" + i);
 		return row;
 	}
 
@@ -555,7 +547,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 	{
 		UI_Guardian_Item[] slots = new UI_Guardian_Item[count];
 		for (int i = 0; i < count; ++i)
-			slots[i] = Part<UI_Guardian_Item>(parent, "slot" + i, 1);
+			slots[i] = GameServerFixture.Part<UI_Guardian_Item>(parent, "slot" + i, 1);
 		return slots;
 	}
 
@@ -573,10 +565,10 @@ public partial class AccountJobs1Tests : System.IDisposable
 		screen.tabs = new UI_Stage_Tab[0];
 		screen.row_source = GridRow(prefab.transform);
 		screen.row_source_addslot = GridRow(prefab.transform);
-		screen.desc_chest = Part<UI_ItemGrid_Desc_Chest>(prefab.transform, "desc_chest");
+		screen.desc_chest = GameServerFixture.Part<UI_ItemGrid_Desc_Chest>(prefab.transform, "desc_chest");
 		screen.desc_chest.op_btns = new UI_ItemGrid_Desc_Button[3];
 		for (int i = 0; i < 3; i++)
-			screen.desc_chest.op_btns[i] = Part<UI_ItemGrid_Desc_Button>(screen.desc_chest.transform, "btn" + i);
+			screen.desc_chest.op_btns[i] = GameServerFixture.Part<UI_ItemGrid_Desc_Button>(screen.desc_chest.transform, "btn" + i);
 		Resources.Add("ui/UI_Inventory", GameServerFixture.Blank(screen).gameObject);
 		// The item tab: the guardian and skill boards hidden, as Show's SetTab(0) leaves them.
 		screen.guardian_board.gameObject.SetActive(false);
@@ -591,11 +583,11 @@ public partial class AccountJobs1Tests : System.IDisposable
 		popup.button_texts = new TextLabel[3];
 		popup.button_colors = new Texture[4];
 		for (int i = 0; i < 4; i++)
-			popup.buttons[i] = Part<ButtonControl>(popup.transform, i == 1 ? "btn_other" : "btn" + i);
+			popup.buttons[i] = GameServerFixture.Part<ButtonControl>(popup.transform, i == 1 ? "btn_other" : "btn" + i);
 		for (int i = 0; i < 3; i++)
 		{
-			popup.button_images[i] = Part<FrameBoard>(popup.transform, "img" + i);
-			popup.button_texts[i] = Part<TextLabel>(popup.transform, "txt" + i);
+			popup.button_images[i] = GameServerFixture.Part<FrameBoard>(popup.transform, "img" + i);
+			popup.button_texts[i] = GameServerFixture.Part<TextLabel>(popup.transform, "txt" + i);
 		}
 		popup.SendMessage("InitSingleton");
 		int layer = TelteLor.InputModule.layer;
@@ -656,7 +648,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		{
 			Component part = GameServerFixture.Blank(new GameObject(hud.Name).AddComponent(hud), 1);
 			if (part is UI_SpeechList speech)
-				speech.icons = System.Array.ConvertAll(new int[8], i => Part<UI_SpeechList_Icon>(speech.transform, "icon"));
+				speech.icons = System.Array.ConvertAll(new int[8], i => GameServerFixture.Part<UI_SpeechList_Icon>(speech.transform, "icon"));
 			part.SendMessage("InitSingleton");
 		}
 
@@ -671,16 +663,16 @@ public partial class AccountJobs1Tests : System.IDisposable
 		GameObject box_obj = new GameObject("UI_GuardianBoxV2");
 		box_obj.SetActive(false);
 		UI_GuardianBoxV2 box = box_obj.AddComponent<UI_GuardianBoxV2>();
-		box.tab_list_sel = new[] { Part<UI_Stage_Tab>(box_obj.transform, "tab_guardian"), Part<UI_Stage_Tab>(box_obj.transform, "tab_rune") };
+		box.tab_list_sel = new[] { GameServerFixture.Part<UI_Stage_Tab>(box_obj.transform, "tab_guardian"), GameServerFixture.Part<UI_Stage_Tab>(box_obj.transform, "tab_rune") };
 		box.tab_list_sel[1].tab_index = 1;
 		foreach (UI_Stage_Tab tab in box.tab_list_sel)
 			tab.board_texs = new Texture[2];
 		box.guardian = new GameObject("guardian").AddComponent<UI_Guardian_BoardV2>();
 		box.guardian.transform.parent = box_obj.transform;
-		UI_Guardian_Desc_Guardian desc_guardian = Part<UI_Guardian_Desc_Guardian>(box.guardian.transform, "desc_guardian", 1);
-		desc_guardian.skill_info.skill_slots = new[] { Part<UI_Equip_Guardian_Skill>(desc_guardian.transform, "skill", 1) };
+		UI_Guardian_Desc_Guardian desc_guardian = GameServerFixture.Part<UI_Guardian_Desc_Guardian>(box.guardian.transform, "desc_guardian", 1);
+		desc_guardian.skill_info.skill_slots = new[] { GameServerFixture.Part<UI_Equip_Guardian_Skill>(desc_guardian.transform, "skill", 1) };
 		desc_guardian.skill_info.skill_poses = new Vector3[1];
-		UI_Guardian_Desc_Etc desc_etc = Part<UI_Guardian_Desc_Etc>(box.guardian.transform, "desc_etc", 1);
+		UI_Guardian_Desc_Etc desc_etc = GameServerFixture.Part<UI_Guardian_Desc_Etc>(box.guardian.transform, "desc_etc", 1);
 		box.guardian.desc_guardian = desc_guardian;
 		box.guardian.desc_etc = desc_etc;
 		GameServerFixture.Blank(box.guardian, 1);
@@ -765,7 +757,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		UI_Guardian_Equip_Menu_Enchant menu = GameServerFixture.Blank(equip.popup_menu_enchant, 1);
 		menu.options = new UI_Guardian_Rune_option[5];
 		for (int i = 0; i < 5; i++)
-			menu.options[i] = Part<UI_Guardian_Rune_option>(menu.transform, "option" + i);
+			menu.options[i] = GameServerFixture.Part<UI_Guardian_Rune_option>(menu.transform, "option" + i);
 		Resources.Add("ui/UI_GuardianBoxV2", box);
 		// The shop, whose being shown the menu's options read.
 		GameObject shop = new GameObject("UI_Shop");

@@ -39,6 +39,14 @@ public class GameServerFixture : IDisposable
 		return c;
 	}
 
+	// A blank screen part under a parent (its owner).
+	public static T Part<T>(Transform parent, string name, int depth = 0) where T : Component
+	{
+		GameObject part = new GameObject(name);
+		part.transform.parent = parent;
+		return Blank(part.AddComponent<T>(), depth);
+	}
+
 	static object BlankPart(Component c, FieldInfo fi, int depth)
 	{
 		GameObject part = new GameObject(fi.Name);

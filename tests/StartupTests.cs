@@ -54,26 +54,19 @@ public class StartupTests : IDisposable
 		catch (Exception) { }
 	}
 
-	static T Part<T>(GameObject root, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = root.transform;
-		return go.AddComponent<T>();
-	}
-
 	// The scene changer overlay the game ships as a prefab (Resources "scene_changer/scene_changer").
 	static void ShipSceneChanger()
 	{
 		MultiLangTable.instance = new Tips();
 		GameObject sc = Engine.NewPrefab("scene_changer");
 		SceneChangerData d = sc.AddComponent<SceneChangerData>();
-		d.info_root = Part<PopupPanel>(sc, "info_root");
-		d.sc_base = Part<AlphaFader>(sc, "sc_base");
-		d.icon_ani = Part<Animation>(sc, "icon_ani");
-		d.shield_icon = Part<MeshRenderer>(sc, "shield_icon");
+		d.info_root = GameServerFixture.Part<PopupPanel>(sc.transform, "info_root");
+		d.sc_base = GameServerFixture.Part<AlphaFader>(sc.transform, "sc_base");
+		d.icon_ani = GameServerFixture.Part<Animation>(sc.transform, "icon_ani");
+		d.shield_icon = GameServerFixture.Part<MeshRenderer>(sc.transform, "shield_icon");
 		d.shield_icon.material = new Material(Shader.Find("Unlit/Transparent"));
-		d.text_tip = Part<MeshFilter>(sc, "text_tip").gameObject.AddComponent<TextLabel>();
-		d.text_loading = Part<MeshFilter>(sc, "text_loading").gameObject.AddComponent<TextLabel>();
+		d.text_tip = GameServerFixture.Part<MeshFilter>(sc.transform, "text_tip").gameObject.AddComponent<TextLabel>();
+		d.text_loading = GameServerFixture.Part<MeshFilter>(sc.transform, "text_loading").gameObject.AddComponent<TextLabel>();
 		Resources.Add("scene_changer/scene_changer", sc);
 	}
 

@@ -110,15 +110,21 @@ namespace GameServer
 			return reply;
 		}
 
-		// The row of ref_decomposition for the item's season, grade, weapon (type 1) or not, and the count asked.
+		// The row of ref_decomposition for the item's season, grade, weapon (type 1) or not, and the count.
+		JsonDic DecompositionRow(JsonDic gi, int count)
+		{
+			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
+			return RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 1 ? 1 : 0) + ":" + count);
+		}
+
+		// Decomposing starts for the gold of the row for the count asked.
 		JsonDic StartDecomposing(Account a, JsonDic req)
 		{
 			Pc p = PcOf(a, req);
 			JsonDic gi = FindItem(p.items, req.GetLong("item_uid_to_decompose"));
 			if (gi == null)
 				return Reply("no item");
-			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
-			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 1 ? 1 : 0) + ":" + req.GetInt("gain_count"));
+			JsonDic row = DecompositionRow(gi, req.GetInt("gain_count"));
 			if (row == null)
 				return Reply("invalid item");
 			if (!Spend(a, "gold", row.GetLong("required_gold")))
@@ -311,8 +317,7 @@ namespace GameServer
 			JsonDic gi = FindItem(p.items, req.GetLong("item_uid_to_disassemble"));
 			if (gi == null)
 				return Reply("no item");
-			JsonDic item = RefRow("ref_items", gi.GetInt("ref_id"));
-			JsonDic row = RefRow("ref_decomposition", item.GetInt("season_id") + ":" + item.GetInt("grade") + ":" + (item.GetInt("type") == 1 ? 1 : 0) + ":1");
+			JsonDic row = DecompositionRow(gi, 1);
 			if (row == null)
 				return Reply("invalid item");
 			p.items.Remove(gi);

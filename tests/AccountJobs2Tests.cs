@@ -484,6 +484,9 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal(gold + 100, user.Gold);
 		Assert.Equal(30, pc.Exp);
 		Assert.Equal(potions + 2, pc.GetInventory().GetItemTotalCount(9001));
+		// The reward joins the potion stack on both sides: one stack, one uid, one count.
+		List<object> held = f.Account.pcs[pc.PcUid].items.FindAll(o => ((JsonDic)o).GetInt("ref_id") == 9001);
+		Assert.Equal(new[] { Item(9001).ItemUid + ":" + Item(9001).Count }, held.ConvertAll(o => ((JsonDic)o).GetLong("item_uid") + ":" + ((JsonDic)o).GetInt("count")).ToArray());
 		Assert.True(key.IsClosed());
 
 		// Achievements: a cleared stage counts toward 100; its reward then moves it to sequence 2.

@@ -100,7 +100,7 @@ namespace GameServer
 				else if (type == 40)
 					p.pc["energy"] = p.pc.GetInt("energy") + count;
 				else if (type == 50 || (type == 60 && slot++ == req.GetInt("reward_slot_id")))
-					info.GetArray("updated_item_list").Add(NewItem(p, r.GetInt("reward_ref_id"), count));
+					info.GetArray("updated_item_list").Add(Give(p, r.GetInt("reward_ref_id"), count));
 			}
 			foreach (JsonDic row in rows)
 				row["finished"] = 2;

@@ -245,7 +245,7 @@ namespace GameServer
 			if (raid.GetInt("SUpNV1FGVhR8TFU=") == 0)
 			{
 				raid["cleared"] = 1;
-				dropped.Add(NewItem(a.pcs[req.GetInt("pc_uid")], raid.GetInt("reward_item_ref_id"), 1));
+				dropped.Add(Give(a.pcs[req.GetInt("pc_uid")], raid.GetInt("reward_item_ref_id"), 1));
 			}
 			return Reply("ok", "_user_raid_battle_info", List(raid), "dropped_item_list", dropped, "item_count", List(), "_user_achievement", List());
 		}
@@ -256,7 +256,7 @@ namespace GameServer
 			JsonDic raid = State(a, "raid");
 			if (!raid.ContainsKey("map_ref_id") || raid.GetInt("cleared") == 1)
 				return Reply("no raid");
-			JsonDic gi = NewItem(a.pcs[req.GetInt("pc_uid")], raid.GetInt("reward_item_ref_id"), 1);
+			JsonDic gi = Give(a.pcs[req.GetInt("pc_uid")], raid.GetInt("reward_item_ref_id"), 1);
 			raid.Clear();
 			return Reply("ok", "_user_raid_battle_info", List(), "dropped_item_list", List(gi));
 		}

@@ -76,14 +76,6 @@ namespace GameServer
 			return null;
 		}
 
-		JsonDic NewItem(Pc p, int ref_id, int count)
-		{
-			JsonDic gi = Row("item_uid", NewUid(), "ref_id", ref_id, "count", count, "exp", 0, "enchanted_level", 0, "enchanted_count", 0,
-				"max_enchantable_level", RefRow("ref_items", ref_id).GetInt("max_enchantable_level"));
-			p.items.Add(gi);
-			return gi;
-		}
-
 		// Exp added to the pc, the level and skill points raised from ref_pc_level.
 		void AddExp(Pc p, long exp)
 		{

@@ -80,8 +80,8 @@ namespace GameServer
 			return gi;
 		}
 
-		// Adds to a stack of the same item with room, else a new item; the item as the client keeps it.
-		JsonDic Give(Pc p, int ref_id, int count)
+		// Adds to a stack of the same item with room, else a new item (own: the item itself); the item as the client keeps it.
+		JsonDic Give(Pc p, int ref_id, int count, JsonDic own = null)
 		{
 			JsonDic item = RefRow("ref_items", ref_id);
 			int stack = item.GetInt("stackable_amount");
@@ -93,7 +93,7 @@ namespace GameServer
 					return gi;
 				}
 			}
-			JsonDic added = Row("item_uid", NewUid(), "ref_id", ref_id, "count", count, "exp", 0, "enchanted_level", 0,
+			JsonDic added = own ?? Row("item_uid", NewUid(), "ref_id", ref_id, "count", count, "exp", 0, "enchanted_level", 0,
 				"enchanted_count", 0, "max_enchantable_level", item.GetInt("max_enchantable_level"));
 			p.items.Add(added);
 			return added;

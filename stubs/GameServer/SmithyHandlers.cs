@@ -252,7 +252,7 @@ namespace GameServer
 					continue;
 				JsonDic gem = FindItem(Attachments(gi, "_items"), slot.GetLong("attachment_item_uid"));
 				Attachments(gi, "_items").Remove(gem);
-				p.items.Add(gem);
+				Give(p, gem.GetInt("ref_id"), gem.GetInt("count"), gem);
 				slot["attachment_item_uid"] = 0L;
 				return Reply("ok");
 			}

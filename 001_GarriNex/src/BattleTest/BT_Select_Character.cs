@@ -128,6 +128,10 @@ namespace GarriNex.BattleTest
 				sel_skill_index = 0;
 			}
 
+			// The second pick must differ from the first.
+			if ( sel_skill_index == 1 && i.skill.GetSkillID() == sel_skills[0] )
+				return;
+
 			// Marker 0 is the character; markers 1 and 2 follow the first and second skill picks.
 			sel_icons[sel_skill_index+1].gameObject.SetActive(true);
 			sel_icons[sel_skill_index+1].position = i.transform.position;
@@ -199,8 +203,8 @@ namespace GarriNex.BattleTest
 			pc.GetSkillSelected().SetSelectedId( 2, skills[1].GetSkillID() );
 			pc.GetSkillSelected().SetSelectedId( 3, skills[2].GetSkillID() );
 
-			// Dictionary.Add throws on a duplicate key, so picking the same skill twice, or the
-			// default skill again, fails here.
+			// Dictionary.Add throws on a duplicate key; the skill list leaves out the default skill
+			// and OnBtnSkill refuses a repeated pick, so the three keys differ.
 			pc.GetSkillActive().GetSkillDictionary().Add( skills[0].GetSkillID(), skills[0] );
 			pc.GetSkillActive().GetSkillDictionary().Add( skills[1].GetSkillID(), skills[1] );
 			pc.GetSkillActive().GetSkillDictionary().Add( skills[2].GetSkillID(), skills[2] );

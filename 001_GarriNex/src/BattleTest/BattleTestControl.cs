@@ -231,6 +231,7 @@ namespace GarriNex.BattleTest
             {
                 foreach (FieldMonster m in cur_squad.monsters)
                 {
+                    if (m == null) continue;
                     field_battle_object_manager.Remove(m.GetBattleMonsterInfo().ObjName);
                     Destroy(m.gameObject);
                 }

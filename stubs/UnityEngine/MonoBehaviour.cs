@@ -108,6 +108,10 @@ namespace UnityEngine
 		{
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true;
 		}
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null) routine.done = true;
+		}
 		internal void StopAllCoroutines()
 		{
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;

@@ -53,7 +53,7 @@ namespace GarriNex.ChatTest
                 {
                     started = false;
                     if (co_test != null)
-                        StopCoroutine("_Test");
+                        StopCoroutine(co_test);
                     co_test = null;
                     list_client.Clear();
                     // Clients are spawned under this object, so destroying the children removes

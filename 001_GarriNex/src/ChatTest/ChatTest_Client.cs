@@ -210,6 +210,8 @@ namespace GarriNex.ChatTest
                 if (!conn_status.Connected || conn_status.Disconnected)
                 {
                     status = "Certificate ChatServer fail : " + _user.ChattingServerIp + ":" + _user.ChattingServerPort;
+                    socket.Shutdown();
+                    socket = null;
                     yield return new WaitForSeconds(2.0f);
                     continue;
                 }
@@ -751,9 +753,20 @@ namespace GarriNex.ChatTest
                 }
 
                 byte[] bytes_from_www = www.bytes;
-                byte[] decoded_response = Convert.FromBase64String(Encoding.UTF8.GetString(bytes_from_www));
-                byte[] decrypted_response = EncryptUtil.Decrypt(decoded_response, GarriNexConst.GetInstance()._data_encrypt_key);
-                string decompressed_response = Encoding.UTF8.GetString(GZipStream.UncompressBuffer(decrypted_response));
+                string decompressed_response;
+                try
+                {
+                    byte[] decoded_response = Convert.FromBase64String(Encoding.UTF8.GetString(bytes_from_www));
+                    byte[] decrypted_response = EncryptUtil.Decrypt(decoded_response, GarriNexConst.GetInstance()._data_encrypt_key);
+                    decompressed_response = Encoding.UTF8.GetString(GZipStream.UncompressBuffer(decrypted_response));
+                }
+                catch (Exception e)
+                {
+                    text_result.result_dic.Add("result", "HttpCallFail");
+                    text_result.success = false;
+                    Debug.LogError("send req [" + message_id + "]- invalid response : " + e.Message);
+                    yield break;
+                }
                 // Expects exactly one "###" separator; only the part before it is used.
                 string[] r = Regex.Split(decompressed_response, "###");
                 if (r.Length != 2)

@@ -218,8 +218,8 @@ namespace GarriNex.CinemaIntro
 			Transform pos = e.basic_param.event_callback.transform.Find(e.camera_pos);
 			Transform target = e.basic_param.event_callback.transform.Find(e.camera_target);
 			// If either child is not found directly, both are looked up again through the
-			// RigManager. If that also fails the error is only logged, and follow still starts
-			// with null transforms.
+			// RigManager. If that also fails the error is logged and the action camera does not
+			// start.
 			if (pos == null || target == null) {
 				// rigmanager?
 				TelteLor.Scene.RigManager rm = e.basic_param.event_callback.GetComponent<TelteLor.Scene.RigManager>();
@@ -228,8 +228,9 @@ namespace GarriNex.CinemaIntro
 				}
 				pos = rm.FindChild(e.camera_pos);
 				target = rm.FindChild(e.camera_target);
-				if(pos == null && target == null){
+				if(pos == null || target == null){
 					Debug.LogError("ActionCamera fail");
+					return;
 				}
 			}
 			

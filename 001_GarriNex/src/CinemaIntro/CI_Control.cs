@@ -702,8 +702,8 @@ namespace GarriNex.CinemaIntro
 
 			// Cinema Corutine을 중지합니다.
 			if(co_cinema != null) {
-				// This stops by name. Only coroutines started by that name string are affected.
-				StopCoroutine("_StartCinema");
+				// This stops the cinema through the handle kept when it was started.
+				StopCoroutine(co_cinema);
 				co_cinema = null;
 			}
 

@@ -546,8 +546,9 @@ public class FieldCamera : MonoBehaviour {
 				t_pos		= rm.FindChild(e.camera_pos);
 				t_target	= rm.FindChild(e.camera_target);
 
-				if(t_pos==null && t_target == null) {
+				if(t_pos==null || t_target == null) {
 					Debug.LogError("ActionCamera fail");
+					return;
 				}
             }
 

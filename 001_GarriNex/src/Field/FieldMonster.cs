@@ -425,6 +425,7 @@ namespace GarriNex.Field
             if (reservedSkill == null)
             {
                 Debug.LogError("mskill is null");
+                this.step = Step.Attack;
                 this.Start_AttackEnd();
                 // The attack ends at once, so the turn can move on without a skill.
                 return 0.1f;

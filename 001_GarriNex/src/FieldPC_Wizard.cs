@@ -74,6 +74,8 @@ namespace GarriNex
 							Debug.LogError("can't load effect data : " + es);
 						}
 					}
+					eff_replace_keep = dic.GetString("eff_replace_keep");
+					eff_replace_hit = dic.GetString("eff_replace_hit");
 				}
 			}
 			

@@ -84,6 +84,8 @@ public class FieldPC_Archer : FieldPC {
 
 			attack_distance = (float)dic.GetDouble("attack_distance");
 			attack_move_speed = (float)dic.GetDouble("attack_move_speed");
+			eff_replace_keep = dic.GetString("eff_replace_keep");
+			eff_replace_hit = dic.GetString("eff_replace_hit");
 		}
 	}
 

@@ -94,6 +94,8 @@ public class FieldPC_Warrior : FieldPC {
 			move_attack_distance = (float)dic.GetDouble("move_attack_distance");
 			attack_move_speed = (float)dic.GetDouble("attack_move_speed");
 			attack_move_speed2 = (float)dic.GetDouble("attack_move_speed2");
+			eff_replace_keep = dic.GetString("eff_replace_keep");
+			eff_replace_hit = dic.GetString("eff_replace_hit");
 		}
 	}
 

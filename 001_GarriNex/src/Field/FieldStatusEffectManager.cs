@@ -223,8 +223,8 @@ namespace GarriNex.Field {
 				if( b != null )
 				{
 					var ar = new AssetLoadResult();
-					// Spawning yields, so effect_dic can change meanwhile. Add would throw if
-					// another refresh added the same key first.
+					// Spawning yields, so effect_dic can change meanwhile. If another refresh
+					// added the same key first, its visual is kept and this one is despawned.
 					yield return StartCoroutine(FieldStatusEffect.Spawn("effect/status/" + b.path, transform, status_head_dummy, ar));
 					if( ar.obj_result == null ) continue ;
 
@@ -246,7 +246,10 @@ namespace GarriNex.Field {
 
 					Debug.LogWarning("Skill End Turn : " + ser.applied_turn_seq.ToString());				
 					var str_key = string.Format("{0}:{1}", ser.type, ser.attacker_ref_id) ;
-					effect_dic.Add( str_key, new_se );
+					if( effect_dic.ContainsKey(str_key) )
+						Pool.Despawn(new_se.transform);
+					else
+						effect_dic.Add( str_key, new_se );
 				}
 			}
 

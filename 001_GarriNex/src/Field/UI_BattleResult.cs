@@ -89,7 +89,7 @@ public class UI_BattleResult : PopupPanel
                 synced_back_button = result_pvp.btn_pub;
                 break;
             case FieldBattleMode.Raid:
-                synced_back_button = result_raid.btn_town;
+                synced_back_button = result_normal.btn_town;
                 break;
             case FieldBattleMode.Challenge:
                 synced_back_button = result_challenge.btn_town;
@@ -169,8 +169,7 @@ public class UI_BattleResult : PopupPanel
                 result_pvp.gameObject.SetActive(false);
                 result_normal.Setup(intruded);
                 break;
-            // Raid results use the Normal panel, while the back button still comes from
-            // result_raid.
+            // Raid results use the Normal panel, and the back button comes from result_normal.
             case FieldBattleMode.Raid:
                 result_raid.gameObject.SetActive(false);
                 result_challenge.gameObject.SetActive(false);

@@ -307,9 +307,9 @@ namespace GarriNex.Field
 
 			is_pc = false;
 			step = Step.Gauge;
-			// The gauge timing starts here, but SetGauge( gauge_target ) is not called in this
-			// method.
+			// The gauge timing starts here, and the gauge is told to animate to gauge_target.
 			step_end_time = Time.time + 0.5f;
+			exp_gauge.SetGauge( gauge_target );
 		}
 	}
 }

@@ -798,7 +798,7 @@ namespace GarriNex.Field
 			}
 			
 			// Co-op battles never offer replay. This runs after the map-based replay choice so it
-			// takes precedence over it, although the quest block below sets replay again.
+			// takes precedence over it, and the quest block below keeps it hidden.
 			if(FieldControl.instance.IsCoOpBattle())
 			{
 				btn_replay.gameObject.SetActive(false);
@@ -906,7 +906,7 @@ namespace GarriNex.Field
 				}
 				else
 				{
-					btn_replay.gameObject.SetActive(true);
+					btn_replay.gameObject.SetActive(!FieldControl.instance.IsCoOpBattle() && (FieldControl.instance.GetRefMap() == null || FieldControl.instance.GetRefMap().season_id != RefMap.GetInstance()._infinite_season.season));
 				}
 			}
 			
@@ -1127,8 +1127,7 @@ namespace GarriNex.Field
 				ref_map = RefMap.GetInstance().GetMap(season_id, floor + 1, 1);
 				if(ref_map == null)
 				{
-					// The season fallback here adds 100, but OnBtnNextStage adds 1. The two
-					// lookups can therefore disagree about whether a next stage exists.
+					// The season fallback here adds 100, the same as in OnBtnNextStage.
 					ref_map = RefMap.GetInstance().GetMap(season_id + 100, 1, 1);
 					if(ref_map == null)
 					{
@@ -1152,9 +1151,9 @@ namespace GarriNex.Field
 				ref_map = RefMap.GetInstance().GetMap(season_id, floor + 1, 1);
 				if(ref_map == null)
 				{
-					// The season fallback here adds 1, while IsValidNextStage adds 100 when it
+					// The season fallback here adds 100, the same as IsValidNextStage when it
 					// decides whether to show this button.
-					ref_map = RefMap.GetInstance().GetMap(season_id + 1, 1, 1);
+					ref_map = RefMap.GetInstance().GetMap(season_id + 100, 1, 1);
 					if(ref_map == null)
 					{
 						Debug.LogWarning(string.Format("Invalid Next Stage Info !! - ({0}, {1}, {2}) ", season_id, floor, stage));

@@ -165,7 +165,7 @@ namespace GarriNex.Field
 			// Energy shows as "current/cost" only while short, e.g. 3/5; otherwise just the cost.
 			if (FieldControl.instance.GetRefMap ().play_energy > 0)
 			{
-				btn_replay.gameObject.SetActive (true);
+				btn_replay.gameObject.SetActive (revive_potion_count <= 0);
 				int cur_energy = GarriNexSandBox.instance.GetGameUserInfo ().GetCurCharacter ().Energy;
 				if (cur_energy < FieldControl.instance.GetRefMap ().play_energy)
 				{

@@ -162,6 +162,7 @@ namespace GarriNex.Field
 			// Reset to 0 so the first gauge update sees a type change and runs the break effect,
 			// which sets the real icon.
 			current_gauge_type = 0;
+			process_effect = false;
 			tr_ui_old.gameObject.SetActive (false);
 			tr_ui_new.gameObject.SetActive (true);
 

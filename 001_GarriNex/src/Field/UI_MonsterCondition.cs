@@ -150,9 +150,9 @@ namespace GarriNex.Field
 
 		public void Show()
 		{
-			// Calling Show again while visible does nothing, so a fade-in already under way is not
-			// restarted.
-			if(gameObject.activeSelf == true)
+			// Calling Show again while visible and not fading out does nothing, so a fade-in already
+			// under way is not restarted.
+			if(gameObject.activeSelf == true && !IsFadingOut())
 				return;
 
 

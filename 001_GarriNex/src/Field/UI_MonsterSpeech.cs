@@ -167,7 +167,10 @@ namespace GarriNex.Field
 						else
 						{
 							message.SetText (msgs [msg_index]);
-							auto_end_time = Time.time + 3;
+							if (auto_end_time != 0)
+							{
+								auto_end_time = Time.time + 3;
+							}
 						}
 					}
 				}

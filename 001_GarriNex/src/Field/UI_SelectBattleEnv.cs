@@ -167,12 +167,12 @@ namespace GarriNex.Field
 
 		private void RefreshState()
 		{
-			if ( auto_select_skill )
+			if ( auto_select_skill && _apply_start )
 				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 			else 
 				Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
-			if ( speed_up_x2 )
+			if ( speed_up_x2 && _apply_start )
 				Time.timeScale = 2.0f;
 			else
 				Time.timeScale = 1.2f;

@@ -59,10 +59,11 @@ namespace GarriNex.Field
                 bool is_inside_skill_icon = false;
                 foreach (LetterMesh lm in letters)
                 {
-                    // The first '&' hides itself but never sets is_inside_skill_icon, so the
-                    // branches below never run and the text after it is not hidden by this loop.
+                    // The first '&' hides itself and sets is_inside_skill_icon, so the branches
+                    // below hide the text after it up to and including the closing '&'.
                     if (is_inside_skill_icon == false && lm.char_value == 38)
                     {
+                        is_inside_skill_icon = true;
                         lm.color = _invisibleColor;
                         lm.color_outline = _invisibleColor;
                         continue;
@@ -70,6 +71,7 @@ namespace GarriNex.Field
                     if (is_inside_skill_icon == true && lm.char_value == 38)
                     {
                         // 38 : "&"
+                        is_inside_skill_icon = false;
                         lm.color = _invisibleColor;
                         lm.color_outline = _invisibleColor;
                         continue;

@@ -409,6 +409,7 @@ namespace GarriNex.GraphicTeam_MainUI
 					float delta = (touch.pos.y - last_touch.pos.y) / Screen.height * scroll_speed;
 					pub_scroll_pos += -delta;
 					pub_scroll_pos = Mathf.Clamp(pub_scroll_pos, 0.0f, 1.0f);
+					last_touch = touch;
 				}
 				
 				touch = InputModule.SingleTouchUp();

@@ -1466,6 +1466,7 @@ namespace GarriNex
                     yield return StartCoroutine(remap_account.DoJob(idp_mapping_type, true));
                     if (false == remap_account.result.IsSuccess())
                     {
+                        job_result = MultiLangTable.GetString("HSP_ERROR_LOGIN", remap_account.result.GetCode().ToString());
                         remap_processing = false;
                         yield break;
                     }

@@ -268,6 +268,8 @@ namespace GarriNex.MainUI
                 if (user.GetCurCharacter() == null)
                     return;
             }
+            else
+                return;
 
             if (char_revision_id != user.GetCurCharacter().revision)
             {

@@ -12,6 +12,7 @@ namespace GarriNex.MainUI {
 		/// </summary>
 		private void Awake() {
 			instance = this;
+			transform.parent = null;
 			DontDestroyOnLoad(gameObject);
 		}
 

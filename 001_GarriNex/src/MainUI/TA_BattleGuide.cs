@@ -95,7 +95,7 @@ namespace GarriNex.MainUI
                     // target_monster stays null.
                     foreach (FieldMonster m in squad.monsters)
                     {
-                        if (m == FieldControl.instance.GetTargetMonster())
+                        if (m == null || m == FieldControl.instance.GetTargetMonster())
                             continue;
 
                         target_monster = m;

@@ -93,7 +93,7 @@ namespace GarriNex.MainUI
                         // null if every monster is the target.
                         foreach (FieldMonster m in squad.monsters)
                         {
-                            if (m == FieldControl.instance.GetTargetMonster())
+                            if (m == null || m == FieldControl.instance.GetTargetMonster())
                                 continue;
 
                             target_monster = m;

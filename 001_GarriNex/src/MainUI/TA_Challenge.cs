@@ -39,10 +39,11 @@ namespace GarriNex.MainUI
 
             ButtonControl btn = UI_MoveToChallenge.instance.gameObject.GetComponent<ButtonControl>();
 
-            // With no button the guide sets step -1 but leaves updator unset.
+            // With no button the guide sets step -1 so the first update ends it.
             if (btn == null)
             {
                 step = -1;
+                updator = new_challenge_update;
                 return;
             }
 
@@ -80,9 +81,15 @@ namespace GarriNex.MainUI
                     {
                         // Second hint reads the text id after desc_msg.
                         ShowTipGuide(desc_msg+1, UI_NewChallenge.instance.btn_rank_reward.transform);
-                        // Step 2 has no case here, so the next frame falls to default and ends the
-                        // guide.
+                        // Step 2 keeps the reward hint until the next touch release.
                         ++step;
+                    }
+                    break;
+                case 2:
+                    if (InputModule.SingleTouchUp() != null)
+                    {
+                        HideTipGuide();
+                        step = -1;
                     }
                     break;
                 case 3:

@@ -196,7 +196,7 @@ namespace GarriNex.MainUI
                 case 11:
                     {
                         // A new-feature popup comes first; after its OK button is pointed at, step
-                        // 12 points at the town button.
+                        // 12 points at the next-stage button.
                         if(IsPopupPanel_Opened(UI_Popup_NewSpecialFuncion.instance))
                         {
                             ShowTipGuide(UI_Popup_NewSpecialFuncion.instance.btn_ok.col);
@@ -243,7 +243,7 @@ namespace GarriNex.MainUI
                     if (UI_BattleResult.instance.result_normal.btn_town.gameObject.activeInHierarchy)
                     {
                         step++;
-                        ShowTipGuide(msg_id, UI_BattleResult.instance.result_normal.btn_town.col);
+                        ShowTipGuide(msg_id, UI_BattleResult.instance.result_normal.btn_next_stage.col);
                     }
                     break;
 

@@ -302,7 +302,14 @@ namespace GarriNex.MainUI
             if (TelteLor.InputModule.SingleTouchUp() != null)
             {
                 this.ShowTipGuide(this.desc_msg + 4, UI_GuardianEvolution.instance.txt_cost.transform);
-                // Hides the tip right after showing desc_msg+4, then ends the actor.
+                // Shows desc_msg+4, then waits for one more tap before ending the actor.
+                this.step++;
+            }
+        } break;
+        case 7:     // 8.비용 설명 이후 종료
+        {
+            if (TelteLor.InputModule.SingleTouchUp() != null)
+            {
                 this.HideTipGuide();
                 this.EndActor();
             }

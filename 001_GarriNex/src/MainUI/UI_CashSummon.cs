@@ -103,14 +103,14 @@ namespace GarriNex.MainUI
 					{
 						JsonDic guardian_slot_data = (JsonDic)guardian_item;
 						long guardian_uid = guardian_slot_data.GetLong("guardian_uid");
-						// FindByUid result is used for its RefId before the null check further
-						// down.
+						// FindByUid can return null; the result is checked before its RefId is
+						// used.
 						Guardian g = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(guardian_uid);
 
 						// Until the enchant tutorial event has fired, any summoned guardian of
 						// usage type 1 whose evolution group already has more than one guardian in
 						// the display list raises guardian event 5.
-						if (UserGameFunction.instance.IsContain (UserGameFunction.EventID.Guardian_CanEnchant, 0) == false) 
+						if (g != null && UserGameFunction.instance.IsContain (UserGameFunction.EventID.Guardian_CanEnchant, 0) == false) 
 						{
 							GarriNex.SandBox.RefGuardian.RefGuardian_Record temp_gdata = GarriNex.SandBox.RefGuardian.GetGuardian (g.RefId);
 							if ((int)temp_gdata.usage_type == 1) 
@@ -138,6 +138,7 @@ namespace GarriNex.MainUI
 					UI_OpenGuardianStone.instance.Show(new_guardians.ToArray());
 				}
 				
+				UI_Chat.instance.gameObject.SetActive(true);
 				yield break;
 			}
 			
@@ -256,8 +257,8 @@ namespace GarriNex.MainUI
 							GA_GarriNexEvent.WriteEvent_ObtainedGuardian(new_g.GetName_en(), new_g.GetGuardianType(), ObtainedWhere.Gacha_Friend);
 						}
 					}
-					// Legacy UI releases the refresh lock here on success; on failure only the
-					// renewal UI lock is released below.
+					// Legacy UI releases the refresh lock here on success; on failure it is
+					// released below.
 					UI_GuardianBox.instance.guardian.SetRefreshLock(false);
 				}
 			}
@@ -266,6 +267,10 @@ namespace GarriNex.MainUI
 				if (VersionConfig.IsPatchApplied("renewal_guardian_ui"))
 				{
 					UI_GuardianBoxV2.instance.guardian.SetRefreshLock(false);
+				}
+				else
+				{
+					UI_GuardianBox.instance.guardian.SetRefreshLock(false);
 				}
 			}
 			

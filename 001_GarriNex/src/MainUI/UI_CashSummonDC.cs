@@ -85,9 +85,9 @@ namespace GarriNex.MainUI
 				share_visible = false;
 			}
 			
-			// Overrides the share visibility set in the patch branch above; btn_share_fb keeps the
-			// patch-based setting.
-			btn_share.gameObject.SetActive( share_visible );
+			// Applies the share visibility to whichever share button the patch branch above turned on.
+			btn_share.gameObject.SetActive( share_visible && btn_share.gameObject.activeSelf );
+			btn_share_fb.gameObject.SetActive( share_visible && btn_share_fb.gameObject.activeSelf );
 			
 			FadeIn ();
 		}

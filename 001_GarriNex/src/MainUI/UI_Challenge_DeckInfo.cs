@@ -238,7 +238,7 @@ namespace GarriNex.MainUI
 				}
 			}
 
-			model_loading = false;						
+			data_revision_id++;						
 		}
 
 		public IEnumerator Setup(string account_id, string account_type, int pc_uid, ShowType show_type)
@@ -814,7 +814,7 @@ namespace GarriNex.MainUI
 				}
 				
 				AssetLoadResult ar = new AssetLoadResult();
-				yield return StartCoroutine(CharModel.CreateModel(pc_data, ar));
+				yield return MainControl.instance.StartCoroutine(CharModel.CreateModel(pc_data, ar));
 				if (ar.obj_result != null )
 				{
 					GameObject new_o = (GameObject)ar.obj_result;
@@ -844,7 +844,7 @@ namespace GarriNex.MainUI
 				}
 
 				AssetLoadResult ar = new AssetLoadResult();
-				yield return StartCoroutine(GuardianModel.CreateModel(d.g_data, ar));
+				yield return MainControl.instance.StartCoroutine(GuardianModel.CreateModel(d.g_data, ar));
 				if (ar.obj_result != null )
 				{
 

@@ -26,8 +26,7 @@ namespace GarriNex.MainUI
 		int class_type;
 		float total_height;
 		/// <summary>
-		/// Once false, available is never set back to true here, so reusing the panel for a cheaper
-		/// class keeps the buy button blocked.
+		/// Set on every Setup from whether the user can afford the selected class.
 		/// </summary>
 		bool available;
 
@@ -51,6 +50,9 @@ namespace GarriNex.MainUI
 			if(cost > GarriNexSandBox.instance.GetGameUserInfo().Cash) {
 				price.SetColor(UnityEngine.Color.red);
 				available = false;
+			} else {
+				price.SetColor(UnityEngine.Color.white);
+				available = true;
 			}
 
 			var str = MultiLangTable.GetString(key_values[ct-1]);

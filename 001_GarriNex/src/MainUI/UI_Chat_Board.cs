@@ -110,6 +110,7 @@ public class UI_Chat_Board : TelteLor.UI.ScrollBoardControl
 				TelteLor.Scene.Pool.Despawn(item.transform);
 			}
 			items = null;
+			item_list.Clear();
 			PostBuildItemList();
 		}
 	}

@@ -252,7 +252,7 @@ namespace GarriNex.MainUI
 			change_channel_result = false;
 			WritePacket( writePacket );
 			// Waits up to 10 seconds, polling every 0.1 s, for ProcessSinglePacket to clear
-			// wait_change_channel. A timeout exits while step is still ChangeChannel.
+			// wait_change_channel. A timeout disconnects, so a reconnect is scheduled.
 			float wait_time = Time.time;
 			while( wait_change_channel == true )
 			{
@@ -270,6 +270,7 @@ namespace GarriNex.MainUI
 				{
 					// Request TimeOut
 					result.Add( "result" , "time out" );
+					SetDisconnect( false );
 					yield break;
 				}
 				yield return new WaitForSeconds( 0.1f );
@@ -527,6 +528,7 @@ namespace GarriNex.MainUI
 				}
 				
 				connect_socket.EndConnect( ar );
+				recv_buffer.offset = 0;
 				StartReceive( connect_socket );
 				Debug.Log( "ConnectComplete : " + server + ":" + port );
 			}
@@ -534,6 +536,8 @@ namespace GarriNex.MainUI
 			{
 				Debug.LogError( "ConnectComplete Exception : " + e.Message );
 				Shutdown( connect_socket );
+				if( socket == connect_socket )
+					socket = null;
 			}
 			
 			// This runs even on failure; ConnectToServer tells success from failure by socket, not
@@ -553,6 +557,10 @@ namespace GarriNex.MainUI
 			Socket read_socket = (Socket)ar.AsyncState;
 			try
 			{
+				// a socket that is no longer the current connection is ignored
+				if( read_socket != socket )
+					return;
+
 				// check socket alive
 				if( read_socket.Connected == false )
 				{
@@ -666,13 +674,16 @@ namespace GarriNex.MainUI
 			if( socket.Connected == false )
 				return;
 			
-			pending_list.Add( packet );
+			lock( pending_list )
+			{
+				pending_list.Add( packet );
 
-			// 전송을 시작한다.
-			if( sending == true )
-				return;
+				// 전송을 시작한다.
+				if( sending == true )
+					return;
 
-			StartWrite( socket );
+				StartWrite( socket );
+			}
 		}
 		
 		public void StartWrite( Socket write_socket )
@@ -680,44 +691,50 @@ namespace GarriNex.MainUI
 			if( write_socket.Connected == false )
 				return;
 
-			sending = true;
-			
-			try
+			lock( pending_list )
 			{
-				// 보낼 리스트에서 뽑아실행
-				List<byte> param_list = new List<byte>();
-				foreach( NetWritePacket pending_packet in pending_list)
+				sending = true;
+				
+				try
 				{
-					pending_packet.AppendPacketData( ref param_list );
+					// 보낼 리스트에서 뽑아실행
+					List<byte> param_list = new List<byte>();
+					foreach( NetWritePacket pending_packet in pending_list)
+					{
+						pending_packet.AppendPacketData( ref param_list );
+					}
+					pending_list.Clear();
+					
+					// 송신 버퍼에 쌓인 패킷들 전송
+					byte[] send_buffer = param_list.ToArray();
+					write_socket.BeginSend( send_buffer , 0 , send_buffer.Length , SocketFlags.None , new AsyncCallback(WriteComplete) , write_socket );
 				}
-				pending_list.Clear();
-				
-				// 송신 버퍼에 쌓인 패킷들 전송
-				byte[] send_buffer = param_list.ToArray();
-				write_socket.BeginSend( send_buffer , 0 , send_buffer.Length , SocketFlags.None , new AsyncCallback(WriteComplete) , write_socket );
+				catch( Exception e )
+				{
+					Debug.LogError( "StartWrite Exception : " + e.Message );
+					Shutdown( write_socket );
+					
+					SetDisconnect( false );
+					sending = false;
+				}
 			}
-			catch( Exception e )
-			{
-				Debug.LogError( "StartWrite Exception : " + e.Message );
-				Shutdown( write_socket );
-				
-				SetDisconnect( false );
-			}
-
-			sending = false;
 		}
 			
 		public void WriteComplete( IAsyncResult ar )
 		{
 			// Continues sending only if packets were queued in the meantime.
 			Socket connect_socket = (Socket)ar.AsyncState;
-			connect_socket.EndSend( ar );
-
-			// 대기 중인 패킷 처리중
-			if( connect_socket.Connected == true && 
-			    pending_list.Count > 0 )
+			lock( pending_list )
 			{
-				StartWrite( connect_socket );
+				sending = false;
+				connect_socket.EndSend( ar );
+
+				// 대기 중인 패킷 처리중
+				if( connect_socket.Connected == true && 
+				    pending_list.Count > 0 )
+				{
+					StartWrite( connect_socket );
+				}
 			}
 		}		
 		#endregion

@@ -187,12 +187,11 @@ namespace GarriNex.MainUI
 		}//}}}
 
 		/// <summary>
-		/// depth_type is 1-based and indexes row_source; out-of-range depths return null, and the
-		/// last prefab can never be used because of the strict &gt; check.
+		/// depth_type is 1-based and indexes row_source; out-of-range depths return null.
 		/// </summary>
 		public UI_ContentsGuide_Row MakeRow(int depth_type)
 		{//{{{
-			if (row_source.Length > depth_type && depth_type > 0)
+			if (row_source.Length >= depth_type && depth_type > 0)
 			{
 				Transform new_obj = Pool.Spawn(row_source[depth_type - 1].transform);
 				new_obj.gameObject.SetActive(true);

@@ -1082,7 +1082,7 @@ namespace GarriNex.MainUI
 					
 					// The button is enabled only when the total owned count covers the required
 					// count for the next option change.
-					if ( item_count >= record.require_item_count)
+					if ( record != null && item_count >= record.require_item_count)
 					{
 						mat_socket_slot.stock_count.SetColor(Color.white);
 						
@@ -1098,7 +1098,7 @@ namespace GarriNex.MainUI
 					}
 					
 					mat_socket_slot.stock_count.gameObject.SetActive(true);
-					mat_socket_slot.stock_count.SetText(string.Format("{0}/{1}", item_count.ToString(), record.require_item_count.ToString()));
+					mat_socket_slot.stock_count.SetText(string.Format("{0}/{1}", item_count.ToString(), record != null ? record.require_item_count.ToString() : "-"));
 				}
 			}
 			else

@@ -239,6 +239,7 @@ public class UI_Equip : PopupPanel {
 		if (cur_slot == null) { yield break; }
 		if (cur_slot.game_item == null) { yield break; }
 
+		GameItem	unequip_item	= cur_slot.game_item;
 		JsonDic	result	= new JsonDic();
 		// The server must confirm before the local model is changed. On failure only an error
 		// popup is shown.
@@ -247,7 +248,7 @@ public class UI_Equip : PopupPanel {
 		if (result.GetString("result") == "ok") {
 			PCModel	pc_model	= GetPCModel();
 			if (pc_model != null) {
-				pc_model.Unequip(cur_slot.game_item);
+				pc_model.Unequip(unequip_item);
 			}
 			RefreshMiniStat();
 		} else {

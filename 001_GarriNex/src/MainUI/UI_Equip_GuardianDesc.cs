@@ -325,6 +325,7 @@ namespace GarriNex.MainUI
                     if ((level_exceed_record == null) && (g.Level == g.MaxLevel) && (g.EnchantedLevel == g.MaxEnchantableLevel))
                     {
                         btn_extra_action.gameObject.SetActive(true);
+                        btn_extra_action.btn_enable = false;
 
                         frame_btn_extra_action.SetShader(Shader.Find("DSCommon/UI/Grayscale"));
                         txt_btn_extra_action.SetText(MultiLangTable.GetString("GUARDIAN_BTN_SKILL_ENCHANT_MAX"));

@@ -265,6 +265,8 @@ namespace GarriNex.MainUI
 			
 			if( items.Length == 0 )
 			{
+				// Slides out first, so the panels hidden on slide-in are shown again.
+				if( scroll_in ) OnBtnOpen( btn_open );
 				Hide();
 			}
 			else

@@ -899,6 +899,7 @@ namespace GarriNex.MainUI {
 
             foreach(var btn in slots) {
                 btn.gameObject.SetActive(true);
+                if(btn != slots[slots.Length - 1]) btn.MakeEmpty();
             }
 
             cur_friend = d.pc_data;
@@ -961,7 +962,7 @@ namespace GarriNex.MainUI {
 
         //! Recommend 버튼 선택
         private void OnBtnRecommend(ButtonControl b) {
-            if(this.kakao_friend == false) {
+            if(this.kakao_friend == false && b != null) {
                 return;
             }
 

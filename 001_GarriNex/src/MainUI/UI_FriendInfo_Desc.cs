@@ -166,10 +166,10 @@ namespace GarriNex.MainUI
                 var equips = pc_slot.GetEquips();
                 foreach (var v in equips)
                 {
-                    int index = 0;
+                    int index = -1;
                     // Maps equip keys to display slot order: key 3 goes to slot 0, 5 to 1, 1 to 2,
-                    // 2 to 3, 8 to 4, 9 to 5. Any other key falls back to index 0 and overwrites
-                    // slot 0.
+                    // 2 to 3, 8 to 4, 9 to 5. Any other key keeps index -1 and is skipped by the
+                    // bounds check.
                     switch (v.Key)
                     {
                         case 3:

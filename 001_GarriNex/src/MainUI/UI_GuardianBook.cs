@@ -722,7 +722,7 @@ namespace GarriNex.MainUI
             }
 
             AssetLoadResult ar = new AssetLoadResult();
-            yield return StartCoroutine(GuardianModel.CreateModel(g, ar));
+            yield return MainControl.instance.StartCoroutine(GuardianModel.CreateModel(g, ar));
             if (ar.obj_result != null)
             {
                 GameObject new_o = ar.obj_result as GameObject;
@@ -912,11 +912,10 @@ namespace GarriNex.MainUI
                         }
                     }
 
-                    // Hides slots by count, starting at index_count, rather than the slots that
-                    // were actually unused.
-                    for (; index_count < skill_slots.Length; index_count++)
+                    // Hides any slots beyond the three skill slots handled above.
+                    for (int s = 3; s < skill_slots.Length; s++)
                     {
-                        skill_slots[index_count].gameObject.SetActive(false);
+                        skill_slots[s].gameObject.SetActive(false);
                     }
                 }
                 else {

@@ -1082,7 +1082,7 @@ namespace GarriNex.MainUI
 			// load model
 			{
 				AssetLoadResult ar = new AssetLoadResult();
-				yield return StartCoroutine( GuardianModel.CreateModel( g, ar ) );
+				yield return MainControl.instance.StartCoroutine( GuardianModel.CreateModel( g, ar ) );
 				// load
 				if ( null != ar.obj_result ) {
 					GameObject new_o = (GameObject)ar.obj_result;

@@ -256,7 +256,7 @@ namespace GarriNex.MainUI
 			}
 
 			AssetLoadResult ar = new AssetLoadResult();
-			yield return StartCoroutine(FieldMonster.CreateMonster(bm, false, ar));
+			yield return FieldMonster.CreateMonster(bm, false, ar);
 			
 			
 			

@@ -1177,7 +1177,8 @@ namespace GarriNex.MainUI
 			if(selected_guardian_model != null ||
                         g == null)
 			{
-				GameObject.Destroy(selected_guardian_model.gameObject);
+				if(selected_guardian_model != null)
+					GameObject.Destroy(selected_guardian_model.gameObject);
 				selected_guardian_model = null;
 
 				if(g == null)
@@ -1203,7 +1204,8 @@ namespace GarriNex.MainUI
 			if(selected_guardian_model_2 != null ||
                         g == null)
 			{
-				GameObject.Destroy(selected_guardian_model_2.gameObject);
+				if(selected_guardian_model_2 != null)
+					GameObject.Destroy(selected_guardian_model_2.gameObject);
 				selected_guardian_model_2 = null;
 				
 				if(g == null)
@@ -2089,7 +2091,7 @@ namespace GarriNex.MainUI
 
             StartGuardianCameraLook(false);
 
-            children = selected_guardian_model.gameObject.GetComponentsInChildren<Transform>();
+            children = selected_guardian_model != null ? selected_guardian_model.gameObject.GetComponentsInChildren<Transform>() : new Transform[0];
             foreach (Transform child in children)
             {
                 if (child.gameObject.name == "Bip01 HeadNub")
@@ -2346,7 +2348,7 @@ namespace GarriNex.MainUI
                 yield return new WaitForSeconds(1.0f);
 
                 Transform tr_target = null;
-                Transform[] children = selected_guardian_model.gameObject.GetComponentsInChildren<Transform>();
+                Transform[] children = selected_guardian_model != null ? selected_guardian_model.gameObject.GetComponentsInChildren<Transform>() : new Transform[0];
                 foreach (Transform child in children)
                 {
                     if (child.gameObject.name == "Bip01 HeadNub")
@@ -2388,6 +2390,10 @@ namespace GarriNex.MainUI
                 Time.timeScale = 1.0f;
 
                 UI_CashSummonDC.instance.Show(1, new_g);
+            }
+            else
+            {
+                paid_summon = false;
             }
 
             UI_Achievement_Completed.instance.SetUpdateLock(false);

@@ -166,13 +166,12 @@ namespace GarriNex.MainUI {
         public ButtonControl btn_piece_mat_combine;
 
         /// <summary>
-        /// Only the getter reflects the lock. The setter always writes false, whatever value is
-        /// assigned.
+        /// Reads and writes the update lock of the equip manager.
         /// </summary>
         public bool EquipSelectLock
         {
 			get { return equip_manager.update_lock; }
-			set { equip_manager.update_lock = false; }
+			set { equip_manager.update_lock = value; }
         }
 
         private bool tab_select_lock = false;
@@ -1191,7 +1190,8 @@ namespace GarriNex.MainUI {
                 }
             }
             else {
-                // The refresh lock is left set on the error path.
+                // The refresh lock is released on the error path.
+                guardian.SetRefreshLock( false );
                 InputModule.LayerDown();
                 UI_Popup.Spawn_CommonSendReqError( result.GetString( "result" ) );
                 yield break;
@@ -1645,7 +1645,7 @@ namespace GarriNex.MainUI {
 
             // This loop has no break, so the last matching bone wins. tr_target may still hold a
             // bone from a destroyed source model if the new model has none.
-            children = selected_guardian_model.gameObject.GetComponentsInChildren<Transform>();
+            children = selected_guardian_model != null ? selected_guardian_model.gameObject.GetComponentsInChildren<Transform>() : new Transform[ 0 ];
             foreach( Transform c in children ) {
                 if( c.gameObject.name == "Bip01 HeadNub" ) {
                     tr_target = c;
@@ -1803,7 +1803,7 @@ namespace GarriNex.MainUI {
         /// Makes the single cash summon request itself. The "improve_summon" patch flag selects the
         /// request type. On success it plays the stone effect at 1.5x time scale and presents the
         /// result, and the time scale goes back to 1 before the follow-up panel. On failure the
-        /// refresh lock set by the caller is not released.
+        /// refresh lock set by the caller is released and paid_summon is cleared.
         /// </summary>
         IEnumerator _StartPaidSummonEffect_Cash2() {
 
@@ -1867,7 +1867,7 @@ namespace GarriNex.MainUI {
                 yield return new WaitForSeconds( 1.0f );
 
                 Transform tr_target = null;
-                Transform[] children = selected_guardian_model.gameObject.GetComponentsInChildren<Transform>();
+                Transform[] children = selected_guardian_model != null ? selected_guardian_model.gameObject.GetComponentsInChildren<Transform>() : new Transform[ 0 ];
                 foreach( Transform c in children ) {
                     if( c.gameObject.name == "Bip01 HeadNub" ) {
                         tr_target = c;
@@ -1901,6 +1901,10 @@ namespace GarriNex.MainUI {
                     UI_CashSummonDC.instance.Show( 1, new_g );
                 }
 
+            }
+            else {
+                paid_summon = false;
+                guardian.SetRefreshLock( false );
             }
 
             UI_Achievement_Completed.instance.SetUpdateLock( false );
@@ -1969,8 +1973,7 @@ namespace GarriNex.MainUI {
             UI_GuardianName.instance.Show();
             UI_GuardianName.instance.SetGuardian( guardian_slot.GetGuardian() );
 
-            // Waits up to 6 s for the guardian model to load. On timeout the next dereference
-            // fails.
+            // Waits up to 6 s for the guardian model to load. On timeout the speech is skipped.
             float time_out = Time.time + 6f;
             while( selected_guardian_model == null ) {
                 yield return new WaitForSeconds( 0.1f );
@@ -1980,7 +1983,7 @@ namespace GarriNex.MainUI {
             yield return new WaitForSeconds( 1.0f );
 
             Transform tr_target = null;
-            Transform[] children = selected_guardian_model.gameObject.GetComponentsInChildren<Transform>();
+            Transform[] children = selected_guardian_model != null ? selected_guardian_model.gameObject.GetComponentsInChildren<Transform>() : new Transform[ 0 ];
             foreach( Transform c in children ) {
                 if( c.gameObject.name == "Bip01 HeadNub" ) {
                     tr_target = c;

@@ -680,6 +680,7 @@ namespace GarriNex.MainUI
                     else
                     {
 						info.TempGuardian.Level = temp_guardian_preve_level;
+                        InputModule.LayerDown();
                         Debug.LogError(result.GetString("result"));
                     }
                 

@@ -530,21 +530,21 @@ namespace GarriNex.MainUI
 		{
 			Hide();
 			UI_GuardianEnchant.instance.Show();
-			UI_GuardianEnchant.instance.SetTargetGuardian( select_guardian_1, UI_GuardianEnchant.EnchantType.Beyond );
+			UI_GuardianEnchant.instance.SetTargetGuardian( GetTargetGuardian(), UI_GuardianEnchant.EnchantType.Beyond );
 		}
 		
 		private void OnBtnGrowthEnchant( ButtonControl b )
 		{
 			Hide();
 			UI_GuardianEnchant.instance.Show();
-			UI_GuardianEnchant.instance.SetTargetGuardian( select_guardian_1, UI_GuardianEnchant.EnchantType.Normal );
+			UI_GuardianEnchant.instance.SetTargetGuardian( GetTargetGuardian(), UI_GuardianEnchant.EnchantType.Normal );
 		}
 		
 		private void OnBtnGrowthExceed( ButtonControl b )
 		{
 			Hide();
 			UI_GuardianEnchant.instance.Show();
-			UI_GuardianEnchant.instance.SetTargetGuardian( select_guardian_1, UI_GuardianEnchant.EnchantType.LevelExceed );
+			UI_GuardianEnchant.instance.SetTargetGuardian( GetTargetGuardian(), UI_GuardianEnchant.EnchantType.LevelExceed );
 		}
 	} // class UI_GuardianFusion : PopupPanel
 } // namespace GarriNex.MainUI

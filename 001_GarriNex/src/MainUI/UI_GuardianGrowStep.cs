@@ -209,18 +209,24 @@ namespace GarriNex.MainUI
             if(g == null)
             g = sub_target;
 
-            // Both fields are cleared before the checks below, so those display resets never run
-            // here; the displays are cleared by the remove handlers instead.
+            // Any guardian still picked has its display reset and its material mark released
+            // before both fields are cleared.
+            if(target != null)
+            {
+                UI_GuardianBoxV2.instance.SetDisplayFirstGuardian( null );
+                UI_GuardianBoxV2.instance.SetUseMatarialGuardian(target, false);
+            }
+
+            if(sub_target != null)
+            {
+                UI_GuardianBoxV2.instance.SetDisplaySecondGuardian( null );
+                UI_GuardianBoxV2.instance.SetUseMatarialGuardian(sub_target, false);
+            }
+
             target = null;
             sub_target = null;
 
             Hide();
-
-            if(target != null)
-            UI_GuardianBoxV2.instance.SetDisplayFirstGuardian( null );
-
-            if(sub_target != null)
-            UI_GuardianBoxV2.instance.SetDisplaySecondGuardian( null );
 
 
             // Uses the guardian captured before clearing; it may be null when nothing was picked.

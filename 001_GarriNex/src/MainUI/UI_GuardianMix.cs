@@ -390,7 +390,7 @@ namespace GarriNex.MainUI
 
 				// Only the first available event drives the countdown shown on the seasonal
 				// separator.
-				if ( false == exist_ready ) {
+				if ( false == exist_ready && null != record ) {
 					limited_recipe_info = e;
 					exist_ready = true;
 				}
@@ -795,6 +795,7 @@ namespace GarriNex.MainUI
 						selected_count[seq_index]--;
 						mat_guardian_cost[seq_index].SetText( string.Format( "{0}", (int)rmr.material_count - selected_count[seq_index] ) );
 						mat_guardian_slot[seq_index].icon_new.gameObject.SetActive( false );
+						new_item.icon_new.gameObject.SetActive( false );
 					} else {
 						insert = true;
 					}
@@ -1356,7 +1357,7 @@ namespace GarriNex.MainUI
 					JsonDic guardian_data = (JsonDic)guardians[0];
 					var new_guardian_uid = guardian_data.GetInt( "guardian_uid" );
 					var new_g = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid( new_guardian_uid );
-					if ( false == UserGameFunction.instance.IsContain( UserGameFunction.EventID.Guardian_CanEnchant, 0 ) ) {
+					if ( null != new_g && false == UserGameFunction.instance.IsContain( UserGameFunction.EventID.Guardian_CanEnchant, 0 ) ) {
 						var ref_gdata = RefGuardian.GetGuardian( new_g.RefId );
 						if ( (int)ref_gdata.usage_type == (int)RefGuardian.Guardian_usage_type.Possession ) {
 							var temp_guardian = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().GetDisplayListByGroupId( (int)ref_gdata.evolution_group_id );

@@ -11,18 +11,22 @@ namespace GarriNex.MainUI
     [RequireComponent(typeof(TelteLor.Scene.ChildAttachData))]
     public class UI_GuardianOffering_Guide : PopupPanel
     {
+        private bool is_hiding = false;
+
         public UI_GuardianOffering_Guide()
         {
         }
 
         public void Show()
         {
+            is_hiding = false;
             TelteLor.InputModule.LayerUp();
             FadeIn();
         }
 
         public void Hide()
         {
+            is_hiding = true;
             TelteLor.InputModule.LayerDown();
             FadeOut();
         }
@@ -46,7 +50,7 @@ namespace GarriNex.MainUI
             if( TelteLor.InputModule.SingleTouchDown() != null )
                 TelteLor.Audio.SoundEffectModule.PlayDefaultButtonTouch();
 
-            if( TelteLor.InputModule.SingleTouchUp() != null )
+            if( !is_hiding && TelteLor.InputModule.SingleTouchUp() != null )
                 Hide();
         }
 

@@ -617,7 +617,7 @@ namespace GarriNex.MainUI
                     List<GameItem> lsit_runes = new List<GameItem>();
                     foreach (var g in runes)
                     {
-                        if (g.ItemUid != target.ItemUid)
+                        if (target == null || g.ItemUid != target.ItemUid)
                         {
                             lsit_runes.Add(g);
                         }

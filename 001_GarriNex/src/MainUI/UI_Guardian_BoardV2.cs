@@ -252,6 +252,7 @@ namespace GarriNex.MainUI {
                 this.items = maked_rows.ToArray();
                 return maked_slots.Count;
             }
+            row_items = new UI_Guardian_RowV2[0];
             return 0;
         }
 

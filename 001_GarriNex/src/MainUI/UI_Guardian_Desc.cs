@@ -581,12 +581,11 @@ namespace GarriNex.MainUI
 					skill_icon_root.transform.localPosition	= skill_icon_pos[shown_count - 1];
 				}
 				
-				// Hides every icon past the count of visible ones. Slots are counted, not tracked
-				// by position, so a hidden slot 2 followed by a shown slot 3 still leaves icon 2
-				// active and hides icon 3.
-				for (; shown_count < equip_guardian_skill.Length; shown_count++)
+				// Hides every icon past the three skill slots; icons 0 to 2 were already set by
+				// their own slot above.
+				for (int k = 3; k < equip_guardian_skill.Length; k++)
 				{
-					equip_guardian_skill[shown_count].gameObject.SetActive(false);
+					equip_guardian_skill[k].gameObject.SetActive(false);
 				}
 			}
 			else
@@ -621,7 +620,7 @@ namespace GarriNex.MainUI
 					}
 				}
 				
-				skill_icon_root.transform.localPosition	= skill_icon_pos[skill_limit_index-1];
+				skill_icon_root.transform.localPosition	= skill_icon_pos[skill_limit_index == 0 ? 0 : skill_limit_index-1];
 			}
 
 			// In the Guardian view the sell button becomes the rune menu button, so the grade

@@ -299,15 +299,13 @@ namespace GarriNex.MainUI
                     }
                 }
 
-                // Uses the layout position for the visible count. If no slot is visible,
-                // skill_count is 0 and this index is out of range.
-                root_skill_slot.localPosition = skill_poses[skill_count - 1];
+                // Uses the layout position for the visible count; with no visible slot, layout 0.
+                root_skill_slot.localPosition = skill_poses[skill_count == 0 ? 0 : skill_count - 1];
 
-                // Hides the slots past the visible count. With gaps this can also hide visible
-                // slots, because the loop assumes visible slots are packed at the front.
-                for (; skill_count < skill_slots.Length; ++skill_count)
+                // Hides the slots past the three skill slots; slots 0 to 2 were set above.
+                for (int k = 3; k < skill_slots.Length; ++k)
                 {
-                    skill_slots[skill_count].gameObject.SetActive(false);
+                    skill_slots[k].gameObject.SetActive(false);
                 }
             }
 

@@ -38,11 +38,15 @@ namespace GarriNex.MainUI
 			for (int i = 0; i < options.Length; i++)
 			{
 				// Option indices are 1-based, so options[i] shows option i + 1; an empty option
-				// keeps its previous text but is still measured.
+				// has its text cleared but is still measured.
 				GameItemOption itemOption = gameItem.GetItemOption((i + 1));
 				if (itemOption != null)
 				{
 					options[i].Setup(itemOption, gameItem.EnchantedLevel);
+				}
+				else
+				{
+					options[i].txt_option.SetText(string.Empty);
 				}
 				options[i].txt_option.MakeLetters();
 				// Each option line beyond the first adds to additional_line_count, which Setup

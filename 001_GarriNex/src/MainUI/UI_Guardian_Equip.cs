@@ -387,7 +387,9 @@ namespace GarriNex.MainUI
                 Collider col = InputModule.HitCollider(data.pos);
                 if (null != col)
                 {
+                    short down_prev_index = selected_index;
                     down_icon = FindSlot(col);
+                    selected_index = down_prev_index;
                     // A press on a locked slot drops the rune selection and shows a tooltip only
                     // while the touch is held. The tooltip is hidden on release.
                     if (down_icon != null && 
@@ -439,7 +441,9 @@ namespace GarriNex.MainUI
                     Collider col = InputModule.HitCollider(data.pos);
                     if (null != col)
                     {
+                        short up_prev_index = selected_index;
                         UI_Guardian_Item up_icon = FindSlot(col);
+                        selected_index = up_prev_index;
                         // A tap counts only if it is released on the same unlocked slot it started
                         // on. Tapping the selected slot again goes back to the guardian.
                         if (down_icon == up_icon && down_icon.GetSlotType() != UI_Guardian_Item.SlotType.Locked)
@@ -451,6 +455,7 @@ namespace GarriNex.MainUI
                             }
                             else
                             {
+                                FindSlot(col);
                                 selected_slot = down_icon;
                                 OnSelectChanged();
                             }

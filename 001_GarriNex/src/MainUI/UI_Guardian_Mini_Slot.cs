@@ -48,6 +48,8 @@ namespace GarriNex.MainUI
 			{
 				icon.DiscardTexture();
 			}
+
+			guardian = null;
 		}
 
 		public void Setup(Guardian g)

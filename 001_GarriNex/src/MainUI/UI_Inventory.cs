@@ -759,7 +759,7 @@ namespace GarriNex.MainUI
                                 MainControl.instance.GetCharModel().Start_WeaponChange();
 
                             }
-                            else
+                            else if (MainControl.instance != null)
                             {
                                 MainControl.instance.GetCharModel().Start_EquipChange();
                             }
@@ -857,6 +857,7 @@ namespace GarriNex.MainUI
                             }
                             else
                             {
+                                SetUpdateLock(false);
                                 InputModule.LayerDown();
                                 Popup.UI_Popup.Spawn_CommonSendReqError(result.GetString("result"));
                                 yield break;
@@ -924,6 +925,7 @@ namespace GarriNex.MainUI
                             yield return GarriNexSandBox.instance.UseResettingSkillItemReq(target_item.ItemUid, result);
                             if (result.GetString("result") != "ok")
                             {
+                                SetUpdateLock(false);
                                 InputModule.LayerDown();
                                 Popup.UI_Popup.Spawn_CommonSendReqError(result.GetString("result"));
                                 yield break;
@@ -992,6 +994,11 @@ namespace GarriNex.MainUI
                                     // bar.
                                     yield return new WaitForSeconds(1.4f);
 
+                                    SetUpdateLock(false);
+                                    UI_MoneyInfo.instance.SetUpdateLock(false);
+                                }
+                                else
+                                {
                                     SetUpdateLock(false);
                                     UI_MoneyInfo.instance.SetUpdateLock(false);
                                 }

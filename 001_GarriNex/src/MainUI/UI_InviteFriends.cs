@@ -377,8 +377,7 @@ namespace GarriNex.MainUI {
 			total_invited_count.SetText(invited_count.ToString());
 
 			List<RefFriendInvitation.RefFriendInvitation_Record> reward_list = RefFriendInvitation.GetInstance().GetSortedReawrd();
-			// If every tier is reached, next_target_count stays 0 and the float division gives
-			// Infinity or NaN.
+			// If every tier is reached, next_target_count stays 0 and the gauge is shown full.
 			int next_target_count = 0;
 			foreach (RefFriendInvitation.RefFriendInvitation_Record rfr in reward_list)
 			{
@@ -389,7 +388,7 @@ namespace GarriNex.MainUI {
 				}
 			}
 
-			float ratio = (float)invited_count / (float)next_target_count;
+			float ratio = next_target_count > 0 ? (float)invited_count / (float)next_target_count : 1.0f;
 			gauge_invite.SetGauge(ratio);
 		}
 

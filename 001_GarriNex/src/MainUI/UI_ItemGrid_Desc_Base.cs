@@ -117,8 +117,7 @@ namespace GarriNex.MainUI
 					break;
 				}
 
-				// The normal price is multiplied by the stack count, but the sale price below is
-				// not.
+				// The normal price is multiplied by the stack count, as is the sale price below.
 				val = val * gi.Count;
 				this.price_cost_shop.SetText(val.ToString("N0"));
 			}
@@ -178,6 +177,7 @@ namespace GarriNex.MainUI
 						break;
 					}
 					
+					val = val * gi.Count;
 					this.sale_price_cost_shop.SetText(val.ToString("N0"));
 				}
 			}

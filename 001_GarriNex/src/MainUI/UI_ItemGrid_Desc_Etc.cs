@@ -30,8 +30,8 @@ namespace GarriNex.MainUI
 				
 				short item_type_id = game_item.GetItemType();
 				// With the guardian_evolve patch, types 31, 30 and 16 also hide the grade label
-				// alongside type 22. The label is hidden but never re-shown, so reuse on another
-				// type keeps it hidden.
+				// alongside type 22. Other types show the label again, since the panel may be
+				// reused.
 				if(VersionConfig.IsPatchApplied("guardian_evolve"))
 				{
 					if(item_type_id == 22 ||
@@ -43,6 +43,7 @@ namespace GarriNex.MainUI
 					}
 					else
 					{
+						item_type.gameObject.SetActive(true);
 						this.item_type.SetText( game_item.GetItemGradeName() );						
 					}
 				}
@@ -52,6 +53,7 @@ namespace GarriNex.MainUI
 				}
 				else
 				{
+					item_type.gameObject.SetActive(true);
 					this.item_type.SetText( game_item.GetItemGradeName() );					
 				}
 				

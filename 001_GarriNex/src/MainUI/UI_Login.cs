@@ -74,7 +74,7 @@ namespace GarriNex.MainUI
 
 		public void Hide()
 		{
-			MainControl.instance.Start_CreateChar();
+			fader_main.FadeOut();
 		}
 
 		/// <summary>

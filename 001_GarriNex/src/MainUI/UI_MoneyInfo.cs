@@ -89,13 +89,13 @@ namespace GarriNex.MainUI
             // The boost timer below still ticks.
             if (!update_lock)
             {
-                // && binds tighter than ||, so either revision change alone triggers a redraw.
-                // Both revisions are then read, so user and pc_data must both be set by that
-                // point; pc_data is only set in Show.
-                if (user != null && revision_id != user.revision || pc_data != null && pc_revision_id != pc_data.revision)
+                // Either revision change alone triggers a redraw. pc_data is only set in Show and
+                // may be null; then only the user's values are drawn.
+                if (user != null && (revision_id != user.revision || pc_data != null && pc_revision_id != pc_data.revision))
                 {
                     revision_id = user.revision;
-                    pc_revision_id = pc_data.revision;
+                    if (pc_data != null)
+                        pc_revision_id = pc_data.revision;
                     UpdateInfo();
                 }
             }
@@ -137,8 +137,11 @@ namespace GarriNex.MainUI
 			
 			friend_point.SetText( user.FriendshipPoint.ToString( "N0" ) );
 
-			energy.SetText(System.String.Format("{0}/{1}", pc_data.Energy, pc_data.GetMaxEnergy()));
-            rp.SetText(System.String.Format("{0}/{1}", pc_data.Rp, pc_data.GetMaxRP()));
+			if (pc_data != null)
+			{
+				energy.SetText(System.String.Format("{0}/{1}", pc_data.Energy, pc_data.GetMaxEnergy()));
+				rp.SetText(System.String.Format("{0}/{1}", pc_data.Rp, pc_data.GetMaxRP()));
+			}
 
 			RefreshRemainTime();
 		}

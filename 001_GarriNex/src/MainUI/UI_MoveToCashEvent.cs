@@ -54,7 +54,8 @@ namespace GarriNex.MainUI
                 }
                 else
                 { 
-                    cur_event_group.Remove(cur_event_group[selected_group_idx]);
+                    if (cur_event_group.Count > selected_group_idx)
+                        cur_event_group.Remove(cur_event_group[selected_group_idx]);
                     SelectNextEventShop();
                 } 
             }

@@ -64,11 +64,13 @@ namespace GarriNex.MainUI
             List<SandBox.RefNewChallengeModeReward.RefNewChallengeModeReward_Record> rewards = SandBox.RefNewChallengeModeReward.GetInstance().GetByScore(rmg.league, rmg.rank);
 
             // reward rewards
+            ClearSlots(root_reward);
             SetupRewardItems(root_reward, rewards);
 
             List<SandBox.RefNewChallengeModeReward.RefNewChallengeModeReward_Record> attainments = SandBox.RefNewChallengeModeReward.GetInstance().GetByBestScore(rmg.league, rmg.rank);
 
             // attainment rewards
+            ClearSlots(root_attainment);
             SetupRewardItems(root_attainment, attainments);
         }
 
@@ -80,6 +82,19 @@ namespace GarriNex.MainUI
             UI_Booties_Item new_item = new_slot.GetComponent<UI_Booties_Item>();
 
             return new_item;
+        }
+
+        private void ClearSlots(Transform tr_root)
+        {
+            for (int i = tr_root.childCount - 1; i >= 0; i--)
+            {
+                Transform child = tr_root.GetChild(i);
+                if (child != source_slot.transform && child.GetComponent<UI_Booties_Item>() != null)
+                {
+                    child.gameObject.SetActive(false);
+                    GameObject.Destroy(child.gameObject);
+                }
+            }
         }
 
         /// <summary>

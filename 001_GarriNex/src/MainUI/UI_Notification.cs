@@ -303,7 +303,7 @@ public class UI_Notification : AlphaFader {
             return;
         }
         // Any visible badge hides the PvP button. Otherwise it is hidden outside the Square
-        // section or in the Pub. Nothing here shows it.
+        // section or in the Pub, and shown there.
         if(item_achievement.IsVisible() || item_message.IsVisible() || item_quest.IsVisible() || item_skill_point.IsVisible()){
             if(btn_confirm_pvp.gameObject.activeSelf){
                 btn_confirm_pvp.gameObject.SetActive(false);
@@ -316,6 +316,10 @@ public class UI_Notification : AlphaFader {
                     btn_confirm_pvp.gameObject.SetActive(false);
                 }
                 
+            }
+            else if (btn_confirm_pvp.gameObject.activeSelf == false)
+            {
+                btn_confirm_pvp.gameObject.SetActive(true);
             }
             return;
         }

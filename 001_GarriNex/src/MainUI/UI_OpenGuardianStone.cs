@@ -260,9 +260,8 @@ namespace GarriNex.MainUI
 				
 				Effect_Control ec_new = ebp_change.GetComponent<Effect_Control>();
 				Guardian g = guardian_slots[ii].GetGuardian();
-				// For grades other than 4, 5 and 6 no spawn happens, so ar_eff.effect_result still
-				// refers to the previous spawn, and that object is reparented.
-				if (g != null)
+				// Only grades 4, 5 and 6 get a background child effect.
+				if (g != null && g.GetGrade() >= 4 && g.GetGrade() <= 6)
 				{
 					switch (g.GetGrade())
 					{
@@ -514,8 +513,7 @@ namespace GarriNex.MainUI
 
 			TelteLor.InputModule.LayerDown();
 			
-			// On failure the old guardians stay in the slots, but the stone spawn below still
-			// runs.
+			// On failure the old guardians stay in the slots and no new stones are spawned.
 			if (res.GetString("result") == "ok")
 			{
 				List<object> guardians = res.GetArray("_guardians");
@@ -536,6 +534,10 @@ namespace GarriNex.MainUI
 				// Guardians whose uid is not found are skipped, so fewer than eleven can reach
 				// SetGuardians.
 				SetGuardians(new_guardians.ToArray());
+			}
+			else
+			{
+				yield break;
 			}
 			
 			// false skips the camera move, because the camera is already in summon position.

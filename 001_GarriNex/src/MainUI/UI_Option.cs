@@ -90,7 +90,7 @@ public class UI_Option : PopupPanel {
     public Transform btn_root_logout_global;
     public Transform noti_kakao_msg_txt;
 
-    private string[] str_onoff = new string[] {"On", "Off"};
+    private string[] str_onoff = new string[] {"Off", "On"};
 
     public override void Start (){
         base.Start();

@@ -311,6 +311,10 @@ namespace GarriNex.MainUI
 			foreach (var item in slots) {
 				item.gameObject.SetActive(true);
 			}
+			for(int ii = 0; ii < slots.Length - 1; ii++)
+			{
+				slots[ii].MakeEmpty();
+			}
 
 			cur_friend = d.pc_data;
 			cur_guardian = null;
@@ -497,6 +501,12 @@ namespace GarriNex.MainUI
 					{
 						loaded_equip = true;
 						loaded_guardians = true;
+					}
+
+					pc_info = Friends.instance.GetPlayerCharacterByAccountId(account_id);
+					if (pc_info == null) {
+						Debug.LogError("UI_OtherUserInfo - Pc_info is NULL");
+						yield break;
 					}
 				}
 

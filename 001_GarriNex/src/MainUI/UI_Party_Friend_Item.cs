@@ -153,10 +153,10 @@ namespace GarriNex.MainUI
 		{
 			base.Update();
 
-			// Cooldown text updates once per second, and only for rows that have a join record.
+			// Cooldown text updates once per second, and only for rows that have a join record and reference data.
 			if (Time.time >= next_update_time)
 			{
-				if (join_battle_time != null)
+				if (join_battle_time != null && ref_friend != null)
 				{
 					RefreshData();
 

@@ -145,7 +145,9 @@ namespace GarriNex.MainUI
             }
             else
             {
+                loading.gameObject.SetActive(false);
                 TelteLor.InputModule.LayerDown();
+                updating_ranks = false;
                 Popup.UI_Popup.Spawn_CommonSendReqError(result.GetString("result"));
                 yield break;
             }

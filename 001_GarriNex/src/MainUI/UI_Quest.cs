@@ -267,7 +267,7 @@ namespace GarriNex.MainUI
                         continue;
                     if (info.GetType() == typeof(UI_Quest_RewardExp) && rd._reward_exp == null)
                         continue;
-                    if (info.GetType() == typeof(UI_Quest_RewardItemTitle))
+                    if (info.GetType() == typeof(UI_Quest_RewardItemTitle) && rd._GetRewardItemList(GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().Class).Length <= 0)
                         continue;
                     if (info.GetType() == typeof(UI_Quest_Control))
                     {

@@ -49,7 +49,10 @@ namespace GarriNex.MainUI
                 revision_id = -1;
 
                 if (this.qmd == null)
+                {
                     btn_enable = false;
+                    pivot.gameObject.SetActive(false);
+                }
                 else
                     btn_enable = this.qmd.IsVisible();
             }

@@ -258,7 +258,7 @@ namespace GarriNex.MainUI
         IEnumerator _SendPresent(UI_RecallDormantUser.DormantFriendInfo friend_info)
         {
             kakao_result = null;
-            // fi is used only in the blocked-message popup, where it must not be null.
+            // fi is used only in the blocked-message popup; when it is null the character name is shown.
             var fi = SNSFriends.GetAppFriend(friend_info.pc_info.AccountId);
 
             Dictionary<string, string> meta_info = new Dictionary<string, string>();
@@ -312,7 +312,7 @@ namespace GarriNex.MainUI
                 // short at that point.
                 if (kakao_error[0] == "-16" || kakao_error[1] == "Receiver blocked messages")
                 {
-                    var msg = string.Format(MultiLangTable.GetString("POPUP_FRIENDS_SEND_PRESENT_BUT_NOT_KAKAO"), fi.GetNickname());
+                    var msg = string.Format(MultiLangTable.GetString("POPUP_FRIENDS_SEND_PRESENT_BUT_NOT_KAKAO"), fi != null ? fi.GetNickname() : friend_info.pc_info.Name);
                     UI_Popup.Spawn_CommonConfirm(msg);
                 }
                 else

@@ -130,7 +130,7 @@ namespace GarriNex.MainUI
 		
 		/// <summary>
 		/// Only one borrowed guardian is allowed. Registering it marks that entry and resets all
-		/// others to non, which also clears battle locks set in Refrsh.
+		/// others to non, except battle locks set in Refrsh, which are kept.
 		/// </summary>
 		public void RefreshDeckRegisterState(UI_SelectDeck_Item registered_decks)
 		{
@@ -146,7 +146,7 @@ namespace GarriNex.MainUI
 						{
 							i.reg_state = UI_SelectDeck_Item.RegState.registered;
 						}
-						else
+						else if (i.reg_state != UI_SelectDeck_Item.RegState.overlapped)
 						{
 							i.reg_state = UI_SelectDeck_Item.RegState.non;
 						}

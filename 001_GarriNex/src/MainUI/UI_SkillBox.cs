@@ -584,13 +584,13 @@ namespace GarriNex.MainUI
 			
 			List<long> regist_list = player.GetSkillSelected().GetDeck();
 			// The deck is read in order; an entry of 0 is an empty slot. Entry i goes into
-			// deck_skill_slots[i - 1], and only entries with i up to 3 are placed.
+			// deck_skill_slots[i - 1], and only entries with i from 1 to 3 are placed.
 			byte i = 0;
 
             foreach (int j in regist_list)
             {
                 if (j != 0 &&
-                    i <= 3)
+                    i >= 1 && i <= 3)
                 {
 					(deck_skill_slots[i - 1] as UI_Select_Skill_Item).Setup(hpsa.FindSkill(j));
 				}

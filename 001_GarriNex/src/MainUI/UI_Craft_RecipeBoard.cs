@@ -124,6 +124,7 @@ namespace GarriNex.MainUI
         {
             // Without a character model nothing is refreshed, and the old list stays.
             if( MainControl.instance.GetCharModel() == null ) return;
+            if( MainControl.instance.GetCharModel().char_data == null ) return;
 
             // A character switch resets the craft revision so the slots are rebuilt for the new
             // character.

@@ -245,6 +245,7 @@ namespace GarriNex.MainUI
 		{
 			// [ 만약 캐릭터의 유닛 타입이 바뀐다면 초기화 시킴 ]
 			if(MainControl.instance.GetCharModel() == null) return;
+			if(MainControl.instance.GetCharModel().char_data == null) return;
 
 			// When the character model changes, the cached skill data is swapped and the revision
 			// is set to -1 so the next check always rebuilds.

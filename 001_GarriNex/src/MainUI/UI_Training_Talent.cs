@@ -275,6 +275,8 @@ namespace GarriNex.MainUI
         {
             if (MainControl.instance.GetCharModel() == null)
                 return;
+            if (MainControl.instance.GetCharModel().char_data == null)
+                return;
 
             if (cur_character != MainControl.instance.GetCharModel().char_data)
             {

@@ -233,6 +233,11 @@ namespace GarriNex.MainUI
 				yield break;
 			}
 			
+			if( equip_slot.game_item == null )
+			{
+				yield break;
+			}
+			
 			processing = true;
 			InputModule.LayerUp();
 			Debug.Log( ">>>> UnlockSocket Item UID : " + equip_slot.game_item.ItemUid) ;

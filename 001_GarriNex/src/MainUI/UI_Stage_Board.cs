@@ -127,7 +127,7 @@ namespace GarriNex.MainUI
                         items[index] = null;
                     }
                 }
-                else if (!ref_map._IsBoss() && items[index].GetType() == typeof(UI_Stage_Normal_Item_Boss))
+                else if (!ref_map._IsBoss() && (items[index].GetType() == typeof(UI_Stage_Normal_Item_Boss) || items[index].GetType() == typeof(UI_Stage_Normal_Item_Dungeon_Boss)))
                 {
                     GameObject.Destroy(items[index].gameObject);
                     items[index] = null;
@@ -232,13 +232,25 @@ namespace GarriNex.MainUI
                     // goes out of range.
                     SetItem(floor.maps[i].stage - 1, floor.maps[i], floor.maps[i].stage - 1);
                 }
-                else
+                else if (!HasStageAt(i))
                 {
                     HideItem(i);
                 }
             }
 
             return items;
+        }
+
+        private bool HasStageAt(int index)
+        {
+            foreach (var m in floor.maps)
+            {
+                if (m.stage - 1 == index)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -248,7 +260,7 @@ namespace GarriNex.MainUI
         {
             foreach (var item in items)
             {
-                if (item.ref_map.ref_id == ref_id)
+                if (item != null && item.ref_map.ref_id == ref_id)
                 {
                     return item;
                 }

@@ -1626,14 +1626,18 @@ namespace GarriNex.MainUI
             skill_list.Refrsh(DeckSelectState.None, my_deck.decks);
             guardian_list.Refrsh(DeckSelectState.None, my_deck.decks);
 
-            // enter_conditions is rebuilt only here, and only when a map is set. In every other
-            // case it keeps its previous content.
+            // enter_conditions is rebuilt only here when a map is set, and cleared when there is
+            // no map.
             if (VersionConfig.IsPatchApplied("stage_constraints"))
             {
                 if (ref_map != null && VersionConfig.IsPatchApplied("stage_constraints"))
                 {
                     StageConditionSetup();
                     my_deck.PosetConditionSetup(enter_conditions);
+                }
+                else
+                {
+                    enter_conditions.Clear();
                 }
             }
             RefreshGuardianCost();

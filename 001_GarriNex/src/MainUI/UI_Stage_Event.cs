@@ -417,7 +417,7 @@ namespace GarriNex.MainUI
 
                 EventInfo eventInfo = et.event_info;
 
-                if (eventInfo.event_ref_id != refEventid)
+                if (eventInfo != null && eventInfo.event_ref_id == refEventid)
                 {
                     return et;
                 }

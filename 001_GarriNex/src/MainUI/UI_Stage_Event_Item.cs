@@ -138,6 +138,7 @@ namespace GarriNex.MainUI {
 
 			lnked_event_infos = null;
 			event_info = ei;
+			is_available = true;
 			txt_title.SetText(RefGameText.GetName(ei.event_ref_id));
 			txt_effects[0].gameObject.SetActive( false );
 			txt_effects[1].gameObject.SetActive( false );

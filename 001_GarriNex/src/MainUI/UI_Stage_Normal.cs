@@ -784,7 +784,7 @@ public class UI_Stage_Normal : PopupPanel
 							{
 								foreach( UI_Stage_Normal_ItemBase item in items )
 								{
-									if( item.col == col_start )
+									if( item != null && item.col == col_start )
 									{
 										down_item = item;
 										down_item.OnDown();
@@ -1220,7 +1220,7 @@ public class UI_Stage_Normal : PopupPanel
 		
 		foreach( UI_Stage_Normal_ItemBase item in items )
 		{
-			if( item.col == col )
+			if( item != null && item.col == col )
 			{
 				click_item = item;
 				break;
@@ -1283,7 +1283,7 @@ public class UI_Stage_Normal : PopupPanel
 									// A three-second margin is added to the server cooldown before
 									// entry is allowed, so a tap right at the boundary still shows
 									// the description.
-									DateTime dtwaiting = System.DateTime.Parse(uscons.waiting_time);
+									DateTime dtwaiting = (uscons != null) ? System.DateTime.Parse(uscons.waiting_time) : System.DateTime.MinValue;
 							
 									dtwaiting = dtwaiting.AddSeconds(3.0);
 									
@@ -1291,7 +1291,7 @@ public class UI_Stage_Normal : PopupPanel
 									// Entry needs both the cooldown to have passed and at least
 									// one try left. Otherwise the item is only selected to show
 									// its limits.
-									if(dtwaiting <= System.DateTime.UtcNow && uscons.count > 0)
+									if(uscons != null && dtwaiting <= System.DateTime.UtcNow && uscons.count > 0)
 									{
 
 				
@@ -1457,6 +1457,11 @@ public class UI_Stage_Normal : PopupPanel
 										{
 											match = true;
 										}
+										else
+										{
+											UI_Popup.Spawn_CommonAlert(MultiLangTable.GetString("SERR_START_BATTLE_CONDITION_GUARDIAN_TYPE_INVALID"));
+											return;
+										}
 										break;
 									case EventScheduled.ConditionType.Every_Guardian_Count:
 										
@@ -1475,6 +1480,11 @@ public class UI_Stage_Normal : PopupPanel
 										if(cond.condition_param >= num_of_guardian)
 										{
 											match = true;
+										}
+										else
+										{
+											UI_Popup.Spawn_CommonAlert(MultiLangTable.GetString("SERR_START_BATTLE_CONDITION_GUARDIAN_TYPE_INVALID"));
+											return;
 										}
 										break;
 									case EventScheduled.ConditionType.Sum_Guardian_Grade:

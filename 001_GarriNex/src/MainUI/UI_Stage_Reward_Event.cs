@@ -60,8 +60,8 @@ public class UI_Stage_Reward_Event : MonoBehaviour
     }
 	
 	/// <summary>
-	/// Hides every item, then fills from index 0 with available events; more events than items
-	/// would run past the items array.
+	/// Hides every item, then fills from index 0 with available events; events beyond the
+	/// number of items are not shown.
 	/// </summary>
 	public void RefreshEventInfos( MapType type )
 	{
@@ -76,6 +76,8 @@ public class UI_Stage_Reward_Event : MonoBehaviour
 		{
 			// Each event is checked again so ones that just closed are left out.
 			if( event_info.IsAvailable() == false ) continue ;
+			
+			if( index >= items.Length ) break;
 			
 			items[index].Setup( event_info );
 			items[index].gameObject.SetActive( true );

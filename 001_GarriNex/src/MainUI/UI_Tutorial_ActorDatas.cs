@@ -46,7 +46,7 @@ namespace GarriNex.MainUI
         };
         static private UI_Tutorial_Actor[] stone_summon = new UI_Tutorial_Actor[]
         {
-            new TA_FinishBattleV2(TA_FinishBattleV2.StepType.return_town, 0, 100100,1,3),
+            new TA_FinishBattleV2(TA_FinishBattleV2.StepType.return_town, 0, 100100,1,4),
             new TA_CompleteQuest(0,0,1), 
             new TA_AcceptQuest(0,0,1), 
             new TA_NpcMessage(3100040, 3),
@@ -377,7 +377,7 @@ namespace GarriNex.MainUI
 
                    
             // tutorial_data may be null here when the key has no record.
-            return GetRuntimeActor(tutorial_data);
+            return tutorial_data != null ? GetRuntimeActor(tutorial_data) : null;
         }
     }
 }

@@ -486,9 +486,8 @@ public class UI_Equip : PopupPanel {
 				Guardian guard = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(id);
 				deck_slots[count-2].Setup(guard);
 			}
-			else {
-				// With count 0 this would index -1, so the first non-zero deck entry must come
-				// after at least one leading entry.
+			else if(count >= 1 && count <= 2) {
+				// Positions 1 and 2 are the two skill slots; positions 0 and 3 have no slot here.
 				deck_slots[count-1].Setup(active_skills.FindSkill(id));
 			}
 			++ count;

@@ -180,14 +180,14 @@ namespace GarriNex.MainUI
 					if (skill_uid != 0)
 					{
 						// Deck positions above 3 are guardian UIDs, placed two slots lower; for
-						// example, position 4 goes to slot 2. Lower positions are skill IDs,
-						// placed one slot lower.
+						// example, position 4 goes to slot 2. Positions 1 and 2 are skill IDs,
+						// placed one slot lower; positions 0 and 3 have no slot here.
 						if (i > 3)
 						{
 							Guardian g = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(skill_uid);
 							pvp_deck_slots[i - 2].Setup(g);
 						}
-						else
+						else if (i >= 1 && i <= 2)
 						{
 							pvp_deck_slots[i - 1].Setup(active_skills.FindSkill(skill_uid));
 						}
@@ -895,7 +895,7 @@ namespace GarriNex.MainUI
 
 		/// <summary>
 		/// Focuses the first empty guardian slot. If all three are full, it focuses slot 2 when
-		/// first is true; otherwise it keeps the current slot.
+		/// first is true or no slot is current; otherwise it keeps the current slot.
 		/// </summary>
 		public void SetGuardianEmptySlot(bool first)
 		{
@@ -916,7 +916,7 @@ namespace GarriNex.MainUI
 				}
 			}
 
-			if (first)
+			if (first || cur_skill_slot == null)
 			{
 				pvp_deck_slots[2].OnSelected();
 				cur_skill_slot = pvp_deck_slots[2];

@@ -691,7 +691,9 @@ namespace GarriNex.Popup
 		{
 			instance.craft_item_slot_id = slot_id;
 			instance.craft_id = craft_id;
-			instance.OnResult_CraftItem(true);
+			instance.gameObject.SetActive(true);
+			instance.FadeIn();
+			instance.StartCoroutine(instance.OnResult_CraftItem(true));
 		}
 
 		private IEnumerator OnResult_CraftItem(bool confirm)

@@ -176,6 +176,8 @@ namespace GarriNex.Popup
                     }
                     else
                     {
+                        this.btn_ok.gameObject.SetActive(true);
+                        this.btn_cancel.gameObject.SetActive(true);
                         UI_Popup.Spawn_CommonSendReqError(result.GetString("result"));
                     }
                 }
@@ -236,6 +238,7 @@ namespace GarriNex.Popup
         {
             this.touch_down = false;
             this.op_type = ot;
+            this.btn_cancel.gameObject.SetActive(true);
             if (this.op_type == 0)
             {
                 this.btn_ok.gameObject.SetActive(true);

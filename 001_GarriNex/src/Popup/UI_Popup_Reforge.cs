@@ -254,7 +254,7 @@ namespace GarriNex.Popup
 
         /// <summary>
         /// On success the OK button shows and receive_result turns true, so closing only fades out;
-        /// on a failed request the close and confirm buttons stay hidden.
+        /// a failed request fades the popup out.
         /// </summary>
         private IEnumerator OnResult_PopupDecompose(bool confirm)
         {
@@ -292,6 +292,11 @@ namespace GarriNex.Popup
                     effect = spawn_result.effect_result;
                     yield return new WaitForSeconds(effect.animation_length + 1f);
                     Debug.Log("Decompose Item Uid : " + result_item.ItemUid);
+                }
+                else
+                {
+                    instance.receive_result = true;
+                    this.FadeOut();
                 }
                 UI_ForgeItemBox.instance.GetDesc().ShowSmithMenu(true);
             }

@@ -196,6 +196,12 @@ namespace GarriNex.Popup
                             UI_Popup.Spawn_CommonSendReqError(result.GetString("result"));
                             yield break;
                         }
+                        // The skill list is updated without a revision bump, so the skill board
+                        // is told to redraw.
+                        if (UI_Inventory.instance != null)
+                        {
+                            UI_Inventory.instance.skill_board.ResetRevision();
+                        }
                     }
                 }
                 else

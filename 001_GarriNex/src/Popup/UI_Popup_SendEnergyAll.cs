@@ -101,6 +101,10 @@ namespace GarriNex.Popup
 					// Friends who cannot receive energy are skipped one per frame without changing
 					// state.
 					cur_pos++;
+					if( send_list.Length <= cur_pos )
+					{
+						Hide();
+					}
 				}
 			}
 		}

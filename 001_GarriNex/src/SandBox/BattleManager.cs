@@ -2106,11 +2106,11 @@ namespace GarriNex.SandBox
                         ard.IgnoreShield = true;
                         break;
                     case 169:
-                        // Immunity is set when a newly applied effect names this effect type as
-                        // its immune source.
+                        // Immunity is set when a newly applied effect is of the type that this
+                        // effect is immune to.
                         foreach (StatusEffectResult applied_ser in ard.StatusEffect)
                         {
-                            if (applied_ser.immune_by == ser.type)
+                            if (applied_ser.type == ser.immune_by)
                             {
                                 ard.Immunity = true;
                                 break;

@@ -670,12 +670,15 @@ namespace GarriNex.SandBox
             }
             else
             {
-                // When no skill is ready, every non-passive weight forms the range, but this loop
-                // also walks passives, so their weights shift the bands.
+                // When no skill is ready, every non-passive weight forms the range, and passives
+                // are skipped so they never take a band.
                 int pos = Util.IntRandom(0, total_weight - 1);
                 int sum = 0;
                 foreach(MonsterSkill ms in monster_skills)
                 {
+                    if (ms.IsPassive())
+                        continue;
+
                     if(pos < sum + ms.weight)
                     {
                         _reserved_attack_skill = ms;

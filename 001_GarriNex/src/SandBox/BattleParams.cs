@@ -148,7 +148,7 @@ namespace GarriNex.SandBox
             defense = pc.GetLevelData().defense + pc.GetEquips().GetSum_Defense( null == MainControl.instance ? GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleContext().map_ref_id : 0);               // 방어력
             hit_rate = 0;       // 명중력(%)  스킬 보조 스킬로만 명중력이 보완됨
             dodge_rate = pc.DodgeRate;      // 회피(%)
-            double_turn_rate = pc.GetEquips().GetSum_DoubleTurnRate() + pc.GetEquips().GetSum_DoubleTurnRate(); // 연타(속도)%
+            double_turn_rate = pc.GetEquips().GetSum_DoubleTurnRate(); // 연타(속도)%
             reduce_damage_rate = 0; // 받는 공격 데미지 감소 비율
             reduce_damage_value = 0;  // 받는 공격 데미지 감소 값
             reduce_critical_damage_rate = 0; // 받는 치명타 데미지 감소 비율

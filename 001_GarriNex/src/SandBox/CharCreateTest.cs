@@ -235,7 +235,7 @@ namespace GarriNex.SandBox
             }
             else
             {
-                Debug.Log("skill garrinex curve description : " + record_skill_active_training.original_ref_id);
+                Debug.Log("skill garrinex curve description : " + record_skill_garrinex_curve.garrinex_type);
             }
 
 

@@ -32,6 +32,7 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public bool IsAvailable() {
 			int remain_for_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
+			if( remain_for_start < 0 || DateTime.UtcNow > this.end_time ) return false;
 			// A zero min_interval divides by zero and throws here and in the remaining-time
 			// methods.
 			int remain_for_interval = remain_for_start % (this.min_interval * 60);

@@ -248,9 +248,20 @@ namespace GarriNex.SandBox
 
 					byte[] bytes_from_www = www.bytes;
 
-					byte[] decoded_response = Convert.FromBase64String(Encoding.UTF8.GetString(bytes_from_www));
-					byte[] decrypted_response = EncryptUtil.Decrypt(decoded_response, GarriNexConst.GetInstance()._data_encrypt_key);
-					string decompressed_response = Encoding.UTF8.GetString(Ionic.Zlib.GZipStream.UncompressBuffer(decrypted_response));
+					string decompressed_response;
+					try
+					{
+						byte[] decoded_response = Convert.FromBase64String(Encoding.UTF8.GetString(bytes_from_www));
+						byte[] decrypted_response = EncryptUtil.Decrypt(decoded_response, GarriNexConst.GetInstance()._data_encrypt_key);
+						decompressed_response = Encoding.UTF8.GetString(Ionic.Zlib.GZipStream.UncompressBuffer(decrypted_response));
+					}
+					catch (Exception e)
+					{
+						text_result.result_dic.Add("result", "HttpCallFail");
+						text_result.success = false;
+						Debug.LogError("send req [" + message_id + "]- invalid response : " + e.Message);
+						yield break;
+					}
 					int decompressed_size = decompressed_response.Length;
 
 					string[] r = Regex.Split(decompressed_response, "###");
@@ -371,6 +382,8 @@ namespace GarriNex.SandBox
 			}
 
 			sending_msg = true;
+			try
+			{
 
 			WebCallTextResult text_result = new WebCallTextResult();
 
@@ -455,7 +468,11 @@ namespace GarriNex.SandBox
 				}
 			}
 
-			sending_msg = false;
+			}
+			finally
+			{
+				sending_msg = false;
+			}
 		}
 
 		private bool sending_msg = false;

@@ -649,6 +649,10 @@ namespace GarriNex.SandBox
             // skill_type, and it also marks every other cached type stale.
             if (item_option_skill_revision != revision || !item_option_skill_cache.ContainsKey(skill_type))
             {
+                if (item_option_skill_revision != revision)
+                {
+                    item_option_skill_cache.Clear();
+                }
                 item_option_skill_revision = revision;
                 skills = new List<SkillActive>();
 

@@ -39,9 +39,16 @@ namespace GarriNex.SandBox
                 return;
             }
 
-            // Insert shifts later entries instead of replacing the slot. slot_id must be between 0
-            // and the list count, or it throws. A null item is ignored.
-            list_item.Insert(slot_id, gi);
+            // An existing slot is replaced in place. A slot_id at the list count is appended;
+            // beyond it, it throws. A null item is ignored.
+            if (slot_id < list_item.Count)
+            {
+                list_item[slot_id] = gi;
+            }
+            else
+            {
+                list_item.Insert(slot_id, gi);
+            }
             revision++;
         }
 
@@ -100,9 +107,12 @@ namespace GarriNex.SandBox
             {
                 return;
             }
-            // Remove takes the entry out and shifts later slots down. It does not leave a null in
-            // its place.
-            list_item.Remove(gi);
+            // The entry is replaced with a null so later slots keep their positions.
+            int idx = list_item.IndexOf(gi);
+            if (idx >= 0)
+            {
+                list_item[idx] = null;
+            }
             revision++;
         }
 

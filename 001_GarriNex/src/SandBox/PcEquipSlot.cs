@@ -110,6 +110,7 @@ namespace GarriNex.SandBox
 		public void Parse (List<object> equipslot, List<object> items)
 		{
 			item_dic.Clear ();
+			revision ++;
 			foreach (object v in equipslot) {
 				JsonDic a_equipslot_dic = (JsonDic)v;
 				long item_uid = a_equipslot_dic.GetLong ("item_uid");
@@ -118,8 +119,8 @@ namespace GarriNex.SandBox
 				foreach (object item in items) {
 					JsonDic item_dic = (JsonDic)item;
 
-					// Read as int while item_uid is long, so uids beyond int range never match.
-					int an_item_uid = item_dic.GetInt ("item_uid");
+					// Read as long, the same type as item_uid.
+					long an_item_uid = item_dic.GetLong ("item_uid");
 					if (an_item_uid == 0) {
 						continue;
 					}

@@ -85,12 +85,12 @@ namespace GarriNex.SandBox
 
 			foreach(object v in private_shop) {
 				JsonDic private_shop_dic = (JsonDic)v;
-				int item_uid = private_shop_dic.GetInt("item_uid");
+				long item_uid = private_shop_dic.GetLong("item_uid");
 				
 				foreach(object item in items) {
 					JsonDic item_dic = (JsonDic)item;
 					
-					int an_item_uid = item_dic.GetInt("item_uid");
+					long an_item_uid = item_dic.GetLong("item_uid");
 					if ( an_item_uid == 0 ) {
 						continue;
 					}

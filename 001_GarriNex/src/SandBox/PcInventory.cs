@@ -245,7 +245,16 @@ public class PcInventory : BoxedObject
 			}
 
             EraseItem(gi);
-            AddItem(gi);
+            // A stack already present is replaced in place; only a new uid merges into a stack.
+            if (confirmed)
+            {
+                if (0 < gi.Count)
+                    AddItemV1(gi);
+            }
+            else
+            {
+                AddItem(gi);
+            }
 
 			if (confirmed) {
 				gi.ConfirmedItem = true;

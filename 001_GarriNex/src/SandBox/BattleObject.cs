@@ -395,6 +395,8 @@ namespace GarriNex.SandBox
 
             // The sum is recomputed when revision has moved since the last recompute or when this
             // stat type has not been cached yet. Otherwise the cached value is returned.
+            if (this.item_option_stat_revision != this.revision)
+                this.item_option_stat_cache.Clear();
             if (this.item_option_stat_revision != this.revision || 
                 false == this.item_option_stat_cache.ContainsKey(stat_type))
             {

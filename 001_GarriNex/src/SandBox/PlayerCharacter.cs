@@ -1932,6 +1932,12 @@ namespace GarriNex.SandBox
 		public override List<SkillActive> GetItemOptionSkills(int skill_type)
 		{
 			List<SkillActive> skills;
+			if (item_option_skill_revision != revision)
+			{
+				item_option_skill_cache.Clear();
+				item_option_skill_revision = revision;
+			}
+
 			if (item_option_skill_revision != revision || 
 			    false == item_option_skill_cache.ContainsKey(skill_type) ||
 			    MainUI.MainControl.instance != null) 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using TelteLor.MiniJSON;
 using TelteLor;
 
@@ -67,7 +68,7 @@ namespace GarriNex.SandBox
 
 
 		/// <summary>
-		/// A missing name gives 0. double.Parse throws on non-numeric text and follows the current
+		/// A missing name gives 0. double.Parse throws on non-numeric text and uses the invariant
 		/// culture's decimal separator.
 		/// </summary>
 		public double GetDouble(string name)
@@ -77,7 +78,7 @@ namespace GarriNex.SandBox
 				return 0;
 			}
 
-			return double.Parse ((string)r.value);
+			return double.Parse ((string)r.value, CultureInfo.InvariantCulture);
 		}
 
 
@@ -91,7 +92,7 @@ namespace GarriNex.SandBox
 				return 0.0f;
 			}
 			
-			return float.Parse ((string)r.value);
+			return float.Parse ((string)r.value, CultureInfo.InvariantCulture);
 		}
 
 

@@ -157,14 +157,14 @@ namespace GarriNex.SandBox
         }
 
         /// <summary>
-        /// Formats a given string instead of a text id; arguments are wrapped as "^0" value "^3".
+        /// Formats a given string instead of a text id; arguments are wrapped as "^3" value "^0".
         /// </summary>
         public static TextLabel.TextBlock[] GetDesc_TextBlock(string desc_format, Color color_a, Color color_b, params object[] objs)
         {
             string[] objsColor = new string[objs.Length];
             for (int i = 0; i < objs.Length; i++)
             {
-                objsColor[i] = "^0" + objs[i].ToString() + "^3";
+                objsColor[i] = "^3" + objs[i].ToString() + "^0";
 
             }
             string textData = string.Format(desc_format, objsColor);

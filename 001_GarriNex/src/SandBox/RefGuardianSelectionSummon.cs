@@ -133,7 +133,7 @@ namespace GarriNex.SandBox
                                 {
                                     if (guardians.Contains(r) == false)
                                     {
-                                        guardians.Remove(r);
+                                        guardians.Add(r);
                                     }
                                 }
                             }
@@ -166,7 +166,7 @@ namespace GarriNex.SandBox
                                 {
                                     if (guardians.Contains(r) == false)
                                     {
-                                        guardians.Remove(r);
+                                        guardians.Add(r);
                                     }
                                 }
                             }
@@ -245,7 +245,7 @@ namespace GarriNex.SandBox
                                 {
                                     if (guardians.Contains(g) == false)
                                     {
-                                        guardians.Remove(g);
+                                        guardians.Add(g);
                                     }
                                 }
                             }

@@ -46,6 +46,7 @@ namespace GarriNex.SandBox
 			public override void Parse (JsonDic ref_data_row)
 			{
 				this.ref_id=ref_data_row.GetInt("ref_id");
+				if(ref_data_row.ContainsKey("group_id")) this.group_id=ref_data_row.GetInt("group_id");
 				this.type=ref_data_row.GetInt("type");
 				// class_type is optional. When the column is absent, the field keeps its default.
 				if(ref_data_row.ContainsKey("class_type")) this.class_type=ref_data_row.GetInt("class_type");

@@ -36,8 +36,8 @@ namespace GarriNex.SandBox
 		
 		public override void StartParse()
 		{
-			// The max-level map is not cleared, so a reparse keeps earlier maxima.
 			_table_data.Clear();			
+			_max_level_map.Clear();
 		}
 		
 		public override RefDataRecord MakeNewRecord(string key)

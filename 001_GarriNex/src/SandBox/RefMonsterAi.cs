@@ -64,6 +64,7 @@ namespace GarriNex.SandBox
 		public override void StartParse()
 		{
 			_table_data.Clear();
+			_monster_ai_data.Clear();
 		}
 
 		public override RefDataRecord MakeNewRecord(string key)

@@ -32,7 +32,7 @@ namespace GarriNex.SandBox
 
 		/// <summary>
 		/// Picks the row with the largest basis_amount not above _remain_gold; an exact match is
-		/// used directly.
+		/// used directly, and an amount below every basis uses the smallest row.
 		/// </summary>
 		public RefShopNiche_Record GetRefData( byte _coin_type, long _remain_gold, byte _coin_type_to_pay  ) 
 		{	
@@ -50,11 +50,10 @@ namespace GarriNex.SandBox
 				{
 					i = ~i;
 
-					// An amount below every basis wraps to the last, largest row instead of
-					// returning none.
+					// An amount below every basis uses the first, smallest row.
 					if ( i == 0 )
 					{
-						rr = list[list.Count - 1];
+						rr = list[0];
 					}
 					else
 					{

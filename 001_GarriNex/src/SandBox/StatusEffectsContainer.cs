@@ -123,15 +123,11 @@ namespace GarriNex.SandBox
 				List<StatusEffectResult> ser_to_delete = new List<StatusEffectResult>();
 				foreach (StatusEffectResult ser_cur in status_effects_list) {
 					foreach(StatusEffectResult ser_new in status_effect_results) {
-						// OnAdd runs here once for every pair of existing and new entries, and
-						// again below for each new entry.
-						ser_new.OnAdd(updated_status);
-
 						if (ser_cur.type == ser_new.type) {
-							// An existing entry that matches several new entries of its type is
-							// added to the delete list more than once; the extra Remove calls find
-							// nothing.
+							// An existing entry that matches one or more new entries of its type is
+							// added to the delete list once.
 							ser_to_delete.Add (ser_cur);
+							break;
 						}
 					}
 				}

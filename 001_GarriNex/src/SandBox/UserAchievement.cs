@@ -305,9 +305,9 @@ namespace GarriNex.SandBox
                 return false;
             }
 
-            // Counts as complete once the held sequence has reached seq; an id that is not held
-            // returns false.
-            return (udata.sequence >= seq);
+            // Counts as complete once the held sequence has moved past seq, or sits at seq with its
+            // goal reached; an id that is not held returns false.
+            return ((int)udata.sequence > seq) || ((int)udata.sequence == seq && udata.IsCompleted());
         }
 
 

@@ -82,14 +82,14 @@ namespace GarriNex.SandBox
         }
 
         /// <summary>
-        /// Parse writes the backing field directly and skips the RefId setter, so the map data
-        /// isn't rebuilt and revision isn't bumped. Scores are merged by ref id and never removed.
+        /// Parse sets the id through the RefId setter, so the map data is rebuilt and revision
+        /// is bumped. Scores are merged by ref id and never removed.
         /// </summary>
         public void Parse( JsonDic info_dic, List<object> score_array)
         {
             if (info_dic != null)
             {
-                this.challenge_mode_ref_id = info_dic.GetInt("challenge_mode_ref_id");
+                this.RefId = info_dic.GetInt("challenge_mode_ref_id");
                 this.prev_score = info_dic.GetInt("prev_score");
                 this.count = info_dic.GetInt("count");
                 this.recharge_count = info_dic.GetInt("recharge_count");

@@ -27,8 +27,8 @@ namespace GarriNex.SandBox
 
         public void Parse(JsonDic user_pvp_info)
         {
-            // Going through byte keeps only the low 8 bits. Example: 300 becomes 44.
-            guardian_point = (TelteLor.sec_int)(int)(byte)user_pvp_info.GetInt("guardian_point");
+            // Read as a full int, so values above 255 are kept.
+            guardian_point = (TelteLor.sec_int)user_pvp_info.GetInt("guardian_point");
             first_attack = (TelteLor.sec_byte)(byte)user_pvp_info.GetInt("first_attack");
 
             join_count = (TelteLor.sec_int)user_pvp_info.GetInt("join_count");
@@ -45,7 +45,7 @@ namespace GarriNex.SandBox
             last_week_rank = (TelteLor.sec_int)user_pvp_info.GetInt("last_week_rank");
             last_week_top_rate = (TelteLor.sec_double)user_pvp_info.GetDouble("last_week_top_rate");
 
-            // This also wraps above 255.
+            // This wraps above 255.
             remain_reward = (TelteLor.sec_byte)(byte)user_pvp_info.GetInt("remain_reward");
 
             straight_victories = (TelteLor.sec_int)user_pvp_info.GetInt("straight_victories");

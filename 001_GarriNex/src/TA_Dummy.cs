@@ -62,10 +62,12 @@ namespace GarriNex
           return;
         }
 
-        // If nothing matched and the background is not in swipe state, updator stays null and
-        // Update would invoke a null delegate.
+        // If nothing matched and the background is not in swipe state, wait until it reaches
+        // the swipe state.
         if (BgManager.instance.GetStep() == BgManager.Step.Swipe)
           EndActor();
+        else
+          updator = wait_update;
       }
 
       public override void Update()

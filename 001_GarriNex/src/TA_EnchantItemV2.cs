@@ -156,13 +156,9 @@ namespace GarriNex
 
           if (target_item == null)
           {
-            if (items == null ||
-              items.Length == 0)
-            {
-              Debug.LogError("can't find equiped item : " + item_type);
-              EndActor();
-              return;
-            }
+            Debug.LogError("can't find equiped item : " + item_type);
+            EndActor();
+            return;
           }
 
           material_item = null;

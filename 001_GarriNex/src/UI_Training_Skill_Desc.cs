@@ -138,9 +138,9 @@ namespace GarriNex
 				// A skill unlocks once the character's used skill points reach its
 				// learnable_picked_point; e.g. 12 used against a threshold of 10 shows the learn
 				// or upgrade button.
-				if (activate_desc != null) {
-					// skill_active is dereferenced here without a null check, so this block needs
-					// a skill whenever activate_desc is set.
+				if (activate_desc != null && skill_active != null) {
+					// skill_active is dereferenced here, so this block only runs when a skill is
+					// set.
 					if (cur_character.GetSkillActive().GetUsedSkillPoint() >= RefSkillActive.GetInstance().FindSkill(skill_active.GetSkillID()).learnable_picked_point) {
 						btn_add_point2.gameObject.SetActive(true);
 						if (cur_character.PassiveSkillPoint > 0) {
@@ -192,7 +192,7 @@ namespace GarriNex
                         UI_SkillBox.instance.used_point.SetColor(Color.red);
 					}
 				}
-				if (btn_register != null)
+				if (btn_register != null && skill_active != null)
 				{
 					if (desc_type == SkillDescType.Inventory) {
 						List<long> localSkillEquipSetting = 

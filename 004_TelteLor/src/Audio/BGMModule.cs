@@ -71,9 +71,9 @@ public class BGMModule : MonoBehaviour {
 
 	void _PlayBGM( AudioClip clip, bool loop, float delay = 0f) {
 
-		// Asking for the assigned clip returns before play_index changes, so it neither restarts
-		// nor cancels a pending delay.
-		if ( source.clip == clip ) return;
+		// Asking for the assigned clip while it is not fading out returns before play_index
+		// changes, so it neither restarts nor cancels a pending delay.
+		if ( source.clip == clip && !fade_stop ) return;
 
 		// Bumping play_index invalidates any delayed play still waiting.
 		play_index ++;
@@ -99,9 +99,11 @@ public class BGMModule : MonoBehaviour {
 
 	IEnumerator _PlayBGMDelayed( AudioClip clip, bool loop, float delay) {
 
+		int index = delayed_play_index;
+
 		yield return new WaitForSeconds( delay );
 
-		if ( delayed_play_index == play_index ) {
+		if ( index == play_index ) {
 			// Zero delay, so this plays at once.
 			_PlayBGM( clip, loop );
 		}

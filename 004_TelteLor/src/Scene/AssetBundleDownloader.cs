@@ -136,6 +136,9 @@ namespace TelteLor.Scene{
 						fs.Write(buffer,0,len);
 						download_result.percent = receiveSize * 100 / contentLength;
 					}
+					else if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0) {
+						throw new IOException("connection closed before all content was received");
+					}
 					else {
 						requireSleep = true;
 					}

@@ -34,7 +34,7 @@ namespace TelteLor.Scene
 			
 				t.Normalize();
 				Vector3	e = Quaternion.LookRotation(t).eulerAngles;
-				tr.rotation = Quaternion.Euler( new Vector3( e.x ,0, e.y ));
+				tr.rotation = Quaternion.Euler( new Vector3( e.x , e.y, 0));
 
 			}else 
 			{

@@ -136,6 +136,8 @@ namespace TelteLor.UI
             // match, such as after SetFadeIn.
             if (target_color != cur_color || fading)
             {
+                if (faders == null)
+                    this.StartFade();
                 cur_color = Util.MoveTowards(cur_color, target_color, fade_speed * Time.deltaTime);
                 foreach (var ele in faders)
                 {

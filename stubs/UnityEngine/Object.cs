@@ -38,6 +38,12 @@ namespace UnityEngine
 			if (go != null) go.dontDestroy = true;
 		}
 
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			Object[] found = FindObjectsOfType(typeof(T));
+			return found.Length > 0 ? (T)found[0] : null;
+		}
+
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = new List<Object>();

@@ -132,7 +132,10 @@ namespace TelteLor.UI
 
         public static FontManager GetInstance() {
             if (instance == null) {
-                instance = new FontManager();
+                instance = FindObjectOfType<FontManager>();
+                if (instance == null) {
+                    instance = new GameObject("FontManager").AddComponent<FontManager>();
+                }
             }
             return instance;
         }

@@ -198,7 +198,7 @@ namespace TelteLor.UI
                 last_pos = clipper.update_anchor.localPosition;
               }
             } else {
-              if (tr.position == last_pos) {
+              if (tr.position != last_pos) {
                 update_mesh = true;
 
                 last_pos = tr.position;
@@ -470,8 +470,12 @@ namespace TelteLor.UI
           new_mesh = mf.mesh;
         }
       } else {
+        Mesh old_mesh = mf.sharedMesh;
         new_mesh = new Mesh ();
         mf.mesh = new_mesh;
+        if (old_mesh != null && old_mesh.hideFlags == HideFlags.HideAndDontSave) {
+          Object.DestroyImmediate (old_mesh);
+        }
       }
 
       new_mesh.MarkDynamic ();
@@ -638,8 +642,12 @@ namespace TelteLor.UI
           new_mesh = mf.mesh;
         }
       } else {
+        Mesh old_mesh = mf.sharedMesh;
         new_mesh = new Mesh ();
         mf.mesh = new_mesh;
+        if (old_mesh != null && old_mesh.hideFlags == HideFlags.HideAndDontSave) {
+          Object.DestroyImmediate (old_mesh);
+        }
       }
 
       new_mesh.MarkDynamic ();

@@ -276,7 +276,8 @@ public class ScrollBoardControl : BaseControl {
 
 	protected void PostAddRow(ScrollBoardItem new_row) {
 		List<ScrollBoardItem> sub_items = new List<ScrollBoardItem>();
-		sub_items.AddRange(items);
+		if(items != null)
+			sub_items.AddRange(items);
 		sub_items.Add(new_row);
 		items = sub_items.ToArray();
 
@@ -375,6 +376,10 @@ public class ScrollBoardControl : BaseControl {
 					// range so bounces settle back.
 					smooth_scroll_target = Mathf.Clamp(new_pos - last_diff * 10, scroll_start, scroll_end);
 					smooth_scroll = smooth_scroll_target != new_pos;
+				}
+				else {
+					smooth_scroll_target = Mathf.Clamp(scroll_root.localPosition.y, scroll_start, scroll_end);
+					smooth_scroll = smooth_scroll_target != scroll_root.localPosition.y;
 				}
 				
 				scroll_down = false;

@@ -368,6 +368,8 @@ namespace TelteLor.UI
             // Forces LateUpdate to run ClipLetters on the new letters even if the transform did
             // not move.
             tr.hasChanged = true;
+            last_clip_state = ClipState.Invisible;
+            last_clip_state_parent = ClipState.Invisible;
 
             List<LetterMesh> new_letters = new List<LetterMesh>();
             line_size_list.Clear();
@@ -413,6 +415,7 @@ namespace TelteLor.UI
                             {
                                 best_line_width = 0.0f;
                                 cur_width = 0.0f;
+                                pos_space = 0;
                                 continue;
                             }
                             if ( c == ' ' )
@@ -424,9 +427,9 @@ namespace TelteLor.UI
                             {
                                 if ( max_line_width > 0.0f && best_line_width + cur_width + font_size > max_line_width )
                                 {
-                                    // Prefer breaking at the last space seen in this block; the
-                                    // space is replaced by '\n' so the line does not end in a
-                                    // space.
+                                    // Prefer breaking at the last space seen on this line of the
+                                    // block; the space is replaced by '\n' so the line does not
+                                    // end in a space.
                                     if ( pos_space > 0 )
                                     {
                                         org_text_block.text = org_text_block.text.Remove( pos_space, 1 );
@@ -522,7 +525,7 @@ namespace TelteLor.UI
 
                     // Resume at the width already on the current line so line_size_list holds full
                     // line widths across blocks.
-                    cur_width = best_line_width;
+                    cur_width = last_line_width;
                     for ( int n = 0; n < org_text_block.text.Length; ++n )
                     {
                         char c = org_text_block.text[n];
@@ -578,14 +581,15 @@ namespace TelteLor.UI
                         if ( c == '\n' )
                         {
                             cur_width = 0.0f;
+                            pos_space = 0;
                             continue;
                         }
                         if ( c == ' ' )
                             pos_space = n;
                         if ( !font.GetCharacterInfo( c, out CharacterInfo char_info, font_size ) )
                             continue;
-                        // Breaking at pos_space uses the last space anywhere earlier in the
-                        // string, not only on the current line. Once a space has been replaced,
+                        // Breaking at pos_space uses the last space on the current line only.
+                        // Once a space has been replaced,
                         // pos_space is found again on the rescan.
                         if ( max_line_width > 0.0f && cur_width + char_info.width > max_line_width )
                         {
@@ -925,8 +929,11 @@ namespace TelteLor.UI
             }
             else
             {
+                Mesh old_mesh = this.mf.sharedMesh;
                 mesh = new Mesh();
                 this.mf.mesh = mesh;
+                if ( old_mesh != null && old_mesh.hideFlags == HideFlags.HideAndDontSave )
+                    DestroyImmediate( old_mesh );
             }
             if ( vertices.Length > 0 )
             {
@@ -1048,6 +1055,11 @@ namespace TelteLor.UI
             Vector2 uv_end = new Vector2( 1.0f, 1.0f );
 
             mr.enabled = true;
+            if ( clipper == null )
+            {
+                ClipParentLetters();
+                return;
+            }
             new_clip_state = clipper.ClipRect( tr, ref new_begin, ref new_end, ref uv_begin, ref uv_end );
             // When the state stays Clipped, the per-letter clip is skipped and only the parent
             // clipper is checked, so moving inside a partly visible area does not re-clip the
@@ -1110,6 +1122,7 @@ namespace TelteLor.UI
                 if ( new_clip_state == ClipState.Invisible && last_clip_state_parent == ClipState.Invisible )
                 {
                     mr.enabled = false;
+                    update_mesh = false;
                     last_clip_state_parent = new_clip_state;
                     return;
                 }
@@ -1122,9 +1135,10 @@ namespace TelteLor.UI
                     update_mesh = false;
                     return;
                 }
+                update_mesh = true;
                 // If the child clipper lies inside the parent along x, the parent would add
                 // nothing, and the per-letter clip from the child is kept.
-                if ( clipper.GetComponent<BoxCollider>().bounds.max.x <= clipper_parent.GetComponent<BoxCollider>().bounds.max.x &&
+                if ( clipper != null && clipper.GetComponent<BoxCollider>().bounds.max.x <= clipper_parent.GetComponent<BoxCollider>().bounds.max.x &&
                      clipper.GetComponent<BoxCollider>().bounds.min.x >= clipper_parent.GetComponent<BoxCollider>().bounds.min.x )
                     return;
 

@@ -11,6 +11,7 @@ namespace TelteLor.UI
 		private byte[] gauge_type;
 		private Vector3[] scale_value = new Vector3[3];
 		private float[] gauges_ratio = new float[3];
+		private float total_width = -1f;
 
 		public enum AlignH
 		{
@@ -95,7 +96,9 @@ namespace TelteLor.UI
 
 			// The summed width is kept and split by ratio, e.g. widths 1+1+1 with values 2,1,1
 			// give 1.5, 0.75, 0.75.
-			float _x = gauges[0].transform.localScale.x + gauges[1].transform.localScale.x + gauges[2].transform.localScale.x;
+			if (total_width < 0f)
+				total_width = gauges[0].transform.localScale.x + gauges[1].transform.localScale.x + gauges[2].transform.localScale.x;
+			float _x = total_width;
 
 			scale_value[0].Set(
 					_x * gauges_ratio[0],
@@ -150,14 +153,14 @@ namespace TelteLor.UI
 				_value+=gauges_ratio[i];
 				// Parts before the fill point are full, the part holding it gets the remainder
 				// over its share, later parts stay empty.
-				if (_value <= gauge)
+				if (_value <= gauge && gauges_ratio[i] > 0f)
 				{
 					gauges[i].SetGaugeNow(1f);
 				}
 				else
 				{
 					float _v = gauge-(_value-gauges_ratio[i]);
-					if (_v > 0f)
+					if (_v > 0f && gauges_ratio[i] > 0f)
 						gauges[i].SetGaugeNow(_v/gauges_ratio[i]);
 					else
 						gauges[i].SetGaugeNow(0f);
@@ -186,14 +189,14 @@ namespace TelteLor.UI
 			for (int i = 0; i < 3; ++i)
 			{
 				_value+=gauges_ratio[i];
-				if (_value <= gauge)
+				if (_value <= gauge && gauges_ratio[i] > 0f)
 				{
 					gauges[i].SetGaugeNow(1f);
 				}
 				else
 				{
 					float _v = gauge-(_value-gauges_ratio[i]);
-					if (_v > 0f)
+					if (_v > 0f && gauges_ratio[i] > 0f)
 						gauges[i].SetGauge(_v/gauges_ratio[i]);
 					else
 						gauges[i].SetGaugeNow(0f);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using GarriNex.MainUI;
 using GarriNex.Popup;
 using GarriNex.SandBox;
@@ -120,6 +119,28 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(4, Item(9201).Count);
 		Assert.Null(Item(9001));
 	}
+
+	// Two stacks of the energy potion (5 and 3): using one from the first leaves 4 and 3, not the first stack merged into the second.
+	[Fact]
+	public void UsingAPotionFromOneOfTwoStacksKeepsBoth()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		GameServer.GameServerStandIn.Pc server_pc = f.Account.pcs[pc.PcUid];
+		JsonDic first = (JsonDic)server_pc.items.Find(o => ((JsonDic)o).GetInt("ref_id") == 9002);
+		JsonDic second = new JsonDic();
+		second.CopyFrom(first);
+		second["item_uid"] = 777001L;
+		second["count"] = 3;
+		server_pc.items.Add(second);
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		long first_uid = first.GetLong("item_uid");
+		Assert.Equal(5, pc.GetInventory().FindItemByUid(first_uid).Count);
+
+		Assert.Equal("ok", Do(r => f.Client.UsePotionReq(first_uid, r)));
+		Assert.Equal(4, pc.GetInventory().FindItemByUid(first_uid).Count);
+		Assert.Equal(3, pc.GetInventory().FindItemByUid(777001L).Count);
+	}
+
 	[Fact]
 	public void Shops()
 	{
@@ -324,6 +345,19 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(1, Item(9301).Count);
 	}
 
+	// The socket screen's unlock button pressed before an item is set (Show empties the slot): nothing is sent, and input is given back.
+	[Fact]
+	public void SocketUnlockWithNoItemGivesInputBack()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		UI_SocketWork socket = GameServerFixture.Blank(new GameObject("UI_SocketWork").AddComponent<UI_SocketWork>());
+		int layer = TelteLor.InputModule.layer;
+		f.Run(socket.StartCoroutine(socket.OnBtnUnlockSocket()));
+		Assert.Equal(layer, TelteLor.InputModule.layer);
+		Assert.False(socket.IsProcessig);
+		Assert.Equal(0, f.server.CountReceived("open_socket_slot_req"));
+	}
+
 	List<long> Uids(int ref_id)
 	{
 		return user.GetUserGuardianSlot().GetGuardianUidList(ref_id);
@@ -474,17 +508,6 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(new List<long> { 9501, 9502, 9503, 9504 }, listed.ConvertAll(gi => (long)gi.RefId));
 	}
 
-	// The main scene's controller with the character model, which an asset bundle makes.
-	void MainScene()
-	{
-		GameObject scene = new GameObject("MainUI_Simple");
-		scene.SetActive(false);
-		CharModel model = scene.AddComponent<CharModel>();
-		model.char_data = pc;
-		MainControl.instance = scene.AddComponent<MainControl>();
-		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
-	}
-
 	class Label : TelteLor.UI.TextLabel
 	{
 		public string Text { get { return string.Concat(System.Array.ConvertAll(text_blocks, b => b.text)); } }
@@ -497,7 +520,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
 		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
-		MainScene();
+		GameServerFixture.MainScene(pc);
 		// The guardian screen the forge reports to.
 		GameObject box = new GameObject("UI_GuardianBoxV2");
 		box.SetActive(false);
@@ -556,7 +579,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 	public void ChestOpensFromTheInventoryWithAKey()
 	{
 		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
-		MainScene();
+		GameServerFixture.MainScene(pc);
 		new GameObject("camera").AddComponent<Camera>();
 		// The inventory prefab: its grid rows and the chest panel with its three buttons.
 		GameObject prefab = new GameObject("UI_Inventory");
@@ -577,19 +600,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		UI_OpenChest open_chest = GameServerFixture.Blank(new GameObject("UI_OpenChest").AddComponent<UI_OpenChest>(), 1);
 		open_chest.descs = new UI_ItemGrid_Desc_Base[0];
 		open_chest.SendMessage("InitSingleton");
-		UI_Popup popup = GameServerFixture.Blank(new GameObject("UI_Popup").AddComponent<UI_Popup>());
-		popup.buttons = new ButtonControl[4];
-		popup.button_images = new FrameBoard[3];
-		popup.button_texts = new TextLabel[3];
-		popup.button_colors = new Texture[4];
-		for (int i = 0; i < 4; i++)
-			popup.buttons[i] = GameServerFixture.Part<ButtonControl>(popup.transform, i == 1 ? "btn_other" : "btn" + i);
-		for (int i = 0; i < 3; i++)
-		{
-			popup.button_images[i] = GameServerFixture.Part<FrameBoard>(popup.transform, "img" + i);
-			popup.button_texts[i] = GameServerFixture.Part<TextLabel>(popup.transform, "txt" + i);
-		}
-		popup.SendMessage("InitSingleton");
+		UI_Popup popup = GameServerFixture.CommonPopup();
 		int layer = TelteLor.InputModule.layer;
 
 		// The screen opened on the inventory, the chest's slot picked, its Open button pressed.
@@ -622,7 +633,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 	}
 
 	// The guardian screen's growth: the growth board lists the soul stone, the stone picked from it goes in the growth screen's
-	// material slot, and its grow button grows the guardian with it.
+	// material slot, and its grow button grows the guardian with it; a grow the server refuses leaves the screen taking taps, the stone in its slot.
 	[Fact]
 	public void SoulStoneFromTheGrowthBoardGrowsAGuardian()
 	{
@@ -630,7 +641,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.LoadUserGuardianSlotReq(r)));
 		Assert.Equal("ok", Do(r => f.Client.SummonGuardianSelectedReq(3, 1, 7001, r)));
 		Guardian guardian = user.GetUserGuardianSlot().FindByUid(Uids(7001)[0]);
-		MainScene();
+		GameServerFixture.MainScene(pc);
 		int layer = TelteLor.InputModule.layer;
 		new GameObject("camera").AddComponent<Camera>();
 		// The main scene's town (its guardian stand; its own frames off) and HUD, which the guardian screen hides and shows.
@@ -717,8 +728,16 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Same(stone, UI_GuardianEvolution.instance.mat_slots[0].GetGuardianStone());
 		long exp = guardian.Exp;
 		int level = guardian.Level;
+		// Refused: the screen lowers the input layer it raised, and the stone still in its slot grows the guardian on the next press.
+		int before = TelteLor.InputModule.layer;
+		f.server.AnswerNext("grow_guardian_req", "not enough money");
 		UI_GuardianEvolution.instance.btn_growth.ForceClick();
-		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("grow_guardian_req") == 1 && guardian.Exp > exp));
+		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("grow_guardian_req") == 1 && TelteLor.InputModule.layer == before));
+		Assert.Equal(exp, guardian.Exp);
+		Assert.Equal(5, Item(9503).Count);
+		Assert.Same(stone, UI_GuardianEvolution.instance.mat_slots[0].GetGuardianStone());
+		UI_GuardianEvolution.instance.btn_growth.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("grow_guardian_req") == 2 && guardian.Exp > exp));
 		JsonDic sent = f.LastSent("grow_guardian_req");
 		Assert.Equal(guardian.GuardianUid, sent.GetLong("guardian_uid_to_grow"));
 		Assert.Equal(stone.ItemUid, ((JsonDic)Assert.Single(sent.GetArray("array_item_uid_to_be_melted"))).GetLong("item_uid"));
@@ -727,6 +746,36 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(level + 1, guardian.Level);
 		Assert.Equal(4, Item(9503).Count);
 		TelteLor.InputModule.layer = layer;
+	}
+
+	// The event panel slid in hides the menu and the speech list; when its last event ends while it is in, it hides and they come back.
+	[Fact]
+	public void EventPanelEmptiedWhileInShowsTheMenuAgain()
+	{
+		Assert.Equal("ok", Do(r => f.Client.LoadCharacterData(r, null)));
+		foreach (System.Type hud in new[] { typeof(UI_Menu), typeof(UI_SpeechList), typeof(UI_QuestList), typeof(UI_MoveToRaid), typeof(UI_EventNotifier) })
+		{
+			GameObject go = new GameObject(hud.Name);
+			Component part = go.AddComponent(hud);
+			// The menu's and the event panel's fader sits on them, as in their prefabs.
+			if (part is UI_Menu menu)
+				menu.popup_pannel = go.AddComponent<PopupPanel>();
+			if (part is UI_EventNotifier events)
+				events.popup_pannel = go.AddComponent<PopupPanel>();
+			GameServerFixture.Blank(part, 1);
+			if (part is UI_SpeechList speech)
+				speech.icons = System.Array.ConvertAll(new int[8], i => GameServerFixture.Part<UI_SpeechList_Icon>(speech.transform, "icon"));
+			part.SendMessage("InitSingleton");
+		}
+		UI_Menu.instance.Show();
+		UI_SpeechList.instance.Show();
+		UI_EventNotifier notifier = UI_EventNotifier.instance;
+		notifier.gameObject.SetActive(true);
+		notifier.items = new ScrollBoardItem[] { GameServerFixture.Part<UI_EventNotifier_Item>(notifier.transform, "event") };
+		notifier.btn_open.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !UI_Menu.instance.gameObject.activeSelf && !UI_SpeechList.instance.gameObject.activeSelf));
+		notifier.RemoveItem(notifier.items[0]);
+		Assert.True(UI_Menu.instance.gameObject.activeSelf && UI_SpeechList.instance.gameObject.activeSelf);
 	}
 
 	// The removing-item popup takes a guardian's rune off for a 220 (from the rune menu's button) and the sword's gem out for a 221;
@@ -748,7 +797,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.EquipSocketItemReq(true, sword, gem.ItemUid, r)));
 
 		// The guardian screen showing the guardian's runes, its rune menu; the popup.
-		MainScene();
+		GameServerFixture.MainScene(pc);
 		GameObject box = new GameObject("UI_GuardianBoxV2");
 		box.SetActive(false);
 		UI_Guardian_Equip equip = GameServerFixture.Blank(GameServerFixture.Blank(box.AddComponent<UI_GuardianBoxV2>()).equip_manager);

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using GarriNex;
+using GarriNex.MainUI;
 using GarriNex.Popup;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
+using UnityEngine;
 using Xunit;
 
 // Account jobs part 2 through GarriNexSandBox.instance, signed in against the game server's stand-in.
@@ -39,6 +41,7 @@ public partial class AccountJobs2Tests : IDisposable
 	{
 		GarriNex.MainUI.UI_Achievement_Completed.instance = null;
 		GarriNex.MainUI.UI_MoneyInfo.instance = null;
+		GarriNex.MainUI.MainControl.instance = null;
 		TelteLor.UI.AlphaFader.SceneChangeBackButtonLock = false;
 		TelteLor.InputModule.enable_collision = true;
 		f.Dispose();
@@ -131,6 +134,20 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal(0, ctx.map_ref_id);
 	}
 
+	// The money bar shown where no MainControl is (MainControlForTest's scene shows it so): it has no character, and still
+	// draws the user's gold and friendship points.
+	[Fact]
+	public void MoneyBarWithoutMainControlDrawsTheUsersMoney()
+	{
+		new GameObject("camera").AddComponent<Camera>();
+		GameObject bar = new GameObject("UI_MoneyInfo");
+		bar.SetActive(false);
+		UI_MoneyInfo money = GameServerFixture.Blank(bar.AddComponent<UI_MoneyInfo>());
+		user.FriendshipPoint = 1234;
+		money.Show();
+		Assert.True(GameServerFixture.RunUntil(() => money.friend_point.text == "1,234" && money.coin.GetCurValue() == user.Gold));
+	}
+
 	[Fact]
 	public void PvpInfoRankingRevengeAndBattles()
 	{
@@ -179,6 +196,52 @@ public partial class AccountJobs2Tests : IDisposable
 		// Mistake: no rp left to match.
 		f.Account.pcs[pc.PcUid].pc["rp"] = 0;
 		Assert.Equal("not enough rp", Send(r => f.Client.StartPvpBattleV2Step1Req(string.Empty, string.Empty, r)).GetString("result"));
+	}
+
+	// The server refuses the revenge list once: the list screen hides its loading indicator, and its next refresh asks for the list again.
+	[Fact]
+	public void RefusedRevengeListLoadsOnTheNextRefresh()
+	{
+		UI_Popup popup = GameServerFixture.CommonPopup();
+		UI_PvP_Revenge revenge = GameServerFixture.Blank(new GameObject("UI_PvP_Revenge").AddComponent<UI_PvP_Revenge>(), 1);
+		int layer = TelteLor.InputModule.layer;
+
+		f.server.AnswerNext("load_user_pvp_revenge_req", "no pvp info");
+		revenge.Setup();
+		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("load_user_pvp_revenge_req") == 1 && popup.gameObject.activeSelf));
+		Assert.False(revenge.loading.gameObject.activeSelf);
+
+		revenge.SetRefresh();
+		Assert.True(GameServerFixture.RunUntil(() => f.server.CountReceived("load_user_pvp_revenge_req") == 2));
+		TelteLor.InputModule.layer = layer;
+	}
+
+	// The PvP screen shows the saved deck (skills 101, 102, 110 at positions 1 to 3, guardians at 4 and 5): the first two skills
+	// in skill slots 0 and 1, the leader in slot 2 with no skill, the other guardian in slot 3.
+	[Fact]
+	public void PvpDeckSlotsShowTheSavedDeck()
+	{
+		Assert.Equal("ok", Send(r => f.Client.LoadUserGuardianSlotReq(r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.SummonGuardianReq(3, 1, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.SummonGuardianReq(3, 1, r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.LoadPcSkillSelectedReq(r)).GetString("result"));
+		long[] guardians = user.GetUserGuardianSlot().GetDisplayList().ConvertAll(g => g.GuardianUid).ToArray();
+		pc.GetSkillSelected().SetSelectedId(4, guardians[0]);
+		pc.GetSkillSelected().SetSelectedId(5, guardians[1]);
+
+		GameServerFixture.MainScene(pc);
+		UI_PvP pvp = BlankUi<UI_PvP>(false);
+		pvp.pvp_deck_slots = new UI_Select_Skill_Item[5];
+		for (int i = 0; i < 5; i++)
+			pvp.pvp_deck_slots[i] = GameServerFixture.Part<UI_Select_Skill_Item>(pvp.transform, "slot" + i);
+		typeof(UI_PvP).GetMethod("SetRegistedPvpSkill", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(pvp, null);
+
+		Assert.Equal(101, pvp.pvp_deck_slots[0].GetSkillActive().GetSkillID());
+		Assert.Equal(102, pvp.pvp_deck_slots[1].GetSkillActive().GetSkillID());
+		Assert.Null(pvp.pvp_deck_slots[2].GetSkillActive());
+		Assert.Equal(guardians[0], pvp.pvp_deck_slots[2].GetGuardian().GuardianUid);
+		Assert.Equal(guardians[1], pvp.pvp_deck_slots[3].GetGuardian().GuardianUid);
+		Assert.Null(pvp.pvp_deck_slots[4].GetGuardian());
 	}
 
 	[Fact]
@@ -234,9 +297,12 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal(gold0 + 500, user.Gold);
 		Assert.Equal("no reward", Send(r => f.Client.GetChallengeModeRewardReq(r)).GetString("result"));
 
-		// New challenge mode: info, a battle, recharge.
+		// New challenge mode: info (its map, which the challenge entry reads, and the event turn the field reads), a battle, recharge.
 		UserNewChallengeMode nc = user.GetNewChallengeModeInfo();
 		Assert.Equal("ok", Send(r => f.Client.LoadNewChallengeModeInfoReq(r)).GetString("result"));
+		Assert.Equal(1, nc.RefId);
+		Assert.Equal("map_new_challenge_1", nc.RefMap.res_obj);
+		Assert.Equal(10, nc.EventTurn);
 		Assert.Equal(3, nc.RemainCount);
 		Assert.Equal("ok", Send(r => f.Client.StartNewChallengeModeBattleStep1Req(1, r)).GetString("result"));
 		Assert.Equal("map_new_challenge_1", user.GetFieldBattleContext().ref_map_data.res_obj);
@@ -419,6 +485,43 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal("ok", Send(r => f.Client.GetDormancyFriendInvitationEventSendRewardReq("bob", "1", r)).GetString("result"));
 		Assert.Equal(cash + 10, user.Cash);
 		Assert.Equal("no reward", Send(r => f.Client.GetDormancyFriendInvitationEventSendRewardReq("bob", "1", r)).GetString("result"));
+	}
+
+	// Send energy to all with amy first and bob, who already got today's energy, last: amy gets hers, bob is skipped, and the
+	// popup closes and gives the input layer back.
+	[Fact]
+	public void SendEnergyToAllClosesWhenTheLastFriendIsSkipped()
+	{
+		f.server.AddAccount("amy", "Amy", 2);
+		f.server.AddAccount("bob", "Bob", 3);
+		string me = f.Client.GetAccountId();
+		f.server.SendAs("amy", "invite_ingame_friend_req", "friend_account_id", me);
+		f.server.SendAs("bob", "invite_ingame_friend_req", "friend_account_id", me);
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendInvitationListOnceReq(r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.AcceptIngameFriendInvitationReq("amy", "1", r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.AcceptIngameFriendInvitationReq("bob", "1", r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.LoadIngameFriendListOnceReq(r)).GetString("result"));
+		Assert.Equal("ok", Send(r => f.Client.SendEnergyToIngameFriend("bob", "1", r)).GetString("result"));
+		PlayerCharacter amy = Friends.instance.GetPlayerCharacterByAccountId("amy");
+		PlayerCharacter bob = Friends.instance.GetPlayerCharacterByAccountId("bob");
+		Assert.True(amy.CanSendEnergy);
+		Assert.False(bob.CanSendEnergy);
+
+		UI_Popup_SendEnergyAll popup = BlankUi<UI_Popup_SendEnergyAll>();
+		foreach (TelteLor.UI.TextLabel label in popup.GetComponentsInChildren<TelteLor.UI.TextLabel>(true))
+			label.font = new Font();
+		UI_FriendInfo_Item amy_item = BlankUi<UI_FriendInfo_Item>(false);
+		UI_FriendInfo_Item bob_item = BlankUi<UI_FriendInfo_Item>(false);
+		amy_item.gameObject.SetActive(true);
+		bob_item.gameObject.SetActive(true);
+		amy_item.pc_data = amy;
+		bob_item.pc_data = bob;
+		int layer = TelteLor.InputModule.layer;
+		popup.Show(new TelteLor.UI.ScrollBoardItem[] { amy_item, bob_item });
+
+		Assert.True(GameServerFixture.RunUntil(() => TelteLor.InputModule.layer == layer));
+		Assert.False(amy.CanSendEnergy);
+		Assert.Equal(2, f.server.CountReceived("send_energy_to_ingame_friend_req"));
 	}
 
 	[Fact]

@@ -55,6 +55,7 @@ public class BattleTests : IDisposable
 	{
 		ContentConfig.OnLoadContentConfig(Row("pvp_simulation", false, "pvp_record", false));
 		FieldControl.instance = null;
+		UI_MonsterCondition.instance = null;
 		if (f != null) f.Dispose();
 		Engine.Reset();
 	}
@@ -367,6 +368,27 @@ public class BattleTests : IDisposable
 		Assert.Equal(a2.ResultValue, ((JsonDic)list[1]).GetLong("result_value"));
 		user.BattleRecorder.Clear();
 		Assert.Empty(user.BattleRecorder.Records);
+	}
+
+	// FieldControl hides the monster panel on a target change and shows it again at once: Show during the fade-out
+	// fades it back in, and the end of the fade-out does not switch it off.
+	[Fact]
+	public void MonsterConditionShownWhileFadingOutStaysVisible()
+	{
+		UI_MonsterCondition mc = GameServerFixture.Blank(new GameObject("UI_MonsterCondition").AddComponent<UI_MonsterCondition>());
+		mc.SendMessage("InitSingleton");
+		foreach (TelteLor.UI.TextLabel label in mc.GetComponentsInChildren<TelteLor.UI.TextLabel>(true))
+			label.font = new Font();
+		mc.Show();
+		Assert.True(GameServerFixture.RunUntil(() => !mc.IsFadingIn()));
+
+		mc.Hide();
+		Engine.RunFrame();
+		Assert.True(mc.IsFadingOut());
+		mc.Show();
+		Assert.True(GameServerFixture.RunUntil(() => !mc.IsFadingIn() && !mc.IsFadingOut()));
+		Engine.RunFrame();
+		Assert.True(mc.gameObject.activeSelf);
 	}
 
 	[Fact]

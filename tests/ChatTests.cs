@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ChatServer;
 using GarriNex.ChatTest;
 using GarriNex.MainUI;
 using TelteLor.MiniJSON;
+using TelteLor.Net;
 using UnityEngine;
 using Xunit;
 
@@ -33,10 +36,11 @@ public class ChatTests : IDisposable
 		return Engine.RunUntil(() => { Thread.Sleep(1); return done(); }, frames);
 	}
 
-	// UI_Chat_Client as UI_Chat wires it: every message goes to the handle (from the socket's thread too).
+	// UI_Chat_Client as UI_Chat wires it: every message goes to the handle (from the socket's thread too). Deaf, it drops what the server sends.
 	class ChatProbe : UI_Chat_Client
 	{
 		public readonly List<JsonDic> seen = new List<JsonDic>();
+		public volatile bool deaf;
 
 		public Step Now { get { return step; } }
 
@@ -49,6 +53,12 @@ public class ChatTests : IDisposable
 		{
 			lock (seen)
 				return seen.FindLast(m => m.GetString("sub_type") == sub_type && m.GetString(key) == value);
+		}
+
+		protected override void ProcessSinglePacket(ref NetReadPacket packet)
+		{
+			if (!deaf)
+				base.ProcessSinglePacket(ref packet);
 		}
 	}
 
@@ -79,7 +89,7 @@ public class ChatTests : IDisposable
 		}
 	}
 
-	ChatProbe SignedInChat()
+	ChatProbe SignedInChat(bool in_channel = true)
 	{
 		Assert.Equal("ok", f.SignIn());
 		JsonDic result = new JsonDic();
@@ -87,7 +97,8 @@ public class ChatTests : IDisposable
 		ChatProbe c = new GameObject("chat").AddComponent<ChatProbe>();
 		c.Listen();
 		c.Check_n_Connect();
-		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
+		if (in_channel)
+			Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
 		return c;
 	}
 
@@ -133,6 +144,20 @@ public class ChatTests : IDisposable
 		Assert.True(Run(() => c.Find("local_chat", "msg", "in three") != null, 300));
 		Assert.False(other.Got("in three"));
 		other.socket.Shutdown();
+	}
+
+	// A channel change the server never answers times out after 10 seconds; the client then disconnects, connects again 5 seconds later and chats.
+	[Fact]
+	public void UnansweredChannelChangeReconnects()
+	{
+		ChatProbe c = SignedInChat();
+		c.deaf = true;
+		c.TryToChangeChannel(3);
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.WaitReconnect, 600));
+		c.deaf = false;
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.InChannel, 600));
+		c.SendChatMessage("back");
+		Assert.True(Run(() => c.Find("local_chat", "msg", "back") != null, 300));
 	}
 
 	[Fact]
@@ -189,6 +214,26 @@ public class ChatTests : IDisposable
 		Assert.True(bots[0] == null);
 	}
 
+	// Stop pressed while the bots are still being spawned 0.1 s apart: the spawning ends with it, and no bot is left.
+	[Fact]
+	public void ChatTestStopWhileSpawningLeavesNoBots()
+	{
+		GameObject go = new GameObject("chat_test");
+		ChatTestControl control = go.AddComponent<ChatTestControl>();
+		control.server_ip = f.server.Address;
+		control.bot_count = 5;
+		Engine.RunFrame();
+		Engine.PressButton("Start");
+		Engine.RunFrame();
+		Assert.Equal(1, go.transform.childCount);
+
+		Engine.PressButton("Stop");
+		Engine.RunFrame();
+		for (int i = 0; i < 30; i++)
+			Engine.RunFrame();
+		Assert.Equal(0, go.transform.childCount);
+	}
+
 	[Fact]
 	public void DroppedConnectionIsSeenAndHandled()
 	{
@@ -220,5 +265,21 @@ public class ChatTests : IDisposable
 		Assert.True(Run(() => track() && history.LastIndexOf("Certificate Complete : 1") > history.IndexOf("GWAS Login") && history.Contains("GWAS Login"), 300));
 		lock (f.server.Requests)
 			Assert.Equal(2, f.server.Requests.FindAll(r => r.GetString("message_id") == "enter_chat_server_req" && r.GetString("account_id") == f.Client.GetAccountId()).Count);
+	}
+
+	// Nothing listens at the chat address: the user is told the connect failed, not that it succeeded.
+	[Fact]
+	public void RefusedConnectIsReportedAsAFailure()
+	{
+		TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+		closed.Start();
+		f.server.ChatPort = ((IPEndPoint)closed.LocalEndpoint).Port;
+		closed.Stop();
+		ChatProbe c = SignedInChat(in_channel: false);
+		Assert.True(Run(() => c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_FAIL") != null
+			|| c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_SUCCESS") != null, 600));
+		Assert.True(Run(() => c.Now == UI_Chat_Client.Step.WaitReconnect, 300));
+		Assert.NotNull(c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_FAIL"));
+		Assert.Null(c.Find("client_system", "msg", "CHAT_MESSAGE_CONNECT_SUCCESS"));
 	}
 }

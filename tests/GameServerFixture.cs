@@ -5,6 +5,8 @@ using System.IO;
 using System.Reflection;
 using GameServer;
 using GarriNex;
+using GarriNex.MainUI;
+using GarriNex.Popup;
 using GarriNex.SandBox;
 using TelteLor.MiniJSON;
 using TelteLor.Scene;
@@ -58,6 +60,36 @@ public class GameServerFixture : IDisposable
 		if (typeof(Component).IsAssignableFrom(fi.FieldType) && !fi.FieldType.IsAbstract)
 			return depth > 0 ? Blank(part.AddComponent(fi.FieldType), depth - 1) : part.AddComponent(fi.FieldType);
 		return null;
+	}
+
+	// The main scene's controller with the character model, which an asset bundle makes.
+	public static void MainScene(PlayerCharacter pc)
+	{
+		GameObject scene = new GameObject("MainUI_Simple");
+		scene.SetActive(false);
+		CharModel model = scene.AddComponent<CharModel>();
+		model.char_data = pc;
+		MainControl.instance = scene.AddComponent<MainControl>();
+		typeof(MainControl).GetField("cur_char_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainControl.instance, model);
+	}
+
+	// The common popup of the main scene, with its buttons, their images and texts.
+	public static UI_Popup CommonPopup()
+	{
+		UI_Popup popup = Blank(new GameObject("UI_Popup").AddComponent<UI_Popup>());
+		popup.buttons = new ButtonControl[4];
+		popup.button_images = new FrameBoard[3];
+		popup.button_texts = new TextLabel[3];
+		popup.button_colors = new Texture[4];
+		for (int i = 0; i < 4; i++)
+			popup.buttons[i] = Part<ButtonControl>(popup.transform, i == 1 ? "btn_other" : "btn" + i);
+		for (int i = 0; i < 3; i++)
+		{
+			popup.button_images[i] = Part<FrameBoard>(popup.transform, "img" + i);
+			popup.button_texts[i] = Part<TextLabel>(popup.transform, "txt" + i);
+		}
+		popup.SendMessage("InitSingleton");
+		return popup;
 	}
 
 	public readonly GameServerStandIn server = new GameServerStandIn();

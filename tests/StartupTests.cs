@@ -29,7 +29,7 @@ public class StartupTests : IDisposable
 		AssetBundleCache.instance = null;
 		EnterToMain_Startup.instance = null;
 		string dir = Path.GetDirectoryName(Path.GetDirectoryName(SourceFile()));
-		StartupControl.asset_url = "file://" + Path.Combine(dir, "001_GarriNex", "StreamingAssets", "asset_bundles");
+		StartupControl.asset_url = "file://" + Path.Combine(dir, "GarriNex", "StreamingAssets", "asset_bundles");
 		Engine.SceneLoading += delegate(string scene)
 		{
 			if (scene != "Startup")

@@ -2,10 +2,10 @@ using TelteLor;
 using UnityEngine;
 using Xunit;
 
-// 002_part's sprite-sheet effects and SpawnTest, 003_part's DelayStart, on the engine stand-in.
-public class Part002_003Tests : System.IDisposable
+// The scripts outside a namespace: the sprite-sheet effects, SpawnTest and DelayStart, on the engine stand-in.
+public class GlobalScriptTests : System.IDisposable
 {
-	public Part002_003Tests() { Engine.Reset(); }
+	public GlobalScriptTests() { Engine.Reset(); }
 	public void Dispose() { Engine.Reset(); }
 
 	static T Add<T>(string name) where T : Component

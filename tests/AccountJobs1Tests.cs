@@ -101,9 +101,9 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal("ok", Do(r => f.Client.WithdrawItemReq(potion, r)));
 		Assert.Null(user.GetStorage().FindItemByUid(potion));
 		Assert.Equal("ok", Do(r => f.Client.StoreItemReq(potion, r)));
-		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(2, potion, r)));
+		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(UI_Popup.BACK_INVEN_STO, potion, r)));
 		Assert.Null(user.GetStorage().FindItemByUid(potion));
-		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(1, Item(9101).ItemUid, r)));
+		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(UI_Popup.BACK_INVEN, Item(9101).ItemUid, r)));
 		Assert.Null(Item(9101));
 
 		// Slots bought with cash: 10 each from ref_config.
@@ -850,7 +850,7 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(gem.ItemUid, Item(9401).ItemUid);
 
 		// The removing items broken, the rune set again: the popup shows "0/1", confirm sends nothing and it stays open.
-		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(1, Item(220).ItemUid, r)));
+		Assert.Equal("ok", Do(r => f.Client.BreakItemReq(UI_Popup.BACK_INVEN, Item(220).ItemUid, r)));
 		Assert.Equal("ok", Do(r => f.Client.EquipRuneItemReq(guardian.GuardianUid, rune.ItemUid, 1, r)));
 		UI_Popup_UnEquipItem.Spawn_UnEquipGuardianRune(guardian.GuardianUid, 1);
 		Assert.Equal("0/1", popup.item_slot.stock_count.text);

@@ -13,7 +13,7 @@ using TelteLor.UI;
 using UnityEngine;
 using Xunit;
 
-// The TelteLor framework (004) on the engine stand-in's GameObjects and frame loop.
+// The TelteLor framework on the engine stand-in's GameObjects and frame loop.
 public class TelteLorTests : IDisposable
 {
 	public TelteLorTests() { Engine.Reset(); InputModule.layer = 0; }
@@ -115,7 +115,7 @@ public class TelteLorTests : IDisposable
 		Assert.NotEqual(EncryptUtil.ComputeHash("a"), EncryptUtil.ComputeHash("b"));
 		Assert.Equal("TFU=", EncryptUtil.FromXor("TFU="));
 
-		string path = Path.Combine(Path.GetTempPath(), "t1_json_" + Guid.NewGuid());
+		string path = Path.Combine(Path.GetTempPath(), "teltelor_json_" + Guid.NewGuid());
 		JsonDic dic = new JsonDic();
 		dic.Add("lobby", 3);
 		dic.WriteToFile(path, "key");
@@ -430,7 +430,7 @@ public class TelteLorTests : IDisposable
 	[Fact]
 	public void AssetManagerDownloadsUnzipsCachesAndLoadsABundle()
 	{
-		Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "t1_cache_" + Guid.NewGuid());
+		Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "teltelor_cache_" + Guid.NewGuid());
 		AssetManager.PrepareSingleton("bundle key");
 		AssetManager am = AssetManager.GetInstance();
 		string root = AssetBundleCache.instance.GetCacheRoot();
@@ -502,8 +502,8 @@ public class TelteLorTests : IDisposable
 	[Fact]
 	public void PictureDataManagerLoadsAPictureThroughWWWAndCachesIt()
 	{
-		Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "t1_pic_" + Guid.NewGuid());
-		string png = Path.Combine(Path.GetTempPath(), "t1_" + Guid.NewGuid() + ".png");
+		Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "teltelor_pic_" + Guid.NewGuid());
+		string png = Path.Combine(Path.GetTempPath(), "teltelor_" + Guid.NewGuid() + ".png");
 		File.WriteAllBytes(png, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 3, 0, 0, 0, 2, 8, 6, 0, 0, 0 });
 		PictureDataManager.PrepareSingleton();
 		PictureData pd = PictureDataManager.GetPictureData("file://" + png, "p1.png", null);

@@ -115,7 +115,7 @@ namespace GameServer
 			return new JsonDic();
 		}
 
-		// The first character gets its class's items and skills from the shipped tables: equipment
+		// A new character gets its class's items and skills from the shipped tables: equipment
 		// in its slot (slot id = item type), the rest in the inventory.
 		JsonDic CreatePc(Account a, JsonDic req)
 		{

@@ -24,8 +24,8 @@ namespace GarriNex
 
         public static void PrepareSingleton()
         {
-            GameObject obj = new GameObject();
-            instance = obj.AddComponent<ADX_Control>();
+            GameObject go = new GameObject();
+            instance = go.AddComponent<ADX_Control>();
         }
         void Start()
         {

@@ -90,9 +90,8 @@ namespace GarriNex
             TimeSpan diff = complete_time - DateTime.UtcNow;
             float min_per_cash = (float)RefConfig.GetInstance().GetDouble("min_per_cash");
 
-            int cash = Mathf.CeilToInt((float)diff.TotalMinutes / min_per_cash);
 
-            return cash;
+            return Mathf.CeilToInt((float)diff.TotalMinutes / min_per_cash);
         }
 
         public string GetIconTexture()

@@ -423,9 +423,9 @@ namespace GarriNex {
 	public static void WriteEvent_Hero(byte class_type) {
 		string design_name = "Guardian:Unknown 5...";
 		switch (class_type) {
-		case 1: design_name = "Hero:Created:Warrior";		break;
-		case 2: design_name = "Hero:Created:Archer";		break;
-		case 3: design_name = "Hero:Created:Sorceress";	break;
+		case (byte)ClassType.WARRIOR: design_name = "Hero:Created:Warrior";		break;
+		case (byte)ClassType.ARCHER: design_name = "Hero:Created:Archer";		break;
+		case (byte)ClassType.SORCERESS: design_name = "Hero:Created:Sorceress";	break;
 		}
 		GA.API.Design.NewEvent(design_name);
 	}

@@ -14,8 +14,7 @@ namespace GarriNex {
 			// instance is fetched on every call.
 			AndroidJNI.AttachCurrentThread();
 			AndroidJavaClass plugin_class = new AndroidJavaClass("com.evlerel.Common.GStoneCommon");
-			AndroidJavaObject plugin_ins = plugin_class.CallStatic<AndroidJavaObject>("GetPluginInstance");
-			return plugin_ins;
+			return plugin_class.CallStatic<AndroidJavaObject>("GetPluginInstance");
 		}
 		
 		private static void _gcm_setcallback(string name) {

@@ -1412,7 +1412,7 @@ namespace GarriNex
                 JsonDic prev_member_result = new JsonDic();
 
                 // Format for the game server: member number, then ":hsp".
-                prev_member_list.Add(((long)remap_account.prevMemberNo).ToString() + ":hsp");
+                prev_member_list.Add(remap_account.prevMemberNo.ToString() + ":hsp");
 
                 bool select_result = false;
                 yield return SandBox.GarriNexSandBox.instance.LoadExistingFriendInfoReq(prev_member_list, prev_member_result);
@@ -1420,21 +1420,21 @@ namespace GarriNex
                 if (prev_member_result.GetString("result") == "ok")
                 {
                     prev_member_result.Clear();
-                    yield return SandBox.GarriNexSandBox.instance.LoadFriendInfoGuardiansReq(((long)remap_account.prevMemberNo).ToString(), "hsp", prev_member_result);
+                    yield return SandBox.GarriNexSandBox.instance.LoadFriendInfoGuardiansReq(remap_account.prevMemberNo.ToString(), "hsp", prev_member_result);
                     if (prev_member_result.GetString("result") == "ok")
                     {
-                        yield return StartCoroutine(Popup.UI_Popup_RemapAccount.instance.Spawn(((long)remap_account.prevMemberNo).ToString()));
+                        yield return StartCoroutine(Popup.UI_Popup_RemapAccount.instance.Spawn(remap_account.prevMemberNo.ToString()));
                         select_result = Popup.UI_Popup_RemapAccount.instance.select_result;
                     }
                     else
                     {
-                        UnityEngine.Debug.LogError("can't find existing guardians : " + ((long)remap_account.prevMemberNo).ToString()  );
+                        UnityEngine.Debug.LogError("can't find existing guardians : " + remap_account.prevMemberNo.ToString()  );
                         select_result = false;
                     }
                 }
                 else
                 {
-                    UnityEngine.Debug.LogError("can't find existing user : " + ((long)remap_account.prevMemberNo).ToString());
+                    UnityEngine.Debug.LogError("can't find existing user : " + remap_account.prevMemberNo.ToString());
                     select_result = false;
                 }
 

@@ -13,8 +13,8 @@ namespace GarriNex
 
         public static void PrepareSingleton()
         {
-            GameObject obj = new GameObject();
-            instance = obj.AddComponent<Upsight_Control>();
+            GameObject go = new GameObject();
+            instance = go.AddComponent<Upsight_Control>();
         }
 
         public static void WriteEvent_Business(string item_code, int product_ref_id)

@@ -128,8 +128,7 @@ namespace GarriNex.SandBox
 		/// <returns></returns>
 		public long GetLeaderGuardianUid()
 		{
-			List<long> t = GetDeck();
-            return t[4];
+            return GetDeck()[4];
 		}
 
 		/// <summary>
@@ -138,8 +137,7 @@ namespace GarriNex.SandBox
 		/// <returns></returns>
 		public Guardian GetLeaderGuardian()
 		{
-			List<long> t = GetDeck();
-			return UserGuardianSlot.instance.FindByUid(t[4]);
+			return UserGuardianSlot.instance.FindByUid(GetDeck()[4]);
 		}
 
 		/// <summary>
@@ -148,8 +146,7 @@ namespace GarriNex.SandBox
 		/// <returns></returns>
 		public Guardian GetSubGuardian1()
 		{
-			List<long> t = GetDeck();
-			return UserGuardianSlot.instance.FindByUid(t[5]);
+			return UserGuardianSlot.instance.FindByUid(GetDeck()[5]);
 		}
 
 		/// <summary>
@@ -158,35 +155,34 @@ namespace GarriNex.SandBox
 		/// <returns></returns>
 		public Guardian GetSubGuardian2()
 		{
-			List<long> t = GetDeck();
-			return UserGuardianSlot.instance.FindByUid(t[6]);
+			return UserGuardianSlot.instance.FindByUid(GetDeck()[6]);
 		}
 
 		public int GetValidGuardianCount()
 		{
-			int num = 0;
+			int count = 0;
 
 			List<long> t = GetDeck();
 			for (int i = 4; i < 8; i++) {
 				Guardian g = UserGuardianSlot.instance.FindByUid(t[i]);
 				if (g != null) {
-					num++;	
+					count++;	
 				}
 			}
-			return num;
+			return count;
 		}
 		
 		public int GetValidSkillCount()
 		{
-			int num = 0;
+			int count = 0;
 			
 			List<long> t = GetDeck();
 			for (int i = 1; i < 4; i++) {
 				if (t[i] != 0) {
-					num++;	
+					count++;	
 				}
 			}
-			return num;
+			return count;
 		}
 		
 		public bool IsSelectedSkillId(long skill_ref_id)

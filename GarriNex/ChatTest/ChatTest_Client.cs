@@ -185,7 +185,7 @@ namespace GarriNex.ChatTest
                         break;
 
                     //process channel message
-                    int process_count = (int)chat_data.chat_list.Count;
+                    int process_count = chat_data.chat_list.Count;
                     for (var i = 0; i < process_count; ++i)
                     {
                         string m = chat_data.chat_list.Dequeue();
@@ -227,7 +227,7 @@ namespace GarriNex.ChatTest
                         break;
 
                     //process channel message
-                    int process_count = (int)chat_data.chat_list.Count;
+                    int process_count = chat_data.chat_list.Count;
                     for (var i = 0; i < process_count; ++i)
                     {
                         string m = chat_data.chat_list.Dequeue();
@@ -297,7 +297,7 @@ namespace GarriNex.ChatTest
             while (conn_status._try_changing_channel)
             {
                 //process channel message
-                int process_count = (int)chat_data.chat_list.Count;
+                int process_count = chat_data.chat_list.Count;
                 for (var i = 0; i < process_count; ++i)
                 {
                     string m = chat_data.chat_list.Dequeue();
@@ -378,7 +378,7 @@ namespace GarriNex.ChatTest
                     break;
 
                 //process channel message
-                int process_count = (int)chat_data.chat_list.Count;
+                int process_count = chat_data.chat_list.Count;
                 for (var i = 0; i < process_count; ++i)
                 {
                     string m = chat_data.chat_list.Dequeue();

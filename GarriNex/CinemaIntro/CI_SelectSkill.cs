@@ -115,15 +115,15 @@ public class CI_SelectSkill : UI_SelectSkill
 
 
             // 종류별 스킬 아이콘 세팅
-            if (cur_pc.Class == 1)
+            if (cur_pc.Class == (byte)ClassType.WARRIOR)
             {
                 pc_icons[i].icon.SetTexture(warrior_skill_icons[i]);
             }
-            else if (cur_pc.Class == 2)
+            else if (cur_pc.Class == (byte)ClassType.ARCHER)
             {
                 pc_icons[i].icon.SetTexture(archer_skill_icons[i]);
             }
-            else if (cur_pc.Class == 3)
+            else if (cur_pc.Class == (byte)ClassType.SORCERESS)
             {
                 pc_icons[i].icon.SetTexture(wizard_skill_icons[i]);
             }

@@ -217,8 +217,7 @@ namespace GarriNex.Effect{
 		/// Counts active Effect_HitEvent children only.
 		/// </summary>
 		public int GetHitEventCount() {
-			Effect_HitEvent[] groupset = GetComponentsInChildren<Effect_HitEvent>();
-			return groupset.Length;
+			return GetComponentsInChildren<Effect_HitEvent>().Length;
 		}
 		
 	
@@ -535,8 +534,7 @@ namespace GarriNex.Effect{
 
 		private static Effect_BasicParam MakeOne(GameObject source) {
 			GameObject new_o = GameObject.Instantiate(source) as GameObject;
-			Effect_BasicParam result = new_o.GetComponent<Effect_BasicParam>();
-			return result;		
+			return new_o.GetComponent<Effect_BasicParam>();		
 		}
 
 		static public Effect_BasicParam Spawn(GameObject source, Transform a, Transform t, GarriNex.SandBox.AttackResult ar) {

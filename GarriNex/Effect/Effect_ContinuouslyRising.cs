@@ -69,13 +69,13 @@ namespace GarriNex.Effect{
 			
 			// Copies needed to cover the distance, rounded up, e.g. 10 units at 3 per step gives
 			// 4.
-			int num = Mathf.CeilToInt(dist.magnitude / Mathf.Abs(delta_distance));
+			int clone_count = Mathf.CeilToInt(dist.magnitude / Mathf.Abs(delta_distance));
 			
 			// End time is the last clone's extra delay plus the longest animation.
-			end_time = Time.time + (num * delta_time) + CalcAnimationLength(obj_source);
+			end_time = Time.time + (clone_count * delta_time) + CalcAnimationLength(obj_source);
 			
-			instances = new Transform[num];
-			for (int i = 0; i < num; i++) {
+			instances = new Transform[clone_count];
+			for (int i = 0; i < clone_count; i++) {
 				GameObject go = GameObject.Instantiate(obj_source.gameObject) as GameObject;
 				go.gameObject.SetActive(true);
 				Transform clone = go.transform;

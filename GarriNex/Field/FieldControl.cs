@@ -379,7 +379,7 @@ public class FieldControl : MonoBehaviour
         else
         {
             // One of the two normal field tracks is picked at random for each battle.
-            yield return AssetManager.Load((string)Util.RandomSelect(new string[] { "field@normal01", "field@normal02" }), typeof(AudioClip), AssetType.etc, ar);
+            yield return AssetManager.Load(Util.RandomSelect(new string[] { "field@normal01", "field@normal02" }), typeof(AudioClip), AssetType.etc, ar);
         }
         this.bgm_normal = ar.obj_result as AudioClip;
 
@@ -400,7 +400,7 @@ public class FieldControl : MonoBehaviour
     {
         Debug.Log("fieldcontrol : start");
 
-        GarriNexSandBox.instance.GetGameUserInfo().TipProcess = 0;
+        GarriNexSandBox.instance.GetGameUserInfo().TipProcess = (int)TipProcess.TipProcess_None;
 
         // Only in the editor, and only when no character is loaded, does it log in through the
         // full request chain before continuing.
@@ -886,14 +886,14 @@ public class FieldControl : MonoBehaviour
             for (int i = 0; i < 3; i++)
             {
                 FieldGuardian g = null;
-                FieldGuardian go = null;
+                FieldGuardian opp_g = null;
                 if (i < this.guardians.Length)
                 {
                     g = this.guardians[i];
                 }
                 if (i < this.pvp_opponent_guardians.Length)
                 {
-                    go = this.pvp_opponent_guardians[i];
+                    opp_g = this.pvp_opponent_guardians[i];
                 }
 
                 if (null != g)
@@ -908,13 +908,13 @@ public class FieldControl : MonoBehaviour
                     Effect_BasicParam eb = new_effect.GetComponent<Effect_BasicParam>();
                     eb.SetDestroyTime(Time.time + eb.animation_length);
                 }
-                if (null != go)
+                if (null != opp_g)
                 {
-                    go.gameObject.SetActive(true);
+                    opp_g.gameObject.SetActive(true);
 
                     GameObject new_effect = GameObject.Instantiate(this.guardian_spawn_effect.gameObject) as GameObject;
                     new_effect.gameObject.SetActive(true);
-                    new_effect.transform.position = go.transform.position;
+                    new_effect.transform.position = opp_g.transform.position;
                     new_effect.transform.rotation = Quaternion.Euler(0, -90, 0);
 
                     Effect_BasicParam eb = new_effect.GetComponent<Effect_BasicParam>();
@@ -1210,15 +1210,15 @@ public class FieldControl : MonoBehaviour
         }
 
         // 튜토리얼 퀘스트 검색
-        QuestMainData quest_state0 = UserQuest.GetInstance().GetQuestMainData(1);
+        QuestMainData tutorial_quest = UserQuest.GetInstance().GetQuestMainData(1);
         // 튜토리얼 퀘스트가 없으면 스피치 실행 no
-        if (null == quest_state0)
+        if (null == tutorial_quest)
         {
             return false;
         }
 
         // 튜토리얼 퀘스트가 완료됨? Yes:no speech
-        if (false == quest_state0.IsPerforming())
+        if (false == tutorial_quest.IsPerforming())
         {
             return false;
         }
@@ -1244,7 +1244,7 @@ public class FieldControl : MonoBehaviour
         QuestSubData quest_data = null;
         // A sub-quest tied to the map is looked up first. Only if none is found are per-monster
         // sub-quests tried, in squad order, and the first match wins.
-        quest_data = quest_state0.FindAssocSub(101, this.battle_context.map_ref_id, 0);
+        quest_data = tutorial_quest.FindAssocSub(101, this.battle_context.map_ref_id, 0);
 
         if (null == quest_data)
         {
@@ -1253,7 +1253,7 @@ public class FieldControl : MonoBehaviour
             {
                 if (m.GetBattleMonsterInfo().ShowSkillDescMob)
                 {
-                    quest_data = quest_state0.FindAssocSub(100, this.battle_context.map_ref_id, m.GetBattleMonsterInfo().RefId);
+                    quest_data = tutorial_quest.FindAssocSub(100, this.battle_context.map_ref_id, m.GetBattleMonsterInfo().RefId);
                     if (null != quest_data)
                     {
                         break;
@@ -1272,7 +1272,7 @@ public class FieldControl : MonoBehaviour
         if (m_step == 0)
         {
             // 퀘스트 또는 기존 퀘스트 본문에 대사(?)가 비었으면  speech no
-            if (quest_state0._ref_quest_main._scripts.Length <= 0)
+            if (tutorial_quest._ref_quest_main._scripts.Length <= 0)
             {
                 return false;
             }
@@ -1286,7 +1286,7 @@ public class FieldControl : MonoBehaviour
             UI_MonsterCondition.instance.Hide();
             UI_SelectBattleEnv.instance.Hide();
             //대사 실행
-            AppControl.instance.StartCoroutine(UI_QuestScript.instance.ProcessQuestScript(quest_state0, this.speech_monster));
+            AppControl.instance.StartCoroutine(UI_QuestScript.instance.ProcessQuestScript(tutorial_quest, this.speech_monster));
             return true;
         }
 
@@ -2406,7 +2406,7 @@ public class FieldControl : MonoBehaviour
             {
                 if (VersionConfig.IsPatchApplied("goblin_shop") && pc_data.GetGoblinShop().GetRareShop() != null && pc_data.GetGoblinShop().GetRareShop().isOpend())
                 {
-                    GarriNexSandBox.instance.GetGameUserInfo().TipProcess = 20;
+                    GarriNexSandBox.instance.GetGameUserInfo().TipProcess = (int)TipProcess.TipProcess_OpenGoblinShopRare;
                 }
 
                 yield return GarriNexSandBox.instance.FieldBattleFinishedReq(this.GetBattleTurnAllCount(), result);
@@ -2415,7 +2415,7 @@ public class FieldControl : MonoBehaviour
                     if (VersionConfig.IsPatchApplied("stage_trophy"))
                     {
                         // Trophy counts are read only for map types 2 and 3.
-                        if (this.ref_map_data.map_type == 2 || this.ref_map_data.map_type == 3)
+                        if (this.ref_map_data.map_type == Map.MapTypeEnum.FieldMap || this.ref_map_data.map_type == Map.MapTypeEnum.FieldMapEpic)
                         {
                             this.current_trophy_count = result.GetInt("stage_trophy_count");
                             instance.battle_context.PostBuildTrophyValue(this.current_trophy_count);
@@ -2437,12 +2437,12 @@ public class FieldControl : MonoBehaviour
                     GA_GarriNexEvent.WriteEvent_StageClear( BattleType.Regular, battle_context.ref_map_data.season_id, this.ref_map_data.floor, this.ref_map_data.stage, pc_data.Level );
                     break;
                 case GarriNex.SandBox.FieldBattleMode.Event:
-                    if( this.battle_context.ref_map_data.map_type == 12 &&
+                    if( this.battle_context.ref_map_data.map_type == (int)RefMap.Type.Event &&
                         this.battle_context.ref_map_data.floor == 11 )
                     {
                         GA_GarriNexEvent.WriteEvent_StageClear( BattleType.EventGold, 0, 0, this.ref_map_data.stage, pc_data.Level );
                     }
-                    else if ( this.battle_context.ref_map_data.map_type == 12 &&
+                    else if ( this.battle_context.ref_map_data.map_type == (int)RefMap.Type.Event &&
                               this.battle_context.ref_map_data.floor == 13 )
                     {
                         GA_GarriNexEvent.WriteEvent_StageClear( BattleType.EventItemBox, 0, 0, this.ref_map_data.stage, pc_data.Level );
@@ -2451,13 +2451,13 @@ public class FieldControl : MonoBehaviour
                     {
                         GA_GarriNexEvent.WriteEvent_StageClear( BattleType.EventTrain, 0, 0, this.ref_map_data.stage, pc_data.Level );
                     }
-                    else if ( this.battle_context.ref_map_data.map_type == 12 &&
+                    else if ( this.battle_context.ref_map_data.map_type == (int)RefMap.Type.Event &&
                               this.battle_context.ref_map_data.floor == 1 &&
                               this.battle_context.ref_map_data.season_id == 110100)
                     {
                         GA_GarriNexEvent.WriteEvent_StageClear( BattleType.EventAccessory1, 0, 0, this.ref_map_data.stage, pc_data.Level );
                     }
-                    else if ( this.battle_context.ref_map_data.map_type == 12 &&
+                    else if ( this.battle_context.ref_map_data.map_type == (int)RefMap.Type.Event &&
                               this.battle_context.ref_map_data.floor == 1 &&
                               this.battle_context.ref_map_data.season_id == 120100)
                     {
@@ -3007,12 +3007,12 @@ public class FieldControl : MonoBehaviour
             }
             else if (this.battle_context.battle_mode == FieldBattleMode.Event)
             {
-                if( ref_map_data.map_type == 12 &&          // floor == 13 이면 item_pouch
+                if( ref_map_data.map_type == (int)RefMap.Type.Event &&          // floor == 13 이면 item_pouch
                     ref_map_data.floor == 11 )              // floor == 11 이면 gold
                 {
                     GA_GarriNexEvent.WriteEvent_StageFailure( BattleType.EventGold, 0, 0, this.ref_map_data.stage, pc_data.Level );
                 }
-                else if ( ref_map_data.map_type == 12 &&
+                else if ( ref_map_data.map_type == (int)RefMap.Type.Event &&
                           ref_map_data.floor == 13 )     
                 {
                     GA_GarriNexEvent.WriteEvent_StageFailure( BattleType.EventItemBox, 0, 0, this.ref_map_data.stage, pc_data.Level );
@@ -3021,13 +3021,13 @@ public class FieldControl : MonoBehaviour
                 {
                     GA_GarriNexEvent.WriteEvent_StageFailure( BattleType.EventTrain, 0, 0, this.ref_map_data.stage, pc_data.Level );
                 }
-                else if( ref_map_data.map_type == 12 && 
+                else if( ref_map_data.map_type == (int)RefMap.Type.Event && 
                          ref_map_data.floor == 1 && 
                          ref_map_data.season_id == 110100 )
                 {
                     GA_GarriNexEvent.WriteEvent_StageFailure( BattleType.EventAccessory1, 0, 0, this.ref_map_data.stage, pc_data.Level );
                 }
-                else if( ref_map_data.map_type == 12 && 
+                else if( ref_map_data.map_type == (int)RefMap.Type.Event && 
                          ref_map_data.floor == 1 && 
                          ref_map_data.season_id == 120100 )
                 {
@@ -3061,7 +3061,7 @@ public class FieldControl : MonoBehaviour
 
         UI_Dead.instance.Show();
 
-        if( ref_map_data.map_type == 21 || ref_map_data.map_type == 31 || (ref_map_data.map_type == 12 && ref_map_data.monster_ref_id != 0) )
+        if( ref_map_data.map_type == 21 || ref_map_data.map_type == 31 || (ref_map_data.map_type == (int)RefMap.Type.Event && ref_map_data.monster_ref_id != 0) )
         {
             UI_Dead.instance.SetEnableReviveBtn(false);
         }
@@ -4238,7 +4238,7 @@ public class FieldControl : MonoBehaviour
 		    yield return GarriNexSandBox.instance.TryToEnterMap(this.GetBattleMode(), this.GetRefMap(), null, null);
 		}
 		else if( this.GetRefMap() != null &&
-				 this.GetRefMap().map_type == 12 &&
+				 this.GetRefMap().map_type == (int)RefMap.Type.Event &&
 				 this.GetRefMap().monster_ref_id != 0 ) // 정예이벤트(infinite) 
 		{
 		    yield return GarriNexSandBox.instance.TryToEnterMap(this.GetBattleMode(), this.GetRefMap(), null, null);

@@ -144,13 +144,13 @@ namespace GarriNex.Field
             {
                 return this.info_bar_dummy;
             }
-            RigManager component = GetComponent<RigManager>();
+            RigManager rig = GetComponent<RigManager>();
             // When no bar anchor is assigned, the head bone of the rig is used, and
             // status_head_dummy is the last fallback.
-            Transform transform = component.FindChild("Bip01 HeadNub");
-            if (transform != null)
+            Transform head_nub = rig.FindChild("Bip01 HeadNub");
+            if (head_nub != null)
             {
-                return transform;
+                return head_nub;
             }
             return this.status_head_dummy;
         }
@@ -207,9 +207,9 @@ namespace GarriNex.Field
             // The index wraps around the preset list. The picked path is then replaced by
             // bm.Resource, so the monster's own resource is what gets loaded.
             spawn_index %= mobs.Length;
-            string index = mobs[spawn_index];
-            index = bm.Resource;
-            yield return AssetManager.Load_n_Clone(index, AssetType.monster, ar);
+            string res_path = mobs[spawn_index];
+            res_path = bm.Resource;
+            yield return AssetManager.Load_n_Clone(res_path, AssetType.monster, ar);
             if (ar.obj_result != null)
             {
                 GameObject new_o = (GameObject)ar.obj_result;
@@ -405,7 +405,7 @@ namespace GarriNex.Field
                 this.ani.CrossFade("run01");
                 // Moves 6 units per second once the start delay has passed. The monster stands
                 // idle until then.
-                this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float) (6f * Time.deltaTime));
+                this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, 6f * Time.deltaTime);
                 this.tr.localPosition = this.cur_pos;
             }
             else
@@ -453,7 +453,7 @@ namespace GarriNex.Field
             }
             else
             {
-                this.ae_data = (AttackExpression) TelteLor.Util.RandomSelect(this.attack_expressions);
+                this.ae_data = TelteLor.Util.RandomSelect(this.attack_expressions);
             }
             this.attack_start_pos = this.cur_pos;
             switch (this.ae_data.attack_type)
@@ -572,7 +572,7 @@ namespace GarriNex.Field
                     if (this.target_pos != this.cur_pos)
                     {
                         this.ani.CrossFade("run01", 0.05f);
-                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float)(this.ae_data.attack_move_speed * Time.deltaTime));
+                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, this.ae_data.attack_move_speed * Time.deltaTime);
                         this.tr.localPosition = this.cur_pos;
                     }
                     else
@@ -599,7 +599,7 @@ namespace GarriNex.Field
                 case ApproachingAttack_Step.Attack:
                     if (this.ae_data.moving_attack)
                     {
-                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float)(this.ae_data.moving_attack_speed * Time.deltaTime));
+                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, this.ae_data.moving_attack_speed * Time.deltaTime);
                         this.tr.localPosition = this.cur_pos;
                     }
                     if (Time.time >= this.attack_step_end_time)
@@ -613,7 +613,7 @@ namespace GarriNex.Field
                     if (this.target_pos != this.cur_pos)
                     {
                         this.ani.CrossFade("run02");
-                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float)(this.ae_data.attack_move_speed2 * Time.deltaTime));
+                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, this.ae_data.attack_move_speed2 * Time.deltaTime);
                         this.tr.localPosition = this.cur_pos;
                     }
                     else
@@ -661,7 +661,7 @@ namespace GarriNex.Field
 
                     if (this.target_pos != this.cur_pos)
                     {
-                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float)(this.ae_data.attack_move_speed2 * Time.deltaTime));
+                        this.cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, this.ae_data.attack_move_speed2 * Time.deltaTime);
                         this.tr.localPosition = this.cur_pos;
                     }
                     else
@@ -682,7 +682,7 @@ namespace GarriNex.Field
                     if (target_pos != cur_pos)
                     {
                         this.ani.CrossFade("run02");
-                        cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, (float)(this.ae_data.attack_move_speed * Time.deltaTime));
+                        cur_pos = Vector3.MoveTowards(this.cur_pos, this.target_pos, this.ae_data.attack_move_speed * Time.deltaTime);
                         this.tr.localPosition = this.cur_pos;
                     }
                     else
@@ -731,8 +731,8 @@ namespace GarriNex.Field
 
         private void Start_Grab_n_Shoot()
         {
-            float num = this.ds_ani.CrossFadeQueued(this.ae_data.ani_name, 0.05f, null) - 0.05f;
-            this.attack_step_end_time = Time.time + num;
+            float ani_length = this.ds_ani.CrossFadeQueued(this.ae_data.ani_name, 0.05f, null) - 0.05f;
+            this.attack_step_end_time = Time.time + ani_length;
             this.e_data = Effect_BasicParam.SpawnScale(this.ae_data.effect_data, base.transform, this.target_pc.transform, this.attack_result);
             this.attack_step_end_time2 = Time.time + this.e_data.animation_length;
             this.projectiles = this.e_data.GetComponentsInChildren<Effect_Grab_n_Shoot>(true);
@@ -742,11 +742,11 @@ namespace GarriNex.Field
                 shoot.SetShootTargetPos(this.target_pc.GetHitPosition());
                 shoot.SetLodgeTarget(this.target_pc.GetHitDummy());
             }
-            Effect_Drop component = this.e_data.GetComponent<Effect_Drop>();
+            Effect_Drop drop = this.e_data.GetComponent<Effect_Drop>();
 
-            if (component != null)
+            if (drop != null)
             {
-                component.SetTargetPos(this.target_pc.transform.position);
+                drop.SetTargetPos(this.target_pc.transform.position);
 
             }
 

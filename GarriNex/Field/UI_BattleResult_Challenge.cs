@@ -131,8 +131,7 @@ public class UI_BattleResult_Challenge : MonoBehaviour
         new_slot.gameObject.SetActive(true);
 
         ChildAttachData.AttachToParent(item_root, new_slot.transform);
-        UI_Booties_Item slot = new_slot.GetComponent<UI_Booties_Item>();
-        return slot;
+        return new_slot.GetComponent<UI_Booties_Item>();
     }
 
     UI_Booties_Item MakeNewItemExtra()
@@ -141,8 +140,7 @@ public class UI_BattleResult_Challenge : MonoBehaviour
         new_slot.gameObject.SetActive(true);
 
         ChildAttachData.AttachToParent(item_root, new_slot.transform);
-        UI_Booties_Item slot = new_slot.GetComponent<UI_Booties_Item>();
-        return slot;
+        return new_slot.GetComponent<UI_Booties_Item>();
     }
 
     void Start_Item()
@@ -164,7 +162,7 @@ public class UI_BattleResult_Challenge : MonoBehaviour
             slot.Setup(g);
 
             // Item type 22 also sends an analytics event with the item name.
-            if (g.GetItemType() == 22)
+            if (g.GetItemType() == (short)ItemType.RUNE)
             {
                 GA_GarriNexEvent.WriteEvent_RootRune(g.GetName());
             }            
@@ -244,7 +242,7 @@ public class UI_BattleResult_Challenge : MonoBehaviour
         {
             UI_Booties_Item slot = MakeNewItem();
             slot.Setup(g);
-            if (g.GetItemType() == 22)
+            if (g.GetItemType() == (short)ItemType.RUNE)
             {
                 GA_GarriNexEvent.WriteEvent_RootRune(g.GetName());
             }

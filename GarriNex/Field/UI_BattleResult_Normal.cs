@@ -436,11 +436,11 @@ namespace GarriNex.Field
 				case FieldBattleMode.Event:
 					// Event gold is tagged by map type and floor. Maps that match none of these
 					// cases are not logged.
-					if (battle_context.ref_map_data.map_type == 12 && battle_context.ref_map_data.floor == 11)
+					if (battle_context.ref_map_data.map_type == (int)RefMap.Type.Event && battle_context.ref_map_data.floor == 11)
 						GA_GarriNexEvent.WriteEvent_Economy_GetGold_InBattle(BattleType.EventGold, 0, 0, battle_context.ref_map_data.stage, battle_context.GainGold);
-					else if (battle_context.ref_map_data.map_type == 12 && battle_context.ref_map_data.floor == 12)
+					else if (battle_context.ref_map_data.map_type == (int)RefMap.Type.Event && battle_context.ref_map_data.floor == 12)
 						GA_GarriNexEvent.WriteEvent_Economy_GetGold_InBattle(BattleType.EventXP, 0, 0, battle_context.ref_map_data.stage, battle_context.GainGold);
-					else if (battle_context.ref_map_data.map_type == 12 && battle_context.ref_map_data.floor == 13)
+					else if (battle_context.ref_map_data.map_type == (int)RefMap.Type.Event && battle_context.ref_map_data.floor == 13)
 						GA_GarriNexEvent.WriteEvent_Economy_GetGold_InBattle(BattleType.EventItemBox, 0, 0, battle_context.ref_map_data.stage, battle_context.GainGold);
 					else if(battle_context.ref_map_data.map_type == 21) // 이벤트 맵 중에 Train 타입은 간단하니까 예외적으로 이벤트 맵 ID가 비교적 잘 변경되지 않을 것 같아 예외 처리함.
 						GA_GarriNexEvent.WriteEvent_Economy_GetGold_InBattle(BattleType.EventTrain, 0, 0, battle_context.ref_map_data.stage, battle_context.GainGold);
@@ -586,10 +586,9 @@ namespace GarriNex.Field
 			
 			ChildAttachData.AttachToParent(item_root, go.transform);
 			
-			UI_Booties_Item nl = go.GetComponent<UI_Booties_Item>();
 			
 			
-			return nl;
+			return go.GetComponent<UI_Booties_Item>();
 		}
 		
 		UI_Booties_Item MakeNewItemExtra()
@@ -599,10 +598,9 @@ namespace GarriNex.Field
 			
 			ChildAttachData.AttachToParent(item_root, go.transform);
 			
-			UI_Booties_Item nl = go.GetComponent<UI_Booties_Item>();
 
 			
-			return nl;
+			return go.GetComponent<UI_Booties_Item>();
 		}
 
 		void Start_Item()
@@ -685,7 +683,7 @@ namespace GarriNex.Field
 		{
 			// Trophies apply only to map types 2 and 3. Other maps go directly to the new-function
 			// step.
-			if (FieldControl.instance.GetRefMap().map_type == 2 || FieldControl.instance.GetRefMap().map_type == 3)
+			if (FieldControl.instance.GetRefMap().map_type == Map.MapTypeEnum.FieldMap || FieldControl.instance.GetRefMap().map_type == Map.MapTypeEnum.FieldMapEpic)
 			{
 				int max_help_count = FieldControl.instance.GetCurrentPlayTrophyGetCount();
 				int total_trophy_count = FieldControl.instance.GetPreTrophyCout();
@@ -738,11 +736,11 @@ namespace GarriNex.Field
 				Start_Control();
 			}
 			
-			int ret;
+			int state;
 			// The tutorial is started whenever a rised event exists, whichever branch was taken
 			// above.
-			string gfre = UserGameFunction.instance.GetRizedEvent(out ret);
-			if(gfre != null)
+			string rised_event = UserGameFunction.instance.GetRizedEvent(out state);
+			if(rised_event != null)
 			{
 				UI_Tutorial.instance.StartTutorial();
 			}

@@ -94,13 +94,13 @@ namespace GarriNex.Field {
 				// For any other damage_type, the type label keeps its previous text.
 				switch(damage_type)
 				{
-				case 0:
+				case (byte)enum_damage_text_type.normal:
 					text_damage_type.SetText(string.Empty);
 					break;
-				case 1:
+				case (byte)enum_damage_text_type.up:
 					text_damage_type.SetText(strong_text);
 					break;
-				case 2:
+				case (byte)enum_damage_text_type.down:
 					text_damage_type.SetText(weak_text);
 					break;
 				}

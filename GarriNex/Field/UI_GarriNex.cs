@@ -65,13 +65,13 @@ namespace GarriNex.Field
 			short playerLevel = playerData.Level;
 			// Only classes 1 to 3 set the title; any other class keeps the previous text.
 			switch ( playerClass ) {
-			case 1:
+			case (int)ClassType.WARRIOR:
 				title_text.SetText( MultiLangTable.GetString( "POPUP_GARRINEX_WARRIOR", playerLevel.ToString() ) );
 				break;
-			case 2:
+			case (int)ClassType.ARCHER:
 				title_text.SetText( MultiLangTable.GetString( "POPUP_GARRINEX_ARCHER", playerLevel.ToString() ) );
 				break;
-			case 3:
+			case (int)ClassType.SORCERESS:
 				title_text.SetText( MultiLangTable.GetString( "POPUP_GARRINEX_SORCERESS", playerLevel.ToString() ) );
 				break;
 			}

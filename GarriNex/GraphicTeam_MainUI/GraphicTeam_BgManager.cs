@@ -200,7 +200,7 @@ namespace GarriNex.GraphicTeam_MainUI
 							// width with scroll_speed 2 moves two sections before clamping.
 							float delta = (touch.pos.x - last_touch.pos.x) / Screen.width * scroll_speed ;
 							scroll_pos += -delta;
-							scroll_pos = Mathf.Clamp(scroll_pos, (float)single_scroll_begin, (float)single_scroll_end);
+							scroll_pos = Mathf.Clamp(scroll_pos, single_scroll_begin, single_scroll_end);
 						}
 						else
 						{
@@ -256,7 +256,7 @@ namespace GarriNex.GraphicTeam_MainUI
 								// animation is marked as already played.
 								spawn_setup_ani = true;
 							}
-							scroll_pos = Mathf.Clamp(scroll_pos, (float)single_scroll_begin, (float)single_scroll_end);
+							scroll_pos = Mathf.Clamp(scroll_pos, single_scroll_begin, single_scroll_end);
 							scroll_dir = -1;
 						}
 						else if (scroll_dir == 1)

@@ -49,8 +49,8 @@ namespace GarriNex.SNS
 			nickname = dic_data.GetString( "name" );
 			TelteLor.MiniJSON.JsonDic dic_picture = dic_data.GetDic( "picture" );
 			if( dic_picture != null ){
-				TelteLor.MiniJSON.JsonDic dic_data2 = dic_picture.GetDic( "data" );
-				image_url = dic_data2.GetString( "url" );
+				TelteLor.MiniJSON.JsonDic dic_picture_data = dic_picture.GetDic( "data" );
+				image_url = dic_picture_data.GetString( "url" );
 				// The cache file name is the hash of the URL, so a changed picture URL gets a new
 				// file.
 				image_file_path = "fb_" + TelteLor.EncryptUtil.ComputeHash( image_url );

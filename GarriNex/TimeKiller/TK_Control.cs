@@ -326,18 +326,18 @@ namespace GarriNex.TimeKiller
 
 		private void ProcessHandle_NewGame()
 		{
-			bool b = true;
+			bool all_stopped = true;
 
 			foreach(TK_Block block in blocks)
 			{
 				if (block.IsMoving())
 				{
-					b = false;
+					all_stopped = false;
 					break;
 				}
 			}
 
-			if (b)
+			if (all_stopped)
 			{
 				step = Step.Wait;
 			}
@@ -667,18 +667,18 @@ namespace GarriNex.TimeKiller
 
 		private void ProcessHandle_Refill()
 		{
-			bool b = true;
+			bool all_stopped = true;
 
 			foreach(TK_Block block in blocks)
 			{
 				if (block.IsMoving())
 				{
-					b = false;
+					all_stopped = false;
 					break;
 				}
 			}
 
-			if (b)
+			if (all_stopped)
 			{
 				// Once every block has landed, the board is checked again for matches the fall
 				// made.

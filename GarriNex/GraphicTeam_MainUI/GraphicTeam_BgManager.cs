@@ -790,7 +790,7 @@ namespace GarriNex.GraphicTeam_MainUI
 			if (enchant_zoom_end_time != 0 && Time.time >= enchant_zoom_end_time)
 			{
                 UI_ForgeItemBox.instance.Show();
-                UI_ForgeItemBox.instance.SetItemForgeBoxType(10);
+                UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.EQUIP);
 
 				enchant_zoom_end_time = 0;
 			}

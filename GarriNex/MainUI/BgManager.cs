@@ -60,7 +60,7 @@ namespace GarriNex.MainUI
             // Only the scroll_min copy is clamped at zero; the raw value is kept as given.
             set { _swipable_path_min = value; scroll_min = Mathf.Max(0, value); }
         }
-        private int _swipable_path_max = (int)swipe_index_goblin_shop;
+        private int _swipable_path_max = swipe_index_goblin_shop;
         [HideInInspector]
         public int swipable_path_max
         {
@@ -740,7 +740,7 @@ namespace GarriNex.MainUI
         /// </summary>
         void PlayBlackSmithIdleAnimation()
         {
-            int index = (int)swipe_index_forge;
+            int index = swipe_index_forge;
             ds_ani.ani.CrossFade(swipe_paths[index].idle_ani_name);
             float ani_cur_time = ds_ani.ani[swipe_paths[index].idle_ani_name].time;
             if (blacksmith_ani_last_time < 1.6666666f &&
@@ -1314,7 +1314,7 @@ namespace GarriNex.MainUI
                 if (Time.time >= enchant_zoom_end_time)
                 {
                     InputModule.LayerDown();
-                    UI_ForgeItemBox.instance.SetItemForgeBoxType(10);
+                    UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.EQUIP);
                     UI_ForgeItemBox.instance.Show();
                     enchant_zoom_end_time = 0;
                 }

@@ -148,7 +148,7 @@ namespace GarriNex.MainUI
 
             // 영혼석이 없으면 진행하지 않음.
             case DescType.GrowthBySoulstone:
-                var soulstone_list = data.GetInventory().GetItemListByType(16);
+                var soulstone_list = data.GetInventory().GetItemListByType(StaticDataType.ItemType.GROW_STONE);
                 if (soulstone_list == null || soulstone_list.Length == 0)
                 {
                     BgManager.instance.ForceSwipe(SectionPos.Square);
@@ -159,9 +159,9 @@ namespace GarriNex.MainUI
 
                 // 모든 가디언들이 최대 단계 도달시 진행 안함.
                 var arr = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().GetDisplayList();
-                // Despite its name, this flag becomes true when some non-event guardian is still
+                // This flag becomes true when some non-event guardian is still
                 // below MaxLevel, which means growth is possible.
-                bool is_all_max_step = false;
+                bool can_grow = false;
                 foreach( var elem in arr )
                 {
                     // 이벤트 가디언은 스킵합니다.
@@ -172,11 +172,11 @@ namespace GarriNex.MainUI
                     // could find no guardian and dereference null.
                     if (elem.Level < elem.MaxLevel)
                     {
-                        is_all_max_step = true;
+                        can_grow = true;
                         break;
                     }
                 }
-                if ( is_all_max_step == false )
+                if ( can_grow == false )
                 {
                     BgManager.instance.ForceSwipe(SectionPos.Square);
                     UnityEngine.Debug.LogError("can't find summone stone");
@@ -188,7 +188,7 @@ namespace GarriNex.MainUI
                 break;
 
             case DescType.usage_mat_guardian_piece:
-                var found_guardian_piece = data.GetInventory().GetItemListByType(31);
+                var found_guardian_piece = data.GetInventory().GetItemListByType(StaticDataType.ItemType.GUARDIAN_PIECE);
                 if (found_guardian_piece == null || found_guardian_piece.Length == 0)
                 {
                     BgManager.instance.ForceSwipe(SectionPos.Square);
@@ -558,7 +558,7 @@ namespace GarriNex.MainUI
                 {
                     PlayerCharacter data = MainControl.instance.GetCharModel().char_data;
                     GameItem[] found_list;
-                    found_list = data.GetInventory().GetItemListByType(31);
+                    found_list = data.GetInventory().GetItemListByType(StaticDataType.ItemType.GUARDIAN_PIECE);
                     // Relies on Start having found at least one type-31 item. found_list[0] throws
                     // if that item has since gone.
                     UI_Guardian_Item slot = UI_GuardianBoxV2.instance.guardian.FindItemSlotUid(found_list[0].ItemUid);
@@ -728,7 +728,7 @@ namespace GarriNex.MainUI
                 {
                     PlayerCharacter data = MainControl.instance.GetCharModel().char_data;
                     GameItem[] found_list;
-                    found_list = data.GetInventory().GetItemListByType(16);
+                    found_list = data.GetInventory().GetItemListByType(StaticDataType.ItemType.GROW_STONE);
                     // Relies on the soulstone (type 16) found in Start still being in the
                     // inventory.
                     UI_Guardian_Item slot = UI_GuardianBoxV2.instance.guardian.FindItemSlotUid(found_list[0].ItemUid);

@@ -96,7 +96,7 @@ namespace GarriNex.MainUI
 				if(result.GetString("result") == "ok")
 				{
 					int cost_10 = (int)RefConfig.GetInstance().GetDouble ("summon_multiple_guardian_by_cash");	// 소환에 필요한 캐쉬
-					GA_GarriNexEvent.WriteEvent_Economy_UseRuby(ContentsType.CashSummon_x10, string.Empty, (int)cost_10);
+					GA_GarriNexEvent.WriteEvent_Economy_UseRuby(ContentsType.CashSummon_x10, string.Empty, cost_10);
 					var guardians = result.GetArray("_guardians");
 					List<Guardian> new_guardians = new List<Guardian>();
 					foreach(var guardian_item in guardians)
@@ -160,7 +160,7 @@ namespace GarriNex.MainUI
 			}
 			UI_Achievement_Completed.instance.SetUpdateLock(true);
 			
-			JsonDic result2 = new JsonDic();
+			JsonDic summon_result = new JsonDic();
 			
 			// Request code 8 is used while the guardian tutorial callback is set, 3 for the
 			// standard cash summon and 4 for friend points; improve_summon swaps code 3 for the
@@ -170,29 +170,29 @@ namespace GarriNex.MainUI
 				// 튜토 끝나기 전 첫 소환은 8번
 				if( UI_GuardianBoxV2.instance.GetGuardianTutorialCallback() != null )
 				{
-					yield return GarriNexSandBox.instance.SummonGuardianReq(8, 1, result2);
+					yield return GarriNexSandBox.instance.SummonGuardianReq(8, 1, summon_result);
 				}
 				else if (VersionConfig.IsPatchApplied("improve_summon"))
 				{
-					yield return GarriNexSandBox.instance.AdvancedSummonGuardianReq(result2);
+					yield return GarriNexSandBox.instance.AdvancedSummonGuardianReq(summon_result);
 				}
 				else
 				{
-					yield return GarriNexSandBox.instance.SummonGuardianReq(3, 1, result2);	// 기존
+					yield return GarriNexSandBox.instance.SummonGuardianReq(3, 1, summon_result);	// 기존
 				}
 			}
 			else if( summon_type == UI_Popup_ConfirmBuy.SummonType.FriendPoint )
 			{
-				yield return GarriNexSandBox.instance.SummonGuardianReq(4, 1, result2);
+				yield return GarriNexSandBox.instance.SummonGuardianReq(4, 1, summon_result);
 			}
 			
-			if(result2.GetString("result") == "ok")
+			if(summon_result.GetString("result") == "ok")
 			{	
 				if (VersionConfig.IsPatchApplied("renewal_guardian_ui"))
 				{
 					if (UserGameFunction.instance.IsContain (UserGameFunction.EventID.Guardian_CanEnchant, 0) == false) 
 					{
-						var guardians = result2.GetArray("_guardians");
+						var guardians = summon_result.GetArray("_guardians");
 						// Only the first entry of _guardians is checked for the enchant tutorial
 						// event.
 						JsonDic guardian_data = (JsonDic)guardians[0];
@@ -211,7 +211,7 @@ namespace GarriNex.MainUI
 					{
 						// Effect coroutine is awaited so the selected slot read next holds the
 						// newly summoned guardian.
-						yield return StartCoroutine(UI_GuardianBoxV2.instance.StartPaidSummonEffect_Cash(result2));
+						yield return StartCoroutine(UI_GuardianBoxV2.instance.StartPaidSummonEffect_Cash(summon_result));
 						if (UI_GuardianBoxV2.instance.guardian.GetSelectedGuardianSlot() != null)
 						{
 							Guardian new_g = UI_GuardianBoxV2.instance.guardian.GetSelectedGuardianSlot().GetGuardian();
@@ -223,7 +223,7 @@ namespace GarriNex.MainUI
 					}
 					else
 					{
-						yield return StartCoroutine(UI_GuardianBoxV2.instance.StartPaidSummonEffect_Friend(result2));
+						yield return StartCoroutine(UI_GuardianBoxV2.instance.StartPaidSummonEffect_Friend(summon_result));
 						if (UI_GuardianBoxV2.instance.guardian.GetSelectedGuardianSlot() != null)
 						{
 							Guardian new_g = UI_GuardianBoxV2.instance.guardian.GetSelectedGuardianSlot().GetGuardian();
@@ -238,7 +238,7 @@ namespace GarriNex.MainUI
 				{
 					if(summon_type == UI_Popup_ConfirmBuy.SummonType.Cash)
 					{
-						yield return StartCoroutine(UI_GuardianBox.instance.StartPaidSummonEffect_Cash(result2));
+						yield return StartCoroutine(UI_GuardianBox.instance.StartPaidSummonEffect_Cash(summon_result));
 						if (UI_GuardianBox.instance.guardian.GetSelectedGuardianSlot() != null)
 						{
 							Guardian new_g = UI_GuardianBox.instance.guardian.GetSelectedGuardianSlot().GetGuardian();
@@ -246,11 +246,11 @@ namespace GarriNex.MainUI
 						}
 						
 						int summon_cost = RefConfig.GetInstance().GetInt ("summon_guardian_by_cash_1");
-						GA_GarriNexEvent.WriteEvent_Economy_UseRuby(ContentsType.CashSummon, string.Empty, (int)summon_cost);
+						GA_GarriNexEvent.WriteEvent_Economy_UseRuby(ContentsType.CashSummon, string.Empty, summon_cost);
 					}
 					else
 					{
-						yield return StartCoroutine(UI_GuardianBox.instance.StartPaidSummonEffect_Friend(result2));
+						yield return StartCoroutine(UI_GuardianBox.instance.StartPaidSummonEffect_Friend(summon_result));
 						if (UI_GuardianBox.instance.guardian.GetSelectedGuardianSlot() != null)
 						{
 							Guardian new_g = UI_GuardianBox.instance.guardian.GetSelectedGuardianSlot().GetGuardian();

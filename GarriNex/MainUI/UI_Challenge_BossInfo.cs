@@ -179,8 +179,7 @@ namespace GarriNex.MainUI
 				txt_tooltip_skill_cool.SetText(string.Empty);
 			}
 
-			TextLabel.TextBlock[] temp2 = skill.GetSkillSelectDesc();
-			txt_tooltip_skill_desc.SetTextBlocks(temp2);
+			txt_tooltip_skill_desc.SetTextBlocks(skill.GetSkillSelectDesc());
 
 			txt_tooltip_skill_desc.MakeLetters();
 
@@ -260,8 +259,7 @@ namespace GarriNex.MainUI
 			var new_item = (GameObject)(Instantiate(source_reward_item.gameObject));
 			new_item.gameObject.SetActive(true);
 			ChildAttachData.AttachToParent(tr_root, new_item.transform);
-			UI_Booties_Item slot = new_item.GetComponent<UI_Booties_Item>();
-			return slot;
+			return new_item.GetComponent<UI_Booties_Item>();
 		}
 
 		public void ClearRewardSlot()

@@ -691,7 +691,7 @@ namespace GarriNex.MainUI
 
 						// Item type 22 opens the rune panel; every other item type opens the
 						// equipment panel.
-						if( s.game_item.GetItemType() == 22 )
+						if( s.game_item.GetItemType() == (short)ItemType.RUNE )
 						{
 							desc_rune.Setup(s.game_item);
 
@@ -849,7 +849,7 @@ namespace GarriNex.MainUI
 				{
 
 					GameObject new_o = (GameObject)ar.obj_result;
-					GuardianModel gm = (GuardianModel)new_o.GetComponent<GuardianModel>();
+					GuardianModel gm = new_o.GetComponent<GuardianModel>();
 					gm.transform.position = model_pos.position;
 					gm.transform.localScale = gm.transform.localScale * 0.45f;
 					gm.transform.localRotation = Quaternion.identity;

@@ -157,7 +157,7 @@ namespace GarriNex.MainUI
             int char_mask = 0;
             char_mask = CHAR_MASK_ALL;
 
-            RefCraft.RefCraft_Record[] recipe = RefCraft.GetInstance().GetList((int)char_mask);
+            RefCraft.RefCraft_Record[] recipe = RefCraft.GetInstance().GetList(char_mask);
             for( int i=0; i<recipe.Length; i++ )
             {
                 UI_Craft_Recipe new_recipe = MakeNew();

@@ -139,7 +139,7 @@ namespace GarriNex.MainUI
 				// Box type 10 is set only when leaving through the back button; other hides leave
 				// the box type as it was.
 				if (from_back_btn)
-					UI_ForgeItemBox.instance.SetItemForgeBoxType(10);
+					UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.EQUIP);
 			}
 		}
 
@@ -153,14 +153,14 @@ namespace GarriNex.MainUI
 		
 		void OnBtnNowComplete(ButtonControl b)
 		{
-			Dictionary<string,long> temp = new Dictionary<string, long>();
+			Dictionary<string,long> buy_param = new Dictionary<string, long>();
 
 			// Price is computed at press time from the remaining minutes, so it can differ from
 			// the label refreshed once a second.
-			temp["ruby"] =  (long)GetNowCompleteCash();
-			temp["item_uid"] = cur_decompose.GetItemToDecompose().ItemUid;
+			buy_param["ruby"] =  (long)GetNowCompleteCash();
+			buy_param["item_uid"] = cur_decompose.GetItemToDecompose().ItemUid;
 
-			GarriNex.Popup.UI_Popup_Buy.Spawn_BuyNowComplete(GarriNex.Popup.UI_Popup_Buy.MsgBoxType.Decompose, temp);
+			GarriNex.Popup.UI_Popup_Buy.Spawn_BuyNowComplete(GarriNex.Popup.UI_Popup_Buy.MsgBoxType.Decompose, buy_param);
 		}
 
 		IEnumerator OnBtnOK(ButtonControl b)
@@ -572,9 +572,9 @@ namespace GarriNex.MainUI
 				//if in the case of play bye pass...
 				if(null == decompose_slot.game_item)
 				{
-                    GameItem gameItem2 = new GameItem();
-                    gameItem2.Parse(cur_decompose.GetResultItemRefId(), cur_decompose.GetResultCount());
-					decompose_slot.Setup(gameItem2);
+                    GameItem result_item = new GameItem();
+                    result_item.Parse(cur_decompose.GetResultItemRefId(), cur_decompose.GetResultCount());
+					decompose_slot.Setup(result_item);
 				}
 				
 				decompose_slot.btn_cancel.gameObject.SetActive(false);

@@ -53,7 +53,7 @@ namespace GarriNex.MainUI
 			}
 			else
 			{
-				float _c = 112.0f/(float)255.0f;
+				float _c = 112.0f/255.0f;
 				board.SetTexture( notifier_owner.tex_item_board[1] );
 				icon.SetShader( Shader.Find("DSCommon/UI/Grayscale") );
 				name.SetColor( new Color(_c, _c, _c) );
@@ -80,7 +80,7 @@ namespace GarriNex.MainUI
 			}
 			else
 			{
-				float _c = 112.0f/(float)255.0f;
+				float _c = 112.0f/255.0f;
 				board.SetTexture( notifier_owner.tex_item_board[1] );
 				icon.SetShader( Shader.Find("DSCommon/UI/Grayscale") );
 				name.SetColor( new Color(_c, _c, _c) );

@@ -218,7 +218,7 @@ namespace GarriNex.MainUI
 			// is hidden and emptied.
 			switch(cur_forge_type)
 			{
-			case 1:
+			case (int)GAME_DEFINE.SMITH_TYPE.ENCHANT:
 				if(UI_Enchant.instance != null)
 				{
 					UI_Enchant.instance.Hide();
@@ -228,7 +228,7 @@ namespace GarriNex.MainUI
 					UI_MakeSocketStone.instance.Hide();
 				}
 				break;
-			case 2:
+			case (int)GAME_DEFINE.SMITH_TYPE.SOCKET:
 				if(UI_MakeSocketStone.instance != null)
 				{
 					UI_MakeSocketStone.instance.Hide();
@@ -372,7 +372,7 @@ namespace GarriNex.MainUI
 					break;
 				case 1:
 					desc = desc_equip;
-					if (cur_forge_type == 1)
+					if (cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.ENCHANT)
 					{
 						if (desc_equip.smith_btns != null && desc_equip.smith_btns.activeSelf)
 						{
@@ -404,11 +404,11 @@ namespace GarriNex.MainUI
 					break;
 				case 3:
 					desc = desc_etc;
-					if (cur_forge_type == 10)
+					if (cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.EQUIP)
 					{
 						desc.SetButtons(null, false);
 					}
-					else if (cur_forge_type == 1)
+					else if (cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.ENCHANT)
 					{
 						if (UI_Enchant.instance.IsSetEquipmentItem() == true && IsSelectedItem(item.game_item.ItemUid) == false)
 							desc.SetButtons(new string[] { "Select" }, false);
@@ -424,7 +424,7 @@ namespace GarriNex.MainUI
 					desc = desc_socket;
 					// Modes 1, 2 and 5 offer "Select" only when the open work panel (socket work
 					// first, then enchant) already holds a target item.
-					if (cur_forge_type == 1 || cur_forge_type == 2 || cur_forge_type == 5)
+					if (cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.ENCHANT || cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.SOCKET || cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.CHANGE_OPTION)
 					{
 						bool make_selectable = false;
 						if (UI_SocketWork.instance.gameObject.activeSelf)
@@ -1311,10 +1311,10 @@ namespace GarriNex.MainUI
 
 			switch (cur_forge_type)
 			{
-				case 1:
+				case (int)GAME_DEFINE.SMITH_TYPE.ENCHANT:
 					ShowItemAboutEnchant(false);
 					break;
-				case 2:
+				case (int)GAME_DEFINE.SMITH_TYPE.SOCKET:
 					ShowItemAboutSocket((int)GAME_DEFINE.ITEM_TYPE.ENCHANT_STONE);
 					break;
 				case 3:
@@ -1323,10 +1323,10 @@ namespace GarriNex.MainUI
 				case 4:
 					ShowItemAboutDecompose();
 					break;
-				case 5:
+				case (int)GAME_DEFINE.SMITH_TYPE.CHANGE_OPTION:
 					ShowItemAboutSocket((int)GAME_DEFINE.ITEM_TYPE.ADD_OPTION_SCROLL);
 					break;
-				case 10:
+				case (int)GAME_DEFINE.SMITH_TYPE.EQUIP:
 					ShowItemAboutEnchant(true);
 					break;
 				case 11:
@@ -1385,7 +1385,7 @@ namespace GarriNex.MainUI
 				case UI_ItemGrid_Desc_Button.ButtonType.Select:
 					switch (cur_forge_type)
 					{
-						case 1:
+						case (int)GAME_DEFINE.SMITH_TYPE.ENCHANT:
 							{
 								if (target_item.GetDescType() == (int)GAME_DEFINE.ITEM.DESC_EQUIP)
 								{
@@ -1428,7 +1428,7 @@ namespace GarriNex.MainUI
 
 								break;
 							}
-						case 2:
+						case (int)GAME_DEFINE.SMITH_TYPE.SOCKET:
 							// change or equip socket stone
 							if (target_item.GetItemType() == (int)GAME_DEFINE.ITEM_TYPE.ENCHANT_STONE)
 							{
@@ -1458,7 +1458,7 @@ namespace GarriNex.MainUI
 								}
 							}
 							break;
-						case 5:
+						case (int)GAME_DEFINE.SMITH_TYPE.CHANGE_OPTION:
 							if (target_item.GetItemType() == (int)GAME_DEFINE.ITEM_TYPE.ADD_OPTION_SCROLL)
 							{
 								UI_Enchant.instance.SetSocketStone(target_item);

@@ -406,7 +406,7 @@ namespace GarriNex.MainUI
                                 story_row.slots[j].SetupForBook(data_list_by_grade_pair.Value[item_idx], is_book_unlocked);
                             }
                             else {
-                                is_book_unlocked = UserGuardianBook.instance.Check((int)data_list_by_grade_pair.Value[item_idx].RefId);
+                                is_book_unlocked = UserGuardianBook.instance.Check(data_list_by_grade_pair.Value[item_idx].RefId);
                                 story_row.slots[j].SetupForBook(data_list_by_grade_pair.Value[item_idx], is_book_unlocked);
                             }
 
@@ -753,7 +753,7 @@ namespace GarriNex.MainUI
             }
             Effect_BasicParam.AsyncSpawnResult asr = new Effect_BasicParam.AsyncSpawnResult();
             yield return Effect_BasicParam.Spawn("guardianbook_select", AssetType.etc, effect_pos, effect_pos, asr);
-            Effect_BasicParam ebp = asr.effect_result as Effect_BasicParam;
+            Effect_BasicParam ebp = asr.effect_result;
 
             ChildAttachData.AttachToParent(effect_pos, ebp.gameObject);
 

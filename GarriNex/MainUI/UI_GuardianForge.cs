@@ -326,7 +326,7 @@ namespace GarriNex.MainUI
                     case (short)ItemType.SOULSTONE_MATERIAL: // 정수재료
                         {
                             GameItem result_item = new GameItem();
-                            result_item.Parse((JsonDic)result.GetDic("result_item"));
+                            result_item.Parse(result.GetDic("result_item"));
                             // When the inventory is open, the new stone is selected there;
                             // otherwise the guardian box is refreshed and the stone is selected in
                             // it.

@@ -437,7 +437,7 @@ namespace GarriNex.MainUI
                         list_type.Add(27);
                         guardian_stones = ch.GetInventory().GetItemListByType(list_type);
                         item_count += guardian_stones.Length;
-                        runes = ch.GetInventory().GetItemListByType((short)22);
+                        runes = ch.GetInventory().GetItemListByType((short)ItemType.RUNE);
                         item_count += runes.Length;
                     }
                     break;
@@ -469,7 +469,7 @@ namespace GarriNex.MainUI
                     
                     if (Guardian.CanGarrinexBy(target) == true)
                     {
-                        guardian_stones = ch.GetInventory().GetItemListByType((short)16);
+                        guardian_stones = ch.GetInventory().GetItemListByType((short)ItemType.GROW_STONE);
                         item_count += guardian_stones.Length;
                     }
                     break;
@@ -598,7 +598,7 @@ namespace GarriNex.MainUI
                 {
                     guardians = null;
                     item_count = 0;
-                    runes = ch.GetInventory().GetItemListByType((short)22);
+                    runes = ch.GetInventory().GetItemListByType((short)ItemType.RUNE);
                     List<GameItem> list_sort = new List<GameItem>();
                     list_sort.AddRange(runes);
                     // The comparer subtracts grades, so runes sort lowest grade first. Equal
@@ -612,7 +612,7 @@ namespace GarriNex.MainUI
                 {
                     guardians = null;
                     item_count = 0;
-                    runes = ch.GetInventory().GetItemListByType((short)22);
+                    runes = ch.GetInventory().GetItemListByType((short)ItemType.RUNE);
                     GameItem target = UI_RuneEnchant.instance.GetTargetItem();
                     List<GameItem> lsit_runes = new List<GameItem>();
                     foreach (var g in runes)

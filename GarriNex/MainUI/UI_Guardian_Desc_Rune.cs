@@ -64,27 +64,26 @@ namespace GarriNex.MainUI
 			else
 			{
 				txt_name.SetText(guardianStone.GetName());
-				string text = string.Format("{0} {1}/{2}", MultiLangTable.GetString("INVENTORY_ITEM_ENCHANT_LEVEL"), guardianStone.EnchantedLevel, guardianStone.MaxEnchantableLevel);
-				txt_enchanted.SetText(text);
+				txt_enchanted.SetText(string.Format("{0} {1}/{2}", MultiLangTable.GetString("INVENTORY_ITEM_ENCHANT_LEVEL"), guardianStone.EnchantedLevel, guardianStone.MaxEnchantableLevel));
 				ms_star.SetRepeatCount(guardianStone.GetGrade());
 				if (guardianStone.EnchantedLevel < guardianStone.MaxEnchantableLevel)
 				{
 					// Progress is measured inside the current enchant level: key 0 gives the level
 					// floor, key 1 the next threshold. At level 0 the floor is 0.
-					long num = (guardianStone.EnchantedLevel > 0) ? RefEnchantLevelExp.GetInstance()._table_data[guardianStone.GetItemGarrinexDataKey(0)].exp : 0L;
-					long num2 = RefEnchantLevelExp.GetInstance()._table_data[guardianStone.GetItemGarrinexDataKey(1)].exp;
-					num2 -= num;
+					long exp = (guardianStone.EnchantedLevel > 0) ? RefEnchantLevelExp.GetInstance()._table_data[guardianStone.GetItemGarrinexDataKey(0)].exp : 0L;
+					long exp_span = RefEnchantLevelExp.GetInstance()._table_data[guardianStone.GetItemGarrinexDataKey(1)].exp;
+					exp_span -= exp;
 					// Example: floor 100, next 250, Exp 160 gives 60 / 150 = 0.4 on the gauge.
-					num = guardianStone.Exp - num;
+					exp = guardianStone.Exp - exp;
 					// A zero numerator is set directly; a zero span with a nonzero numerator would
 					// still divide by zero.
-					if (num == 0L)
+					if (exp == 0L)
 					{
 						this.exp_gauge.SetGaugeNow(0f);
 					}
 					else
 					{
-						float gauge = (float)num / (float)num2;
+						float gauge = (float)exp / (float)exp_span;
 						this.exp_gauge.SetGaugeNow(gauge);
 					}
 				}

@@ -487,13 +487,13 @@ namespace GarriNex.MainUI
 
 			public int		GetMatCount()
 			{
-				int num = 0;
+				int count = 0;
 				foreach( UI_Guardian_Item slot in materials )
 				{
-					if( slot.GetGuardian() != null ) ++num;
+					if( slot.GetGuardian() != null ) ++count;
 				}
 
-				return num;
+				return count;
 			}
 
 			public List<long>	GetMatUids()

@@ -483,7 +483,7 @@ namespace GarriNex.MainUI
                     break;
                 case 3:
                     desc = desc_etc;
-                    if (item.game_item.GetRefItem().type == 10)
+                    if (item.game_item.GetRefItem().type == (short)ItemType.CHEST)
                     {
                         desc.SetButtons(new string[] { "Open", "Sell" });
                     }
@@ -802,7 +802,7 @@ namespace GarriNex.MainUI
 
                     if (target_item.IsStackable() == false)
                     {
-                        if (target_item.GetItemType() == 22)
+                        if (target_item.GetItemType() == (short)ItemType.RUNE)
                         {
                             Popup.UI_Popup_Buy.Spawn_SellRuneItem(target_item);
                         }
@@ -1024,7 +1024,7 @@ namespace GarriNex.MainUI
                     {
                         var result = new JsonDic();
 
-                        if (target_item.GetItemType() == 10)
+                        if (target_item.GetItemType() == (short)ItemType.CHEST)
                         {
                             // -1 means no key. It is sent as-is when the patch allows opening
                             // without a key.

@@ -64,8 +64,7 @@ namespace GarriNex.MainUI
 				// 옵션을 생성해준다.
 				for(int option_index = 0; option_index < 5; ++option_index) 
 				{
-					int num = option_index + 1;
-					SandBox.GameItemOption op = (SandBox.GameItemOption)game_item.GetItemOption(num);
+					SandBox.GameItemOption op = game_item.GetItemOption(option_index + 1);
 					this.options[option_index].Setup(op, game_item.EnchantedLevel);
 				}
 

@@ -104,7 +104,7 @@ namespace GarriNex.MainUI
 					// Option slots 1 to 3; missing options add nothing.
 					for(int i=1; i<=3; ++i)
 					{
-						SandBox.GameItemOption op = (SandBox.GameItemOption)game_item.GetItemOption(i);
+						SandBox.GameItemOption op = game_item.GetItemOption(i);
 
 						if(op == null) continue;
 
@@ -145,7 +145,7 @@ namespace GarriNex.MainUI
 				
 				// Forge type 2 hides the smith buttons for all items; forge type 1 hides them only
 				// for world stones.
-				if(UI_ForgeItemBox.instance.gameObject.activeSelf && UI_ForgeItemBox.instance.cur_forge_type == 2)
+				if(UI_ForgeItemBox.instance.gameObject.activeSelf && UI_ForgeItemBox.instance.cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.SOCKET)
 				{
 					if(this.smith_btns != null)
 						this.smith_btns.gameObject.SetActive(false);
@@ -154,7 +154,7 @@ namespace GarriNex.MainUI
 				{
 					if( game_item.GetItemType() == (int)SandBox.SbDefine.ITEM_TYPE.WORLD_STONE )
 					{
-						if( (UI_ForgeItemBox.instance.gameObject.activeSelf) && (UI_ForgeItemBox.instance.cur_forge_type == 1) )
+						if( (UI_ForgeItemBox.instance.gameObject.activeSelf) && (UI_ForgeItemBox.instance.cur_forge_type == (int)GAME_DEFINE.SMITH_TYPE.ENCHANT) )
 						{
 							if(this.smith_btns != null)
 								this.smith_btns.gameObject.SetActive(false);
@@ -189,7 +189,7 @@ namespace GarriNex.MainUI
 			UI_Enchant.instance.Show(UI_Enchant.Enchant_Type.ChangeOption);
 			UI_Enchant.instance.SetEquipmentItem(this.cur_item.game_item);
 			// The forge box type passed here is 5 for option change and 2 for enchant stone.
-			UI_ForgeItemBox.instance.SetItemForgeBoxType(5);
+			UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.CHANGE_OPTION);
 		}
 		
 		// 강화석
@@ -197,7 +197,7 @@ namespace GarriNex.MainUI
 		{
 			UI_Enchant.instance.Show(UI_Enchant.Enchant_Type.EnchantStone);
 			UI_Enchant.instance.SetEquipmentItem(this.cur_item.game_item);
-			UI_ForgeItemBox.instance.SetItemForgeBoxType(2);
+			UI_ForgeItemBox.instance.SetItemForgeBoxType((int)GAME_DEFINE.SMITH_TYPE.SOCKET);
 		}
 
 		public void OnBtnSell()

@@ -196,7 +196,7 @@ namespace GarriNex.MainUI
 
                     // The refresh is rescheduled even after expiry, so the hidden booster is
                     // re-checked each second.
-                    next_update_time = (float)(Time.time + 1.0f);
+                    next_update_time = Time.time + 1.0f;
                 }
                 else
                 {

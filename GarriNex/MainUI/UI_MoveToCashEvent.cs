@@ -50,7 +50,7 @@ namespace GarriNex.MainUI
                 if (remainTime.TotalSeconds > 0)
                 {
                     remain_time.SetText(EventInfo.MakeTimeSpanString(remainTime));
-                    next_update_time = (float)(Time.time + 1);
+                    next_update_time = Time.time + 1;
                 }
                 else
                 { 
@@ -182,7 +182,7 @@ namespace GarriNex.MainUI
             if (remainTime.TotalSeconds > 0)
             {
                 remain_time.SetText(EventInfo.MakeTimeSpanString(remainTime));
-                next_update_time = (float)(Time.time + 1);
+                next_update_time = Time.time + 1;
                 Show();
             }
             else
@@ -225,7 +225,7 @@ namespace GarriNex.MainUI
             if (remainTime.TotalSeconds > 0)
             {
                 remain_time.SetText(EventInfo.MakeTimeSpanString(remainTime));
-                next_update_time = (float)(Time.time + 1);
+                next_update_time = Time.time + 1;
                 Show();
             }
             else

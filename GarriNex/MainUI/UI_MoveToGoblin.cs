@@ -63,7 +63,7 @@ namespace GarriNex.MainUI
                     root_pivot.gameObject.SetActive(false);
                     next_update_time = 0;
                 }
-                next_update_time = (float)(Time.time + 1);
+                next_update_time = Time.time + 1;
             }
         }
 

@@ -53,7 +53,7 @@ namespace GarriNex.MainUI
                 {
                     remain_time.SetText(string.Format("{0}:{1}", remainTime.Minutes.ToString("D"), remainTime.Seconds.ToString("D2")));
                 }
-				next_update_time = (float)(Time.time + 1);
+				next_update_time = Time.time + 1;
 				
 				// When time runs out on an uncleared raid, the ticking stops and the raid info is
 				// reloaded before hiding.
@@ -133,7 +133,7 @@ namespace GarriNex.MainUI
                 remain_time.SetText(string.Format("{0}:{1}", remainTime.Minutes, remainTime.Seconds.ToString("D2")));
             }
 
-			next_update_time = (float)(Time.time + 1);
+			next_update_time = Time.time + 1;
 
             // Hides when the raid is cleared, or when it is uncleared, past its end and has no
             // reward item id.

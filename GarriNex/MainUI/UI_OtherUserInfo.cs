@@ -740,7 +740,7 @@ namespace GarriNex.MainUI
 					cur_char_model.transform.parent = char_pos.transform;
 					cur_char_model.Start_Stand();
 
-					script = cur_char_model.gameObject.AddComponent<ModifyRenderQueue>() as ModifyRenderQueue;
+					script = cur_char_model.gameObject.AddComponent<ModifyRenderQueue>();
 					// Only one of cur_friend and cur_guardian stays set after a model loads, which
 					// decides later whether guardian info is shown.
 					cur_guardian = null;
@@ -759,7 +759,7 @@ namespace GarriNex.MainUI
 						cur_guardian_model.transform.parent = char_pos.transform;
 						cur_guardian_model.Start_Stand();
 						
-						script = cur_guardian_model.gameObject.AddComponent<ModifyRenderQueue>() as ModifyRenderQueue;
+						script = cur_guardian_model.gameObject.AddComponent<ModifyRenderQueue>();
 						cur_friend = null;
 					}
 			}
@@ -877,7 +877,7 @@ namespace GarriNex.MainUI
 							{
 								// Item type 22 is shown with the rune description instead of the
 								// item description.
-								if (down_slot.game_item.GetItemType() == 22) {
+								if (down_slot.game_item.GetItemType() == (short)ItemType.RUNE) {
 									rune_desc.Setup(down_slot);
 									rune_desc.gameObject.SetActive(true);
 									rune_desc.SetFadeOut();

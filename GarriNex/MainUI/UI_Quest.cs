@@ -418,8 +418,7 @@ namespace GarriNex.MainUI
 				if( item.GetType() != typeof(UI_Quest_Control) ) 
 					continue;
 
-				UI_Quest_Control qc = (UI_Quest_Control)item;
-				return qc;
+				return (UI_Quest_Control)item;
 			}
 			return null;
 		}

@@ -268,24 +268,24 @@ namespace GarriNex.MainUI
                 int length = mat_slots.Length;
                 while (index < length)
                 {
-                    UI_Enchant_MatSlot local1 = mat_slots[index];
-                    if (local1.game_item != null)
+                    UI_Enchant_MatSlot slot = mat_slots[index];
+                    if (slot.game_item != null)
                     {
                         float pv = 0f;
                         if (VersionConfig.IsPatchApplied("improve_enchant"))
                         {
-                            pv = local1.game_item.GetRefItem().enchant_exp + local1.game_item.Exp;
+                            pv = slot.game_item.GetRefItem().enchant_exp + slot.game_item.Exp;
                         }
                         else
                         {
-                            pv = local1.game_item.GetCoinBasedValue() + local1.game_item.Exp;
+                            pv = slot.game_item.GetCoinBasedValue() + slot.game_item.Exp;
                         }
                         float penaltyRate = 1f;
                         // The penalty is looked up by target grade minus material grade. The sbyte
                         // cast means a difference outside -128..127 would wrap. With no record
                         // found, the rate stays 1.
-                        sbyte valueA = (sbyte) (this.target_item.target_item.GetGrade() - local1.game_item.GetGrade());
-                        RefRuneEnchantPenalty.RefRuneEnchantPenalty_Record record = RefRuneEnchantPenalty.GetInstance().Get(valueA);
+                        sbyte grade_gap = (sbyte) (this.target_item.target_item.GetGrade() - slot.game_item.GetGrade());
+                        RefRuneEnchantPenalty.RefRuneEnchantPenalty_Record record = RefRuneEnchantPenalty.GetInstance().Get(grade_gap);
                         if (record != null)
                         {
                             penaltyRate = (float) record.penalty_rate;
@@ -312,8 +312,8 @@ namespace GarriNex.MainUI
                 int length = mat_slots.Length;
                 while (index < length)
                 {
-                    UI_Enchant_MatSlot local2 = mat_slots[index];
-                    GameItem item = local2.game_item;
+                    UI_Enchant_MatSlot slot = mat_slots[index];
+                    GameItem item = slot.game_item;
                     if (item != null)
                     {
                         RefRuneGradeInfo.RefRuneGradeInfo_Record record2 = RefRuneGradeInfo.GetInstance().Get((byte) item.GetGrade());
@@ -372,7 +372,7 @@ namespace GarriNex.MainUI
             int slot_index = 0;
             foreach (UI_Enchant_MatSlot mat_slot in this.mat_slots)
             {
-                mat_slot.SetSlotInfo((int) slot_index, UI_Enchant_MatSlot.Parent_Type.RuneEnchant);
+                mat_slot.SetSlotInfo(slot_index, UI_Enchant_MatSlot.Parent_Type.RuneEnchant);
                 mat_slot.MakeEmpty();
                 mat_slot.board.SetTexture(this.tex_empty_mat_board);
                 slot_index++;
@@ -460,9 +460,9 @@ namespace GarriNex.MainUI
             int length = mat_slots.Length;
             while (index < length)
             {
-                UI_Enchant_MatSlot local1 = mat_slots[index];
-                local1.MakeEmpty();
-                local1.board.SetTexture(this.tex_empty_mat_board);
+                UI_Enchant_MatSlot slot = mat_slots[index];
+                slot.MakeEmpty();
+                slot.board.SetTexture(this.tex_empty_mat_board);
                 index++;
             }
             this.cost = 0L;
@@ -567,7 +567,7 @@ namespace GarriNex.MainUI
             int slot_index = 0;
             foreach (UI_Enchant_MatSlot mat_slot in this.mat_slots)
             {
-                mat_slot.SetSlotInfo((int) slot_index, UI_Enchant_MatSlot.Parent_Type.RuneEnchant);
+                mat_slot.SetSlotInfo(slot_index, UI_Enchant_MatSlot.Parent_Type.RuneEnchant);
                 mat_slot.MakeEmpty();
                 mat_slot.board.SetTexture(this.tex_empty_mat_board);
                 slot_index++;
@@ -614,12 +614,12 @@ namespace GarriNex.MainUI
                 {
                     // If the prefab lacks the component, _instance stays null and each later
                     // access instantiates the prefab again.
-                    GameObject obj2 = (GameObject) UnityEngine.Object.Instantiate(Resources.Load("ui/UI_Rune_Enchant", typeof(GameObject)));
-                    _instance = obj2.GetComponent<UI_RuneEnchant>();
+                    GameObject obj = (GameObject) UnityEngine.Object.Instantiate(Resources.Load("ui/UI_Rune_Enchant", typeof(GameObject)));
+                    _instance = obj.GetComponent<UI_RuneEnchant>();
                     if (_instance != null)
                     {
                         MainUI_AttachData.AttachToCamera(_instance);
-                        obj2.SetActive(true);
+                        obj.SetActive(true);
                         _instance.name = "UI_RuneEnchant";
                         _instance.SendMessage("InitSingleton");
                     }
@@ -699,7 +699,7 @@ namespace GarriNex.MainUI
                     for (int i = 0; i < 5; i++)
                     {
                         GameItemOption op = gi.GetItemOption((short) (i + 1));
-                        this.options[i].Setup(op, (int) gi.EnchantedLevel);
+                        this.options[i].Setup(op, gi.EnchantedLevel);
                     }
                 }
             }

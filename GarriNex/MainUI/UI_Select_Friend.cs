@@ -270,7 +270,7 @@ namespace GarriNex.MainUI {
 			UI_Select_Friend_Item ui = go.GetComponent<UI_Select_Friend_Item>();
 			ui.owner = this;
 
-			return (UI_Select_Friend_Item)ui;
+			return ui;
 		}
 
 		public override void Update()

@@ -574,9 +574,9 @@ namespace GarriNex.MainUI
                 short want_slot_idx = 0;
 
                 if (shop_type == ShopType.RareShop)
-                    want_slot_idx = (short)GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().GetGoblinShop().GetRareShop().opened_slot_index;
+                    want_slot_idx = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().GetGoblinShop().GetRareShop().opened_slot_index;
                 else if (shop_type == ShopType.NormalShop)
-                    want_slot_idx = (short)GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().GetGoblinShop().GetNormalShop().opened_slot_index;
+                    want_slot_idx = GarriNexSandBox.instance.GetGameUserInfo().GetCurCharacter().GetGoblinShop().GetNormalShop().opened_slot_index;
 
                 ++want_slot_idx;
 

@@ -423,16 +423,16 @@ namespace GarriNex.MainUI
 					
 					if (pc_skill != null && pc_skill.GetSkillID() == skill_active.GetSkillID())
 					{
-						(deck_skill_slots[i] as UI_Select_Skill_Item).Init();
+						deck_skill_slots[i].Init();
 						break;
 					}
 				}
 			}
 			else if (selected_skill_slot != -1)
 			{
-				(deck_skill_slots[selected_skill_slot] as UI_Select_Skill_Item).Setup(skill_active);
-				(deck_skill_slots[selected_skill_slot] as UI_Select_Skill_Item).img_select.gameObject.SetActive(true);
-				(deck_skill_slots[selected_skill_slot] as UI_Select_Skill_Item).OnDeselected();
+				deck_skill_slots[selected_skill_slot].Setup(skill_active);
+				deck_skill_slots[selected_skill_slot].img_select.gameObject.SetActive(true);
+				deck_skill_slots[selected_skill_slot].OnDeselected();
 
 				SetSkillEmptySlot(false);
 			}
@@ -592,7 +592,7 @@ namespace GarriNex.MainUI
                 if (j != 0 &&
                     i >= 1 && i <= 3)
                 {
-					(deck_skill_slots[i - 1] as UI_Select_Skill_Item).Setup(hpsa.FindSkill(j));
+					deck_skill_slots[i - 1].Setup(hpsa.FindSkill(j));
 				}
 
 				i++;
@@ -615,7 +615,7 @@ namespace GarriNex.MainUI
 			// found takes the cursor and gets the focus effect.
 			for (i = 0; i < 2; i++)
 			{
-				if ((deck_skill_slots[i] as UI_Select_Skill_Item).GetSkillActive() == null)
+				if (deck_skill_slots[i].GetSkillActive() == null)
 				{
 					deck_skill_slots[i].OnSelected();
 					cur_skill_slot = deck_skill_slots[i];

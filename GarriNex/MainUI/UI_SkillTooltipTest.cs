@@ -131,7 +131,7 @@ namespace GarriNex.MainUI {
 					// caught. The catch block then reads the level the skill was left at, which is
 					// the level that threw. When nothing throws, the tooltip shows level 10.
 					for( short lv=1; lv<=10; lv++ ) {
-						skill_active.Init((int)(list[i].ref_id), lv);
+						skill_active.Init(list[i].ref_id, lv);
 						script.Setup(skill_active);
 					}
 				}
@@ -141,8 +141,8 @@ namespace GarriNex.MainUI {
 					script.board.SetTexture(script.tex_board[1]);
 					script.txt_name.SetText(
 						string.Format("Skill Name: {0} Lv.{2} - ( {1} )",
-						              GarriNex.SandBox.RefGameText.GetName((int)skill_active.GetSkillID()),
-					              (int)skill_active.GetSkillID(),
+						              GarriNex.SandBox.RefGameText.GetName(skill_active.GetSkillID()),
+					              skill_active.GetSkillID(),
 					              (int)skill_active.GetLevel()));
 					script.txt_name.SetColor(Color.blue);
 					script.txt_desc.SetText(string.Format("Error Skill ID : {0}", skill_active.GetSkillID()));

@@ -326,7 +326,7 @@ namespace GarriNex.MainUI {
 				// example season_id 100300 gives (100300 - 100000) / 100 = 3.
 				int season = (recm.season_id - 100000) / 100;
 				
-				txt_time.SetText(MultiLangTable.GetString( "UI_TUTORIAL_NEW_OP_CONDITION_WITH_STAGE", (int)season, (int)recm.floor, (int)recm.stage));
+				txt_time.SetText(MultiLangTable.GetString( "UI_TUTORIAL_NEW_OP_CONDITION_WITH_STAGE", season, recm.floor, recm.stage));
 				txt_time.gameObject.SetActive(true);
 				board.SetShader(shaders[ 1 ]);
 				icon_type.SetShader(shaders[ 1 ]);

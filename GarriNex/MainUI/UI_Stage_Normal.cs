@@ -837,7 +837,7 @@ public class UI_Stage_Normal : PopupPanel
 					// A release within Screen.width/10/aspect pixels of the press counts as a tap.
 					// At 1920 px width and aspect 1.777, that is about 108 px. A tap sets
 					// is_swipe, which skips the snap and floor-change logic below.
-					Vector3 diff = (Vector3)(data.pos - first_touch.pos);
+					Vector3 diff = data.pos - first_touch.pos;
 
 					if(diff.magnitude < (Screen.width / 10.0f/Camera.main.aspect))
 					{
@@ -1488,11 +1488,11 @@ public class UI_Stage_Normal : PopupPanel
 										}
 										break;
 									case EventScheduled.ConditionType.Sum_Guardian_Grade:
-										UserGuardianSlot valGuardian4 = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot();
+										UserGuardianSlot ugslot4 = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot();
 										foreach(var uid in guardians)
 										{
 
-											Guardian guardian = valGuardian4.FindByUid(uid);
+											Guardian guardian = ugslot4.FindByUid(uid);
 											if(guardian != null)
 											{
 												if(guardian.GetGrade() <= cond.condition_param)

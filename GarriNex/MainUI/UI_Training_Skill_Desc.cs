@@ -390,9 +390,9 @@ namespace GarriNex
 						// Slots 1 and 2 hold skill ids, slot 3 is always cleared, and slots 4 to 6
 						// hold guardian uids; 0 means empty.
 						cur_character.GetSkillSelected().SetSelectedId(3,0);
-						cur_character.GetSkillSelected().SetSelectedId(4,(long)(UI_Equip.instance.deck_slots[2].GetGuardian()!=null? UI_Equip.instance.deck_slots[2].GetGuardian().GuardianUid :0));
-						cur_character.GetSkillSelected().SetSelectedId(5,(long)(UI_Equip.instance.deck_slots[3].GetGuardian()!=null? UI_Equip.instance.deck_slots[3].GetGuardian().GuardianUid :0));
-						cur_character.GetSkillSelected().SetSelectedId(6,(long)(UI_Equip.instance.deck_slots[4].GetGuardian()!=null? UI_Equip.instance.deck_slots[4].GetGuardian().GuardianUid :0));
+						cur_character.GetSkillSelected().SetSelectedId(4,UI_Equip.instance.deck_slots[2].GetGuardian()!=null? UI_Equip.instance.deck_slots[2].GetGuardian().GuardianUid :0);
+						cur_character.GetSkillSelected().SetSelectedId(5,UI_Equip.instance.deck_slots[3].GetGuardian()!=null? UI_Equip.instance.deck_slots[3].GetGuardian().GuardianUid :0);
+						cur_character.GetSkillSelected().SetSelectedId(6,UI_Equip.instance.deck_slots[4].GetGuardian()!=null? UI_Equip.instance.deck_slots[4].GetGuardian().GuardianUid :0);
 						TelteLor.MiniJSON.JsonDic result = new TelteLor.MiniJSON.JsonDic () ;
 						yield return GarriNexSandBox.instance.SavePcSkillSelectedReq (1, cur_character.GetSkillSelected ().GetDeck (), result);
 
@@ -447,9 +447,9 @@ namespace GarriNex
 						cur_character.GetSkillSelected().SetSelectedId(1,UI_PvP.instance.pvp_deck_slots[0].GetSkillActive()!=null? UI_PvP.instance.pvp_deck_slots[0].GetSkillActive().GetSkillID() :0);
 						cur_character.GetSkillSelected().SetSelectedId(2,UI_PvP.instance.pvp_deck_slots[1].GetSkillActive()!=null? UI_PvP.instance.pvp_deck_slots[1].GetSkillActive().GetSkillID() :0);
 						cur_character.GetSkillSelected().SetSelectedId(3,0);
-						cur_character.GetSkillSelected().SetSelectedId(4,(long)(UI_PvP.instance.pvp_deck_slots[2].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[2].GetGuardian().GuardianUid :0));
-						cur_character.GetSkillSelected().SetSelectedId(5,(long)(UI_PvP.instance.pvp_deck_slots[3].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[3].GetGuardian().GuardianUid :0));
-						cur_character.GetSkillSelected().SetSelectedId(6,(long)(UI_PvP.instance.pvp_deck_slots[4].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[4].GetGuardian().GuardianUid :0));
+						cur_character.GetSkillSelected().SetSelectedId(4,UI_PvP.instance.pvp_deck_slots[2].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[2].GetGuardian().GuardianUid :0);
+						cur_character.GetSkillSelected().SetSelectedId(5,UI_PvP.instance.pvp_deck_slots[3].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[3].GetGuardian().GuardianUid :0);
+						cur_character.GetSkillSelected().SetSelectedId(6,UI_PvP.instance.pvp_deck_slots[4].GetGuardian()!=null? UI_PvP.instance.pvp_deck_slots[4].GetGuardian().GuardianUid :0);
 						TelteLor.MiniJSON.JsonDic result = new TelteLor.MiniJSON.JsonDic () ;
 						yield return GarriNexSandBox.instance.SavePcSkillSelectedReq (1, cur_character.GetSkillSelected ().GetDeck (), result);
 

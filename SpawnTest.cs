@@ -113,8 +113,7 @@ public class SpawnTest : MonoBehaviour
             return;
         var dir = action_camera_target.position
             - action_camera_pos.position;
-        var rot = Quaternion.LookRotation(dir);
-        tr.rotation = rot;
+        tr.rotation = Quaternion.LookRotation(dir);
         tr.position = action_camera_pos.position;
         // cur_pos follows the action camera so shaking is centred on it.
         cur_pos = action_camera_pos.position;

@@ -8,8 +8,7 @@ public class AppPlugin
 		// The calling thread must be attached to the Java VM before JNI calls.
 		AndroidJNI.AttachCurrentThread();
 		AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject obj_Activity = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-		return obj_Activity;
+		return playerClass.GetStatic<AndroidJavaObject>("currentActivity");
 	}
 	
 	public static void StartMoreGames(GameObject callback)

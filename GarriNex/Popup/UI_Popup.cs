@@ -521,11 +521,11 @@ namespace GarriNex.Popup
 		{
 			if( MainControl.instance != null )
 			{
-				if( MainControl.instance.GetCharModel().char_data.Class == 1 )
+				if( MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.WARRIOR )
 					SoundEffectModule.PlayFromResources("audio_common/warrior@more_money", 0.5f);
-				else if( MainControl.instance.GetCharModel().char_data.Class == 2 )
+				else if( MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.ARCHER )
 					SoundEffectModule.PlayFromResources("audio_common/archer@more_money", 0.5f);
-				else if( MainControl.instance.GetCharModel().char_data.Class == 3 )
+				else if( MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.SORCERESS )
 					SoundEffectModule.PlayFromResources("audio_common/sorceress@more_money", 0.5f);
 			}
 
@@ -1054,7 +1054,7 @@ namespace GarriNex.Popup
 			instance.target_guardian = g;
 
 			string desc;
-			if(g.GetGrade() < 6)
+			if(g.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND)
 				desc = MultiLangTable.GetString("POPUP_GUARDIN_ENCHANT_GRADE_WARNING");
 			else
 				desc = MultiLangTable.GetString("POPUP_GUARDIN_ENCHANT_GRADE_6_WARNING");
@@ -1097,7 +1097,7 @@ namespace GarriNex.Popup
 			instance.target_guardian = g;
 
 			string desc;
-			if(g.GetGrade() < 6)
+			if(g.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND)
 				desc = MultiLangTable.GetString("POPUP_GUARDIN_ENCHANT_GRADE_WARNING");
 			else
 				desc = MultiLangTable.GetString("POPUP_GUARDIN_ENCHANT_GRADE_6_WARNING");

@@ -821,9 +821,9 @@ namespace GarriNex.Popup
 			string coin_type_text = "-";
 			switch(cost_type)
 			{
-			case 10: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_COIN"); 		break;
-			case 30: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_CASH"); 		break;
-			case 70: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_FRIEND"); 	break;
+			case (long)ItemCostType.GOLD: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_COIN"); 		break;
+			case (long)ItemCostType.RUBY: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_CASH"); 		break;
+			case (long)ItemCostType.FRIEND_PT: coin_type_text = TelteLor.UI.MultiLangTable.GetString("ACHIEVEMENT_REWARD_FRIEND"); 	break;
 			}
 
 			long cost = 0;
@@ -933,7 +933,7 @@ namespace GarriNex.Popup
 				{
 					int category = (int)msgbox_data["category"];
 					int product_ref_id =  (int)msgbox_data["product_ref_id"];
-					RefShopInfo.RefShopInfo_Record rsr = GarriNex.SandBox.RefShopInfo.GetInstance().GetShopRefData((int)product_ref_id);
+					RefShopInfo.RefShopInfo_Record rsr = GarriNex.SandBox.RefShopInfo.GetInstance().GetShopRefData(product_ref_id);
 					if(rsr!=null)
 					{
 						string item_name = string.Format("{0}(Count {1})",rsr.resource, rsr.count);
@@ -1029,7 +1029,7 @@ namespace GarriNex.Popup
 		{
 			// Each expansion costs more than the one before. The fee is multiplied by the current
 			// max slot count plus one. Example: a fee of 50 with 2 slots costs 150.
-			int cost = RefConfig.GetInstance().GetInt("increasing_fee_of_max_decomposing_slot_count") * (int)(GarriNexSandBox.instance.GetGameUserInfo().MaxDecomposingSlotCount+1);
+			int cost = RefConfig.GetInstance().GetInt("increasing_fee_of_max_decomposing_slot_count") * (GarriNexSandBox.instance.GetGameUserInfo().MaxDecomposingSlotCount+1);
 
 			instance.Show( 
 							"OnResult_ExpandDecomposeBtn", 

@@ -133,9 +133,9 @@ namespace GarriNex.Popup
 			this.callback_method = cm;
 			switch(cost_type)
 			{
-				case 10: this.money_icon.SetTexture(this.icon_texs[0]); break;
-				case 30: this.money_icon.SetTexture(this.icon_texs[1]); break;
-				case 70: this.money_icon.SetTexture(this.icon_texs[2]); break;
+				case (int)ItemCostType.GOLD: this.money_icon.SetTexture(this.icon_texs[0]); break;
+				case (int)ItemCostType.RUBY: this.money_icon.SetTexture(this.icon_texs[1]); break;
+				case (int)ItemCostType.FRIEND_PT: this.money_icon.SetTexture(this.icon_texs[2]); break;
 			}
 			this.money_value.SetText(price.ToString("N0"));
 			this.FadeIn();
@@ -207,9 +207,9 @@ namespace GarriNex.Popup
 			// other coin type keeps the goblin_shop_cost_value from the previous popup.
 			switch(instance.goblin_shop_cost_type)
 			{
-				case 10: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_gold * price_per + 0.5f); break;
-				case 30: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_cash * price_per + 0.5f); break;
-				case 70: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_friendship_point * price_per + 0.5f); break;
+				case (byte)ItemCostType.GOLD: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_gold * price_per + 0.5f); break;
+				case (byte)ItemCostType.RUBY: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_cash * price_per + 0.5f); break;
+				case (byte)ItemCostType.FRIEND_PT: instance.goblin_shop_cost_value = (int)(buy_item.GetRefItem().buy_friendship_point * price_per + 0.5f); break;
 			}
 			
 			// Rounding is applied to the unit price before multiplying by Count, so the total is
@@ -260,7 +260,7 @@ namespace GarriNex.Popup
 			{
 				switch(this.goblin_shop_cost_type)
 				{
-				case 10:
+				case (byte)ItemCostType.GOLD:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().Gold)
 					{
 						this.FadeOut();
@@ -272,7 +272,7 @@ namespace GarriNex.Popup
 						yield break;					
 					}
 					break;
-				case 30:
+				case (byte)ItemCostType.RUBY:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().Cash)
 					{
 						this.FadeOut();
@@ -284,7 +284,7 @@ namespace GarriNex.Popup
 						yield break;
 					}
 					break;
-				case 70:
+				case (byte)ItemCostType.FRIEND_PT:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().FriendshipPoint)
 					{
 						this.FadeOut();
@@ -320,9 +320,9 @@ namespace GarriNex.Popup
 		{
 			switch(cost_type)
 			{
-				case 10: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_COIN");
-				case 30: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_CASH");
-				case 70: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_FRIEND");
+				case (int)ItemCostType.GOLD: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_COIN");
+				case (int)ItemCostType.RUBY: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_CASH");
+				case (int)ItemCostType.FRIEND_PT: return MultiLangTable.GetString("ACHIEVEMENT_REWARD_FRIEND");
 				default: return string.Empty;
 			}
 		}
@@ -343,17 +343,17 @@ namespace GarriNex.Popup
 			{
 				switch(instance.goblin_shop_cost_type)
 				{
-					case 10:
+					case (byte)ItemCostType.GOLD:
 						UI_Popup.Spawn_NotEnoughMoney(
 							MultiLangTable.GetString("POPUP_GOLD_SHORT_SHOP_DESCRIPTION"),
 							GarriNex.MainUI.UI_PremiumShop.Category_Type.Gold);
 					break;
-					case 30:
+					case (byte)ItemCostType.RUBY:
 						UI_Popup.Spawn_NotEnoughMoney(
 							MultiLangTable.GetString("POPUP_RUBY_SHORT_SHOP_DESCRIPTION"),
 							GarriNex.MainUI.UI_PremiumShop.Category_Type.Ruby);
 					break;
-					case 70:
+					case (byte)ItemCostType.FRIEND_PT:
 						UI_Popup.Spawn_CommonAlert(
 							MultiLangTable.GetString("POPUP_NOT_ENOUGH_FRIEND_POINT"));
 					break;
@@ -402,7 +402,7 @@ namespace GarriNex.Popup
 			{
 				switch(this.goblin_shop_cost_type)
 				{
-				case 10:
+				case (byte)ItemCostType.GOLD:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().Gold)
 					{
 						this.FadeOut();
@@ -413,7 +413,7 @@ namespace GarriNex.Popup
 						yield break;
 					}
 					break;
-				case 30:
+				case (byte)ItemCostType.RUBY:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().Cash)
 					{
 						this.FadeOut();
@@ -424,7 +424,7 @@ namespace GarriNex.Popup
 						yield break;
 					}
 					break;
-				case 70:
+				case (byte)ItemCostType.FRIEND_PT:
 					if(this.goblin_shop_cost_value > GarriNexSandBox.instance.GetGameUserInfo().FriendshipPoint)
 					{
 						this.FadeOut();

@@ -121,7 +121,7 @@ namespace GarriNex.Popup
             // stack.
             for (index = 0; index < items.Length; index += 1)
             {
-                if (items[index].GetItemType() != 36)
+                if (items[index].GetItemType() != (int)ItemType.RESET_SKILL_POINT)
                 {
                     continue;
                 }

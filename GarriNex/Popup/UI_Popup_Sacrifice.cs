@@ -98,12 +98,12 @@ namespace GarriNex.Popup
 			
 			// The sacrifice reward is looked up by a "season:type:grade" key, for example season
 			// 2, type 1, grade 5 gives "2:1:5"; a guardian with no matching row throws here.
-			GarriNex.SandBox.RefGuardian.RefGuardian_Record _t = GarriNex.SandBox.RefGuardian.GetInstance()._table_data[g.RefId];
-			string refsg_key = string.Format("{0}:{1}:{2}", _t.season_id, _t.type, _t.grade);
-			GarriNex.SandBox.RefGuardianSacrifice.RefGuardianSacrifice_Record _tg = GarriNex.SandBox.RefGuardianSacrifice.GetInstance()._table_data[refsg_key];
+			GarriNex.SandBox.RefGuardian.RefGuardian_Record guardian_data = GarriNex.SandBox.RefGuardian.GetInstance()._table_data[g.RefId];
+			string refsg_key = string.Format("{0}:{1}:{2}", guardian_data.season_id, guardian_data.type, guardian_data.grade);
+			GarriNex.SandBox.RefGuardianSacrifice.RefGuardianSacrifice_Record sacrifice_data = GarriNex.SandBox.RefGuardianSacrifice.GetInstance()._table_data[refsg_key];
 			
-			instance.sacrifice_gold = _tg.gold;
-			instance.txt_gold.SetText(_tg.gold.ToString("N0"));
+			instance.sacrifice_gold = sacrifice_data.gold;
+			instance.txt_gold.SetText(sacrifice_data.gold.ToString("N0"));
 			
 			// The title, message and button strings passed here are not used by Show, which only
 			// stores the callback name.

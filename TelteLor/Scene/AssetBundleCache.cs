@@ -71,9 +71,7 @@ namespace TelteLor.Scene
 				return -1;
 			}
 
-			int old = version_table.GetInt(type.ToString());
-
-			return old;
+			return version_table.GetInt(type.ToString());
 		}
 
 		public bool IsCached(AssetType type, int hash_index, int version)

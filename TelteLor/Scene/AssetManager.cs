@@ -162,8 +162,7 @@ namespace TelteLor.Scene{
 			}
 			
 			if (name.Contains ("/")) {
-				string filename = Path.GetFileName(name);
-				name = filename;
+				name = Path.GetFileName(name);
 			}
 			
 
@@ -201,8 +200,7 @@ namespace TelteLor.Scene{
 			r.obj_result = null;
 			
 			if (name.Contains ("/")) {
-				string filename = Path.GetFileName(name);
-				name = filename;
+				name = Path.GetFileName(name);
 			}
 			
 			int hash_index = 0;
@@ -259,9 +257,7 @@ namespace TelteLor.Scene{
 				return 1;
 			}
 			
-			int ver = version_table.GetInt(name);
-			
-			return ver;
+			return version_table.GetInt(name);
 		}
 
 		public int CalcTotalAssetCount()

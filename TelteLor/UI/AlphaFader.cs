@@ -263,8 +263,7 @@ namespace TelteLor.UI
 
         public bool IsFadingOut()
         {
-            bool buf = true;
-            return fading && is_fade_out == buf;
+            return fading && is_fade_out;
         }
 
         public void SetCallback(GameObject co)

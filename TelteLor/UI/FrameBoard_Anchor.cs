@@ -66,8 +66,7 @@ public class FrameBoard_Anchor : MonoBehaviour {
 		}
 
 		// Anchor is computed in the target's local space, then converted to world space.
-		Vector3 world_p = target_tr.TransformPoint(anchor_p);
-		tr.position = world_p;
+		tr.position = target_tr.TransformPoint(anchor_p);
 	}
 }
 

@@ -38,13 +38,13 @@ public class MultiLangTextLabel : MonoBehaviour {
 	}
 
 	void UpdateText() {
-		TextLabel text = GetComponent<TextLabel>();
-		if(text != null)
-			text.SetText(MultiLangTable.GetString(text_id));
+		TextLabel label = GetComponent<TextLabel>();
+		if(label != null)
+			label.SetText(MultiLangTable.GetString(text_id));
 		else
 		{
-			TextLabel_CustomShader text2 = GetComponent<TextLabel_CustomShader>();
-			text2.SetText(MultiLangTable.GetString(text_id));
+			TextLabel_CustomShader custom_label = GetComponent<TextLabel_CustomShader>();
+			custom_label.SetText(MultiLangTable.GetString(text_id));
 		}
 
 		lang_revision_id = MultiLangTable.revision_id;

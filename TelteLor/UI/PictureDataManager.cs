@@ -124,11 +124,11 @@ public class PictureDataManager : MonoBehaviour {
 			Debug.Log(full_path);
 		
 		// Copied into a texture without mipmaps.
-		Texture2D tex2 = new Texture2D(tex.width, tex.height, tex.format, false);
-		tex2.SetPixels32(tex.GetPixels32(0));
-		tex2.Apply();
+		Texture2D copy = new Texture2D(tex.width, tex.height, tex.format, false);
+		copy.SetPixels32(tex.GetPixels32(0));
+		copy.Apply();
 		
-		return tex2;
+		return copy;
 	}
 	
 	void SaveTextureToFile(string p, byte[] file_data) {

@@ -282,9 +282,7 @@ public class ScrollBoardControl : BaseControl {
 		items = sub_items.ToArray();
 
 		// Keeps the current scroll so adding a row does not jump to the top.
-		float cur_y = this.temp_scroll_pos.y;
-
-		PostBuildItemList(cur_y);
+		PostBuildItemList(this.temp_scroll_pos.y);
 	}
 
 	public void SetLockTouch(bool b) {

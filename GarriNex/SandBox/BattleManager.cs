@@ -691,8 +691,8 @@ namespace GarriNex.SandBox
                         result = false;
                         break;
                     }
-                    BattleParams attacker2 = new BattleParams(bo24);
-                    result = attacker2.GetFieldValue(condition.param1) >= condition.param2 / 100.0f;
+                    BattleParams attacker24 = new BattleParams(bo24);
+                    result = attacker24.GetFieldValue(condition.param1) >= condition.param2 / 100.0f;
                     break;
                 case 25: // 조건자의 2번째 케릭터 수치 <= param2% (조건자의 2번째 케릭터의 특정 값이 지정 값 이하)
                     BattleObject bo25 = bos.GetMyPC(attacker.battle_object);
@@ -701,8 +701,8 @@ namespace GarriNex.SandBox
                         result = false;
                         break;
                     }
-                    BattleParams attacker3 = new BattleParams(bo25);
-                    result = attacker3.GetFieldValue(condition.param1) <= condition.param2 / 100.0f;
+                    BattleParams attacker25 = new BattleParams(bo25);
+                    result = attacker25.GetFieldValue(condition.param1) <= condition.param2 / 100.0f;
                     break;
                 case 26: // 지정타입의 수호정령 갯수
                     result = condition.param2 <= CountGuardianIfSameType(attacker, condition.param1, bos);

@@ -284,7 +284,7 @@ namespace GarriNex.SandBox
 			_account_type = (TelteLor.sec_string)challenge_info_dic.GetString("account_type");
 
 			// 도전 과제 정보 세팅
-			RefId = (int)challenge_info_dic.GetInt("challenge_mode_ref_id");
+			RefId = challenge_info_dic.GetInt("challenge_mode_ref_id");
 			_last_join_time = (TelteLor.sec_string)challenge_info_dic.GetString("last_join_time");
 
 			_accumulated_score = (TelteLor.sec_long)challenge_info_dic.GetLong("accumulated_score");
@@ -318,7 +318,7 @@ namespace GarriNex.SandBox
 		{
 			// Throws if RefId was never set successfully or Clear has run, because the map data is
 			// then null.
-			return _current_map_data._GetRefMonster() as RefMonster.RefMonster_Record;
+			return _current_map_data._GetRefMonster();
 		}
 		
 		/// <summary>

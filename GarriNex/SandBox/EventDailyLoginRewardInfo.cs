@@ -14,7 +14,7 @@ namespace GarriNex.SandBox {
 		public void Clear() {
 			this.event_ref_id = 0;
 			this.days_to_reward = 0;
-			this.rewarded = (byte)0;
+			this.rewarded = 0;
 			this.revision++;
 		}
 

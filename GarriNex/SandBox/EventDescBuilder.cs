@@ -238,7 +238,7 @@ namespace GarriNex.SandBox
 			// caller invokes it.
 			var list = GarriNexSandBox.instance.GetGameUserInfo ().GetUserGuardianSlot ().ToJsonArray ();
 			var json = new TelteLor.MiniJSON.JsonDic ();
-			((Dictionary<string, object>)json).Add(guardian_json_key, list);
+			json.Add(guardian_json_key, list);
 			return json.ConvertToString ();
 		}
 	}
@@ -377,7 +377,7 @@ namespace GarriNex.SandBox
 			// Only the current character's inventory is captured, not any other character's.
 			var list = GarriNexSandBox.instance.GetGameUserInfo ().GetCurCharacter().GetInventory().ToJsonArray ();
 			var json = new TelteLor.MiniJSON.JsonDic ();
-			((Dictionary<string, object>)json).Add(item_json_key, list);
+			json.Add(item_json_key, list);
 			return json.ConvertToString ();
 		}
 	}

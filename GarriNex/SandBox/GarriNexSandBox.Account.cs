@@ -218,7 +218,7 @@ namespace GarriNex.SandBox
 		if( "ok" == dic_result.GetString("result") )
 		{		
 			// user game에 _user_game로 추가
-			_user.OnLoadUser( (List<object>)dic_result.GetArray("_user_game") );
+			_user.OnLoadUser( dic_result.GetArray("_user_game") );
 		}
 
 		result.CopyFrom(dic_result);
@@ -232,17 +232,17 @@ namespace GarriNex.SandBox
 
 		yield return SendReq( "load_user_req", dic, dic_result );
 
-		_user.OnLoadUser( (List<object>)dic_result.GetArray("_user_game") );
+		_user.OnLoadUser( dic_result.GetArray("_user_game") );
 
-		_user.GetUserTimeService().Parse( (List<object>)dic_result.GetArray( "_user_time_service" ) );
+		_user.GetUserTimeService().Parse( dic_result.GetArray( "_user_time_service" ) );
 			
-		_user.GetUserEventShop().Parse( (List<object>)dic_result.GetArray("_user_event_shop") );
+		_user.GetUserEventShop().Parse( dic_result.GetArray("_user_event_shop") );
 
 		// Bought-info is optional in the reply; the other sections above are parsed
 		// unconditionally.
 		if( dic_result.ContainsKey( "_user_shop_bought_info" ) )
 		{
-			_user.GetUserShopBoughtInfo().Parse( (List<object>)dic_result.GetArray("_user_shop_bought_info") );	
+			_user.GetUserShopBoughtInfo().Parse( dic_result.GetArray("_user_shop_bought_info") );	
 		}
 
 		// The tutorial section is read only when the "renewal_tutorial" patch is applied. A null
@@ -275,7 +275,7 @@ namespace GarriNex.SandBox
 		
 		yield return SendReq( "load_user_time_service_req", dic, dic_result );
 
-		_user.GetUserTimeService().Parse( (List<object>)dic_result.GetArray( "_user_time_service" ) );
+		_user.GetUserTimeService().Parse( dic_result.GetArray( "_user_time_service" ) );
 
 		result.CopyFrom( dic_result );
 	}
@@ -291,7 +291,7 @@ namespace GarriNex.SandBox
 		Debug.Log("Enter LobbyReq------------------ Receve");
 
 		// enter_lobby에서 pc도 내려준다
-		_user.OnLoadPc( (List<object>)dic_result.GetArray( "_pc" ) );
+		_user.OnLoadPc( dic_result.GetArray( "_pc" ) );
 
  		result.CopyFrom(dic_result);	
  	}
@@ -327,7 +327,7 @@ namespace GarriNex.SandBox
 			// Only the first entry of "_pc" is used as the new character. The cash balance is
 			// replaced with the server's value rather than adjusted locally.
 			_user.OnCreatePc((JsonDic)created_pc_array[0]);
-			_user.OnUpdateUserAchievement((List<object>)dic_result.GetArray("_user_achievement"));
+			_user.OnUpdateUserAchievement(dic_result.GetArray("_user_achievement"));
 		}
 
 		result.CopyFrom(dic_result);	
@@ -476,16 +476,16 @@ namespace GarriNex.SandBox
 			{
 				req_tableinfo.Add( "table_name" , v.Key );
 				req_tableinfo.Add( "current_revision" , current_revision );
-				using (WebCallTextResult result0 = new WebCallTextResult())
+				using (WebCallTextResult table_result = new WebCallTextResult())
 				{
 					string message_id = is_slim_data ? "load_ref_table_data_slim_req" : "load_ref_table_data_req";
-					result0.result_dic = new JsonDic();
+					table_result.result_dic = new JsonDic();
 					// The slim and full variants share the table name and revision fields. Only
 					// the message id and the parse mode passed to AddRefTableData differ.
-					yield return SendReq( message_id , req_tableinfo, result0 );
+					yield return SendReq( message_id , req_tableinfo, table_result );
 
-					RefData.GetInstance().AddRefTableData(v.Key, result0.data, is_slim_data, is_dic_data);
-					RefData.GetInstance().WriteText(v.Key, result0.raw_data);
+					RefData.GetInstance().AddRefTableData(v.Key, table_result.data, is_slim_data, is_dic_data);
+					RefData.GetInstance().WriteText(v.Key, table_result.raw_data);
 				}
 			}
 		}

@@ -66,7 +66,7 @@ namespace GarriNex.SandBox
 				PlayerPrefs.SetInt("last_played_floor", target_map.floor);
 				GA_GarriNexEvent.WriteEvent_StageUsage(BattleType.Regular, target_map.season_id, target_map.floor, target_map.stage, pc_data.Level);
 			}
-			else if(target_map.map_type == 12)
+			else if(target_map.map_type == (int)RefMap.Type.Event)
 			{
 				if(VersionConfig.IsPatchApplied("guardian_evolve"))
 				{

@@ -133,7 +133,7 @@ namespace GarriNex.SandBox
                     _pc.Energy = dic_result.GetInt("pc_energy");
                     _pc.PassiveSkillPoint = dic_result.GetInt("pc_passive_skill_point");
 
-                    List<object> user_event_shop_data = dic_result.GetArray("_user_event_shop") as List<object>;
+                    List<object> user_event_shop_data = dic_result.GetArray("_user_event_shop");
                     // "_user_event_shop" is optional in the reply. The event shop is only
                     // re-parsed when it is present.
                     if (user_event_shop_data != null)

@@ -502,9 +502,9 @@ namespace GarriNex.SandBox
             }
 
             dic.Add("pc_uid", _pc.PcUid);
-            dic.Add("summon_type", (int)summon_type);
+            dic.Add("summon_type", summon_type);
             dic.Add("summon_param", summon_param);
-            dic.Add("ref_guardian_id", (int)ref_guardian_id);
+            dic.Add("ref_guardian_id", ref_guardian_id);
 
             yield return SendReq("summon_guardian_req", dic, dic_result);
             if("ok" == dic_result.GetString("result"))
@@ -564,7 +564,7 @@ namespace GarriNex.SandBox
             }
 
             dic.Add("pc_uid", _pc.PcUid);
-            dic.Add("summon_type", (int)summon_type);
+            dic.Add("summon_type", summon_type);
             dic.Add("summon_param", summon_param);
 
             yield return SendReq("summon_multiple_guardians_req", dic, dic_result);

@@ -668,11 +668,11 @@ namespace GarriNex.SandBox
 					guardian.AddItem(idx, rune_item);
 				}
 
-				foreach (var temp in list_melted)
+				foreach (var melted_item in list_melted)
 				{
-					if (temp != null)
+					if (melted_item != null)
 					{
-						_inv.EraseItem(temp);
+						_inv.EraseItem(melted_item);
 					}
 				}
 				// The gold delta and level delta compare the reply against values read before the

@@ -228,7 +228,7 @@ namespace GarriNex.SandBox
 
 				// Bought info is appended here, not fully re-parsed as it is for load, open and
 				// refresh.
-				_pc.GetGoblinShop().AddBoughtInfo((List<object>)dic_result.GetArray("_pc_goblin_shop_bought_info"));
+				_pc.GetGoblinShop().AddBoughtInfo(dic_result.GetArray("_pc_goblin_shop_bought_info"));
 				_user.OnLoadUser(dic_result.GetDic ("_user_game"));
 			}
 
@@ -558,7 +558,7 @@ namespace GarriNex.SandBox
 				UserDataAnalyzer.GetInstance().LogEvent(_user, event_desc);
 
 				// 업적 처리
-				_user.OnUpdateUserAchievement((List<object>)dic_result.GetArray("_user_achievement"));
+				_user.OnUpdateUserAchievement(dic_result.GetArray("_user_achievement"));
 			}
 
 			result.CopyFrom (dic_result);
@@ -648,7 +648,7 @@ namespace GarriNex.SandBox
 				// by the other enchant path.
 				_user.OnLoadUser (dic_result.GetDic ("_user_game"));
 				// 업적 처리
-				_user.OnUpdateUserAchievement((List<object>)dic_result.GetArray("_user_achievement"));
+				_user.OnUpdateUserAchievement(dic_result.GetArray("_user_achievement"));
 			}
 
 			result.CopyFrom (dic_result);

@@ -814,8 +814,7 @@ namespace GarriNex.SandBox
                 battle_mode = FieldBattleMode.Challenge;
             }
             instance.GetGameUserInfo().GetFieldBattleContext().battle_mode = battle_mode;
-            FieldBattleMode temp_mode = battle_mode;
-            Debug.LogWarning( "battle_mode : " + temp_mode );
+            Debug.LogWarning( "battle_mode : " + battle_mode );
 
             // Event maps reuse the normal entry flow. A mode with no case here returns null and no
             // coroutine is started.

@@ -501,14 +501,14 @@ namespace GarriNex.SandBox
 
             // Order matters: RefId before Level, because Level looks up its curve row using the
             // reference record. SetSkillActive also needs that record.
-            GuardianUid = (long)dic.GetLong("guardian_uid");
-            RefId = (int)dic.GetInt("ref_id");
-            Level = (int)dic.GetInt("level");
-            MaxLevel = (int)dic.GetInt("max_level");
-            Exp = (long)dic.GetLong("exp");
-            EnchantedLevel = (int)dic.GetInt("enchanted_level");
-            MaxEnchantableLevel = (int)dic.GetInt("max_enchantable_level");
-            EnchantPoint = (int)dic.GetInt("enchant_point");
+            GuardianUid = dic.GetLong("guardian_uid");
+            RefId = dic.GetInt("ref_id");
+            Level = dic.GetInt("level");
+            MaxLevel = dic.GetInt("max_level");
+            Exp = dic.GetLong("exp");
+            EnchantedLevel = dic.GetInt("enchanted_level");
+            MaxEnchantableLevel = dic.GetInt("max_enchantable_level");
+            EnchantPoint = dic.GetInt("enchant_point");
 
             SetSkillActive();
             ParseEquipItem(dic);
@@ -592,7 +592,7 @@ namespace GarriNex.SandBox
         public SkillActive GetSkill(int skill_slot_id)
         {
             SkillActive skill = null;
-            if (_guardian_skills.TryGetValue((int)skill_slot_id, out skill) == false)
+            if (_guardian_skills.TryGetValue(skill_slot_id, out skill) == false)
             {
                 return null;
             }
@@ -796,8 +796,8 @@ namespace GarriNex.SandBox
         /// </summary>
         public int GetGuardianEnchantedAttack()
         {
-            double eneacnchedAtk = GetGuardianBaseAttack() * GetEnchantedGain() + GetItemOptionStat(2002);
-            return (int)(eneacnchedAtk - GetGuardianBaseAttack());
+            double enchanted_attack = GetGuardianBaseAttack() * GetEnchantedGain() + GetItemOptionStat(2002);
+            return (int)(enchanted_attack - GetGuardianBaseAttack());
         }
 
         public int GetGuardianAttack()

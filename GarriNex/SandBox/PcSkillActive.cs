@@ -92,8 +92,7 @@ namespace GarriNex.SandBox
 		public int GetPickSkillMaxCount()
 		{
             // Integer division: 5 selected gives 3 + 2 = 5.
-            int rs = 3 + GetSelectedSkillCount() / 2;
-			return rs;
+			return 3 + GetSelectedSkillCount() / 2;
 		}
 
 		public int GetSelectedSkillCount()

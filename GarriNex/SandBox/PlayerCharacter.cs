@@ -802,7 +802,7 @@ namespace GarriNex.SandBox
 
 		public override int GetWorldPositionX()
 		{
-			return BaseHp + (int)HpTemporal;
+			return BaseHp + HpTemporal;
 		}
 
 		public override int GetWorldPositionY()

@@ -26,8 +26,8 @@ namespace GarriNex.SandBox
 			// check below.
 			revision++;
 
-			int sequence = (int)quest_data.GetInt("sequence");
-			int quest_ref_id = (int)quest_data.GetInt("quest_ref_id");
+			int sequence = quest_data.GetInt("sequence");
+			int quest_ref_id = quest_data.GetInt("quest_ref_id");
 			
 			// A different quest_ref_id means the quest has moved on, so the old sub quests are
 			// dropped first.
@@ -557,7 +557,7 @@ namespace GarriNex.SandBox
 			RefMap.RefMap_Record rm = RefMap.GetInstance().GetMap(assoc_map_ref_id);
 			if (rm == null) return false;
 			
-			return (rm.map_type == 12);
+			return (rm.map_type == (int)RefMap.Type.Event);
 		}
 		
 		public bool IsCompleted()

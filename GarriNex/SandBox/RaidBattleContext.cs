@@ -56,7 +56,7 @@ namespace GarriNex.SandBox
 			{
 				// These ids are read only for the lookup. The parse of the entry reads them again.
 				dungeon_key = raid_battle_info_dic.GetLong("dungeon_key");
-				user_uid = (int)raid_battle_info_dic.GetInt("user_uid");
+				user_uid = raid_battle_info_dic.GetInt("user_uid");
 				
 				RaidBattleInfo info = FindRaidBattleInfo(dungeon_key, user_uid);
 				if(info == null)

@@ -49,13 +49,13 @@ namespace GarriNex.SandBox
 		
 		public void Parse(MiniJSON.JsonDic raid_battle_info)
 		{
-			user_uid = (int)raid_battle_info.GetInt("user_uid");
-			map_ref_id = (int)raid_battle_info.GetInt("map_ref_id");
-			monster_level = (int)raid_battle_info.GetInt("monster_level");
+			user_uid = raid_battle_info.GetInt("user_uid");
+			map_ref_id = raid_battle_info.GetInt("map_ref_id");
+			monster_level = raid_battle_info.GetInt("monster_level");
 			start_time = raid_battle_info.GetString("start_time");
 			finish_time = raid_battle_info.GetString("finish_time");
 			cleared = (byte)raid_battle_info.GetInt("cleared");
-			reward_item_ref_id = (int)raid_battle_info.GetInt("reward_item_ref_id");
+			reward_item_ref_id = raid_battle_info.GetInt("reward_item_ref_id");
 
 			// A map_ref_id of 0 means no map, so the map lookup is skipped.
 			if(map_ref_id != 0)

@@ -36,10 +36,10 @@ namespace GarriNex.SandBox
 		
 		public void Parse(MiniJSON.JsonDic raid_join_info)
 		{
-			join_user_uid = (int)raid_join_info.GetInt("join_user_uid");
+			join_user_uid = raid_join_info.GetInt("join_user_uid");
 			join_account_id = raid_join_info.GetString("join_account_id");
 			join_account_type = raid_join_info.GetString("join_account_type");
-			contributed = (int)raid_join_info.GetInt("contributed");
+			contributed = raid_join_info.GetInt("contributed");
 
 			revision++;
 		}

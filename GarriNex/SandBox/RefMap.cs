@@ -55,7 +55,7 @@ namespace GarriNex.SandBox
 				floor.dic_map.Add(map.stage, map);
 
 				// One map_type 12 record is enough to mark the whole season as an event season.
-				if(map.map_type==12) is_event=true;
+				if(map.map_type==(int)Type.Event) is_event=true;
 			}
 
 			public RefMap_Floor GetFloor(int f)

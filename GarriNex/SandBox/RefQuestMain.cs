@@ -62,7 +62,7 @@ namespace GarriNex.SandBox
 			RefQuestMain_Record[] rrs = new RefQuestMain_Record[GetInstance()._table_data.Count];
 			GetInstance()._table_data.Values.CopyTo( rrs, 0 );
 
-			return (RefQuestMain_Record)Util.RandomSelect( rrs );
+			return Util.RandomSelect( rrs );
 		}
 
 		public static RefQuestMain_Record GetQuest( int ref_id )

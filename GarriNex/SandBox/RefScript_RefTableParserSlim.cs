@@ -150,8 +150,7 @@ namespace GarriNex.SandBox
                         break;
                     default:
 
-                        object obj = ParseByToken(token);
-                        array.Add(obj);
+                        array.Add(ParseByToken(token));
                         break;
                 }
             }

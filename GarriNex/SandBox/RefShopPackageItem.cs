@@ -55,7 +55,7 @@ namespace GarriNex.SandBox
 			{
 				if(r.Value.product_ref_id == product_ref_id)
 				{
-					list.Add ((RefShopPackageItem_Record) r.Value);
+					list.Add (r.Value);
 				}
 			}
 			
@@ -74,7 +74,7 @@ namespace GarriNex.SandBox
 			{
 				if(r.Value.req_event_shop_ref_id == ref_event_id)
 				{
-					list.Add ((RefShopPackageItem_Record) r.Value);
+					list.Add (r.Value);
 				}
 			}
 			

@@ -93,8 +93,7 @@ namespace GarriNex.SandBox
             }
             int map_ref_id = int.Parse(ids[0]);
             int condition_type = int.Parse(ids[1]);
-            RefTutorial_Record data = GetRefData(map_ref_id, condition_type);
-            return data;
+            return GetRefData(map_ref_id, condition_type);
         }
 
         /// <summary>

@@ -735,8 +735,8 @@ namespace GarriNex.SandBox
 
             using (var sha1 = System.Security.Cryptography.SHA1.Create())
             {
-                byte[] tRtn = sha1.ComputeHash(source);
-                foreach (byte singleByte in tRtn)
+                byte[] hash = sha1.ComputeHash(source);
+                foreach (byte singleByte in hash)
                 {
                     sb.Append(Convert.ToInt32(singleByte).ToString("x2"));
                 }

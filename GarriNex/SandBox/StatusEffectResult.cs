@@ -11,95 +11,95 @@ namespace GarriNex.SandBox {
 		SkillCondition _skill_cond1 = null;
 		SkillCondition _skill_cond2 = null;
 		
-		sec_int _applied_turn_seq = (int)0;
-		sec_int _attacker_ref_id = (int)0;
-		sec_int _attacker_type = (int)0;
-		sec_int _victim_type = (int)0;
-		sec_int _skill_id = (int)0;
-		sec_int _type = (int)0;
-		sec_int _persistence = (int)0;
-		sec_int _attr_target_type = (int)0;
+		sec_int _applied_turn_seq = 0;
+		sec_int _attacker_ref_id = 0;
+		sec_int _attacker_type = 0;
+		sec_int _victim_type = 0;
+		sec_int _skill_id = 0;
+		sec_int _type = 0;
+		sec_int _persistence = 0;
+		sec_int _attr_target_type = 0;
 		
-		sec_long _additional_attack = (long)0;
-		sec_double _additional_critical_rate = (double)0;
-		sec_double _additional_critical_damage_rate = (double)0;
-		sec_long _additional_defense = (long)0;
-		sec_double _additional_dodge_rate = (double)0;
-		sec_double _additional_double_turn_rate = (double)0;
-		sec_long _additional_guardian_attack = (long)0;
+		sec_long _additional_attack = 0;
+		sec_double _additional_critical_rate = 0;
+		sec_double _additional_critical_damage_rate = 0;
+		sec_long _additional_defense = 0;
+		sec_double _additional_dodge_rate = 0;
+		sec_double _additional_double_turn_rate = 0;
+		sec_long _additional_guardian_attack = 0;
 		
-		sec_double _gain_attack = (double)1;
-		sec_double _gain_hp = (double)1;
-		sec_double _gain_critical_rate = (double)1;
-		sec_double _gain_critical_damage_rate = (double)1;
-		sec_double _gain_defense = (double)1;
-		sec_double _gain_dodge_rate = (double)1;
-		sec_double _gain_double_turn_rate = (double)1;
-		sec_double _gain_guardian_attack = (double)1;
-		sec_double _gain_guardian_shield = (double)1;
-		sec_double _gain_guardian_shield_max = (double)1;
+		sec_double _gain_attack = 1;
+		sec_double _gain_hp = 1;
+		sec_double _gain_critical_rate = 1;
+		sec_double _gain_critical_damage_rate = 1;
+		sec_double _gain_defense = 1;
+		sec_double _gain_dodge_rate = 1;
+		sec_double _gain_double_turn_rate = 1;
+		sec_double _gain_guardian_attack = 1;
+		sec_double _gain_guardian_shield = 1;
+		sec_double _gain_guardian_shield_max = 1;
 		
-		sec_long _temporal_hp_gain = (long)0;
-		sec_long _temporal_hp_max_gain = (long)0;
-		sec_long _temporal_guardian_shield_gain = (long)0;
-		sec_long _temporal_guardian_shield_max_gain = (long)0;
+		sec_long _temporal_hp_gain = 0;
+		sec_long _temporal_hp_max_gain = 0;
+		sec_long _temporal_guardian_shield_gain = 0;
+		sec_long _temporal_guardian_shield_max_gain = 0;
 		
-		sec_long _persistent_total_damage = (long)0;
-		sec_long _persistent_hp_damage = (long)0;
-		sec_long _persistent_guardian_shield_damage = (long)0;
+		sec_long _persistent_total_damage = 0;
+		sec_long _persistent_hp_damage = 0;
+		sec_long _persistent_guardian_shield_damage = 0;
 		
-		sec_long _persistent_total_gain = (long)0;
-		sec_long _persistent_hp_gain = (long)0;
-		sec_long _persistent_hp_max_gain = (long)0;
-		sec_long _persistent_guardian_shield_gain = (long)0;
-		sec_long _persistent_guardian_shield_max_gain = (long)0;
+		sec_long _persistent_total_gain = 0;
+		sec_long _persistent_hp_gain = 0;
+		sec_long _persistent_hp_max_gain = 0;
+		sec_long _persistent_guardian_shield_gain = 0;
+		sec_long _persistent_guardian_shield_max_gain = 0;
 		
 		/// <summary>
 		/// -1 means no override. PostApply replaces the stat only when the value is 0 or more.
 		/// </summary>
-		sec_double _force_dodge_rate = (double)-1;
-		sec_double _force_critical_rate = (double)-1;
+		sec_double _force_dodge_rate = -1;
+		sec_double _force_critical_rate = -1;
 		
-		sec_long _persistent_last_tick_damage = (long)0;
-		sec_long _persistent_last_tick_hp_damage = (long)0;
+		sec_long _persistent_last_tick_damage = 0;
+		sec_long _persistent_last_tick_hp_damage = 0;
 		
-		sec_double _gain_final_damage = (double)1;
+		sec_double _gain_final_damage = 1;
 		
-		sec_double _gain_stun_rate = (double)1;
-		sec_bool _stunned = (bool)false;
+		sec_double _gain_stun_rate = 1;
+		sec_bool _stunned = false;
 		
-		sec_bool _frozen = (bool)false;
+		sec_bool _frozen = false;
 		
-		sec_long _counter_attack_damage = (long)0;
-		sec_double _counter_attack_damage_ratio = (double)0;
+		sec_long _counter_attack_damage = 0;
+		sec_double _counter_attack_damage_ratio = 0;
 		
-		sec_int _shield_damage_absorb = (int)0;
+		sec_int _shield_damage_absorb = 0;
 		
-		sec_bool _defense_crush = (bool)false;
+		sec_bool _defense_crush = false;
 		
-		sec_bool _immunity = (bool)false;
-		sec_bool _invincible = (bool)false;
+		sec_bool _immunity = false;
+		sec_bool _invincible = false;
 		
-		sec_bool _sleeping = (bool)false;
+		sec_bool _sleeping = false;
 		
-		sec_bool _vampire = (bool)false;
+		sec_bool _vampire = false;
 		
-		sec_bool _penetration = (bool)false;
+		sec_bool _penetration = false;
 			
-		sec_int _immune_by = (int)0;
+		sec_int _immune_by = 0;
 		
-		sec_bool _petrification = (bool)false;
+		sec_bool _petrification = false;
 		
-		sec_double _reduce_damage_rate = (double)0;
-		sec_long _reduce_damage_value = (long)0;
-		sec_double _reduce_damage_rate_by_stun = (double)0;
-		sec_long _reduce_damage_value_by_stun = (long)0;
+		sec_double _reduce_damage_rate = 0;
+		sec_long _reduce_damage_value = 0;
+		sec_double _reduce_damage_rate_by_stun = 0;
+		sec_long _reduce_damage_value_by_stun = 0;
 		
-		sec_double _hp_gain_rate = (double)0;
-		sec_double _shield_gain_rate = (double)0;
+		sec_double _hp_gain_rate = 0;
+		sec_double _shield_gain_rate = 0;
 		
-		sec_bool _ignore_hp_gain = (bool)false;
-		sec_bool _ignore_shield_gain = (bool)false;
+		sec_bool _ignore_hp_gain = false;
+		sec_bool _ignore_shield_gain = false;
 		
 		public int applied_turn_seq { get { return _applied_turn_seq; } set { _applied_turn_seq = value; } }
 		public int attacker_ref_id { get { return _attacker_ref_id; } set { _attacker_ref_id = value; } }

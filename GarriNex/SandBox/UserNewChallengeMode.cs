@@ -48,9 +48,9 @@ namespace GarriNex.SandBox
         
         public int PrevScore { get { return prev_score; } }
 
-        public int RemainCount { get { return (int)count; } }
+        public int RemainCount { get { return count; } }
 
-        public int RechargeCount { get { return (int)recharge_count; } }
+        public int RechargeCount { get { return recharge_count; } }
 
         public RefMap.RefMap_Record RefMap { get { return ref_map_data; } }
 

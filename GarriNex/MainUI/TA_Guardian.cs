@@ -159,8 +159,7 @@ namespace GarriNex.MainUI
 
                 // 모든 가디언들이 최대 단계 도달시 진행 안함.
                 var arr = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().GetDisplayList();
-                // This flag becomes true when some non-event guardian is still
-                // below MaxLevel, which means growth is possible.
+                // Becomes true when some non-event guardian is still below MaxLevel, so growth is possible.
                 bool can_grow = false;
                 foreach( var elem in arr )
                 {

@@ -37,7 +37,8 @@ namespace GarriNex.MainUI
 						UserFieldBattleCleared	ufbc = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleClearedInfo();
 						UserFieldBattleCleared.ClearedInfo	ufbci = ufbc.GetClearedInfo(ref_map.ref_id);
 						// In event mode a field battle shows complete only after being cleared
-						// clear_count_limit times; no record counts as not cleared, and a limit of 0 (unlimited) never completes.
+						// clear_count_limit times; no record counts as not cleared, and a limit of 0
+						// (unlimited) never completes.
 						if(ufbci == null  || ref_map.clear_count_limit == 0 || (int)ufbci.clear_count < ref_map.clear_count_limit)
 							icon_complete.gameObject.SetActive(false);
 						else

@@ -1476,14 +1476,14 @@ namespace GarriNex.SandBox
                 {
                     foreach (RigData rd in rig_data_group.rig_datas)
                     {
-                        GameObject new_obj = GameObject.Instantiate(rd.gameObject);
+                        GameObject new_obj = (GameObject)GameObject.Instantiate(rd.gameObject);
                         Transform tr = new_obj.transform;
                         rig_list.Add(tr.GetComponent<RigData>());
                     }
                 }
                 else
                 {
-                    GameObject new_obj = GameObject.Instantiate(obj_source);
+                    GameObject new_obj = (GameObject)GameObject.Instantiate(obj_source);
                     Transform tr = new_obj.transform;
                     RigData rig_data = tr.GetComponent<RigData>();
                     if (null == rig_data)

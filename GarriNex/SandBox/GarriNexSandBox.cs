@@ -384,90 +384,88 @@ namespace GarriNex.SandBox
 			sending_msg = true;
 			try
 			{
+				WebCallTextResult text_result = new WebCallTextResult();
 
-			WebCallTextResult text_result = new WebCallTextResult();
-
-			while (true)
-			{
-				param.Remove("account_id");
-				param.Remove("account_type");
-				param.Remove("message_id");
-				param.Remove("ruid");
-				param.Remove("platform");
-				param.Remove("req_time");
-
-				result.Clear();
-
-				text_result.result_dic = result;
-				text_result.success = false;
-				yield return StartCoroutine(_SendReq(message_id, param, text_result));
-
-				if (text_result.success == true)
+				while (true)
 				{
-					JsonDic result_from_web = Json.Deserialize( text_result.data ) as JsonDic;
-					result.CopyFrom(result_from_web);
-					result_from_web = null;
-				}
-				else
-				{
-					yield return StartCoroutine(UI_Popup.Spawn_NetworkError("EHRC01", true)); 
-					continue;
-				}
+					param.Remove("account_id");
+					param.Remove("account_type");
+					param.Remove("message_id");
+					param.Remove("ruid");
+					param.Remove("platform");
+					param.Remove("req_time");
+
+					result.Clear();
+
+					text_result.result_dic = result;
+					text_result.success = false;
+					yield return StartCoroutine(_SendReq(message_id, param, text_result));
+
+					if (text_result.success == true)
+					{
+						JsonDic result_from_web = Json.Deserialize( text_result.data ) as JsonDic;
+						result.CopyFrom(result_from_web);
+						result_from_web = null;
+					}
+					else
+					{
+						yield return StartCoroutine(UI_Popup.Spawn_NetworkError("EHRC01", true)); 
+						continue;
+					}
 
 
-				// Terminate.
-				string result_str = result.GetString("result");
-                if ("EHR07" == result_str)
-				{
-                    _account_id = string.Empty;
-                    Debug.LogError("server under inspection!");
-                    string custom_msg = result.GetString("custom_msg");
-                    yield return StartCoroutine( UI_Popup.Spawn_ServerUnderInspection(custom_msg) );
-                    AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
-                    break;
-                }
-                else if ("EHR04" == result_str)
-                {
-                    JsonDic result_login = new JsonDic();
-			        yield return StartCoroutine(_RetryGetRuid(_account_id, _account_type, result_login));
-			        if (result_login.GetString("result") != "ok")
-                    {
-                        result.Clear();
-                        result.Add("result", "retry to get ruid has failed");
+					// Terminate.
+					string result_str = result.GetString("result");
+                    if ("EHR07" == result_str)
+					{
                         _account_id = string.Empty;
-                        yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_REFRESH_RUID_FAIL","EHR04-R"));
+                        Debug.LogError("server under inspection!");
+                        string custom_msg = result.GetString("custom_msg");
+                        yield return StartCoroutine( UI_Popup.Spawn_ServerUnderInspection(custom_msg) );
                         AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
                         break;
                     }
+                    else if ("EHR04" == result_str)
+                    {
+                        JsonDic result_login = new JsonDic();
+				        yield return StartCoroutine(_RetryGetRuid(_account_id, _account_type, result_login));
+				        if (result_login.GetString("result") != "ok")
+                        {
+                            result.Clear();
+                            result.Add("result", "retry to get ruid has failed");
+                            _account_id = string.Empty;
+                            yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_REFRESH_RUID_FAIL","EHR04-R"));
+                            AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
+                            break;
+                        }
 
-                    // retry with previous parameters.
-                    continue;
-                }
-                else if ("EHR09" == result_str)
-                {
-                    _account_id = string.Empty;
-                    yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_REFRESH_RUID_FAIL", "EHR09"));
-                    AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
-                    break;
-                }
-                else if ("EHR10" == result_str) // duplicated login
-                {
-                    // some one logined already and has got ruid.
-                    _account_id = string.Empty;
-                    yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_DUPLICATED", "EHR10"));
+                        // retry with previous parameters.
+                        continue;
+                    }
+                    else if ("EHR09" == result_str)
+                    {
+                        _account_id = string.Empty;
+                        yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_REFRESH_RUID_FAIL", "EHR09"));
+                        AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
+                        break;
+                    }
+                    else if ("EHR10" == result_str) // duplicated login
+                    {
+                        // some one logined already and has got ruid.
+                        _account_id = string.Empty;
+                        yield return StartCoroutine(UI_Popup.Spawn_NetworkError_Must_Exit("SERR_SESSION_DUPLICATED", "EHR10"));
 
-                    // logout from hsp sdk
-                    yield return HSPControl.instance.Logout();
+                        // logout from hsp sdk
+                        yield return HSPControl.instance.Logout();
 
-                    AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
-                    break;
-                }
-                else
-				{
-					break;
+                        AppControl.instance.ExitToLogin(SceneChangeHint.MoveToStartup_Logout);
+                        break;
+                    }
+                    else
+					{
+						break;
+					}
 				}
-			}
-
 			}
 			finally
 			{

@@ -588,9 +588,8 @@ namespace TelteLor.UI
                             pos_space = n;
                         if ( !font.GetCharacterInfo( c, out CharacterInfo char_info, font_size ) )
                             continue;
-                        // Breaking at pos_space uses the last space on the current line only.
-                        // Once a space has been replaced,
-                        // pos_space is found again on the rescan.
+                        // Breaking at pos_space uses the last space on the current line only. Once a
+                        // space has been replaced, pos_space is found again on the rescan.
                         if ( max_line_width > 0.0f && cur_width + char_info.width > max_line_width )
                         {
                             if ( pos_space > 0 )

@@ -15,9 +15,8 @@ public class AppPlugin
 	{
 		if(Application.isEditor) return;  
 		
-		AndroidJavaObject obj_Activity = GetActivity();
 		// The host activity needs a Java method with this exact name and parameter list.
-		obj_Activity.Call("StartMoreGames");
+		GetActivity().Call("StartMoreGames");
 	}
 	
 	public static void OnMainSceneInitialized()
@@ -29,32 +28,28 @@ public class AppPlugin
 	{
 		if(Application.isEditor) return;
 		
-		AndroidJavaObject obj_Activity = GetActivity();
-		obj_Activity.Call("LogAnalyticsEvent",ev,param);
+		GetActivity().Call("LogAnalyticsEvent",ev,param);
 	}		
 	
 	public static void AlertView(string title, string msg, string cancel_button_title, string other_button_title, string callback_target, string callback_method) {
 		// On other platforms, including the editor, nothing is shown.
 		if ( Application.platform != RuntimePlatform.Android ) return;
 		
-		AndroidJavaObject activity = GetActivity();
-		activity.Call( "AlertView", title, msg, cancel_button_title, other_button_title, callback_target, callback_method );
+		GetActivity().Call( "AlertView", title, msg, cancel_button_title, other_button_title, callback_target, callback_method );
 	}
 
 	public static string GetVersion() {
 		// Off Android this returns "unknown" without calling Java.
 		if ( Application.platform != RuntimePlatform.Android ) return "unknown";
 		
-		AndroidJavaObject activity = GetActivity();
-		return activity.Call<string>( "GetVersion" );
+		return GetActivity().Call<string>( "GetVersion" );
 	}
 
 	public static bool IsRooted() {
 		// Off Android this reports not rooted.
 		if ( Application.platform != RuntimePlatform.Android ) return false;
 		
-		AndroidJavaObject activity = GetActivity();
-		return activity.Call<bool>( "IsRooted" );
+		return GetActivity().Call<bool>( "IsRooted" );
 	}
 }
 }//end of namespace

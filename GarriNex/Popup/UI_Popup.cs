@@ -260,8 +260,8 @@ namespace GarriNex.Popup
 			if(confirm == true)
 			{
 				// 아이템 삭제 On/Off 알아서 해줌.
-				JsonDic m_result = new JsonDic();
-				yield return GarriNexSandBox.instance.BreakItemReq(storage_type, break_item_uid, m_result);
+				JsonDic result = new JsonDic();
+				yield return GarriNexSandBox.instance.BreakItemReq(storage_type, break_item_uid, result);
 			}
 
 			FadeOut();
@@ -1404,7 +1404,7 @@ namespace GarriNex.Popup
 		private IEnumerator OnWriteReview(bool confirm)
 		{
 			// The tip state is reset whether the player accepts or refuses.
-			GarriNexSandBox.instance.GetGameUserInfo().TipProcess = 0;
+			GarriNexSandBox.instance.GetGameUserInfo().TipProcess = (int)TipProcess.TipProcess_None;
 
 			if(confirm == true)
 			{
@@ -1568,7 +1568,7 @@ namespace GarriNex.Popup
 			{
 				// Sets the goblin rare shop tip step before the battle result closes and the game
 				// returns to town.
-				GarriNexSandBox.instance.GetGameUserInfo().TipProcess = 20;		// 고블린 레어상점 안내팁 20으로 설정.
+				GarriNexSandBox.instance.GetGameUserInfo().TipProcess = (int)TipProcess.TipProcess_OpenGoblinShopRare;		// 고블린 레어상점 안내팁 20으로 설정.
 
 				// 전투결과 창을 닫아버림.
 				UI_BattleResult.instance.Hide();

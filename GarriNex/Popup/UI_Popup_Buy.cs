@@ -804,9 +804,9 @@ namespace GarriNex.Popup
 			instance.msgbox_data = dic;
 			
 			string item_name = "null";
-			// The default cost type is 30, the code that maps to the cash label below. It changes
+			// The default cost type is RUBY, the code that maps to the cash label below. It changes
 			// only when the goblin_shop patch supplies coin_type.
-			long cost_type = 30;
+			long cost_type = (long)ItemCostType.RUBY;
 			
 			if(VersionConfig.IsPatchApplied("goblin_shop") )
 			{

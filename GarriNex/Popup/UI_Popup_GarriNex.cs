@@ -90,8 +90,7 @@ namespace GarriNex.Popup
 				string desc_text = string.Format("^1Level : {0} -> ^7{1}\n", pre_level, new_pc.Level);
 				
 				long diff = 0;
-				long current_attack = new_pc.GetMaxAttack();
-				diff = current_attack - pre_attack;
+				diff = new_pc.GetMaxAttack() - pre_attack;
 				if(diff>0) {
 					desc_text += string.Format("^1{0} : {1} ^7+ {2}\n", MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTACK"), pre_attack, diff);
 					

@@ -142,8 +142,7 @@ namespace GarriNex.Popup
 					// only; both outcomes close the popup the same way.
 					foreach( JsonDic dic in items )
 					{
-						long item_uid = dic.GetLong("item_uid");
-						list_item_uid.Add(item_uid);
+						list_item_uid.Add(dic.GetLong("item_uid"));
 					}
 					
 					FadeOut();					

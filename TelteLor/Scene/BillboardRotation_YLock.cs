@@ -40,10 +40,10 @@ namespace TelteLor.Scene
 			{
 				// Dropping y keeps the sprite upright; if the camera looks straight down, the
 				// vector becomes zero after this.
-				Vector3 t2 = -Camera.main.transform.forward;
-				t2.y = 0;
-				t2.Normalize();
-				tr.rotation = Quaternion.LookRotation(t2);
+				Vector3 flat_dir = -Camera.main.transform.forward;
+				flat_dir.y = 0;
+				flat_dir.Normalize();
+				tr.rotation = Quaternion.LookRotation(flat_dir);
 
 			}
 

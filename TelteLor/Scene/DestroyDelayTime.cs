@@ -28,8 +28,7 @@ namespace TelteLor.Scene
 	
 		public	static void	Setup( GameObject	new_o , float delay_time )
 		{
-			DestroyDelayTime	ddt = new_o.AddComponent<DestroyDelayTime>();
-			ddt.Setup(delay_time);
+			new_o.AddComponent<DestroyDelayTime>().Setup(delay_time);
 		}
 	}
 }

@@ -80,8 +80,7 @@ namespace TelteLor.Scene
 			if( changed == true )
 			{
 				// The managed material replaces the shared one, so edits reach only this renderer.
-				Material	new_mat = MatManager.Find_n_Create( cur_shader , cur_texture , cur_queue ); 
-				renderer.sharedMaterial = new_mat;
+				renderer.sharedMaterial = MatManager.Find_n_Create( cur_shader , cur_texture , cur_queue );
 			}
 		}
 	

@@ -185,16 +185,16 @@ namespace TelteLor.UI
                 self_tr.hasChanged = false;
             }
 
-            var local_begin1 = tr.InverseTransformPoint(world_begin);
-            var local_end1 = tr.InverseTransformPoint(world_end);
-            if (local_begin1.x > local_end1.x) {
-                Util.Swap(ref local_begin1.x, ref local_end1.x); 
+            var local_begin = tr.InverseTransformPoint(world_begin);
+            var local_end = tr.InverseTransformPoint(world_end);
+            if (local_begin.x > local_end.x) {
+                Util.Swap(ref local_begin.x, ref local_end.x); 
             }
-            if (local_begin1.y > local_end1.y) {
-                Util.Swap(ref local_begin1.y, ref local_end1.y); 
+            if (local_begin.y > local_end.y) {
+                Util.Swap(ref local_begin.y, ref local_end.y); 
             }
 
-            if (v_end.x < local_begin1.x || v_begin.x > local_end1.x)
+            if (v_end.x < local_begin.x || v_begin.x > local_end.x)
             {
                 return ClipState.Invisible;
             }
@@ -202,10 +202,10 @@ namespace TelteLor.UI
             // the opposite bound.
             if (v_begin.y > v_end.y)
             {
-                if(v_begin.y < local_begin1.y || v_end.y > local_end1.y)
+                if(v_begin.y < local_begin.y || v_end.y > local_end.y)
                     return ClipState.Invisible;
             }
-            else if (v_end.y < local_begin1.y || v_begin.y > local_end1.y)
+            else if (v_end.y < local_begin.y || v_begin.y > local_end.y)
             {
                 return ClipState.Invisible;
             }
@@ -215,45 +215,45 @@ namespace TelteLor.UI
             var uv_length = uv_end - uv_begin;
 
             var state = ClipState.Entire;
-            if (v_begin.x < local_begin1.x)
+            if (v_begin.x < local_begin.x)
             {
-                uv_begin.x += uv_length.x * (local_begin1.x - v_begin.x) / v_length.x;
-                v_begin.x = local_begin1.x;
+                uv_begin.x += uv_length.x * (local_begin.x - v_begin.x) / v_length.x;
+                v_begin.x = local_begin.x;
                 state = ClipState.Partial;
             }
-            if (v_end.x > local_end1.x)
+            if (v_end.x > local_end.x)
             {
-                uv_end.x -= uv_length.x * (v_end.x - local_end1.x) / v_length.x;
-                v_end.x = local_end1.x;
+                uv_end.x -= uv_length.x * (v_end.x - local_end.x) / v_length.x;
+                v_end.x = local_end.x;
                 state = ClipState.Partial;
             }
             if (v_begin.y > v_end.y)
             {
-                if (v_end.y < local_begin1.y)
+                if (v_end.y < local_begin.y)
                 {
-                    uv_begin.y -= uv_length.y * (local_begin1.y - v_end.y) / v_length.y;
-                    v_end.y = local_begin1.y;
+                    uv_begin.y -= uv_length.y * (local_begin.y - v_end.y) / v_length.y;
+                    v_end.y = local_begin.y;
                     state = ClipState.Partial;
                 }
-                if (v_begin.y > local_end1.y)
+                if (v_begin.y > local_end.y)
                 {
-                    uv_end.y += uv_length.y * (v_begin.y - local_end1.y) / v_length.y;
-                    v_begin.y = local_end1.y;
+                    uv_end.y += uv_length.y * (v_begin.y - local_end.y) / v_length.y;
+                    v_begin.y = local_end.y;
                     state = ClipState.Partial;
                 }
             }
             else
             {
-                if (v_begin.y < local_begin1.y)
+                if (v_begin.y < local_begin.y)
                 {
-                    uv_begin.y += uv_length.y * (local_begin1.y - v_begin.y) / v_length.y;
-                    v_begin.y = local_begin1.y;
+                    uv_begin.y += uv_length.y * (local_begin.y - v_begin.y) / v_length.y;
+                    v_begin.y = local_begin.y;
                     state = ClipState.Partial;
                 }
-                if (v_end.y > local_end1.y)
+                if (v_end.y > local_end.y)
                 {
-                    uv_end.y -= uv_length.y * (v_end.y - local_end1.y) / v_length.y;
-                    v_end.y = local_end1.y;
+                    uv_end.y -= uv_length.y * (v_end.y - local_end.y) / v_length.y;
+                    v_end.y = local_end.y;
                     state = ClipState.Partial;
                 }
             }
@@ -271,27 +271,27 @@ namespace TelteLor.UI
                 self_tr = transform;
             }
             // Corners are always computed fresh here, with no hasChanged cache.
-            var local_begin1 = tr.InverseTransformPoint(self_tr.TransformPoint(new Vector3(begin.x, begin.y, 0)));
-            var local_end1   = tr.InverseTransformPoint(self_tr.TransformPoint(new Vector3(end.x, end.y, 0)));
+            var local_begin = tr.InverseTransformPoint(self_tr.TransformPoint(new Vector3(begin.x, begin.y, 0)));
+            var local_end   = tr.InverseTransformPoint(self_tr.TransformPoint(new Vector3(end.x, end.y, 0)));
 
-            if (local_begin1.x > local_end1.x) {
-                Util.Swap(ref local_begin1.x, ref local_end1.x);
+            if (local_begin.x > local_end.x) {
+                Util.Swap(ref local_begin.x, ref local_end.x);
             }
 
-            if (local_begin1.y > local_end1.y) {
-                Util.Swap(ref local_begin1.y, ref local_end1.y); 
+            if (local_begin.y > local_end.y) {
+                Util.Swap(ref local_begin.y, ref local_end.y); 
             }
 
-            if (v_end.x < local_begin1.x || v_begin.x > local_end1.x)
+            if (v_end.x < local_begin.x || v_begin.x > local_end.x)
             {
                 return ClipState.Invisible;
             }
             if (v_begin.y > v_end.y)
             {
-                if (v_begin.y < local_begin1.y || v_end.y > local_end1.y)
+                if (v_begin.y < local_begin.y || v_end.y > local_end.y)
                     return ClipState.Invisible;
             }
-            else if (v_end.y < local_begin1.y || v_begin.y > local_end1.y)
+            else if (v_end.y < local_begin.y || v_begin.y > local_end.y)
             {
                 return ClipState.Invisible;
             }
@@ -300,45 +300,45 @@ namespace TelteLor.UI
             Vector2 uv_length = uv_end - uv_begin;
 
             var state = ClipState.Entire;
-            if (v_begin.x < local_begin1.x)
+            if (v_begin.x < local_begin.x)
             {
-                uv_end.y -= uv_length.y * (local_begin1.x - v_begin.x) / v_length.x;
-                v_begin.x = local_begin1.x;
+                uv_end.y -= uv_length.y * (local_begin.x - v_begin.x) / v_length.x;
+                v_begin.x = local_begin.x;
                 state = ClipState.Partial;
             }
-            if (v_end.x > local_end1.x)
+            if (v_end.x > local_end.x)
             {
-                uv_begin.y += uv_length.y * (v_end.x - local_end1.x) / v_length.x;
-                v_end.x = local_end1.x;
+                uv_begin.y += uv_length.y * (v_end.x - local_end.x) / v_length.x;
+                v_end.x = local_end.x;
                 state = ClipState.Partial;
             }
             if (v_begin.y > v_end.y)
             {
-                if (v_end.y < local_begin1.y)
+                if (v_end.y < local_begin.y)
                 {
-                    uv_begin.x -= uv_length.x * (local_begin1.y - v_end.y) / v_length.y;
-                    v_end.y = local_begin1.y;
+                    uv_begin.x -= uv_length.x * (local_begin.y - v_end.y) / v_length.y;
+                    v_end.y = local_begin.y;
                     state = ClipState.Partial;
                 }
-                if (v_begin.y > local_end1.y)
+                if (v_begin.y > local_end.y)
                 {
-                    uv_end.x += uv_length.x * (v_begin.y - local_end1.y) / v_length.y;
-                    v_begin.y = local_end1.y;
+                    uv_end.x += uv_length.x * (v_begin.y - local_end.y) / v_length.y;
+                    v_begin.y = local_end.y;
                     state = ClipState.Partial;
                 }
             }
             else
             {
-                if (v_begin.y < local_begin1.y)
+                if (v_begin.y < local_begin.y)
                 {
-                    uv_begin.x += uv_length.x * (local_begin1.y - v_begin.y) / v_length.y;
-                    v_begin.y = local_begin1.y;
+                    uv_begin.x += uv_length.x * (local_begin.y - v_begin.y) / v_length.y;
+                    v_begin.y = local_begin.y;
                     state = ClipState.Partial;
                 }
-                if (v_end.y > local_end1.y)
+                if (v_end.y > local_end.y)
                 {
-                    uv_end.x -= uv_length.x * (v_end.y - local_end1.y) / v_length.y;
-                    v_end.y = local_end1.y;
+                    uv_end.x -= uv_length.x * (v_end.y - local_end.y) / v_length.y;
+                    v_end.y = local_end.y;
                     state = ClipState.Partial;
                 }
             }

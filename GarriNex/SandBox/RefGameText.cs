@@ -129,9 +129,7 @@ namespace GarriNex.SandBox
             }
             string textData = string.Format(desc_text, objsColor);
 
-            TextLabel.TextBlock[] desc = TextLabel.MakeTextBlocks(textData);
-
-            return desc;
+            return TextLabel.MakeTextBlocks(textData);
         }
 
         /// <summary>

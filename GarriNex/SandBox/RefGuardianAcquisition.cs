@@ -48,12 +48,12 @@ namespace GarriNex.SandBox
 			table_data_by_group.Clear();
         	
             foreach ( RefGuardianAcquisition_Record record in table_data.Values ) {
-	            List<RefGuardianAcquisition_Record> by_group_scrambled = null;
-				if (table_data_by_group.TryGetValue(record.evolution_group_id, out by_group_scrambled) == false){
-					by_group_scrambled = new List<RefGuardianAcquisition_Record>();
-					table_data_by_group.Add(record.evolution_group_id, by_group_scrambled);
+	            List<RefGuardianAcquisition_Record> by_group = null;
+				if (table_data_by_group.TryGetValue(record.evolution_group_id, out by_group) == false){
+					by_group = new List<RefGuardianAcquisition_Record>();
+					table_data_by_group.Add(record.evolution_group_id, by_group);
 				}
-				by_group_scrambled.Add(record);            	
+				by_group.Add(record);            	
             }
         }		
 		
@@ -63,9 +63,9 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public List<RefGuardianAcquisition_Record> Get(int evolution_group_id)
 		{
-			List<RefGuardianAcquisition_Record> find_sacrifice_list = null;
-			table_data_by_group.TryGetValue(evolution_group_id, out find_sacrifice_list);
-			return find_sacrifice_list;
+			List<RefGuardianAcquisition_Record> find_list = null;
+			table_data_by_group.TryGetValue(evolution_group_id, out find_list);
+			return find_list;
 		}				
 	}
 }

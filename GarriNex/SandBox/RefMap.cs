@@ -672,7 +672,7 @@ namespace GarriNex.SandBox
 
 					season.AddMap(map);
 				}
-				else if(map.map_type==121)
+				else if(map.map_type==(int)Type.EventDungeon)
 				{
 					RefMap_Season eseason=null;
 					if(_table_season_event.TryGetValue(map.season_id, out eseason)==false)
@@ -684,7 +684,7 @@ namespace GarriNex.SandBox
 					
 					eseason.AddMap(map);
 				}
-				else if((map.map_type==12)||(map.map_type==31)||(map.map_type==101)||(map.map_type==111)||(map.map_type==112)||(map.map_type==113))
+				else if((map.map_type==(int)Type.Event)||(map.map_type==31)||(map.map_type==101)||(map.map_type==111)||(map.map_type==112)||(map.map_type==113))
 				{
 					RefMap_Season eseason=null;
 					if(_table_season_event.TryGetValue(map.season_id, out eseason)==false)

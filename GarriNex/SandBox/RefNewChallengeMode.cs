@@ -83,16 +83,16 @@ namespace GarriNex.SandBox {
 			// for the last one. Both methods sort a fresh copy on every call.
 			sort_data.Reverse();
 
-			RefNewChallengeMode_Record prev = null;
+			RefNewChallengeMode_Record next = null;
 			foreach(RefNewChallengeMode_Record record in sort_data) {
 				if (record.ref_id == ref_id) {
 					break;
 				}
 
-				prev = record;
+				next = record;
 			}
 
-			return prev;
+			return next;
 		}
 
 		public class CompareRefID : IComparer<RefNewChallengeMode_Record> {

@@ -58,7 +58,7 @@ namespace GarriNex.SandBox {
 
 			foreach(RefPvpReward_Record record in this._table_data.Values) {
 				// RankType.All (0) returns every row regardless of its rank_type.
-				if ((int)rank_type == 0 || (int)rank_type == record.rank_type) {
+				if (rank_type == RankType.All || (int)rank_type == record.rank_type) {
 					result.Add(record);
 				}
 			}

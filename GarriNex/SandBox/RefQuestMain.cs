@@ -165,14 +165,14 @@ namespace GarriNex.SandBox
 				{
 					RefItems.RefItems_Record fri = RefItems.GetRefItem( ir.reward_ref_id );
 
-					if ( fri != null && GameItem.GetDescType( fri.type ) == 1 ) // 장비이면
+					if ( fri != null && GameItem.GetDescType( fri.type ) == E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE ) // 장비이면
 					{
 						// intro드래곤은 무기착용가능
-						if ( char_class == 3 && fri.available_class == 4 )
+						if ( char_class == (byte)ClassType.SORCERESS && fri.available_class == 4 )
 						{
 							rr_list = new RefQuestReward.RefQuestReward_Record[] { ir };
 						}
-						else if ( char_class == 1 || char_class == 2 )
+						else if ( char_class == (byte)ClassType.WARRIOR || char_class == (byte)ClassType.ARCHER )
 						{
 							if ( fri.available_class == char_class )
 								rr_list = new RefQuestReward.RefQuestReward_Record[] { ir };

@@ -37,14 +37,14 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public static RefQuestReward_Record[] GetRewards( int quest_ref_id )
 		{
-			List<RefQuestReward_Record> sers = new List<RefQuestReward_Record>();
+			List<RefQuestReward_Record> rewards = new List<RefQuestReward_Record>();
 			foreach ( var pair in GetInstance()._table_data )
 			{
 				if ( pair.Value.quest_ref_id == quest_ref_id )
-					sers.Add( pair.Value );
+					rewards.Add( pair.Value );
 			}
 
-			return sers.ToArray();
+			return rewards.ToArray();
 		}
 
 		//!--------------------------------------------------------------------------------

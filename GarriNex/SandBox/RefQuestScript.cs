@@ -37,16 +37,16 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public static RefQuestScript_Record[] GetScript( int quest_ref_id )
 		{
-			List<RefQuestScript_Record> sers = new List<RefQuestScript_Record>();
+			List<RefQuestScript_Record> scripts = new List<RefQuestScript_Record>();
 			foreach ( var pair in GetInstance()._table_data )
 			{
 				if ( pair.Value.quest_ref_id == quest_ref_id )
-					sers.Add( pair.Value );
+					scripts.Add( pair.Value );
 			}
 
 			// List.Sort is not stable, so rows with the same sequence may come back in any order.
-			sers.Sort( new CompareScript() );
-			return sers.ToArray();
+			scripts.Sort( new CompareScript() );
+			return scripts.ToArray();
 		}
 
 		//!--------------------------------------------------------------------------------

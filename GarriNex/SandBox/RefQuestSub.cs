@@ -37,16 +37,16 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public static RefQuestSub_Record[] GetSubs( int quest_ref_id )
 		{
-			List<RefQuestSub_Record> sers = new List<RefQuestSub_Record>();
+			List<RefQuestSub_Record> subs = new List<RefQuestSub_Record>();
 			foreach ( var pair in GetInstance()._table_data )
 			{
 				if ( pair.Value.quest_ref_id == quest_ref_id )
-					sers.Add( pair.Value );
+					subs.Add( pair.Value );
 			}
 
 			// Steps with the same sequence have no fixed relative order after the sort.
-			sers.Sort( new Compare_Seq() );
-			return sers.ToArray();
+			subs.Sort( new Compare_Seq() );
+			return subs.ToArray();
 		}
 
 		//!--------------------------------------------------------------------------------

@@ -48,10 +48,10 @@ namespace GarriNex.SandBox
 
         public override RefDataRecord MakeNewRecord(string key)
         {
-            RefTutorial_Record newWindow = new RefTutorial_Record();
-            _table_data.Add(key, newWindow);
+            RefTutorial_Record newTutorial = new RefTutorial_Record();
+            _table_data.Add(key, newTutorial);
 
-            return newWindow;
+            return newTutorial;
         }
 
         public static RefTutorial GetInstance()

@@ -184,22 +184,22 @@ namespace GarriNex.SandBox
 		/// </summary>
 		public void AddRefTableData(string table_name, string data, bool is_slim_data, bool is_dictionary_scheme)
 		{
-			RefDataTable new_table = null;
-            if (_ref_tables.TryGetValue(table_name, out new_table) == false)
+			RefDataTable target_table = null;
+            if (_ref_tables.TryGetValue(table_name, out target_table) == false)
             {
                 return;
             }
 
-			new_table.StartParse();
+			target_table.StartParse();
 			int parsed_row_num = 0;
 			if (is_slim_data) {
-				using (var parser = new RefTableParserForSlimData(data, new_table, is_dictionary_scheme)) {
+				using (var parser = new RefTableParserForSlimData(data, target_table, is_dictionary_scheme)) {
 					parser.ParseValue ();
 					parsed_row_num++;
 				}
 			}
 			else {
-				using (var parser = new RefTableParser(data, new_table)) {
+				using (var parser = new RefTableParser(data, target_table)) {
 					parser.ParseValue ();
 					parsed_row_num++;
 				}
@@ -378,14 +378,14 @@ namespace GarriNex.SandBox
         public void WriteText( string path, string data )
         {
             // compress
-            var compressed_data_bytes = Encoding.UTF8.GetBytes(data);
+            var data_bytes = Encoding.UTF8.GetBytes(data);
             using (var output = new MemoryStream())
             {
                 // leaveOpen is true so that Close below flushes the gzip trailer into output
                 // without disposing it. output is still read after Close.
                 using (var compressor = new GZipStream(output, CompressionMode.Compress, true))
                 {
-                    compressor.Write(compressed_data_bytes, 0, compressed_data_bytes.Length);
+                    compressor.Write(data_bytes, 0, data_bytes.Length);
                 
                     compressor.Close();
                 
@@ -937,10 +937,10 @@ namespace GarriNex.SandBox
 
         public override RefDataRecord MakeNewRecord(string key)
         {
-			var added_event = new RefDecomposition_Record();
-			this._table_data.Add( key, added_event );
+			var new_record = new RefDecomposition_Record();
+			this._table_data.Add( key, new_record );
 			
-			return added_event;
+			return new_record;
         }
 
 		public class RefDecomposition_Record : RefDataRecord

@@ -143,8 +143,8 @@ namespace GarriNex.SandBox
                         list.Add(name);
                         if (MultiLangTable.GetCurLanguage() == MultiLangType.ENGLISH)
                         {
-                            string item = string.Format(MultiLangTable.GetString("SKILL_DESC_PLURAL_FOR_HIGHLIGHT"), name);
-                            list.Add(item);
+                            string namePlural = string.Format(MultiLangTable.GetString("SKILL_DESC_PLURAL_FOR_HIGHLIGHT"), name);
+                            list.Add(namePlural);
                         }
                     }
                 }

@@ -202,8 +202,7 @@ namespace GarriNex.SandBox {
 		public string GetIconTexture ()
 		{
 			// D2 pads to at least two digits, so 7 gives type_07 and 169 gives type_169.
-			string texture_name = "type_" + type.ToString ("D2");
-			return texture_name;
+			return "type_" + type.ToString ("D2");
 		}
 		
 		/// <summary>
@@ -212,7 +211,7 @@ namespace GarriNex.SandBox {
 		/// </summary>
 		public string GetName ()
 		{
-			if (type == 169) {
+			if (type == (int)SkillConstant.STATUS_EFFECT_TYPE.IMMUNITY_BUFF) {
 				return string.Format (RefGameText.GetName (700000 + type),
 					RefGameText.GetName (700000 + immune_by));
 	 		}
@@ -222,7 +221,7 @@ namespace GarriNex.SandBox {
 		
 		public string GetTipText ()
 		{
-			if (type == 169) {
+			if (type == (int)SkillConstant.STATUS_EFFECT_TYPE.IMMUNITY_BUFF) {
 				return string.Format (RefGameText.GetDesc (700000 + type),
 					RefGameText.GetName (700000 + immune_by));
 			}

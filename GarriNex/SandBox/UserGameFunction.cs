@@ -158,16 +158,14 @@ namespace GarriNex.SandBox
         public static string MakeKeyStage(EventID eventid, int season, int floor, int stage)
         {
             RefMap.RefMap_Record map = RefMap.GetInstance().GetMap(season, floor, stage);
-            string event_key = MakeKey(eventid, map.ref_id);
-            return event_key;
+            return MakeKey(eventid, map.ref_id);
         }
 
         public static string MakeKey(EventID eventid, int refid)
         {
             // Key format is "refid:eventid"; for example, ref id 1203 with StageClear gives
             // "1203:2".
-            string event_key = string.Format("{0}:{1}", refid, (int)eventid);
-            return event_key;
+            return string.Format("{0}:{1}", refid, (int)eventid);
         }
 
 
@@ -472,7 +470,7 @@ namespace GarriNex.SandBox
 
         public RefTutorial.RefTutorial_Record RizeEventClearMap(int refmapid)
         {
-            RefTutorial.RefTutorial_Record rtutorial = RefTutorial.GetInstance().GetRefData(refmapid, 2);
+            RefTutorial.RefTutorial_Record rtutorial = RefTutorial.GetInstance().GetRefData(refmapid, (int)EventID.StageClear);
             if (null != rtutorial && RizeEvent(rtutorial.GetKey()))
             {
                 return rtutorial;
@@ -482,7 +480,7 @@ namespace GarriNex.SandBox
 
         public RefTutorial.RefTutorial_Record RizeEventSelectMap(int refmapid)
         {
-            RefTutorial.RefTutorial_Record rtutorial = RefTutorial.GetInstance().GetRefData(refmapid, 1);
+            RefTutorial.RefTutorial_Record rtutorial = RefTutorial.GetInstance().GetRefData(refmapid, (int)EventID.STageSelect);
             // The key is built from the map id, not from the record's GetKey as the other raise
             // methods do.
             if (null != rtutorial && RizeEvent(MakeKey(EventID.STageSelect, refmapid)))

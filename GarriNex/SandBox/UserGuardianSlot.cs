@@ -386,27 +386,27 @@ namespace GarriNex.SandBox
 			foreach(var guardian_slot_item in guardian_slot)
 			{
 				JsonDic guardian_slot_dic	= (JsonDic)guardian_slot_item;
-				int guardian_uid			= guardian_slot_dic.GetInt("guardian_uid");
+				int slot_uid				= guardian_slot_dic.GetInt("guardian_uid");
 
 				foreach(var guardian_item in guardians)
 				{
 					JsonDic guardian_dic	= (JsonDic)guardian_item;
-					int guardian_uid2		= guardian_dic.GetInt("guardian_uid");
+					int guardian_uid		= guardian_dic.GetInt("guardian_uid");
 
 					// The server pads with uid 0 for guardians the user doesn't own, so these are
 					// skipped.
-					if(0 == guardian_uid2)
+					if(0 == guardian_uid)
 					{
 						// uid가 0인경우 유저에게 보낸 서버 데이터에 0으로 채움. 
 						// 유저 보유 야수에 없는 데이타는 추가할 필요가 없음...
 					}
-					else if (guardian_uid2 == guardian_uid)
+					else if (guardian_uid == slot_uid)
 					{
 						Guardian guardian = null;
-						if(false == this.guardian_dic.TryGetValue(guardian_uid2, out guardian))
+						if(false == this.guardian_dic.TryGetValue(guardian_uid, out guardian))
 						{
 							guardian = new Guardian();
-							this.guardian_dic.Add(guardian_uid2, guardian);
+							this.guardian_dic.Add(guardian_uid, guardian);
 						}
 
 						guardian.Parse(guardian_dic);
@@ -426,9 +426,9 @@ namespace GarriNex.SandBox
 			foreach(var guardian_item in guardians)
 			{
 				JsonDic guardian_dic	= (JsonDic)guardian_item;
-				int guardian_uid2		= guardian_dic.GetInt("guardian_uid");
+				int guardian_uid		= guardian_dic.GetInt("guardian_uid");
 
-				if(0 == guardian_uid2)
+				if(0 == guardian_uid)
 				{
 					// uid가 0인경우 유저에게 보낸 서버 데이터에 0으로 채움. 
 					// 유저 보유 야수에 없는 데이타는 추가할 필요가 없음...
@@ -436,10 +436,10 @@ namespace GarriNex.SandBox
 				else
 				{
 					Guardian guardian = null;
-					if(false == this.guardian_dic.TryGetValue(guardian_uid2, out guardian))
+					if(false == this.guardian_dic.TryGetValue(guardian_uid, out guardian))
 					{
 						guardian = new Guardian();
-						this.guardian_dic.Add(guardian_uid2, guardian);
+						this.guardian_dic.Add(guardian_uid, guardian);
 					}
 
 					guardian.Parse(guardian_dic);

@@ -120,8 +120,8 @@ namespace GarriNex.SandBox
 					// Key quests (10) and daily quests (41 to 47) keep their slot and take the new
 					// data. Any other completed quest loses its slot, so GetQuestMainData returns
 					// null for it afterwards.
-					if (qd._ref_quest_main.quest_type == 10
-					    || (41 <= qd._ref_quest_main.quest_type && qd._ref_quest_main.quest_type <= 47))
+					if (qd._ref_quest_main.quest_type == (byte)QuestManager.QuestType.KEY_QUEST
+					    || ((byte)QuestManager.QuestType.DAILY_REPEAT_SUNDAY <= qd._ref_quest_main.quest_type && qd._ref_quest_main.quest_type <= (byte)QuestManager.QuestType._DAILY_REPEAT_SATURDAY))
 					{
 						qd.Parse(dic);
 					}
@@ -191,13 +191,13 @@ namespace GarriNex.SandBox
         {
             renewing_daily = true;
 
-            if (user_quest_list.ContainsKey((byte)3) == false)
+            if (user_quest_list.ContainsKey((byte)QUEST_DAILY) == false)
             {
                 yield return GarriNexSandBox.instance.StartCoroutine(RenewQuest_Daily());
             }
             else
             {
-                QuestMainData qmd = user_quest_list[(byte)3];
+                QuestMainData qmd = user_quest_list[(byte)QUEST_DAILY];
                 // Weekday from the device clock, with Sunday as 0 through Saturday as 6.
                 bool day_matched = qmd._ref_quest_main._DayMatched((int)System.DateTime.Now.DayOfWeek);
                 bool bRenew = false;

@@ -149,28 +149,28 @@ namespace GarriNex.SandBox
             // Counts every inventory entry, including those with no matching item.
             Size = inventory.Count;
 
-            foreach ( object o1 in inventory )
+            foreach ( object inventory_item in inventory )
             {
-                JsonDic dic1 = (JsonDic)o1;
-                int item_uid1 = dic1.GetInt("item_uid");
+                JsonDic inventory_json = (JsonDic)inventory_item;
+                int inventory_uid = inventory_json.GetInt("item_uid");
 				
                 // Every inventory uid is matched against the whole items list. A uid repeated in
                 // items makes Dictionary.Add throw.
-                foreach ( object o2 in items )
+                foreach ( object item in items )
                 {
-                    JsonDic dic2 = (JsonDic)o2;
+                    JsonDic item_json = (JsonDic)item;
 					
-                    int item_uid2 = dic2.GetInt("item_uid");
-					if(item_uid2 == 0)
+                    int item_uid = item_json.GetInt("item_uid");
+					if(item_uid == 0)
 					{
 						// invalid item uid, skip
 					}
-					else if ( item_uid2 == item_uid1 )
+					else if ( item_uid == inventory_uid )
                     {
                         GameItem gi = new GameItem();
-                        gi.Parse(dic2);
+                        gi.Parse(item_json);
 						
-                        item_dic.Add(item_uid2, gi);
+                        item_dic.Add(item_uid, gi);
                         ++revision;
                     }
                 }

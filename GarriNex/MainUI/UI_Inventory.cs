@@ -444,18 +444,18 @@ namespace GarriNex.MainUI
 
             switch (desc_type)
             { 
-                case 0:
+                case E_INVEN_ITEMDESC.I_CHEST_TYPE:
                     desc = desc_chest;
                     if (is_chest_inventory_mode == true)
                         desc.SetButtons(new string[] { "Storage", "Sell" });
                     else
                         desc.SetButtons(new string[] { "Open", "Sell" });
                     break;
-				case 1:
+				case E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE:
 					desc = desc_equip_new;
 					desc.SetButtons(new string[] { "Equip", "Sell" });
 					break;
-                case 2:
+                case E_INVEN_ITEMDESC.I_CONSUM_TYPE:
                     desc = desc_potion;
                     if (is_chest_inventory_mode == true)
                     {
@@ -481,7 +481,7 @@ namespace GarriNex.MainUI
                         }
                     }
                     break;
-                case 3:
+                case E_INVEN_ITEMDESC.I_ITEM_TYPE:
                     desc = desc_etc;
                     if (item.game_item.GetRefItem().type == (short)ItemType.CHEST)
                     {
@@ -489,7 +489,7 @@ namespace GarriNex.MainUI
                     }
                     else
                     {
-                        if (RefShopInfo.GetInstance().IsShopItem(item.game_item.RefId) == true && item.game_item.GetItemType() != 13)
+                        if (RefShopInfo.GetInstance().IsShopItem(item.game_item.RefId) == true && item.game_item.GetItemType() != (short)ItemType.MISSION_TICKET)
                             desc.SetButtons(null);
                         else
                         {
@@ -500,22 +500,22 @@ namespace GarriNex.MainUI
                         }
                     }
                     break;
-                case 4:
+                case E_INVEN_ITEMDESC.I_GUARDIAN_SUMMON_STONE:
                     desc = desc_summon_stone;
                     desc.SetButtons(new string[] { "Summon" });
                     break;
-                case 5:
+                case E_INVEN_ITEMDESC.I_RUNE:
                     desc = desc_rune;
                     desc.SetButtons(new string[] { "Enchant", "Sell" });
                     break;
-                case 6:
+                case E_INVEN_ITEMDESC.I_EVOLUTION_INGREDIENT:
                     desc = desc_socket;
                     desc.SetButtons(new string[] { "SocketStone", "Sell" });
 
                     // For this stone item type, the option-change button is disabled and greyed
                     // out for one season id and enabled with the normal shader otherwise. The
                     // panel is reused, so both branches must set the button state.
-                    if ( item.game_item.GetItemType() == 25 )
+                    if ( item.game_item.GetItemType() == (int)GAME_DEFINE.ITEM_TYPE.ENCHANT_STONE )
                     {
                         if ( item.game_item.GetSeasonId() == 100100 )
                         {
@@ -529,7 +529,7 @@ namespace GarriNex.MainUI
                         }
                     }
                     break;
-				case 7:
+				case E_INVEN_ITEMDESC.I_GUARDIAN_EVOLVE:
 					desc = desc_guardian_piece;
 					desc.SetButtons(new string[] { "CombinePiece", "Sell" });
 					break;
@@ -1039,7 +1039,7 @@ namespace GarriNex.MainUI
                                 // A key whose property value equals the chest grade is preferred.
                                 // A key with property value 5 is used only if no grade key is
                                 // found.
-                                GameItem[] key_items = cur_inventory.GetItemListByType(13);
+                                GameItem[] key_items = cur_inventory.GetItemListByType((short)ItemType.MISSION_TICKET);
                                 foreach (GameItem gi in key_items)
                                 {
                                     if (target_item.GetGrade() == gi.GetPropertyValue())
@@ -1185,7 +1185,7 @@ namespace GarriNex.MainUI
 
                     // This piece type skips the forge and goes directly to the guardian screen on
                     // the Dock. Other piece types open the forge popup.
-                    if (cur_type == 31)
+                    if (cur_type == StaticDataType.ItemType.GUARDIAN_PIECE)
                     {
                         instance.OnBtnClose(null);
 

@@ -350,7 +350,7 @@ namespace GarriNex.MainUI {
 					reward_icon[i].transform.localScale = new Vector3(0.7052327f, 0.7052327f, 0.7052327f);
 
 					// For these item types a grade range is shown in place of the quantity label.
-					if( item_record.type == 18 || item_record.type == 20 || item_record.type == 21 || item_record.type == 26 || item_record.type == 27)
+					if( item_record.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON || item_record.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK || item_record.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP || item_record.type == StaticDataType.ItemType.JEWELRY_GRID_SUMMON || item_record.type == StaticDataType.ItemType.JEWELRY_GRID)
                     {
 						invite_reward[i].gameObject.SetActive(false);
 						invite_reward_desc[i].gameObject.SetActive(true);

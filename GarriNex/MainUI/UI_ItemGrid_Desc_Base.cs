@@ -81,13 +81,13 @@ namespace GarriNex.MainUI
 			
 			if (this.icon_cost_shop != null) {
 				switch(type) {
-				case 10:
+				case (int)Popup.ItemCostType.GOLD:
 					this.icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[0]);
 					break;
-				case 30:
+				case (int)Popup.ItemCostType.RUBY:
 					this.icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[1]);
 					break;
-				case 70:
+				case (int)Popup.ItemCostType.FRIEND_PT:
 					this.icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[2]);
 					break;
 				// Coin types 10, 30 and 70 select cost icons 0, 1 and 2; any other type only logs
@@ -102,13 +102,13 @@ namespace GarriNex.MainUI
 				int val = 0;
 				
 				switch(type) {
-				case 10:
+				case (int)Popup.ItemCostType.GOLD:
 					val = (int)(gi.GetRefItem().buy_gold * percent + 0.5f);
 					break;
-				case 30:
+				case (int)Popup.ItemCostType.RUBY:
 					val = (int)(gi.GetRefItem().buy_cash * percent + 0.5f);
 					break;
-				case 70:
+				case (int)Popup.ItemCostType.FRIEND_PT:
 					val = (int)(gi.GetRefItem().buy_friendship_point * percent + 0.5f);
 					break;
 				// An unknown coin type leaves val at 0, so the label shows 0.
@@ -145,13 +145,13 @@ namespace GarriNex.MainUI
 				
 				if (this.sale_icon_cost_shop != null) {
 					switch(type) {
-					case 10:
+					case (int)Popup.ItemCostType.GOLD:
 						this.sale_icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[0]);
 						break;
-					case 30:
+					case (int)Popup.ItemCostType.RUBY:
 						this.sale_icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[1]);
 						break;
-					case 70:
+					case (int)Popup.ItemCostType.FRIEND_PT:
 						this.sale_icon_cost_shop.SetTexture(UI_Shop.instance.cost_icons[2]);
 						break;
 					default:
@@ -163,13 +163,13 @@ namespace GarriNex.MainUI
 				if (this.sale_price_cost_shop != null) {
 					int val = 0;
 					switch(type) {
-					case 10:
+					case (int)Popup.ItemCostType.GOLD:
 						val = (int)(gi.GetRefItem().buy_gold * percent + 0.5f);
 						break;
-					case 30:
+					case (int)Popup.ItemCostType.RUBY:
 						val = (int)(gi.GetRefItem().buy_cash * percent + 0.5f);
 						break;
-					case 70:
+					case (int)Popup.ItemCostType.FRIEND_PT:
 						val = (int)(gi.GetRefItem().buy_friendship_point * percent + 0.5f);
 						break;
 					default:

@@ -70,7 +70,7 @@ namespace GarriNex.MainUI
 			}
 
 			PcInventory inven = player.GetInventory();
-			GameItem[] key_items = inven.GetItemListByType( 13 );
+			GameItem[] key_items = inven.GetItemListByType( (short)ItemType.MISSION_TICKET );
 			int key_count_num = 0;
 			// Only the first key whose property value equals the chest grade is counted; further
 			// stacks of the same key are ignored.
@@ -99,9 +99,8 @@ namespace GarriNex.MainUI
 
 			// Shows the held keys against the one key needed to open, e.g. 1234 keys shows "1,234
 			// / 1"; zero turns the text red.
-			string txt2 = string.Format( "{0} / 1", 
-				key_count_num.ToString("N0") );
-			key_count.SetText( txt2 );
+			key_count.SetText( string.Format( "{0} / 1", 
+				key_count_num.ToString("N0") ) );
 			if( key_count_num < 1 )
 			{
 				key_count.SetColor( Color.red );

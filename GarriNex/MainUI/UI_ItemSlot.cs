@@ -184,7 +184,7 @@ namespace GarriNex.MainUI
 			// type 22 does. The star count repeats once per grade.
 			if(VersionConfig.IsPatchApplied("guardian_evolve"))
 			{
-				if(item_type == 22 || item_type == 31)
+				if(item_type == (short)ItemType.RUNE || item_type == StaticDataType.ItemType.GUARDIAN_PIECE)
 				{
 					single_star.gameObject.SetActive(true);
 					single_star.SetRepeatCount(game_item.GetGrade());
@@ -196,7 +196,7 @@ namespace GarriNex.MainUI
 			}
 			else
 			{
-				if(item_type == 22)
+				if(item_type == (short)ItemType.RUNE)
 				{
 					single_star.gameObject.SetActive(true);
 					single_star.SetRepeatCount(game_item.GetGrade());
@@ -493,7 +493,7 @@ namespace GarriNex.MainUI
     /// </summary>
     public void SetNotMyItem(bool b, byte icon_type = 0)
     {
-        if (icon_type == 1)
+        if (icon_type == NotMyItemDeactiveType.Class)
         {
             if (not_my_item != null)
             {

@@ -58,10 +58,10 @@ namespace GarriNex.MainUI
         /// Slots are reset and filled before checks are applied. in_count must not exceed
         /// day_slots.Length.
         /// </summary>
-        public void Show(int ic, bool bm)
+        public void Show(int login_count, bool is_by_menu)
         {
-            in_count = ic;
-            by_menu = bm;
+            in_count = login_count;
+            by_menu = is_by_menu;
 
             InputModule.LayerUp();
             BaseControl.SetInputLayer(transform, InputModule.layer);
@@ -231,10 +231,10 @@ namespace GarriNex.MainUI
             int ref_id = RefConfig.GetInstance().GetInt("current_event_ref_id_of_daily_login");
 
 
-            RefEventDailyLogin record = (RefEventDailyLogin)RefData.GetInstance().GetRefTableData("ref_event_daily_login");
-            if (record._table_data.ContainsKey(ref_id.ToString()))
+            RefEventDailyLogin table = (RefEventDailyLogin)RefData.GetInstance().GetRefTableData("ref_event_daily_login");
+            if (table._table_data.ContainsKey(ref_id.ToString()))
             {
-                RefEventDailyLogin.RefEventDailyLogin_Record r = record._table_data[ref_id.ToString()];
+                RefEventDailyLogin.RefEventDailyLogin_Record r = table._table_data[ref_id.ToString()];
                 DateTime end_time = DateTime.Parse(r.end_date);
 
                 Debug.Log("Event End Time : [ " + ref_id.ToString() + "] - " + end_time.ToString());

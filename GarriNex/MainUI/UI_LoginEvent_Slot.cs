@@ -115,7 +115,7 @@ namespace GarriNex.MainUI
 					ori_scale.Set(0.3049277f, 0.3049277f, 0.3049277f);
 					reward_icon2.transform.localScale = ori_scale;
 
-					if(item.type == 18 || item.type == 20 || item.type == 21 || item.type == 26 || item.type == 27)
+					if(item.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON || item.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK || item.type == StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP || item.type == StaticDataType.ItemType.JEWELRY_GRID_SUMMON || item.type == StaticDataType.ItemType.JEWELRY_GRID)
 					{
 						item_count2.gameObject.SetActive( true );
 						
@@ -140,7 +140,7 @@ namespace GarriNex.MainUI
 						
 
 					}
-					else if(item.type == 31)
+					else if(item.type == StaticDataType.ItemType.GUARDIAN_PIECE)
 					{
 						icon_type.gameObject.SetActive(true);
 						icon_type.SetTexture(Guardian.GetGuardianTypeFrame(item.available_class), TelteLor.Scene.AssetType.etc);		

@@ -79,9 +79,8 @@ namespace GarriNex.MainUI
             GameObject new_slot = GameObject.Instantiate(source_slot.gameObject) as GameObject;
             new_slot.gameObject.SetActive(true);
             ChildAttachData.AttachToParent(tr_root, new_slot.transform);
-            UI_Booties_Item new_item = new_slot.GetComponent<UI_Booties_Item>();
 
-            return new_item;
+            return new_slot.GetComponent<UI_Booties_Item>();
         }
 
         private void ClearSlots(Transform tr_root)

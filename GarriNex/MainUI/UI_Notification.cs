@@ -163,17 +163,17 @@ public class UI_Notification : AlphaFader {
         // play no sound but still use up the chance.
         if (ready_sound == true)
         {
-            if (MainControl.instance.GetCharModel().char_data.Class == 1)
+            if (MainControl.instance.GetCharModel().char_data.Class == (byte)ClassType.WARRIOR)
             {
                 SoundEffectModule.PlayFromResources(
                     "audio_common/warrior@got_mail", 2.0f);
             }
-            else if (MainControl.instance.GetCharModel().char_data.Class == 2)
+            else if (MainControl.instance.GetCharModel().char_data.Class == (byte)ClassType.ARCHER)
             {
                 SoundEffectModule.PlayFromResources(
                     "audio_common/archer@got_mail", 2.0f);
             }
-            else if (MainControl.instance.GetCharModel().char_data.Class == 3)
+            else if (MainControl.instance.GetCharModel().char_data.Class == (byte)ClassType.SORCERESS)
             {
                 SoundEffectModule.PlayFromResources(
                     "audio_common/sorceress@got_mail", 2.0f);

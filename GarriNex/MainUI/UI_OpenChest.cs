@@ -333,7 +333,7 @@ namespace GarriNex.MainUI
 
 			item_slot.Setup (gi);
 			item_slot.stock_count.gameObject.SetActive (false);
-			if(gi.GetDescType()==1) {
+			if(gi.GetDescType()==E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE) {
 				etc_info.gameObject.SetActive(false);
 				equip_info.gameObject.SetActive(true);
 				equip_info.Setup (gi);

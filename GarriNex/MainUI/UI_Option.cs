@@ -210,9 +210,9 @@ public class UI_Option : PopupPanel {
             op_data.completion = (_config.GetInt("completion") == 1) ? true : false;
             op_data.kakao = (_config.GetInt("kakao") == 1) ? true : false;
 		}
-		catch(System.Exception strErr)
+		catch(System.Exception ex)
 		{
-			Debug.LogError("UI_Option : >>" + strErr.Message);
+			Debug.LogError("UI_Option : >>" + ex.Message);
             op_data.bgm = true;
             op_data.sfx = true;
             op_data.completion = true;

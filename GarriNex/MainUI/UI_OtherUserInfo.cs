@@ -328,12 +328,12 @@ namespace GarriNex.MainUI
 				int slot = 0;
 				switch (e.Key)
 				{
-				case 3: slot = 0; break;
-				case 5: slot = 1; break;
-				case 1: slot = 2; break;
-				case 2: slot = 3; break;
-				case 8: slot = 4; break;
-				case 9: slot = 5; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_WEAPON: slot = 0; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_ARMOR: slot = 1; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_LEG_ACCESSORY: slot = 2; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_EXPENDITURE: slot = 3; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_ARM_WEAPON: slot = 4; break;
+				case (short)EquipCtrl.EquipSlot.EQUIP_ARM_ACCESSORY: slot = 5; break;
 				}
 				if (slot >= 0 && slot < UI_FriendInfo.instance.slots.Length) {
 					slots[slot].Setup(e.Value);
@@ -519,12 +519,12 @@ namespace GarriNex.MainUI
 						int slot = 0;
 						switch (e.Key)
 						{
-						case 3: slot = 0; break;
-						case 5: slot = 1; break;
-						case 1: slot = 2; break;
-						case 2: slot = 3; break;
-						case 8: slot = 4; break;
-						case 9: slot = 5; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_WEAPON: slot = 0; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_ARMOR: slot = 1; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_LEG_ACCESSORY: slot = 2; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_EXPENDITURE: slot = 3; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_ARM_WEAPON: slot = 4; break;
+						case (short)EquipCtrl.EquipSlot.EQUIP_ARM_ACCESSORY: slot = 5; break;
 						}
 						if (slot >= 0 && slot < UI_FriendInfo.instance.slots.Length) {
 							slots[slot].Setup(e.Value);
@@ -587,12 +587,12 @@ namespace GarriNex.MainUI
 					int slot = 0;
 					switch (e.Key)
 					{
-					case 3: slot = 0; break;
-					case 5: slot = 1; break;
-					case 1: slot = 2; break;
-					case 2: slot = 3; break;
-					case 8: slot = 4; break;
-					case 9: slot = 5; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_WEAPON: slot = 0; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_ARMOR: slot = 1; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_LEG_ACCESSORY: slot = 2; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_EXPENDITURE: slot = 3; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_ARM_WEAPON: slot = 4; break;
+					case (short)EquipCtrl.EquipSlot.EQUIP_ARM_ACCESSORY: slot = 5; break;
 					}
 					if (slot >= 0 && slot < UI_FriendInfo.instance.slots.Length) {
 						slots[slot].Setup(e.Value);

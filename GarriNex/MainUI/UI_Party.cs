@@ -427,8 +427,8 @@ namespace GarriNex.MainUI
 				yield break;
 			}
 
-			FieldBattleContext z = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleContext();
-			z.friend_pc_data = cur_friend;
+			FieldBattleContext field_context = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleContext();
+			field_context.friend_pc_data = cur_friend;
 
 			InputModule.LayerDown();
 

@@ -52,8 +52,7 @@ namespace GarriNex.MainUI
 
 			// Value is shown with thousands separators and a leading plus, for example 1234
 			// becomes "+1,234".
-			string text_string = MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTR_ATTACK", "+" + value.ToString("N0"), MultiLangTable.GetString(attr_names[attr_type - 1]));
-			text.SetText(text_string);
+			text.SetText(MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTR_ATTACK", "+" + value.ToString("N0"), MultiLangTable.GetString(attr_names[attr_type - 1])));
 		}
 	}
 }

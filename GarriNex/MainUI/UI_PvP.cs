@@ -421,8 +421,7 @@ namespace GarriNex.MainUI
 			{
 				reward_count.gameObject.SetActive(true);
 
-				int count = GetMyRewardList().Count;
-				reward_count.SetText(count.ToString());
+				reward_count.SetText(GetMyRewardList().Count.ToString());
 			}
 			else
 			{
@@ -880,17 +879,17 @@ namespace GarriNex.MainUI
 
 		public List<int> GetGuardianLocalSetting_RefID()
 		{
-			List<int> llist = new List<int>();
+			List<int> guardian_ref_id_list = new List<int>();
 
 			for (int i = 2; i < 5; i++)
 			{
 				if (pvp_deck_slots[i].GetGuardian() != null)
 				{
-					llist.Add(pvp_deck_slots[i].GetGuardian().RefId);
+					guardian_ref_id_list.Add(pvp_deck_slots[i].GetGuardian().RefId);
 				}
 			}
 
-			return llist;
+			return guardian_ref_id_list;
 		}
 
 		/// <summary>

@@ -154,13 +154,13 @@ namespace GarriNex.MainUI{
             else
             {
                 // An app friend's SNS picture and nickname take priority over the server name.
-                SNSFriend is_friend = SNSFriends.GetAppFriend(opponent_data._account_id);
+                SNSFriend friend = SNSFriends.GetAppFriend(opponent_data._account_id);
 
-                if (is_friend != null)
+                if (friend != null)
 				{
-					picture.Setup (is_friend.GetProfileImageUrl (), is_friend.GetProfileImageFilePath ());
+					picture.Setup (friend.GetProfileImageUrl (), friend.GetProfileImageFilePath ());
 
-                    user_name.SetTextBlocks(TextLabel.MakeTextBlocks(is_friend.GetNickname()));
+                    user_name.SetTextBlocks(TextLabel.MakeTextBlocks(friend.GetNickname()));
 					user_name.MakeLetters();
                     user_name.SetTextEllipsis();
                 }

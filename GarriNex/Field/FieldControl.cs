@@ -986,7 +986,7 @@ public class FieldControl : MonoBehaviour
         this.cur_squad = this.monsters[this.cur_sequence_index];
         // The first target is random, but the loop below moves it off a ShowSkillDescMob monster
         // when the squad holds one without that flag.
-        this.ChangeTargetMonster(Util.RandomSelect(this.cur_squad.monsters) as FieldMonster);
+        this.ChangeTargetMonster(Util.RandomSelect(this.cur_squad.monsters));
 
         MonsterFormation mc;
         // Formation choice: 2 for a multi-monster challenge squad, 1 for a single challenge
@@ -1672,7 +1672,7 @@ public class FieldControl : MonoBehaviour
         {
             if (it.GetGuardianInfo() == selected_guardian)
             {
-                this.cur_attack_guardian = it as FieldGuardian;
+                this.cur_attack_guardian = it;
                 break;
             }
         }
@@ -3698,7 +3698,7 @@ public class FieldControl : MonoBehaviour
         {
             if (it.GetGuardianInfo() == op_skill.GetSkillOwner())
             {
-                this.cur_attack_opponent_guardian = it as FieldGuardian;
+                this.cur_attack_opponent_guardian = it;
                 break;
             }
         }

@@ -992,10 +992,10 @@ namespace GarriNex.Field
             // empty.
             if (this.ae_data != null && ((this.ae_data.eff_replace_keep.Length > 0) || (this.ae_data.eff_replace_hit.Length > 0)))
             {
-                string[] strArray = new string[2];
-                strArray[0] = this.ae_data.eff_replace_keep;
-                strArray[1] = this.ae_data.eff_replace_hit;
-                return strArray;
+                string[] replace_effs = new string[2];
+                replace_effs[0] = this.ae_data.eff_replace_keep;
+                replace_effs[1] = this.ae_data.eff_replace_hit;
+                return replace_effs;
             }
             
 

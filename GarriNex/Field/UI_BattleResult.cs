@@ -140,7 +140,7 @@ public class UI_BattleResult : PopupPanel
 
                         // Raises event 3 once if any guardian below grade 6 is at max level; break
                         // keeps it to one call.
-                        if (g.GetGrade() < 6 && g.Level == g.MaxLevel)
+                        if (g.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND && g.Level == g.MaxLevel)
                         {
                             UserGameFunction.instance.RizeEventGuardian(3);
                             break;
@@ -155,7 +155,7 @@ public class UI_BattleResult : PopupPanel
                         }
 
                         // Raises event 4 once for a grade-6 guardian at max level.
-                        if (g.GetGrade() == 6 && g.Level == g.MaxLevel)
+                        if (g.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND && g.Level == g.MaxLevel)
                         {
                             UserGameFunction.instance.RizeEventGuardian(4);
                             break;

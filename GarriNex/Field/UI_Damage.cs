@@ -184,7 +184,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(0, 0);
+			script.SetupSingle(0, (byte)enum_damage_text_type.normal);
 		}
 
 		public static void Spawn_HealHp(Vector3 pos, int hp)
@@ -196,7 +196,7 @@ namespace GarriNex.Field {
 		{
 			// A negative value shows as ordinary damage instead of a heal.
 			if( hp < 0 ){
-				AppControl.instance.StartCoroutine( _Spawn_Normal(pos, hp, 0) );
+				AppControl.instance.StartCoroutine( _Spawn_Normal(pos, hp, (byte)enum_damage_text_type.normal) );
 				yield break ;
 			}
 			var new_o = (GameObject)Instantiate(Resources.Load("etc/ui/UI_heal_hp", typeof(GameObject)));
@@ -205,7 +205,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(hp, 0);
+			script.SetupSingle(hp, (byte)enum_damage_text_type.normal);
 		}
 		
 		public static void Spawn_ChargeShield(Vector3 pos, int sh)
@@ -217,7 +217,7 @@ namespace GarriNex.Field {
 		{
 			// A negative value shows as ordinary damage instead of a shield gain.
 			if( sh < 0 ){
-				AppControl.instance.StartCoroutine( _Spawn_Normal(pos, sh, 0) );
+				AppControl.instance.StartCoroutine( _Spawn_Normal(pos, sh, (byte)enum_damage_text_type.normal) );
 				yield break ;
 			}
 			var new_o = (GameObject)Instantiate(Resources.Load("etc/ui/UI_heal_shield", typeof(GameObject)));
@@ -226,7 +226,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(sh, 0);
+			script.SetupSingle(sh, (byte)enum_damage_text_type.normal);
 		}
 		
 		public static void Spawn_Defence(Vector3 pos)
@@ -242,7 +242,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(0, 0);
+			script.SetupSingle(0, (byte)enum_damage_text_type.normal);
 		}
 
 		public static void Spawn_Miss(Vector3 pos)
@@ -258,7 +258,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(0, 0);
+			script.SetupSingle(0, (byte)enum_damage_text_type.normal);
 		}
 
 		public static void Spawn_NoBarrier(Vector3 pos)
@@ -279,7 +279,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(0, 0);
+			script.SetupSingle(0, (byte)enum_damage_text_type.normal);
 		}
 
 		public static IEnumerator _Spawn_Resist(Vector3 pos)
@@ -290,7 +290,7 @@ namespace GarriNex.Field {
 			new_o.gameObject.SetActive( true );
 			new_o.transform.position = pos;
 			UI_Damage script = new_o.GetComponent<UI_Damage>();
-			script.SetupSingle(0, 0);
+			script.SetupSingle(0, (byte)enum_damage_text_type.normal);
 		}
 
 		public static void Spawn_Normal(Vector3 pos, int damage, byte damage_type)

@@ -90,7 +90,7 @@ namespace GarriNex.Field
 			// Keys are "class:level" taken at one level below the current one, e.g. class 2 at
 			// level 5 looks up "2:4". With no record, no talent slot is made.
 			if ( refTable._table_data.TryGetValue( playerData.Class + ":" + ( playerData.Level - 1 ), out record ) ) {
-				getPassivePoint = (int)record.passive_skill_point;
+				getPassivePoint = record.passive_skill_point;
 			}
 
 			//------------- 능력치 별로 슬롯 생성 -------------

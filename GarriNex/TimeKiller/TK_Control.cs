@@ -803,7 +803,7 @@ namespace GarriNex.TimeKiller
 			e.transform.localPosition = new Vector3(Random.Range(-d, d), Random.Range(-d, d), 0f);
 			e.Spawn(damage);
 
-			TelteLor.Audio.SoundEffectModule.Play((AudioClip)TelteLor.Util.RandomSelect(attack_sounds));
+			TelteLor.Audio.SoundEffectModule.Play(TelteLor.Util.RandomSelect(attack_sounds));
 		}
 
 		private void ProcessHandle_RespawnMonster()

@@ -140,7 +140,7 @@ namespace GarriNex.TimeKiller {
 			fader.SetFadeIn();
 			fader.FadeOut();
 
-			TelteLor.Audio.SoundEffectModule.Play((AudioClip)TelteLor.Util.RandomSelect(TK_Control.instance.a_monster_spawns), 0f);
+			TelteLor.Audio.SoundEffectModule.Play(TelteLor.Util.RandomSelect(TK_Control.instance.a_monster_spawns), 0f);
 		}
 
 		void OnFadeEnd (bool is_fade_out) {

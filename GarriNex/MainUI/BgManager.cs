@@ -135,11 +135,11 @@ namespace GarriNex.MainUI
             if (UserGameFunction.instance.IsFuncOpend(UserGameFunction.GameFunc.GameFunc_SkillTraning) ||
                 UserGameFunction.instance.IsFuncOpend(UserGameFunction.GameFunc.GameFunc_GuardianDoc))
             {
-                swipable_path_min = 0;
+                swipable_path_min = swipe_index_doc;
             }
             else
             {
-                swipable_path_min = 1;
+                swipable_path_min = swipe_index_house;
             }
 
             if (UserGameFunction.instance.IsFuncOpend(UserGameFunction.GameFunc.GameFunc_GoblineShop))
@@ -351,7 +351,7 @@ namespace GarriNex.MainUI
                         {
                             // The drag is normalised by screen width so one full-width drag moves
                             // scroll_speed sections (2 by default) before clamping.
-                            float diff = (float)(t.pos.x - last_touch.pos.x) / Screen.width * scroll_speed;
+                            float diff = (t.pos.x - last_touch.pos.x) / Screen.width * scroll_speed;
 
                             if (swipe_dir_locked > 0)
                             {
@@ -369,7 +369,7 @@ namespace GarriNex.MainUI
                         }
                         else
                         {
-                            float diff = (float)(t.pos.y - last_touch.pos.y) / Screen.height * scroll_speed;
+                            float diff = (t.pos.y - last_touch.pos.y) / Screen.height * scroll_speed;
                             pub_scroll_pos += -diff;
 
                             // A vertical drag stays within one unit either side.
@@ -470,7 +470,7 @@ namespace GarriNex.MainUI
             // Objects hidden inside the house are disabled only when the camera is almost settled
             // on the house (ratio under 0.2) and re-enabled otherwise. The status flag means
             // SetActive runs only on changes.
-            if (scroll_pos == 1 && main_camera.GetInterpolationRatio() < 0.2f)
+            if (scroll_pos == swipe_index_house && main_camera.GetInterpolationRatio() < 0.2f)
             {
                 if (cullout_in_house_status == false)
                 {
@@ -670,7 +670,7 @@ namespace GarriNex.MainUI
                 {
                     if (swipe_down)
                     {
-                        float diff = (float)(t.pos.y - last_touch.pos.y) / Screen.height * scroll_speed;
+                        float diff = (t.pos.y - last_touch.pos.y) / Screen.height * scroll_speed;
 
                         pub_scroll_pos += -diff;
 
@@ -762,9 +762,9 @@ namespace GarriNex.MainUI
         /// </summary>
         float CalcInterpolationRatio()
         {
-            float co = (main_camera.tr.position - inter_from).magnitude;
-            float ca = (inter_to - inter_from).magnitude;
-            float ratio = co / ca;
+            float distance = (main_camera.tr.position - inter_from).magnitude;
+            float distance_total = (inter_to - inter_from).magnitude;
+            float ratio = distance / distance_total;
 
             ratio = Mathf.Clamp(ratio, 0, 1);
 

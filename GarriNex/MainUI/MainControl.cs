@@ -295,7 +295,7 @@ namespace GarriNex.MainUI
 		/// </summary>
 		Guardian GetLeaderGuardian()
 		{
-			long guardianSlot = 0;
+			long leader_guardian_uid = 0;
 			if(VersionConfig.IsPatchApplied("renewal_guardian_ui"))
 			{
 				PcSkillSelected pcSkill = cur_player_char.GetSkillSelected();
@@ -306,7 +306,7 @@ namespace GarriNex.MainUI
 						if(deck[4]==0) {
 							return null;
 						}
-						guardianSlot = deck[4];
+						leader_guardian_uid = deck[4];
 					}
 				}
 			}
@@ -316,10 +316,10 @@ namespace GarriNex.MainUI
 				if(deck[4]==0) {
 					return null;
 				}
-				guardianSlot = deck[4];
+				leader_guardian_uid = deck[4];
 			}
 
-			return GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(guardianSlot);
+			return GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().FindByUid(leader_guardian_uid);
 		}
 
 		public void PrepareLeaderGuardianModel()
@@ -536,7 +536,7 @@ namespace GarriNex.MainUI
 					}
 				}
 				break;
-				case 10:
+				case (int)TipProcess.TipProcess_BattleCount:
 				{
 					if(GarriNex.SandBox.VersionConfig.IsPatchApplied("survey_url_enabled"))
 					{
@@ -555,12 +555,12 @@ namespace GarriNex.MainUI
 					}
 				}
 				break;
-				case 20:	//레알돼지 강함 추가 공지. 조만간 해당 플레그 사용할 수 있을것 같아 추가해 둠.
+				case (int)TipProcess.TipProcess_OpenGoblinShopRare:	//레알돼지 강함 추가 공지. 조만간 해당 플레그 사용할 수 있을것 같아 추가해 둠.
 				{
 					UI_MoveToGoblin.instance.OnBtnClick(null);
 				}
 				break;
-				case 30:
+				case (int)TipProcess.TipProcess_AfterBattle10:
 				{
 					UI_Quest.instance.SetConfirmMode(true);
 					UI_Quest.instance.Show(UI_QuestList.instance.icons[0]);
@@ -581,7 +581,7 @@ namespace GarriNex.MainUI
 			}
 
 			// Reset after the switch so the tip or popup runs on only one entry.
-			GarriNexSandBox.instance.GetGameUserInfo().TipProcess = 0; // 한번 진입하면 초기화
+			GarriNexSandBox.instance.GetGameUserInfo().TipProcess = (int)TipProcess.TipProcess_None; // 한번 진입하면 초기화
 
 			step = Step.Main;
 
@@ -674,8 +674,8 @@ namespace GarriNex.MainUI
 			if(!string.IsNullOrEmpty(noti_msg))
 			{
 				UI_Popup_Notice.instance.PushNotice(noti_msg);
-				UI_Chat.instance.chat_board.AddItem(2, string.Empty, noti_msg);
-				UI_Chat.instance.SetMiniMessage(0, string.Empty, noti_msg, 2);
+				UI_Chat.instance.chat_board.AddItem(UI_Chat_Item.CHAT_NOTICE, string.Empty, noti_msg);
+				UI_Chat.instance.SetMiniMessage(0, string.Empty, noti_msg, UI_Chat_Item.CHAT_NOTICE);
 			}
 
 			//ADD_CODE_START 21.07.14 (일일(쿼트 리뉴얼 - 목표) 일이 바뀌는 순간 '계산'이 필요한 로직)

@@ -377,7 +377,7 @@ namespace GarriNex.MainUI
 					UI_Guide.instance.Show();
 				}
 				break;
-				case 10:	// 리뷰 유도 팝업
+				case (int)TipProcess.TipProcess_BattleCount:	// 리뷰 유도 팝업
 				{
 					UI_Popup.Spawn_WriteReview();
 				}

@@ -132,9 +132,8 @@ namespace GarriNex.MainUI {
 		private void Process_FollowActionTarget() {
 			// 자기 포지션에서 타겟을 바라보는 지점 계산
 			Vector3 dir = follow_action_target.position - follow_action_pos.position;
-			Quaternion rot = Quaternion.LookRotation(dir);
 
-			target_rotation = rot;
+			target_rotation = Quaternion.LookRotation(dir);
 			target_position = follow_action_pos.position;
 		}
 
@@ -261,9 +260,8 @@ namespace GarriNex.MainUI {
 			// smoothing catches up.
 			float distance = (tr.position - inter_poses[0]).magnitude;
 			float distance_total = (inter_poses[1] - inter_poses[0]).magnitude;
-			float ret = distance / distance_total;
 
-			return Mathf.Clamp(ret, 0f, 1f);
+			return Mathf.Clamp(distance / distance_total, 0f, 1f);
 		}
 
 		public void GetInterpolationPoses(out Vector3 v_from, out Vector3 v_to) {

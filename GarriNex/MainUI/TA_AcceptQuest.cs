@@ -65,7 +65,7 @@ namespace GarriNex.MainUI
             {
                 // At this tip stage the icon hint is skipped and the guide waits for the info
                 // panel directly.
-                if (GarriNexSandBox.instance.GetGameUserInfo().TipProcess == 30)
+                if (GarriNexSandBox.instance.GetGameUserInfo().TipProcess == (int)TipProcess.TipProcess_AfterBattle10)
                 {
                     step = 1;
                     return;

@@ -53,7 +53,7 @@ namespace GarriNex
         // pointed at the quest icon.
         if (!VersionConfig.IsPatchApplied("renewal_guardian_ui"))
         {
-          if (GarriNexSandBox.instance.GetGameUserInfo().TipProcess == 30)
+          if (GarriNexSandBox.instance.GetGameUserInfo().TipProcess == (int)TipProcess.TipProcess_AfterBattle10)
           {
             step = 1;
           }

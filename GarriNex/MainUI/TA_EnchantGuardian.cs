@@ -53,11 +53,11 @@ namespace GarriNex
         // Item types that count as summon stones for the precondition check; an empty result ends
         // the actor before any guide shows.
         List<short> list = new List<short>();
-        list.Add(18);
-        list.Add(20);
-        list.Add(21);
-        list.Add(26);
-        list.Add(27);
+        list.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON);
+        list.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK);
+        list.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP);
+        list.Add(StaticDataType.ItemType.JEWELRY_GRID_SUMMON);
+        list.Add(StaticDataType.ItemType.JEWELRY_GRID);
 
         GameItem[] items = pc.GetInventory().GetItemListByType(list);
         if (items == null || items.Length <= 0)

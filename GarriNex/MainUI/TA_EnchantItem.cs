@@ -57,7 +57,7 @@ namespace GarriNex
         }
 
         // item_type is overwritten here, so later logs report 12 rather than the equipped type.
-        item_type = 12;
+        item_type = (int)ItemType.ENCHANT_ITEM;
         GameItem[] items = inventory.GetItemListByType((short)item_type);
         if (items.Length <= 0)
         {

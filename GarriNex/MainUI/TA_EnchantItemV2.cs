@@ -244,7 +244,7 @@ namespace GarriNex
                 foreach (var item in GarriNex.Popup.UI_Popup_Decompose.instance.result_slot)
                 {
                   if (item.gameObject.activeSelf &&
-                    item.game_item.GetItemType() == 25)
+                    item.game_item.GetItemType() == (short)GAME_DEFINE.ITEM_TYPE.ENCHANT_STONE)
                   {
                     material_item = item.game_item;
                     slot = item;

@@ -110,11 +110,11 @@ namespace GarriNex.MainUI
             case DescType.SummonStone:
                 // 소환석이 없으면 (드문 케이스) 바로 종료
                 var mat_guardian_summon_types = new List<short>();
-                mat_guardian_summon_types.Add(18);
-                mat_guardian_summon_types.Add(20);
-                mat_guardian_summon_types.Add(21);
-                mat_guardian_summon_types.Add(26);
-                mat_guardian_summon_types.Add(27);
+                mat_guardian_summon_types.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON);
+                mat_guardian_summon_types.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK);
+                mat_guardian_summon_types.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP);
+                mat_guardian_summon_types.Add(StaticDataType.ItemType.JEWELRY_GRID_SUMMON);
+                mat_guardian_summon_types.Add(StaticDataType.ItemType.JEWELRY_GRID);
                 // The list of item types is built fresh on every Start. A null or empty result
                 // counts as no summon stone.
                 var list = data.GetInventory().GetItemListByType(mat_guardian_summon_types);

@@ -260,13 +260,13 @@ namespace GarriNex.MainUI
             if( result.GetString( "result" ) == "ok" )
             {
                 // 보상 종류 체크. 카운센트 로그용
-                if( ra_r != null && ra_r.reward_type == 10 )
+                if( ra_r != null && ra_r.reward_type == PurchaseType.Coin )
                 {
                     GA_GarriNexEvent.WriteEvent_Economy_GetGold_InContents(
                         ContentsType.Achievement, RefGameText.GetName_en( ra_r.achievement_ref_id ),
                         ra_r.reward_param1 );
                 }
-                else if( ra_r != null && ra_r.reward_type == 30 )
+                else if( ra_r != null && ra_r.reward_type == PurchaseType.Ruby )
                 {
                     GA_GarriNexEvent.WriteEvent_Economy_GetRuby_InContents(
                         ContentsType.Achievement, RefGameText.GetName_en( ra_r.achievement_ref_id ),

@@ -113,7 +113,7 @@ namespace GarriNex.MainUI
 						if (g != null && UserGameFunction.instance.IsContain (UserGameFunction.EventID.Guardian_CanEnchant, 0) == false) 
 						{
 							GarriNex.SandBox.RefGuardian.RefGuardian_Record temp_gdata = GarriNex.SandBox.RefGuardian.GetGuardian (g.RefId);
-							if ((int)temp_gdata.usage_type == 1) 
+							if ((int)temp_gdata.usage_type == RefGuardian.UsageType.Normal) 
 							{
 								List<Guardian> temp_guardian = GarriNexSandBox.instance.GetGameUserInfo ().GetUserGuardianSlot ().GetDisplayListByGroupId (temp_gdata.evolution_group_id);
 								if (temp_guardian.Count > 1)
@@ -199,7 +199,7 @@ namespace GarriNex.MainUI
 						int RefId = guardian_data.GetInt("ref_id");
 						
 						GarriNex.SandBox.RefGuardian.RefGuardian_Record temp_gdata = GarriNex.SandBox.RefGuardian.GetGuardian (RefId);
-						if ((int)temp_gdata.usage_type == 1) 
+						if ((int)temp_gdata.usage_type == RefGuardian.UsageType.Normal) 
 						{
 							List<Guardian> temp_guardian = GarriNexSandBox.instance.GetGameUserInfo ().GetUserGuardianSlot ().GetDisplayListByGroupId (temp_gdata.evolution_group_id);
 							if (temp_guardian.Count > 1)

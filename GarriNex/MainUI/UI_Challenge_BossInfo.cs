@@ -742,8 +742,8 @@ namespace GarriNex.MainUI
 					else
 					{
 						// 아무 정보 없으면 맨 끝 이미지를 설정해줌 //
-						RefChallengeModeV1.RefChallengeModeV1_Record mapping_id = RefChallengeModeV1.GetInstance().GetChallengeModeInfo(to_next_event.event_ref_id);
-						UI_Challenge.instance.back_image.SetTexture(mapping_id.res_image_floor, AssetType.etc);
+						RefChallengeModeV1.RefChallengeModeV1_Record next_mode_info = RefChallengeModeV1.GetInstance().GetChallengeModeInfo(to_next_event.event_ref_id);
+						UI_Challenge.instance.back_image.SetTexture(next_mode_info.res_image_floor, AssetType.etc);
 
 
 						btn_challenge.btn_enable = false;

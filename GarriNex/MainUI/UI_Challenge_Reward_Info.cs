@@ -127,7 +127,7 @@ namespace GarriNex.MainUI
                 // -1 means no challenge found yet; it stays the value only until the fallback
                 // below replaces it.
                 long ref_challenge_id = -1;
-                EventInfo[] event_ary = EventManager.GetInstance().GetAvailableEvents(101);
+                EventInfo[] event_ary = EventManager.GetInstance().GetAvailableEvents((int)RefEvent.Type.ChallengeMap);
                 RefChallengeModeV1.RefChallengeModeV1_Record ref_challenge_mode = null;
                 foreach (var info in event_ary)
                 {

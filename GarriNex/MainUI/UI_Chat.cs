@@ -478,11 +478,11 @@ public class UI_Chat : TelteLor.UI.BaseControl
 						string str = TelteLor.UI.MultiLangTable.GetString(error_msg);
 						if(str != error_msg)
 						{
-							chat_board.AddItem(4, string.Empty, str, 0, 0, null, null);
+							chat_board.AddItem(UI_Chat_Item.CHAT_SYSTEM, string.Empty, str, 0, 0, null, null);
 						}
 						else
 						{
-							chat_board.AddItem(4, string.Empty, error_msg, 0, 0, null, null);
+							chat_board.AddItem(UI_Chat_Item.CHAT_SYSTEM, string.Empty, error_msg, 0, 0, null, null);
 						}
 					}
 				}
@@ -672,9 +672,9 @@ public class UI_Chat : TelteLor.UI.BaseControl
 		mini_msg_text.MakeLetters();		
 		// Board width grows with the longest line: 1 + 0.014 per unit, so 100 gives 2.4. Height is
 		// kept.
-		float x1 = 1f + mini_msg_text.GetMaxLineSize()*0.014f;
+		float size_x = 1f + mini_msg_text.GetMaxLineSize()*0.014f;
 
-		float y1 = mini_msg_board.size.y;
+		float size_y = mini_msg_board.size.y;
 
 		// A multi-line preview is shortened to an ellipsis, so the pop-up stays one line.
 		int line_counts = TelteLor.UI.TextLabel.CalcTextBlockLineCounts(text_block);
@@ -688,7 +688,7 @@ public class UI_Chat : TelteLor.UI.BaseControl
 		mini_msg_text.gameObject.SetActive(true);
 		next_hide_msg_time = Time.time + 5.0f;
 
-		mini_msg_board.SetSize(new Vector2(x1, y1));
+		mini_msg_board.SetSize(new Vector2(size_x, size_y));
 
 		if(summoned_guardian_ref_id != 0 && MainUI.MainControl.instance != null)
 		{

@@ -594,21 +594,21 @@ namespace GarriNex.MainUI
 				int size = recv_buffer.offset + received_size;
 				while( size > 0 )
 				{
-					int bytes_used = 0;
-					int tm = TelteLor.Net.Util.ReadCompactU16( ref recv_buffer.buffer , 
+					int packet_size = 0;
+					int used = TelteLor.Net.Util.ReadCompactU16( ref recv_buffer.buffer , 
 															offset , 
 															size , 
-															ref bytes_used );
+															ref packet_size );
 					
-					if( tm == 0 )
+					if( used == 0 )
 						break;
-					else if( tm > 0 && bytes_used > size )
+					else if( used > 0 && packet_size > size )
 						break;
 					
-					ProcessSinglePacket( ref recv_buffer.buffer , offset , bytes_used );
+					ProcessSinglePacket( ref recv_buffer.buffer , offset , packet_size );
 					
-					offset += bytes_used;
-					size -= bytes_used;
+					offset += packet_size;
+					size -= packet_size;
 				}
 				
 				// 처리하지 못한 나머지 데이터를 버퍼 앞으로 옮긴다.

@@ -166,8 +166,7 @@ namespace GarriNex.MainUI
 		{
 			// Truncates toward zero, so 1.9 s left reads as 1 and an ended battle gives zero or a
 			// negative count.
-			int remain_time_t = (int) (battle_end_time - DateTime.UtcNow).TotalSeconds;
-			return remain_time_t;
+			return (int) (battle_end_time - DateTime.UtcNow).TotalSeconds;
 		}
 		public string GetRemainBattleTimeText()
 		{

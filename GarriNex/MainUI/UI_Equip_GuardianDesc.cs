@@ -316,7 +316,7 @@ namespace GarriNex.MainUI
 
                 // Grade 6 is decided here first, so the later "grade 6 and enchant at least 5"
                 // branch can never run; the remaining branches only apply to grades other than 6.
-                if (g.GetGrade() == 6)
+                if (g.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND)
                 {
                     RefGuardianLevelExceed.RefGuardianLevelExceed_Record level_exceed_record = RefGuardianLevelExceed.GetInstance().GetLevelExceedInfo(g.GetGrade(), g.MaxLevel, g.GetGuardianType());
 
@@ -335,7 +335,7 @@ namespace GarriNex.MainUI
                         btn_enchant.gameObject.SetActive(true);
                     }
                 }
-                else if ((g.GetGrade() == 6) && (g.Level == g.MaxLevel) && (g.EnchantedLevel >= 5))
+                else if ((g.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND) && (g.Level == g.MaxLevel) && (g.EnchantedLevel >= 5))
                 {
                     btn_enchant.gameObject.SetActive(false);
                     btn_extra_action.gameObject.SetActive(true);
@@ -460,13 +460,13 @@ namespace GarriNex.MainUI
 
             if (exp_gauge != null)
             {
-                int rid = (int)(RefGuardian.GetInstance()._table_data[guardian.RefId].garrinex_type);
+                int garrinex_type = (int)(RefGuardian.GetInstance()._table_data[guardian.RefId].garrinex_type);
                 // Both curve keys are built as "garrinex_type:level", so the table must hold the
                 // current level and the next one for every level below MaxLevel.
                 if (guardian.MaxLevel > guardian.Level)
                 {
-                    string f = string.Format("{0}:{1}", rid, guardian.Level);
-                    string n = string.Format("{0}:{1}", rid, guardian.Level + 1);
+                    string f = string.Format("{0}:{1}", garrinex_type, guardian.Level);
+                    string n = string.Format("{0}:{1}", garrinex_type, guardian.Level + 1);
 
                     long floor_exp = RefGuardianGarrinexCurve.GetInstance()._table_data[f].require_exp;
                     long next_exp = RefGuardianGarrinexCurve.GetInstance()._table_data[n].require_exp;
@@ -707,7 +707,7 @@ namespace GarriNex.MainUI
             {
                 // Grade 6 guardians go to the growth step of the fusion screen; other grades
                 // select the guardian's slot in the guardian box and open its enchant screen.
-                if(guardian.GetGrade() == 6)
+                if(guardian.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND)
                 {
                     UI_GuardianFusion.instance.SetInitStep();
 
@@ -736,7 +736,7 @@ namespace GarriNex.MainUI
             {
                 // Grade 6 and above open fusion for this guardian; lower grades open the
                 // equip-guardian popup.
-                if (guardian.GetGrade() >= 6)
+                if (guardian.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
                 {
                     UI_Guardian_Item slot = UI_GuardianBox.instance.guardian.FindGuardianSlotUid(guardian.GuardianUid);
 

@@ -172,22 +172,22 @@ namespace GarriNex.MainUI
                     // bounds check.
                     switch (v.Key)
                     {
-                        case 3:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_WEAPON:
                             index = 0;
                             break;
-                        case 5:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_ARMOR:
                             index = 1;
                             break;
-                        case 1:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_LEG_ACCESSORY:
                             index = 2;
                             break;
-                        case 2:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_HEAD_EXPENDITURE:
                             index = 3;
                             break;
-                        case 8:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_ARM_WEAPON:
                             index = 4;
                             break;
-                        case 9:
+                        case (short)EquipCtrl.EquipSlot.EQUIP_ARM_ACCESSORY:
                             index = 5;
                             break;
                     }

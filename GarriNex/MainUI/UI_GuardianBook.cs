@@ -378,8 +378,8 @@ namespace GarriNex.MainUI
 
             foreach (var data_list_by_grade_pair in sorted_data_list_by_grade)
             {
-                var dy = MakeSeparator();
-                item_list.Add(dy);
+                var separator_row = MakeSeparator();
+                item_list.Add(separator_row);
 
 
                 // One row per slots.Length guardians, rounded up. For example, 7 guardians with 3
@@ -425,8 +425,8 @@ namespace GarriNex.MainUI
                 else {
                     key_text = string.Format("GUARDIAN_GRADE_INFO_STAR_{0}", data_list_by_grade_pair.Key);
                 }
-                dy.sub_title.SetText(MultiLangTable.GetString(key_text));
-                dy.item_count.SetText(string.Format("{0}/{1}", unlock_guardian, data_list_by_grade_pair.Value.Count));
+                separator_row.sub_title.SetText(MultiLangTable.GetString(key_text));
+                separator_row.item_count.SetText(string.Format("{0}/{1}", unlock_guardian, data_list_by_grade_pair.Value.Count));
             }
 
             items = item_list.ToArray();
@@ -677,11 +677,11 @@ namespace GarriNex.MainUI
             {
                 if (rotating)
                 {
-                    float force = (float)(touch.pos.x - last_touch.pos.x);
+                    float force = touch.pos.x - last_touch.pos.x;
                     // Dragging across the full screen width turns the model 720 degrees. For
                     // example, on a 1080-pixel-wide screen a 540-pixel drag changes the angle by
                     // 360 degrees. Dragging left turns it positive.
-                    target_angle -= (float)(force * 360 * 2) / Screen.width;
+                    target_angle -= (force * 360 * 2) / Screen.width;
                 }
                 // last_touch is updated on every move, even when not rotating, so a drag that
                 // starts later measures only its own movement.
@@ -873,7 +873,7 @@ namespace GarriNex.MainUI
                 if (VersionConfig.IsPatchApplied("guardian_evolve"))
                 {
                     BuildEvolvSkill(load_model_target);
-                    int leader_level;
+                    int open_grade;
                     int index_count = 0;
                     // Skill slots are numbered 1 to 3. A slot is shown if it has a current skill
                     // or a later evolution changes it. The leader mark follows slot 1.
@@ -895,9 +895,9 @@ namespace GarriNex.MainUI
                             skill_slots[k - 1].MakeEmpty();
                         }
 
-                        if (GetGuardianNext(load_model_target, k, c_skill_id, out next_skill, out leader_level))
+                        if (GetGuardianNext(load_model_target, k, c_skill_id, out next_skill, out open_grade))
                         {
-                            skill_slots[k - 1].SetupNext(next_skill, leader_level);
+                            skill_slots[k - 1].SetupNext(next_skill, open_grade);
                             is_slot_in_use = true;
                         }
                         skill_slots[k - 1].gameObject.SetActive(is_slot_in_use);
@@ -1186,8 +1186,7 @@ namespace GarriNex.MainUI
                             gameObject.SetActive(true);
                         }
 
-                        TextLabel.TextBlock[] blocks_arr = blocks.ToArray();
-                        txt_guardian_From.SetTextBlocks(blocks_arr);
+                        txt_guardian_From.SetTextBlocks(blocks.ToArray());
                         root_guardian_from.gameObject.SetActive(true);
                     }
                 }

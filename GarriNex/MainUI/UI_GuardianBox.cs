@@ -914,7 +914,7 @@ namespace GarriNex.MainUI
                                         // be below grade 6; otherwise a warning is shown and the
                                         // material slot stays unchanged.
                                         if (UI_GuardianEnchant.instance.GetTargetGuardian().GetGrade() < g_select_guardian.GetGrade()
-                                            || g_select_guardian.GetGrade() >= 6)
+                                            || g_select_guardian.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
                                         {
                                             UI_Popup.Spawn_WarningEnchantGuardianGrade(g_select_guardian);
                                             return;
@@ -961,7 +961,7 @@ namespace GarriNex.MainUI
                                     if (guardian_slot.GetGuardian() != null)
                                     {
                                         if (UI_GuardianEnchant.instance.GetTargetGuardian().GetGrade() < g_select_guardian.GetGrade()
-                                            || g_select_guardian.GetGrade() >= 6)
+                                            || g_select_guardian.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
                                         {
                                             UI_Popup.Spawn_WarningEnchantGuardianGrade(g_select_guardian);
                                             return;
@@ -1020,7 +1020,7 @@ namespace GarriNex.MainUI
                 // From grade 6 the enchant button gives way to the growth button, enabled while
                 // any of transcendence, level exceed, the named growth step or enchant is still
                 // possible.
-                if (g.GetGrade() >= 6)
+                if (g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
                 {
                     btn_enchant.gameObject.SetActive(false);
                     btn_fusion.gameObject.SetActive(true);
@@ -1060,7 +1060,7 @@ namespace GarriNex.MainUI
 
                         // This branch is inside grade below 6, so the grade 6 test here never
                         // passes and the yellow trade frame is always used.
-                        if (g.GetGrade() >= 6)
+                        if (g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
                         {
                             if (Guardian.CanTranscendence(g))
                             {
@@ -1632,7 +1632,7 @@ namespace GarriNex.MainUI
             pre_selected_slot = guardian.GetSelectedGuardianSlot();
             Guardian g = pre_selected_slot.GetGuardian();
 
-            if (g.GetGrade() >= 6)
+            if (g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
             {
                 UI_GuardianFusion.instance.SetInitStep();
                 UI_GuardianFusion.instance.ShowGrowth();
@@ -1647,7 +1647,7 @@ namespace GarriNex.MainUI
                 bool transcendence;
                 // This test is inside the grade below 6 branch, so it never passes here and
                 // transcendence stays false.
-                if (g.GetGrade() == 6 && g.Level == g.MaxLevel && g.EnchantedLevel >= g.MaxEnchantableLevel)
+                if (g.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND && g.Level == g.MaxLevel && g.EnchantedLevel >= g.MaxEnchantableLevel)
                 {
                     transcendence = true;
                     UI_GuardianEnchant.instance.SetReadyWait();
@@ -1781,7 +1781,7 @@ namespace GarriNex.MainUI
 
                 if (result.GetString("result") == "ok")
                 {
-                    UserQuest.Check_n_Complete((int)EQuestClearCondition.GUARDIAN_SUMMON);
+                    UserQuest.Check_n_Complete(EQuestClearCondition.GUARDIAN_SUMMON);
 
                     Effect_BasicParam.AsyncSpawnResult ar = new Effect_BasicParam.AsyncSpawnResult();
                     yield return Effect_BasicParam.Spawn("ui_skill_upgrade", AssetType.etc, slot.board.transform, slot.board.transform, ar);
@@ -1855,7 +1855,7 @@ namespace GarriNex.MainUI
 
                 if (result.GetString("result") == "ok")
                 {
-                    UserQuest.Check_n_Complete((int)EQuestClearCondition.GUARDIAN_SUMMON);
+                    UserQuest.Check_n_Complete(EQuestClearCondition.GUARDIAN_SUMMON);
 
                     // Normal summon stones and the stone with RefId 899 count as paid, which ends
                     // the effect in the cash summon result panel instead of restoring the layout.
@@ -2126,7 +2126,7 @@ namespace GarriNex.MainUI
             {
                 bCanShare = true;
             }
-            else if (AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= 6)
+            else if (AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
             {
                 bCanShare = true;
             }
@@ -2311,7 +2311,7 @@ namespace GarriNex.MainUI
 
             if (result.GetString("result") == "ok")
             {
-                UserQuest.Check_n_Complete((int)EQuestClearCondition.GUARDIAN_SUMMON);
+                UserQuest.Check_n_Complete(EQuestClearCondition.GUARDIAN_SUMMON);
                 ClearSelectedGuardian();
 
                 Time.timeScale = 1.5f;
@@ -3088,8 +3088,7 @@ namespace GarriNex.MainUI
                         tblist.AddRange(item_opt.GetOptionRuneDesc(level));
                     }
 
-                    TextLabel.TextBlock[] tb = tblist.ToArray();
-                    txt_tooltip.SetTextBlocks(tb);
+                    txt_tooltip.SetTextBlocks(tblist.ToArray());
                     txt_tooltip.MakeLetters();
 
                     int line = txt_tooltip.GetTextBlockLineCounts();

@@ -706,7 +706,7 @@ namespace GarriNex.MainUI {
             List<Guardian> full_list = GarriNexSandBox.instance.GetGameUserInfo().GetUserGuardianSlot().GetDisplayList();
             List<Guardian> list = new List<Guardian>();
             foreach( Guardian g in full_list ) {
-                if( g.UsageType == (int)RefGuardian.UsageType.Normal ) list.Add( g );
+                if( g.UsageType == RefGuardian.UsageType.Normal ) list.Add( g );
             }
 
             int evolved_count = 0;
@@ -814,7 +814,7 @@ namespace GarriNex.MainUI {
                 return;
             }
 
-            if( mat_g.UsageType != (int)RefGuardian.UsageType.Material ) {
+            if( mat_g.UsageType != RefGuardian.UsageType.Material ) {
                 if( CheckMiniumGuardain( cur_show_type ) ) {
                     UI_Popup.Spawn_CommonAlert( MultiLangTable.GetString( "UI_POPUP_MINIMUM_GUARDIAN_CHECKED" ) );
                     return;
@@ -1519,7 +1519,7 @@ namespace GarriNex.MainUI {
             if( Debug.isDebugBuild ) {
                 bCanShare = true;
             }
-            else if( AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= 6 ) {
+            else if( AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND ) {
                 bCanShare = true;
             }
 
@@ -1665,7 +1665,7 @@ namespace GarriNex.MainUI {
             UI_GuardianName.instance.Hide();
 
             bool bCanShare = false;
-            if( Debug.isDebugBuild || ( AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= 6 ) ) {
+            if( Debug.isDebugBuild || ( AppControl.instance.IsGlobalVersion() && guardian_slot.GetGuardian().GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND ) ) {
                 // Sharing is also suppressed while any raised event is pending or the tutorial is
                 // active.
                 if( UserGameFunction.instance.GetRizedEventList().Length > 0 || UI_Tutorial.instance.gameObject.activeSelf ) bCanShare = false;

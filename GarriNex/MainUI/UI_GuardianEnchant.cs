@@ -1266,7 +1266,7 @@ namespace GarriNex.MainUI
             {
                 // In the legacy box, guardians below grade 6 go back to the menu, and higher
                 // grades go to the fusion growth screen.
-                if (select_guardian.GetGrade() < 6)
+                if (select_guardian.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND)
                 {
                     UI_GuardianBox.instance.SetShowType(UI_GuardianBox.ShowType.Menu, target_slot.GetGuardian());
                 }

@@ -382,7 +382,7 @@ namespace GarriNex.MainUI
         {
             foreach (var item in mat_slots)
             {
-                if (item.GetGuardian() != null && item.GetGuardian().UsageType == 1)
+                if (item.GetGuardian() != null && item.GetGuardian().UsageType == RefGuardian.UsageType.Normal)
                 {
                     UI_Popup.Spawn_WarningMatGuardianMelting(
                         MultiLangTable.GetString("POPUP_WARNING_NON_EVOLVE_MAT_GUARDIAN_USED"));
@@ -647,7 +647,7 @@ namespace GarriNex.MainUI
 
 							// Grades below 6 and grade 6 and above raise different guardian
 							// events.
-							if (info.slot.GetGuardian().GetGrade() < 6)
+							if (info.slot.GetGuardian().GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND)
 							{
 								UserGameFunction.instance.RizeEventGuardian(3);
 							}

@@ -45,10 +45,10 @@ namespace GarriNex.MainUI
 	    /// </summary>
 	    public void Show(Guardian g)
 		{
-			int teamID = g.GetEvolutionGroupID();
+			int evolution_group_id = g.GetEvolutionGroupID();
 			List<TextLabel.TextBlock> parsed = new    List<TextLabel.TextBlock>();
 
-			List<RefGuardianAcquisition.RefGuardianAcquisition_Record> gaRecordList = RefGuardianAcquisition.GetInstance().Get(teamID);
+			List<RefGuardianAcquisition.RefGuardianAcquisition_Record> gaRecordList = RefGuardianAcquisition.GetInstance().Get(evolution_group_id);
 			// A group with no records returns without opening the popup.
 			if(gaRecordList == null)
 			{
@@ -74,10 +74,10 @@ namespace GarriNex.MainUI
 					parsed.Add(nl);
 				}
 				
-				TextLabel.TextBlock t2 = new TextLabel.TextBlock();
-				t2.color = Color.white;
-				t2.text = g_name;	
-				parsed.Add(t2);
+				TextLabel.TextBlock name_block = new TextLabel.TextBlock();
+				name_block.color = Color.white;
+				name_block.text = g_name;	
+				parsed.Add(name_block);
 			}
 
 			// The popup opens only when at least one name was found; if it is already open, only
@@ -93,8 +93,7 @@ namespace GarriNex.MainUI
 					FadeIn();					
 				}
 
-				TextLabel.TextBlock[] textBlocksN = parsed.ToArray();
-				txt_desc.SetTextBlocks(textBlocksN);
+				txt_desc.SetTextBlocks(parsed.ToArray());
 			}
 		
 		}

@@ -204,7 +204,7 @@ namespace GarriNex.MainUI
 			
 			// Grade 6 and above takes this branch, so the grade == 6 test below can never be true
 			// and transcendence is reached only through the growth buttons.
-			if( g.GetGrade() >= 6 )
+			if( g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND )
 			{
 				guardian_tag_1.SetActive( false );
 				// Growth mode enables buttons per ability in RefreshButtonState instead of the
@@ -217,7 +217,7 @@ namespace GarriNex.MainUI
 				guardian_tag_1.SetActive( true );
 				
 				// Any grade below 6 lands in the fusion branch.
-				if( g.GetGrade() == 6 )
+				if( g.GetGrade() == StaticDataType.Guardian.GuardianGrade.LEGEND )
 				{
 					btn_fusion.gameObject.SetActive( false );
 					btn_transcendence.gameObject.SetActive( true );
@@ -249,7 +249,7 @@ namespace GarriNex.MainUI
 				UI_GuardianBox.instance.SetDisplayFirstGuardian( g );
 				// The tag is hidden for grade 6 and up, matching SetTargetGuardian where those
 				// guardians cannot fuse.
-				if( select_guardian_1.GetGrade() < 6 )
+				if( select_guardian_1.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND )
 				{
 					guardian_tag_1.SetActive( true );
 				}

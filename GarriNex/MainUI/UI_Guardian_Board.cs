@@ -430,11 +430,11 @@ namespace GarriNex.MainUI
                     if (parent_obj != null && parent_obj.name == "UI_GuardianBox")
                     {
                         List<short> list_type = new List<short>();
-                        list_type.Add(18);
-                        list_type.Add(20);
-                        list_type.Add(21);
-                        list_type.Add(26);
-                        list_type.Add(27);
+                        list_type.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON);
+                        list_type.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK);
+                        list_type.Add(StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP);
+                        list_type.Add(StaticDataType.ItemType.JEWELRY_GRID_SUMMON);
+                        list_type.Add(StaticDataType.ItemType.JEWELRY_GRID);
                         guardian_stones = ch.GetInventory().GetItemListByType(list_type);
                         item_count += guardian_stones.Length;
                         runes = ch.GetInventory().GetItemListByType((short)ItemType.RUNE);

@@ -634,7 +634,7 @@ namespace GarriNex.MainUI
 				if (btn_sell_guardian != null) 
 				{
 					// Guardians of grade 6 or higher cannot be sold from this panel.
-					if (g.GetGrade() >= 6)
+					if (g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
 					{
 						btn_sell_guardian.btn_enable = false;
 					}
@@ -646,7 +646,7 @@ namespace GarriNex.MainUI
 				
 				if(frame_btn_sell_guardian != null)
 				{
-					if(g.GetGrade() >= 6)
+					if(g.GetGrade() >= StaticDataType.Guardian.GuardianGrade.LEGEND)
 					{
 						frame_btn_sell_guardian.SetShader(Shader.Find("DSCommon/UI/Grayscale"));
 						
@@ -1399,22 +1399,22 @@ namespace GarriNex.MainUI
 				var open_grade		= cur_icon.GetNextOpenGrade();
 				
 				var	rune			= cur_icon.GetEquipedItem();
-				var	gameitem		= null as SkillActive;
+				var	shown_skill		= null as SkillActive;
 
 				TextLabel.TextBlock	[]	skill_desc_block	= null;
 				
 				if (skill != null)
 				{
-					gameitem = skill;
+					shown_skill = skill;
 				}
 				else if (skill_next != null)
 				{
-					gameitem = skill_next;
+					shown_skill = skill_next;
 				}
 
-				if(gameitem != null)
+				if(shown_skill != null)
 				{
-					skill_desc_block = gameitem.GetSkillSelectDesc();
+					skill_desc_block = shown_skill.GetSkillSelectDesc();
 				}
 				
 				if( skill_desc_block != null )
@@ -1451,7 +1451,7 @@ namespace GarriNex.MainUI
 						{
 							TextLabel.TextBlock [] leader_block = null;
 							
-							if (gameitem.IsPassive() == true)
+							if (shown_skill.IsPassive() == true)
 							{
 								leader_block = TextLabel.MakeTextBlocks(string.Format("^6[{0} - {1}]\n", MultiLangTable.GetString("INVENTORY_ITEM_INFO_SKILL_LEADER"), MultiLangTable.GetString("INVENTORY_ITEM_INFO_SKILL_PASSIVE")));														
 							}
@@ -1467,9 +1467,9 @@ namespace GarriNex.MainUI
 						}
 					}
 
-					if(gameitem.IsPassive() == false)
+					if(shown_skill.IsPassive() == false)
 					{
-						var	txt_cool	= string.Format("\n{0}", MultiLangTable.GetString("INVENTORY_ITEM_INFO_COOLTURN", gameitem.GetCoolTimeTurn().ToString()) );
+						var	txt_cool	= string.Format("\n{0}", MultiLangTable.GetString("INVENTORY_ITEM_INFO_COOLTURN", shown_skill.GetCoolTimeTurn().ToString()) );
 						desc_block		= TextLabel.AddTail(desc_block, txt_cool, Color.yellow);
 					}
 
@@ -1510,9 +1510,9 @@ namespace GarriNex.MainUI
 				}
 				else if(cur_icon.GetSkillActive() != null && cur_icon.row_index == 1)
 				{
-					gameitem = cur_icon.GetSkillActive();
+					shown_skill = cur_icon.GetSkillActive();
 					
-					desc_block	= gameitem.GetSkillSelectDesc();
+					desc_block	= shown_skill.GetSkillSelectDesc();
 					
 					txt_skill_desc.SetTextBlocks(desc_block);
 					txt_skill_desc.MakeLetters();

@@ -26,9 +26,9 @@ namespace GarriNex.MainUI
             // below 2. All other types disable it.
             switch (stone.GetItemType())
             {
-                case 18:
-                case 20:
-                case 21:
+                case StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_COMMON:
+                case StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_TK:
+                case StaticDataType.ItemType.GUARDIAN_SUMMON_STONE_SP:
                     btn_summon_all_samestone.btn_enable = (stone.Count < 2);
                     break;
                 default:
@@ -45,7 +45,7 @@ namespace GarriNex.MainUI
             else
             {
                 // Type 16 hides the summon button entirely instead of disabling it.
-                if (stone.GetItemType() == 16)
+                if (stone.GetItemType() == StaticDataType.ItemType.GROW_STONE)
                 {
                     btn_summon.btn.gameObject.SetActive(false);
                 }

@@ -460,7 +460,7 @@ namespace GarriNex.MainUI
                             btn_enchant.btn_enable = false;
                             // Usage type 2 keeps the enchant caption while disabled. Other types
                             // show the max caption.
-                            if (guardian.UsageType == 2)
+                            if (guardian.UsageType == RefGuardian.UsageType.Material)
                             {
                                 btn_enchant.text = MultiLangTable.GetString("GUARDIAN_ENCHANT_BTN");
                             }
@@ -526,7 +526,7 @@ namespace GarriNex.MainUI
                             }
                             else
                             {
-                                if (guardian.UsageType == 2)
+                                if (guardian.UsageType == RefGuardian.UsageType.Material)
                                 {
                                     btn_growth.text = MultiLangTable.GetString("GUARDIAN_EXCEED_BTN");
                                 }
@@ -555,7 +555,7 @@ namespace GarriNex.MainUI
                     if (btn_sell != null)
                     {
                         // Only grades below 6 can be sold.
-                        btn_sell.btn_enable = (guardian.GetGrade() < 6);
+                        btn_sell.btn_enable = (guardian.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND);
                     }
                 }
                 else
@@ -593,7 +593,7 @@ namespace GarriNex.MainUI
 
                     if (btn_sell2 != null)
                     {
-                        btn_sell2.btn_enable = (guardian.GetGrade() < 6);
+                        btn_sell2.btn_enable = (guardian.GetGrade() < StaticDataType.Guardian.GuardianGrade.LEGEND);
                     }
                 }
             }

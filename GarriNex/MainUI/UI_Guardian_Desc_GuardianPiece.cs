@@ -41,7 +41,7 @@ namespace GarriNex.MainUI
             // as they were.
             switch (stone.GetItemType())
             {
-                case 31:
+                case StaticDataType.ItemType.GUARDIAN_PIECE:
                     {
                         RefGuardianMakingEvolvingMaterial.RefGuardianMakingEvolvingMaterial_Record mat_rec = RefGuardianMakingEvolvingMaterial.GetInstance().Get(stone.RefId);
                         // A missing record for this RefId throws here. RefreshDesc checks for null
@@ -80,7 +80,7 @@ namespace GarriNex.MainUI
                             }
                         }
                         break;
-                    case 31:
+                    case StaticDataType.ItemType.GUARDIAN_PIECE:
                         {
                             RefGuardianMakingEvolvingMaterial.RefGuardianMakingEvolvingMaterial_Record rec = RefGuardianMakingEvolvingMaterial.GetInstance().Get(stone.RefId);
                             if (rec != null)

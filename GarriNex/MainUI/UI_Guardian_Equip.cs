@@ -86,7 +86,7 @@ namespace GarriNex.MainUI
                 btn_leader_set.btn_enable = false;
                 board_btn_leader_set.SetShader(Shader.Find("DSCommon/UI/Grayscale"));
             }
-            else if ((int)GarriNex.SandBox.Guardian.GuardianUsageType.RuneShared == shown.UsageType)
+            else if (GarriNex.SandBox.Guardian.GuardianUsageType.RuneShared == shown.UsageType)
             {
                 icon_check_leader.gameObject.SetActive(false);
                 btn_leader_set.btn_enable = false;
@@ -142,7 +142,7 @@ namespace GarriNex.MainUI
 
             // Rune-shared guardians have no rune slots of their own, so the whole slot row is
             // hidden.
-            if ((int)GarriNex.SandBox.Guardian.GuardianUsageType.RuneShared == g.UsageType)
+            if (GarriNex.SandBox.Guardian.GuardianUsageType.RuneShared == g.UsageType)
             {
                 root_rune_slot.gameObject.SetActive(false);
                 return;

@@ -69,7 +69,7 @@ namespace GarriNex.MainUI
 						int option_index = c + 1;
 						GameItemOption option = item.GetItemOption(option_index);
 
-						if (option.activation_status == 1)
+						if (option.activation_status == GameItemOption.ActivationStatus.Complete)
 						{
 							runeList.AddRange(option.GetOptionRuneDesc((short)item.EnchantedLevel, false));
 						}

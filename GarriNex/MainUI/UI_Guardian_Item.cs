@@ -318,8 +318,8 @@ namespace GarriNex.MainUI
 
 			switch( i.GetItemType() ) {
 			case 30:
-			case 31:
-			case 16:
+			case StaticDataType.ItemType.GUARDIAN_PIECE:
+			case StaticDataType.ItemType.GROW_STONE:
 				string class_frame = Guardian.GetGuardianTypeFrame( i.GetRefItem().available_class );
 
 				if(string.IsNullOrEmpty( class_frame ) == true) {
@@ -369,8 +369,8 @@ namespace GarriNex.MainUI
 					// type 22. The same rule is repeated for single_star below.
 					if( VersionConfig.IsPatchApplied( "guardian_evolve" ) )
 					{
-						if(item_type == 22 ||
-						   item_type == 31)
+						if(item_type == (short)ItemType.RUNE ||
+						   item_type == StaticDataType.ItemType.GUARDIAN_PIECE)
 						{
 							star.gameObject.SetActive(true);
 							star.Setup( guardian_stone.GetGrade() );
@@ -378,7 +378,7 @@ namespace GarriNex.MainUI
 							star.gameObject.SetActive(false);
 						}
 					} else {
-						if(item_type != 22)
+						if(item_type != (short)ItemType.RUNE)
 						{
 							star.gameObject.SetActive(false);
 						} else {
@@ -393,8 +393,8 @@ namespace GarriNex.MainUI
 				short item_type = guardian_stone.GetItemType();
 				if( VersionConfig.IsPatchApplied( "guardian_evolve" ) )
 				{
-					if(item_type == 22 ||
-					   item_type == 31)
+					if(item_type == (short)ItemType.RUNE ||
+					   item_type == StaticDataType.ItemType.GUARDIAN_PIECE)
 					{
 						single_star.gameObject.SetActive(true);
 						single_star.SetRepeatCount( guardian_stone.GetGrade() );
@@ -402,7 +402,7 @@ namespace GarriNex.MainUI
 						single_star.gameObject.SetActive(false);
 					}
 				} else {
-					if(item_type != 22)
+					if(item_type != (short)ItemType.RUNE)
 					{
 						single_star.gameObject.SetActive(false);
 					} else {

@@ -115,8 +115,7 @@ namespace GarriNex.MainUI
 			Hide();
 			// The address opened here is read from the config key better_than_now, not fixed in
 			// code.
-			string command = RefConfig.GetInstance().GetString("better_than_now");
-			Application.OpenURL(command);
+			Application.OpenURL(RefConfig.GetInstance().GetString("better_than_now"));
 		}//}}}
 	}//}}}
 }

@@ -322,7 +322,7 @@ namespace GarriNex.MainUI
 							continue;
 
 						slot_list.Add( slot );
-						if( slot.game_item.GetDescType() == 1 )
+						if( slot.game_item.GetDescType() == E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE )
 							selectable = true;
 					}
 				}

@@ -104,10 +104,10 @@ namespace GarriNex.MainUI
 					RefQuestReward.RefQuestReward_Record[] rs= RefQuestReward.GetRewards(qmd._ref_quest_main.quest_ref_id);
 					foreach (RefQuestReward.RefQuestReward_Record r in rs) {
 						switch (r.reward_type) {
-						case 10:
+						case (int)QuestManager.RewardType.COIN:
 							GA_GarriNexEvent.WriteEvent_Economy_GetGold_InContents(ContentsType.Quest, qmd.GetName_en(), r.reward_count);
 							break;
-						case 30:
+						case (int)QuestManager.RewardType.CASH:
 							GA_GarriNexEvent.WriteEvent_Economy_GetRuby_InContents(ContentsType.Quest, qmd.GetName_en(), r.reward_count);
 							break;
 						}

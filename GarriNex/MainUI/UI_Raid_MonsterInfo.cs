@@ -404,22 +404,22 @@ namespace GarriNex.MainUI
 						desc_summon_stone.gameObject.SetActive(true);
 						break;				
 					case 10:
-						GameItem gi2 = new GameItem();
+						GameItem season_item = new GameItem();
 						
 						// Type 10 shows an item chosen by season id; unknown seasons leave the
 						// GameItem unparsed.
 						switch(ref_map_raid.season_id)
 						{
-						case 100100: 	gi2.Parse(141, 1);
+						case 100100: 	season_item.Parse(141, 1);
 							break;
-						case 100200: 	gi2.Parse(142, 1);
+						case 100200: 	season_item.Parse(142, 1);
 							break;
-						case 100300: 	gi2.Parse(143, 1);
+						case 100300: 	season_item.Parse(143, 1);
 							break;
 						}
 						
 						desc_etc.gameObject.gameObject.SetActive(true);
-						desc_etc.Setup(gi2);
+						desc_etc.Setup(season_item);
 						break;
 					case 11: case 12: case 13: case 14: case 15:
 						desc_etc.gameObject.gameObject.SetActive(true);

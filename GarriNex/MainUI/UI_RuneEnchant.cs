@@ -316,12 +316,12 @@ namespace GarriNex.MainUI
                     GameItem item = slot.game_item;
                     if (item != null)
                     {
-                        RefRuneGradeInfo.RefRuneGradeInfo_Record record2 = RefRuneGradeInfo.GetInstance().Get((byte) item.GetGrade());
-                        if (record2 != null)
+                        RefRuneGradeInfo.RefRuneGradeInfo_Record grade_info = RefRuneGradeInfo.GetInstance().Get((byte) item.GetGrade());
+                        if (grade_info != null)
                         {
                             // factor^level * enchant_cost, rounded per slot. With factor 1.5,
                             // level 2 and enchant_cost 100, the slot cost is 225.
-                            float sv = Mathf.Pow(factor, (float) this.target_item.target_item.EnchantedLevel) * ((long) record2.enchant_cost);
+                            float sv = Mathf.Pow(factor, (float) this.target_item.target_item.EnchantedLevel) * ((long) grade_info.enchant_cost);
                             this.cost += (long) (sv + 0.5f);
                         }
                     }
@@ -672,10 +672,10 @@ namespace GarriNex.MainUI
                     if (this.target_item.EnchantedLevel < this.target_item.MaxEnchantableLevel)
                     {
                         long exp = (this.target_item.EnchantedLevel <= 0) ? 0L : RefEnchantLevelExp.GetInstance()._table_data[this.target_item.GetItemGarrinexDataKey(0)].exp;
-                        long cur_exp = RefEnchantLevelExp.GetInstance()._table_data[this.target_item.GetItemGarrinexDataKey(1)].exp;
-                        cur_exp -= exp;
+                        long next_exp = RefEnchantLevelExp.GetInstance()._table_data[this.target_item.GetItemGarrinexDataKey(1)].exp;
+                        next_exp -= exp;
                         exp = this.target_item.Exp - exp;
-                        exp = (long) Mathf.Clamp((float) exp, 0f, (float) cur_exp);
+                        exp = (long) Mathf.Clamp((float) exp, 0f, (float) next_exp);
                         if (exp == 0L)
                         {
                             this.exp_gauge.SetGaugeNow(0f);
@@ -683,7 +683,7 @@ namespace GarriNex.MainUI
                         }
                         else
                         {
-                            float rv = ((float) exp) / ((float) cur_exp);
+                            float rv = ((float) exp) / ((float) next_exp);
                             this.exp_gauge.SetGaugeNow(rv);
                             this.exp_gauge_deco.SetGaugeNow(rv);
                         }

@@ -240,7 +240,7 @@ namespace GarriNex.MainUI
 			{
 				if (schedule_record.event_type == eEventType.GuardianRecipe)
 				{
-					RefGuardianRecipe.RefGuardianRecipe_Record recipe_record = RefGuardianRecipe.GetGuardianRecipe((int)schedule_record.event_ref_id);
+					RefGuardianRecipe.RefGuardianRecipe_Record recipe_record = RefGuardianRecipe.GetGuardianRecipe(schedule_record.event_ref_id);
 					if (recipe_record != null)
 					{
 						limited_guardians.Add((long)recipe_record.target_guardian_ref_id);

@@ -263,14 +263,14 @@ namespace GarriNex.MainUI
 
             switch (desc_type)
             {
-                case 0: desc = desc_chest; break;
-                case 1: desc = desc_equip; break;
-                case 2: desc = desc_potion; break;
-                case 3: desc = desc_etc; break;
-                case 4: desc = desc_summon_stone; break;
-                case 5: desc = desc_rune; break;
-                case 6: desc = desc_socket; break;
-                case 7: desc = desc_guardian_piece; break;
+                case E_INVEN_ITEMDESC.I_CHEST_TYPE: desc = desc_chest; break;
+                case E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE: desc = desc_equip; break;
+                case E_INVEN_ITEMDESC.I_CONSUM_TYPE: desc = desc_potion; break;
+                case E_INVEN_ITEMDESC.I_ITEM_TYPE: desc = desc_etc; break;
+                case E_INVEN_ITEMDESC.I_GUARDIAN_SUMMON_STONE: desc = desc_summon_stone; break;
+                case E_INVEN_ITEMDESC.I_RUNE: desc = desc_rune; break;
+                case E_INVEN_ITEMDESC.I_EVOLUTION_INGREDIENT: desc = desc_socket; break;
+                case E_INVEN_ITEMDESC.I_GUARDIAN_EVOLVE: desc = desc_guardian_piece; break;
             }
 
             desc.SetButtons(new string[] { "Buy" }, false);
@@ -444,7 +444,7 @@ namespace GarriNex.MainUI
                     info.slot_index = elem.slot_index;
 
                     // Equipment gets a placeholder attachment so its extra options can be shown.
-                    if (info.item.GetDescType() == 1) // IsEquip()
+                    if (info.item.GetDescType() == E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE) // IsEquip()
                         info.item.AddAttachmentItem(1, null);
 
                     item_list.Add(info);

@@ -375,15 +375,15 @@ namespace GarriNex.MainUI
 			// 캐릭터 클래스에 따라서 기본 스킬 강화석 이름을 바꿔준다.
 			switch (MainControl.instance.GetCharModel().char_data.Class)
 			{
-			case 1:
+			case (int)ClassType.WARRIOR:
 				skillstone_name.SetText(MultiLangTable.GetString("TRAINING_SKILL_STONE_WARRIOR"));
 				break;
 				
-			case 2:
+			case (int)ClassType.ARCHER:
 				skillstone_name.SetText(MultiLangTable.GetString("TRAINING_SKILL_STONE_ARCHER"));
 				break;
 				
-			case 3:
+			case (int)ClassType.SORCERESS:
 				skillstone_name.SetText(MultiLangTable.GetString("TRAINING_SKILL_STONE_SORCERESS"));
 				break;
 			}
@@ -546,7 +546,7 @@ namespace GarriNex.MainUI
 		/// <param name="bStart"></param>
 		public void StartTraningAnimation(bool bStart)
 		{
-			if (cur_character.Class == 3 &&
+			if (cur_character.Class == (int)ClassType.SORCERESS &&
 			    effect_root != null)
 			{
 				Effect_BasicParam.Spawn("ui_sorceress_hit", AssetType.etc, effect_root, effect_root);

@@ -335,7 +335,7 @@ namespace GarriNex.MainUI
 		{
 			// Only class 3 gets the extra hit effect; the background animation below runs for
 			// every class.
-			if(cur_character.Class == 3) // 소서리스 한정
+			if(cur_character.Class == (int)ClassType.SORCERESS) // 소서리스 한정
 			{
 				if(effect_root != null)
 				{

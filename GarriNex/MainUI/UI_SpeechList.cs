@@ -60,30 +60,30 @@ namespace GarriNex.MainUI
 
 			//아이콘 숨기자 
 			if (PlayerPrefs.GetInt("Speech_type_guardian", 0) == 1) {
-				icons[0].gameObject.SetActive( false );
+				icons[(int)SpeechType.Guardian].gameObject.SetActive( false );
 			}
 			
 			if (PlayerPrefs.GetInt("Speech_type_skill", 0) == 1) {
-				icons[1].gameObject.SetActive( false );	
+				icons[(int)SpeechType.Skill].gameObject.SetActive( false );	
 			}
 			
 			if (PlayerPrefs.GetInt("Speech_type_guardianbook", 0) == 1) {
-				icons[2].gameObject.SetActive( false );	
+				icons[(int)SpeechType.GuardianBook].gameObject.SetActive( false );	
 			}
 				
-			icons[3].gameObject.SetActive( false ); //이 상점으로 지우자자			
+			icons[(int)SpeechType.Storage].gameObject.SetActive( false ); //이 상점으로 지우자자			
 			
 			if (PlayerPrefs.GetInt("Speech_type_smith", 0) == 1) {
-				icons[4].gameObject.SetActive( false );
+				icons[(int)SpeechType.Smith].gameObject.SetActive( false );
 			}
 			
 			if(PlayerPrefs.GetInt("Speech_type_shop", 0) == 1) {
-				icons[6].gameObject.SetActive( false );
+				icons[(int)SpeechType.Shop].gameObject.SetActive( false );
 			}
 
 			// pvp 해금시 2016.06.29
 			if (PlayerPrefs.GetInt("Speech_type_pvp", 0) == 1) {
-				icons[7].gameObject.SetActive(false);
+				icons[(int)SpeechType.Pvp].gameObject.SetActive(false);
 			}
 		}
 		
@@ -91,7 +91,7 @@ namespace GarriNex.MainUI
 		public void Show()
 		{
 			// pvp 클릭 텍스트 변경
-			MultiLangTextLabel pvpText = icons[7].text_speech.GetComponent<MultiLangTextLabel>();
+			MultiLangTextLabel pvpText = icons[(int)SpeechType.Pvp].text_speech.GetComponent<MultiLangTextLabel>();
 			if (ContentConfig.pvp) {
 				pvpText.text_id = "MAIN_UI_TOOL_TIP_8_PVP";
 			}
@@ -245,7 +245,7 @@ namespace GarriNex.MainUI
 				limited_guardian_mix.gameObject.SetActive( false );
 
 				if (PlayerPrefs.GetInt("Speech_type_guardianbook", 0) == 0) {
-					icons[2].gameObject.SetActive( true );
+					icons[(int)SpeechType.GuardianBook].gameObject.SetActive( true );
 				}
 			}
 			else
@@ -253,7 +253,7 @@ namespace GarriNex.MainUI
 				// An active offer marks the guardian book hint as done and hides it.
 				PlayerPrefs.SetInt( "Speech_type_guardianbook", 1 );
 				
-				icons[2].gameObject.SetActive( false );
+				icons[(int)SpeechType.GuardianBook].gameObject.SetActive( false );
 
 				limited_guardian_mix.gameObject.SetActive( true );
 			}

@@ -238,7 +238,7 @@ namespace GarriNex.MainUI
             UI_Stage_Event_Item temp;
 
             #region GoldDungeon
-            EventInfo[] eventInfoArr = EventManager.GetInstance().GetAvailableEvents((int)EventManager.EventType.NORMAL);
+            EventInfo[] eventInfoArr = EventManager.GetInstance().GetAvailableEvents(EventManager.EventType.NORMAL);
             foreach (var info in eventInfoArr)
             {
                 temp = MakeItem();
@@ -249,7 +249,7 @@ namespace GarriNex.MainUI
             #endregion
 
             #region GuardianDungeon
-            eventInfoArr = EventManager.GetInstance().GetAvailableEvents((int)EventManager.EventType.KNIGHT);
+            eventInfoArr = EventManager.GetInstance().GetAvailableEvents(EventManager.EventType.KNIGHT);
             foreach (var info in eventInfoArr)
             {
                 temp = MakeItem();
@@ -263,7 +263,7 @@ namespace GarriNex.MainUI
 
             #region RuneDayOfWeekDungeon
             List<EventInfo> dayOfWeekDungeonInfo = new List<EventInfo>();
-            eventInfoArr = EventManager.GetInstance().GetAvailableEvents((int)EventManager.EventType.DAY_OF_WEEK_FIGHT);
+            eventInfoArr = EventManager.GetInstance().GetAvailableEvents(EventManager.EventType.DAY_OF_WEEK_FIGHT);
             foreach (var info in eventInfoArr)
             {
                 if (info.event_week_dungeon != null)
@@ -272,7 +272,7 @@ namespace GarriNex.MainUI
                 }
             }
 
-            eventInfoArr = EventManager.GetInstance().GetAvailableEvents((int)EventManager.EventType.DAY_OF_WEEK_COLLECT);
+            eventInfoArr = EventManager.GetInstance().GetAvailableEvents(EventManager.EventType.DAY_OF_WEEK_COLLECT);
             foreach (var info in eventInfoArr)
             {
                 if (info.event_week_dungeon != null)
@@ -373,7 +373,7 @@ namespace GarriNex.MainUI
             {
                 UI_Stage_Normal.instance.stage_reward_event.RefreshEventInfos(UI_Stage_Reward_Event.MapType.dungeon_non_event);
             }
-            else if (eventInfo.event_type == (int)EventManager.EventType.NORMAL)
+            else if (eventInfo.event_type == EventManager.EventType.NORMAL)
             {
                 RefEventScheduled.RefEventScheduled_Record ref_floor;
 
@@ -527,8 +527,8 @@ namespace GarriNex.MainUI
                         {
                             if (stage.season_id == season)
                             {
-                                if (ei.event_type == (int)EventManager.EventType.DAY_OF_WEEK_COLLECT
-                                || ei.event_type == (int)EventManager.EventType.DAY_OF_WEEK_FIGHT)
+                                if (ei.event_type == EventManager.EventType.DAY_OF_WEEK_COLLECT
+                                || ei.event_type == EventManager.EventType.DAY_OF_WEEK_FIGHT)
                                 {
                                     return items[i];
                                 }

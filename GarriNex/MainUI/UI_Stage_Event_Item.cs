@@ -151,7 +151,7 @@ namespace GarriNex.MainUI {
 			EventInfo[] ar = null;
 			// Only scheduled records with event_type 0 and floor 11 or 13 show the reward banner.
 			// Its label is the first available event from group 201 or 202.
-			if( RefEventScheduled.GetInstance()._table_data.TryGetValue( event_info.event_ref_id, out record ) && record.event_type == 0 ) {
+			if( RefEventScheduled.GetInstance()._table_data.TryGetValue( event_info.event_ref_id, out record ) && record.event_type == EventManager.EventType.NORMAL ) {
 				switch( record.floor ) {
 				case 11:
 					ar = EventManager.GetInstance().GetAvailableEvents(201);
@@ -180,7 +180,7 @@ namespace GarriNex.MainUI {
 				// Only the first floor's first map decides this, so stage_floor_list must hold at
 				// least one entry. For map types 121 and 101 no time text is shown and no refresh
 				// is scheduled.
-				if( event_info.stage_floor_list[0].GetFirstMap().map_type == 121) {
+				if( event_info.stage_floor_list[0].GetFirstMap().map_type == (int)RefMap.Type.EventDungeon) {
 					next_time = 0f;
 					txt_time.SetText(string.Empty);
 				} else if( event_info.stage_floor_list[0].GetFirstMap().map_type == 101) {

@@ -1233,7 +1233,7 @@ public class UI_Stage_Normal : PopupPanel
 		TelteLor.Audio.SoundEffectModule.PlayDefaultButtonTouch();
 		
 		// Boss gate items of map type 12 open the boss gate popup instead of selecting.
-		if(click_item.ref_map.map_type == 12 && click_item.GetType() == typeof(UI_Stage_Normal_Item_Dungeon_Boss))
+		if(click_item.ref_map.map_type == (int)RefMap.Type.Event && click_item.GetType() == typeof(UI_Stage_Normal_Item_Dungeon_Boss))
 		{
 			selected_item = click_item;
 		
@@ -2244,8 +2244,8 @@ public class UI_Stage_Normal : PopupPanel
 			DateTime dt_extend_expire = System.DateTime.Parse(uscons.max_count_extension_expire_time);
 			if(dt_extend_expire > dtNow)
 			{
-				TimeSpan diff2 = dt_extend_expire - dtNow;
-				txt_remain_time_to_expand_expire.SetText(MultiLangTable.GetString("UI_STAGE_TRY_COUNT_EXPAND_EXPIRED_TIME", EventInfo.MakeTimeSpanString(diff2)));
+				TimeSpan extend_remain = dt_extend_expire - dtNow;
+				txt_remain_time_to_expand_expire.SetText(MultiLangTable.GetString("UI_STAGE_TRY_COUNT_EXPAND_EXPIRED_TIME", EventInfo.MakeTimeSpanString(extend_remain)));
 			}
 			else
 			{

@@ -104,10 +104,10 @@ public class UI_Stage_Normal_Item_Dungeon_Boss : UI_Stage_Normal_ItemBase
 			// From one day on the count is shown in whole days rounded up: 1 day 5 hours shows 2.
 			if( dif.Days > 0 )
 			{
-				string ddd=string.Format( TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"),((int)(dif.TotalDays + 1)).ToString("N0") );
+				string days_text=string.Format( TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"),((int)(dif.TotalDays + 1)).ToString("N0") );
 				txt_remain_time.SetText(
 					string.Format( TelteLor.UI.MultiLangTable.GetString("STAGE_EVENT_REMAIN_TIME_TO_OPEN"), 
-					ddd ));
+					days_text ));
 				return ;
 			}
 		}
@@ -125,11 +125,11 @@ public class UI_Stage_Normal_Item_Dungeon_Boss : UI_Stage_Normal_ItemBase
 			txt_remain_time.SetColor( palettes[1] ) ;
 			if( dif.Days > 0 )
 			{
-				string ddd=string.Format( TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"),((int)(dif.TotalDays + 1)).ToString("N0") );
+				string days_text=string.Format( TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"),((int)(dif.TotalDays + 1)).ToString("N0") );
 				
 				txt_remain_time.SetText(
 						string.Format( TelteLor.UI.MultiLangTable.GetString("STAGE_EVENT_REMAIN_TIME_TO_OPEN"), 
-						ddd ));
+						days_text ));
 					return ;	
 			}
 		}

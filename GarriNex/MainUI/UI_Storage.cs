@@ -82,17 +82,17 @@ public class UI_Storage : UI_ItemGrid
 		// throws.
 		switch( desc_type )
 		{
-		case 0 :
+		case SandBox.E_INVEN_ITEMDESC.I_CHEST_TYPE :
 			desc = this.desc_chest;
 			break;
-		case 1 :
+		case SandBox.E_INVEN_ITEMDESC.I_EQUIPMENT_TYPE :
 			desc = this.desc_equip;
 			break;
-		case 2 :
+		case SandBox.E_INVEN_ITEMDESC.I_CONSUM_TYPE :
 			desc = this.desc_potion;
 			break;
-		case 3 :
-		case 4 :
+		case SandBox.E_INVEN_ITEMDESC.I_ITEM_TYPE :
+		case SandBox.E_INVEN_ITEMDESC.I_GUARDIAN_SUMMON_STONE :
 			desc = this.desc_etc;
 			break;
 		}

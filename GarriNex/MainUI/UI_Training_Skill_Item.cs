@@ -122,7 +122,7 @@ namespace GarriNex
 					icon.SetTexture(pc_skill.GetIconTexturePath(), AssetType.etc);
 				}
 				select.gameObject.SetActive(false);
-				if (((Component)UI_SkillBox.instance).gameObject.activeSelf) {
+				if (UI_SkillBox.instance.gameObject.activeSelf) {
 					if (ps != null) {
 						// Default skills always show as registered.
 						if(cur_character.GetSkillSelected().IsSelectedSkillId(ps.GetSkillID()) || ps.IsDefaultSkill()) {
@@ -156,7 +156,7 @@ namespace GarriNex
 			{
 				Setup(pc_skill);
 
-				if (((Component)UI_SkillBox.instance).gameObject.activeSelf) {
+				if (UI_SkillBox.instance.gameObject.activeSelf) {
 					UI_SkillBox.instance.RefreshSkillPoints();
 				}
 			}

@@ -319,7 +319,7 @@ namespace GarriNex.MainUI
 			{
 				// State 1 marks the new guide as running, so the next GetActors call resumes it
 				// through the branch above.
-				UserGameFunction.instance.EventGuideStateChanged(rized_event, 1);
+				UserGameFunction.instance.EventGuideStateChanged(rized_event, UserGameProfile.ContentEventState.OPENED);
 				AppControl.instance.SaveTutorialStep(cur_index);
 				return UI_Tutorial_ActorDatas.GetEventActor(rized_event);
 			}
@@ -371,7 +371,7 @@ namespace GarriNex.MainUI
 			// 2 closes it and the next due guide starts from step 0.
 			if(cur_index >= actors.Length)
 			{
-				UserGameFunction.instance.EventGuideStateChanged(rized_event, 2);
+				UserGameFunction.instance.EventGuideStateChanged(rized_event, UserGameProfile.ContentEventState.isGuided);
 				rized_event = "";
 				game_user.TutorialStep = cur_index = 0;
 				actors = null;
@@ -425,7 +425,7 @@ namespace GarriNex.MainUI
 			{
 				// State 2 closes the finished guide before GetActors looks for the next due one;
 				// without this the same guide would be found as running.
-				UserGameFunction.instance.EventGuideStateChanged(rized_event, 2);
+				UserGameFunction.instance.EventGuideStateChanged(rized_event, UserGameProfile.ContentEventState.isGuided);
 				game_user.TutorialStep = cur_index = 0;
 				cur_actor = null;
 				rized_event = "";

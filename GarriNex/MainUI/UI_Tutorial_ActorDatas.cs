@@ -260,7 +260,7 @@ namespace GarriNex.MainUI
                 
                 // Content ids 13 and 20 take the message overload that passes "npc_11". All other
                 // content uses the default speaker.
-                if(tutorial_Data.controled_content_id == 13 || tutorial_Data.controled_content_id == 20)
+                if(tutorial_Data.controled_content_id == (int)GameFunc.GameFunc_Challenge || tutorial_Data.controled_content_id == (int)GameFunc.GameFunc_DailyQuest)
                     list_actor.Add( new TA_NpcMessage(tutorial_Data.string_npc_id_start, "npc_11", tutorial_Data.string_npc_count_start) );
                 else
                     list_actor.Add( new TA_NpcMessage(tutorial_Data.string_npc_id_start, tutorial_Data.string_npc_count_start) );

@@ -26,9 +26,9 @@ namespace GarriNex.SandBox
 
 				// Each position scans the whole result list, so cost grows with positions times
 				// drops.
-				foreach(object ineachable in drop_item_info)
+				foreach(object entry in drop_item_info)
 				{
-					JsonDic dropped_item = (JsonDic)ineachable;
+					JsonDic dropped_item = (JsonDic)entry;
 
 					long item_uid_from_result = dropped_item.GetLong("item_uid");
 					if(item_uid_from_result == item_uid)

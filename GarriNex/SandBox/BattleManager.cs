@@ -219,23 +219,23 @@ namespace GarriNex.SandBox
             int cmp = BattleSeriesComparer.Compare(series, victim.shield_series);
             if (cmp < 0)
             {
-                double dodge_penalty = RefConfig.GetInstance().GetDouble("battle_series_dodge_advantage") * .01f;
-                if (dodge_penalty <= 0)
-                {
-                    dodge_penalty = 1;
-                    UnityEngine.Debug.LogError("invalid series dodge advantage value");
-                }
-                victim_dodge_rate *= dodge_penalty;
-            }
-            else if (cmp > 0)
-            {
-                double dodge_advantage = RefConfig.GetInstance().GetDouble("battle_series_dodge_penalty") * .01f;
+                double dodge_advantage = RefConfig.GetInstance().GetDouble("battle_series_dodge_advantage") * .01f;
                 if (dodge_advantage <= 0)
                 {
                     dodge_advantage = 1;
-                    UnityEngine.Debug.LogError("invalid series dodge penalty value");
+                    UnityEngine.Debug.LogError("invalid series dodge advantage value");
                 }
                 victim_dodge_rate *= dodge_advantage;
+            }
+            else if (cmp > 0)
+            {
+                double dodge_penalty = RefConfig.GetInstance().GetDouble("battle_series_dodge_penalty") * .01f;
+                if (dodge_penalty <= 0)
+                {
+                    dodge_penalty = 1;
+                    UnityEngine.Debug.LogError("invalid series dodge penalty value");
+                }
+                victim_dodge_rate *= dodge_penalty;
             }
 
             if (rand <= victim_dodge_rate)
@@ -379,13 +379,12 @@ namespace GarriNex.SandBox
         /// </summary>
         public static bool IdentifyFriendOrFoeActive(SkillData sd, BattleParams attacker, BattleParams victim, int target_index = 0)
         {
-            BattleParams target_test = new BattleParams(sd.owner);   // 시전자 정보
-            BattleParams target = target_test;
+            BattleParams caster = new BattleParams(sd.owner);   // 시전자 정보
 
             // Type 1 compares the victim with the skill's owner, not with the attacker or
             // target_index, so it reaches only the caster itself.
             if (sd.attr.attr_target_type == 1 //그룹 타겟
-                            && victim.battle_object.ObjId == target.battle_object.ObjId)
+                            && victim.battle_object.ObjId == caster.battle_object.ObjId)
             {
                 return true;
             }
@@ -934,8 +933,7 @@ namespace GarriNex.SandBox
 
                     // The same 0–100 percent scale as the dodge roll. A new draw is made for each
                     // attribute. It passes when rand <= attr_rate.
-                    double rand_total = rand_int / 10000.0;
-                    rand = rand_total;
+                    rand = rand_int / 10000.0;
                 }
 
                 if( sd.attr.attr_type == 119)
@@ -1435,8 +1433,7 @@ namespace GarriNex.SandBox
                 case 101:
                     {
                         //1	공격력(attack_power) sa.attr_param%
-                        long d = (long)((double)sd_owner.attack_max * (sa.attr_param1 / 100.0f));
-                        ard.Damage += d;
+                        ard.Damage += (long)((double)sd_owner.attack_max * (sa.attr_param1 / 100.0f));
                     }
                     break;
                 case 102:
@@ -2087,15 +2084,13 @@ namespace GarriNex.SandBox
                         break;
                     case 120:
                         {
-                            long damage = ser.counter_attack_damage;
-                            ard.CounterAttackedDamage += damage;
+                            ard.CounterAttackedDamage += ser.counter_attack_damage;
                         }
                         break;
                     case 115:
                         {
                             // Counter damage is a ratio of the final HP damage, after absorption.
-                            long damage = (long)((double)ard.Damage * ser.counter_attack_damage_ratio);
-                            ard.CounterAttackedDamage += damage;
+                            ard.CounterAttackedDamage += (long)((double)ard.Damage * ser.counter_attack_damage_ratio);
                         }
                         break;
                     case 117:
@@ -2122,8 +2117,7 @@ namespace GarriNex.SandBox
 
             foreach (StatusEffectResult ser in victim.status_effects_by_passive.GetRawList())
             {
-                int type = ser.type;
-                switch (type)
+                switch (ser.type)
                 {
                     case 1169:  //면역부여
                         {

@@ -439,8 +439,7 @@ namespace GarriNex.SandBox
 
         public void ReduceHp(int damage)
         {
-            int real_damage = damage;
-            Hp -= real_damage;
+            Hp -= damage;
         }
 
         public float GetHpRatio()

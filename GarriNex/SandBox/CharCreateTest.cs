@@ -250,7 +250,7 @@ namespace GarriNex.SandBox
         {
             JsonDic result = new JsonDic();
 
-            yield return _sb.CreatePcReq("warriortest", 1, result);
+            yield return _sb.CreatePcReq("warriortest", (byte)ClassType.WARRIOR, result);
             Debug.Log(result.ConvertToString());
         }
 
@@ -258,7 +258,7 @@ namespace GarriNex.SandBox
         {
             JsonDic result = new JsonDic();
 
-            yield return _sb.CreatePcReq("archertest", 2, result);
+            yield return _sb.CreatePcReq("archertest", (byte)ClassType.ARCHER, result);
             Debug.Log(result.ConvertToString());
         }
 
@@ -266,7 +266,7 @@ namespace GarriNex.SandBox
         {
             JsonDic result = new JsonDic();
 
-            yield return _sb.CreatePcReq("wizardtest", 3, result);
+            yield return _sb.CreatePcReq("wizardtest", (byte)ClassType.SORCERESS, result);
             Debug.Log(result.ConvertToString());
         }
 
@@ -279,7 +279,7 @@ namespace GarriNex.SandBox
             JsonDic result = new JsonDic();
 
             GameUser gu = _sb.GetGameUserInfo();
-            PlayerCharacter pc = gu.FindCharacterByClass(1);
+            PlayerCharacter pc = gu.FindCharacterByClass((int)ClassType.WARRIOR);
             if (pc == null)
             {
                 Debug.Log("there is no warrior pc");
@@ -297,7 +297,7 @@ namespace GarriNex.SandBox
             JsonDic result = new JsonDic();
 
             GameUser gu = _sb.GetGameUserInfo();
-            PlayerCharacter pc = gu.FindCharacterByClass(2);
+            PlayerCharacter pc = gu.FindCharacterByClass((int)ClassType.ARCHER);
             if (pc == null)
             {
                 Debug.Log("there is no archer pc");
@@ -314,7 +314,7 @@ namespace GarriNex.SandBox
             JsonDic result = new JsonDic();
 
             GameUser gu = _sb.GetGameUserInfo();
-            PlayerCharacter pc = gu.FindCharacterByClass(3);
+            PlayerCharacter pc = gu.FindCharacterByClass((int)ClassType.SORCERESS);
             if (pc == null)
             {
                 Debug.Log("there is no wizard pc");

@@ -57,9 +57,9 @@ namespace GarriNex.SandBox {
 			this.rewarded = rewarded;
 			this.event_daily_login_list.Clear();
 			foreach (TelteLor.MiniJSON.JsonDic event_daily_login_info in event_daily_login_context) {
-				EventDailyLoginInfo raid_battle_info = new EventDailyLoginInfo();
-				raid_battle_info.Parse(event_daily_login_info);
-				this.event_daily_login_list.Add(raid_battle_info);
+				EventDailyLoginInfo daily_login_info = new EventDailyLoginInfo();
+				daily_login_info.Parse(event_daily_login_info);
+				this.event_daily_login_list.Add(daily_login_info);
 			}
 			this.revision++;
 		}

@@ -21,9 +21,9 @@ namespace GarriNex.SandBox {
 		/// Overwrites both fields from the dictionary and bumps revision so observers see the
 		/// change.
 		/// </summary>
-		public void Parse(TelteLor.MiniJSON.JsonDic raid_battle_info) {
-			this.login_date = raid_battle_info.GetString("login_date");
-			this.repeated_count = raid_battle_info.GetInt("repeated_count");
+		public void Parse(TelteLor.MiniJSON.JsonDic daily_login_info) {
+			this.login_date = daily_login_info.GetString("login_date");
+			this.repeated_count = daily_login_info.GetInt("repeated_count");
 			this.revision++;
 		}
 

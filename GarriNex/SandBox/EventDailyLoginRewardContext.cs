@@ -20,9 +20,9 @@ namespace GarriNex.SandBox {
 		public void Parse(List<object> event_daily_login_reward_context) {
 			this.event_daily_login_reward_list.Clear();
 			foreach (TelteLor.MiniJSON.JsonDic event_daily_login_reward_info in event_daily_login_reward_context) {
-				EventDailyLoginRewardInfo raid_battle_info = new EventDailyLoginRewardInfo();
-				raid_battle_info.Parse(event_daily_login_reward_info);
-				this.event_daily_login_reward_list.Add(raid_battle_info);
+				EventDailyLoginRewardInfo reward_info = new EventDailyLoginRewardInfo();
+				reward_info.Parse(event_daily_login_reward_info);
+				this.event_daily_login_reward_list.Add(reward_info);
 			}
 			this.revision++;
 		}

@@ -21,10 +21,10 @@ namespace GarriNex.SandBox {
 		/// <summary>
 		/// The rewarded value is truncated to a byte, so values above 255 wrap.
 		/// </summary>
-		public void Parse(TelteLor.MiniJSON.JsonDic raid_battle_info) {
-			this.event_ref_id = raid_battle_info.GetInt("event_ref_id");
-			this.days_to_reward = raid_battle_info.GetInt("days_to_reward");
-			this.rewarded = (byte)raid_battle_info.GetInt("rewarded");
+		public void Parse(TelteLor.MiniJSON.JsonDic reward_info) {
+			this.event_ref_id = reward_info.GetInt("event_ref_id");
+			this.days_to_reward = reward_info.GetInt("days_to_reward");
+			this.rewarded = (byte)reward_info.GetInt("rewarded");
 			this.revision++;
 		}
 		

@@ -111,8 +111,7 @@ namespace GarriNex.SandBox
 		}
 
 		public string PrintInfo() {
-			string info = string.Format("{0}, {1}, {2}, {3}, {4}", start_time.ToString(), end_time.ToString(), reward_info, condition1_info, condition1_param);
-			return info;
+			return string.Format("{0}, {1}, {2}, {3}, {4}", start_time.ToString(), end_time.ToString(), reward_info, condition1_info, condition1_param);
 		}
 
 		/// <summary>

@@ -31,32 +31,29 @@ namespace GarriNex.SandBox
 		/// the cycle, below 600, so open.
 		/// </summary>
 		public bool IsAvailable() {
-			int remain_for_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
-			if( remain_for_start < 0 || DateTime.UtcNow > this.end_time ) return false;
+			int sec_since_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
+			if( sec_since_start < 0 || DateTime.UtcNow > this.end_time ) return false;
 			// A zero min_interval divides by zero and throws here and in the remaining-time
 			// methods.
-			int remain_for_interval = remain_for_start % (this.min_interval * 60);
-			bool isAvailable = remain_for_interval < (this.min_keep * 60);
-			return isAvailable;
+			int sec_into_cycle = sec_since_start % (this.min_interval * 60);
+			return sec_into_cycle < (this.min_keep * 60);
 		}
 
 		public TimeSpan GetRemainTimeToClose() {
-			int remain_for_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
-			int remain_for_interval = remain_for_start % (this.min_interval * 60);
+			int sec_since_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
+			int sec_into_cycle = sec_since_start % (this.min_interval * 60);
 			// Goes negative when the cycle is past its open slice; callers skip such spans.
-			TimeSpan remainTimeSpan = new TimeSpan(0, 0, (this.min_keep * 60) - remain_for_interval);
-			return remainTimeSpan;
+			return new TimeSpan(0, 0, (this.min_keep * 60) - sec_into_cycle);
 		}
 
 		public TimeSpan GetRemainTimeToOpen() {
-			int remain_for_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
+			int sec_since_start = (int)(DateTime.UtcNow - this.start_time).TotalSeconds;
 			// Before start_time the wait is simply the time until the first opening.
-			if( remain_for_start < 0 ) { // 이전
-				return new TimeSpan(0, 0, -remain_for_start);
+			if( sec_since_start < 0 ) { // 이전
+				return new TimeSpan(0, 0, -sec_since_start);
 			}
-			int remain_for_interval = remain_for_start % (this.min_interval * 60);
-			TimeSpan remainTimeSpan = new TimeSpan(0, 0, (this.min_interval * 60) - remain_for_interval);
-			return remainTimeSpan;
+			int sec_into_cycle = sec_since_start % (this.min_interval * 60);
+			return new TimeSpan(0, 0, (this.min_interval * 60) - sec_into_cycle);
 		}
 
 		public string PrintInfo() {

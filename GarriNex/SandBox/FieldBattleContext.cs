@@ -494,7 +494,7 @@ namespace GarriNex.SandBox {
 			// Dereferences ref_map_data without a null check, so this must run after a Parse that
 			// set a map. Trophy bonuses apply only to map_type 2 or 3; for other types the added
 			// values keep whatever OnFieldBattleFinished reset them to.
-			if( ref_map_data.map_type == 2 || ref_map_data.map_type == 3 )
+			if( ref_map_data.map_type == (int)RefMap.Type.Dungeon || ref_map_data.map_type == (int)RefMap.Type.Arena3Vs3 )
 			{
 				//gold
 				var ref_stage_trophy = RefStageTrophy.GetInstance().Get( trophy_count );

@@ -1153,45 +1153,45 @@ namespace GarriNex.SandBox
                 case (int)ItemType.ACCESSORY:        // 목걸이
                     // The accessory rows are packed in the order shield, hp, force, and only
                     // non-zero totals take a row, so the row index depends on which stats exist.
-                    byte item_level_count_2 = 0;
+                    byte accessory_row = 0;
                     if (0 < _guardian_shield + _guardian_shield3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
-                        param_value[item_level_count_2] = (_guardian_shield + _guardian_shield3).ToString("N0");
-                        ++item_level_count_2;
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
+                        param_value[accessory_row] = (_guardian_shield + _guardian_shield3).ToString("N0");
+                        ++accessory_row;
                     }
                     if (0 < _hp + _hp3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
-                        param_value[item_level_count_2] = (_hp + _hp3).ToString("N0");
-                        ++item_level_count_2;
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
+                        param_value[accessory_row] = (_hp + _hp3).ToString("N0");
+                        ++accessory_row;
                     }
                     if (0 < _guardian_attack + _guardian_attack3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_FORCE");
-                        param_value[item_level_count_2] = (_guardian_attack + _guardian_attack3).ToString("N0");
-                        ++item_level_count_2;
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_FORCE");
+                        param_value[accessory_row] = (_guardian_attack + _guardian_attack3).ToString("N0");
+                        ++accessory_row;
                     }
                     break;
                 case (int)ItemType.RING:        // 반지
-                    byte item_level_count_3 = 0;
+                    byte ring_row = 0;
                     if (0 < _guardian_shield + _guardian_shield3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
-                        param_value[item_level_count_3] = (_guardian_shield + _guardian_shield3).ToString("N0");
-                        ++item_level_count_3;
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
+                        param_value[ring_row] = (_guardian_shield + _guardian_shield3).ToString("N0");
+                        ++ring_row;
                     }
                     if (0 < _hp + _hp3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
-                        param_value[item_level_count_3] = (_hp + _hp3).ToString("N0");
-                        ++item_level_count_3;
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
+                        param_value[ring_row] = (_hp + _hp3).ToString("N0");
+                        ++ring_row;
                     }
                     if (0 < _max_attack + _max_attack3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTACK");
-                        param_value[item_level_count_3] = (_max_attack + _max_attack3).ToString("N0");
-                        ++item_level_count_3;
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTACK");
+                        param_value[ring_row] = (_max_attack + _max_attack3).ToString("N0");
+                        ++ring_row;
                     }
                     break;
             }
@@ -1282,95 +1282,95 @@ namespace GarriNex.SandBox
                     break;
 
                 case (int)ItemType.ACCESSORY:        // 목걸이
-                    byte item_level_count_2 = 0;
+                    byte accessory_row = 0;
                     // Whether a row appears depends on the total, but the columns show the base
                     // value and the bonus separately.
                     if (0 < _guardian_shield + _guardian_shield3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
-                        param_value[item_level_count_2] = _guardian_shield.ToString("N0");
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
+                        param_value[accessory_row] = _guardian_shield.ToString("N0");
                         if (0 < _guardian_shield3)
                         {
-                            param_value_enchant[item_level_count_2] = _guardian_shield3.ToString("N0");
+                            param_value_enchant[accessory_row] = _guardian_shield3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_2] = string.Empty;
+                            param_value_enchant[accessory_row] = string.Empty;
                         }
-                        ++item_level_count_2;
+                        ++accessory_row;
                     }
                     if (0 < _hp + _hp3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
-                        param_value[item_level_count_2] = _hp.ToString("N0");
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
+                        param_value[accessory_row] = _hp.ToString("N0");
                         if (0 < _hp3)
                         {
-                            param_value_enchant[item_level_count_2] = _hp3.ToString("N0");
+                            param_value_enchant[accessory_row] = _hp3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_2] = string.Empty;
+                            param_value_enchant[accessory_row] = string.Empty;
                         }
-                        ++item_level_count_2;
+                        ++accessory_row;
                     }
                     if (0 < _guardian_attack + _guardian_attack3)
                     {
-                        param_type[item_level_count_2] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_FORCE");
-                        param_value[item_level_count_2] = _guardian_attack.ToString("N0");
+                        param_type[accessory_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_FORCE");
+                        param_value[accessory_row] = _guardian_attack.ToString("N0");
                         if (0 < _guardian_attack3)
                         {
-                            param_value_enchant[item_level_count_2] = _guardian_attack3.ToString("N0");
+                            param_value_enchant[accessory_row] = _guardian_attack3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_2] = string.Empty;
+                            param_value_enchant[accessory_row] = string.Empty;
                         }
-                        ++item_level_count_2;
+                        ++accessory_row;
                     }
                     break;
                 case (int)ItemType.RING:        // 반지
-                    byte item_level_count_3 = 0;
+                    byte ring_row = 0;
                     if (0 < _guardian_shield + _guardian_shield3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
-                        param_value[item_level_count_3] = _guardian_shield.ToString("N0");
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_SHIELD");
+                        param_value[ring_row] = _guardian_shield.ToString("N0");
                         if (0 < _guardian_shield3)
                         {
-                            param_value_enchant[item_level_count_3] = _guardian_shield3.ToString("N0");
+                            param_value_enchant[ring_row] = _guardian_shield3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_3] = string.Empty;
+                            param_value_enchant[ring_row] = string.Empty;
                         }
-                        ++item_level_count_3;
+                        ++ring_row;
                     }
                     if (0 < _hp + _hp3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
-                        param_value[item_level_count_3] = _hp.ToString("N0");
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP");
+                        param_value[ring_row] = _hp.ToString("N0");
                         if (0 < _hp3)
                         {
-                            param_value_enchant[item_level_count_3] = _hp3.ToString("N0");
+                            param_value_enchant[ring_row] = _hp3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_3] = string.Empty;
+                            param_value_enchant[ring_row] = string.Empty;
                         }
-                        ++item_level_count_3;
+                        ++ring_row;
                     }
                     if (0 < _max_attack + _max_attack3)
                     {
-                        param_type[item_level_count_3] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTACK");
-                        param_value[item_level_count_3] = _max_attack.ToString("N0");
+                        param_type[ring_row] = MultiLangTable.GetString("INVENTORY_ITEM_INFO_ATTACK");
+                        param_value[ring_row] = _max_attack.ToString("N0");
                         if (0 < _max_attack3)
                         {
-                            param_value_enchant[item_level_count_3] = _max_attack3.ToString("N0");
+                            param_value_enchant[ring_row] = _max_attack3.ToString("N0");
                         }
                         else
                         {
-                            param_value_enchant[item_level_count_3] = string.Empty;
+                            param_value_enchant[ring_row] = string.Empty;
                         }
-                        ++item_level_count_3;
+                        ++ring_row;
                     }
                     break;
             }
@@ -1600,23 +1600,23 @@ namespace GarriNex.SandBox
         /// </summary>
         public int GetItemOptionChangeCount()
         {
-            int total_charge_count = 0;
+            int total_change_count = 0;
             if (null != _item_options)
             {
                 foreach (var pair in _item_options)
                 {
                     if (null != pair.Value)
                     {
-                        total_charge_count += (int)pair.Value.change_count;
+                        total_change_count += (int)pair.Value.change_count;
                     }
                 }
             }
             int max_change_count = RefSocketOptionChange.GetInstance().GetCostCount(GetSeasonId());
-            if (total_charge_count >= max_change_count)
+            if (total_change_count >= max_change_count)
             {
-                total_charge_count = max_change_count;
+                total_change_count = max_change_count;
             }
-            return total_charge_count;
+            return total_change_count;
         }
 
         public GameItemOption GetItemOption(int op_index)
@@ -1648,7 +1648,7 @@ namespace GarriNex.SandBox
                     {
                         // Only activation status 1 or 2 counts. Status 0, which is what an
                         // inactive enchant option gets, is ignored.
-                        if (  kv.Value.activation_status == 1 || kv.Value.activation_status == 2 )
+                        if (  kv.Value.activation_status == GameItemOption.ActivationStatus.Complete || kv.Value.activation_status == 2 )
                         {
                             if ((int)kv.Value.option_type == type)
                             {

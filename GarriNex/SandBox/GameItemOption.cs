@@ -115,7 +115,7 @@ namespace GarriNex.SandBox
             // including 0, shows the localized unknown-option text.
             switch (activation_status)
             {
-                case 1:
+                case ActivationStatus.Complete:
                 case 3:
                     {
                         SkillActive skill_active = new SkillActive(null);
@@ -181,7 +181,7 @@ namespace GarriNex.SandBox
 
             switch (activation_status)
             {
-                case 1:
+                case ActivationStatus.Complete:
                 case 3:
                     {
                         SkillActive skill_active = new SkillActive(null);

@@ -172,15 +172,15 @@ namespace GarriNex.SandBox
 			dic.Add("lang_code", TelteLor.UI.MultiLangTable.instance.GetLanguageCode());
 			
 			
-			GarriNexSandBox.WebCallTextResult test_result = new GarriNexSandBox.WebCallTextResult();
-			test_result.result_dic = result;
-			test_result.success = false;
+			GarriNexSandBox.WebCallTextResult text_result = new GarriNexSandBox.WebCallTextResult();
+			text_result.result_dic = result;
+			text_result.success = false;
 			// This calls _SendReq directly with a text result, so the raw reply body can be parsed
 			// here. The result keys are copied into the caller's result only when success is set.
-			yield return StartCoroutine( _SendReq( "login_req", dic, test_result  ) );
-			if( test_result.success )
+			yield return StartCoroutine( _SendReq( "login_req", dic, text_result  ) );
+			if( text_result.success )
 			{
-				JsonDic result_from_web = Json.Deserialize(test_result.data) as JsonDic;
+				JsonDic result_from_web = Json.Deserialize(text_result.data) as JsonDic;
 				result.CopyFrom(result_from_web);
 				
 				try 

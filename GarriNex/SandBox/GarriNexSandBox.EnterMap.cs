@@ -59,7 +59,7 @@ namespace GarriNex.SandBox
 			PlayerCharacter pc_data = instance.GetGameUserInfo().GetCurCharacter();
 			// Map types 2 and 3 count as regular stages. Only these record the last played season
 			// and floor, which are kept in PlayerPrefs.
-			if(target_map.map_type == 2 || target_map.map_type == 3)
+			if(target_map.map_type == (int)RefMap.Type.Dungeon || target_map.map_type == (int)RefMap.Type.Arena3Vs3)
 			{
 				UserQuest.Check_n_Complete(500);
 				PlayerPrefs.SetInt("last_played_season", target_map.season_id);
@@ -385,15 +385,15 @@ namespace GarriNex.SandBox
 		{
 			if(MainUI.MainControl.instance != null)
 			{
-				if(MainUI.MainControl.instance.GetCharModel().char_data.Class == 1)
+				if(MainUI.MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.WARRIOR)
 				{
 					TelteLor.Audio.SoundEffectModule.PlayFromResources("audio_common/warrior@bag_full", 0.5f);
 				}
-				else if(MainUI.MainControl.instance.GetCharModel().char_data.Class == 2)
+				else if(MainUI.MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.ARCHER)
 				{
 					TelteLor.Audio.SoundEffectModule.PlayFromResources("audio_common/archer@bag_full", 0.5f);
 				}
-				else if(MainUI.MainControl.instance.GetCharModel().char_data.Class == 3)
+				else if(MainUI.MainControl.instance.GetCharModel().char_data.Class == (int)ClassType.SORCERESS)
 				{
 					TelteLor.Audio.SoundEffectModule.PlayFromResources("audio_common/sorceress@bag_full", 0.5f);
 				}

@@ -182,10 +182,10 @@ namespace GarriNex.SandBox
 
             GA_GarriNexEvent.End_AccessTime("03LoadRefDataFromCDN");
 
-            bool load_whole_ref_data = true;
-            bool ignore_bypass_check = false;
+            bool is_slim_data = true;
+            bool is_dic_data = false;
             req_ret.Clear();
-            yield return GarriNexSandBox.instance.LoadRefDataReq(req_ret, login_progress_handle, load_whole_ref_data, ignore_bypass_check); //false : 레퍼런스 데이터 일부 로드, true : 모두 로드
+            yield return GarriNexSandBox.instance.LoadRefDataReq(req_ret, login_progress_handle, is_slim_data, is_dic_data); //false : 레퍼런스 데이터 일부 로드, true : 모두 로드
 
             if (req_ret.GetString("result") != "ok")
             {

@@ -122,8 +122,8 @@ namespace GarriNex.SandBox
 			StringBuilder stringBuilder = new StringBuilder();
 			using (SHA1 sha = SHA1.Create())
 			{
-				byte[] encryptedBytes = sha.ComputeHash(plain_buffer);
-				foreach (byte b in encryptedBytes)
+				byte[] hash_bytes = sha.ComputeHash(plain_buffer);
+				foreach (byte b in hash_bytes)
 				{
 					stringBuilder.Append(Convert.ToInt32(b).ToString("x2"));
 				}

@@ -786,8 +786,7 @@ namespace GarriNex.SandBox
             double attack_base_for_one = GetGuardianAttackByLevelInc(GetGuardianAttackPerf(basePerfLevel));
 
             // A perf level of 1 yields exactly the base value; each further level adds one step.
-            double attack = attack_base_for_one + (GetPerfLevel() - 1) * attack_for_one;
-            return attack;
+            return attack_base_for_one + (GetPerfLevel() - 1) * attack_for_one;
         }
 
         /// <summary>
@@ -818,8 +817,7 @@ namespace GarriNex.SandBox
             double shield_for_one = GetGuardianShieldByLevelInc(shield_inc_1perflevel);
             double shield_base_for_one = GetGuardianShieldByLevelInc(GetGuardianShieldPerf(basePerfLevel));
 
-            double shield = shield_base_for_one + (GetPerfLevel() - 1) * shield_for_one;
-            return shield;
+            return shield_base_for_one + (GetPerfLevel() - 1) * shield_for_one;
         }
 
         public int GetGuardianEnchantedShield()
@@ -846,8 +844,7 @@ namespace GarriNex.SandBox
             // attack / sqrt(shield*attack) * sqrt(perf) splits the perf value between attack and
             // shield. The product of the two results always equals the perf value. Example: attack
             // 4, shield 1, perf 16 gives attack 8, shield 2. A zero attack or shield gives NaN.
-            double perf = attack / Math.Pow(shield * attack, 0.5) * Math.Pow(RefPerf.GetInstance().GetGuardian(target_level, GetGuardianType()), 0.5);
-            return perf;
+            return attack / Math.Pow(shield * attack, 0.5) * Math.Pow(RefPerf.GetInstance().GetGuardian(target_level, GetGuardianType()), 0.5);
         }
 
         private double GetGuardianAttackByLevelInc(double attack_perf)
@@ -855,9 +852,8 @@ namespace GarriNex.SandBox
             // Balance keys are decoded once and cached in statics; later calls reuse them.
             if (static_key_1 == null) static_key_1 = TelteLor.EncryptUtil.FromXor("RkRPe0RXUA==");
             if (static_key_2 == null) static_key_2 = TelteLor.EncryptUtil.FromXor("RkRPe0RXUExNRw==");
-            double attack = RefBalance.GetInstance().Get(static_key_1)
+            return RefBalance.GetInstance().Get(static_key_1)
                  + (attack_perf - 1) * RefBalance.GetInstance().Get(static_key_2);
-            return attack;
         }
 
         private double GetGuardianShieldPerf(int target_level)
@@ -867,8 +863,7 @@ namespace GarriNex.SandBox
 
             // The shield counterpart of GetGuardianAttackPerf, with the same split; the two
             // multiply back to the perf value.
-            double perf = shield / Math.Pow(shield * attack, 0.5) * Math.Pow(RefPerf.GetInstance().GetGuardian(target_level, GetGuardianType()), 0.5);
-            return perf;
+            return shield / Math.Pow(shield * attack, 0.5) * Math.Pow(RefPerf.GetInstance().GetGuardian(target_level, GetGuardianType()), 0.5);
         }
 
         private double GetGuardianShieldByLevelInc(double shield_perf)
@@ -876,10 +871,9 @@ namespace GarriNex.SandBox
             if (static_key_3 == null) static_key_3 = TelteLor.EncryptUtil.FromXor("RkRPe01T");
             if (static_key_4 == null) static_key_4 = TelteLor.EncryptUtil.FromXor("RkRPe1ZT");
             if (static_key_5 == null) static_key_5 = TelteLor.EncryptUtil.FromXor("RkRPe01TTUtA");
-            double shield = RefBalance.GetInstance().Get(static_key_3)
+            return RefBalance.GetInstance().Get(static_key_3)
                  + RefBalance.GetInstance().Get(static_key_4)
                  + (shield_perf - 1) * RefBalance.GetInstance().Get(static_key_5);
-            return shield;
         }
 
         public string GetIconTexturePath()
@@ -1079,7 +1073,7 @@ namespace GarriNex.SandBox
         {
             // UsageType 2 has no equip slots at all. Its level exceed and enchant are also blocked
             // when the patch is on.
-            if (UsageType == 2)
+            if (UsageType == RefGuardian.UsageType.Material)
             {
                 return 0;
             }
@@ -1214,8 +1208,7 @@ namespace GarriNex.SandBox
 
         static public string GetGuardianClassTypeFrame(int classtype)
         {
-            string texture_name = string.Format("icon_guardian_class{0}", classtype.ToString("D2"));
-            return texture_name;
+            return string.Format("icon_guardian_class{0}", classtype.ToString("D2"));
         }
 
         static public string GetGuardianGradeName(int guardian_grade)
@@ -1276,7 +1269,7 @@ namespace GarriNex.SandBox
                 //만렙이 아니거나 특성이 라이딩기인 경우 불가
                 if (g.Level < g.MaxLevel)
                     return false;
-                if (g.UsageType == 2)
+                if (g.UsageType == RefGuardian.UsageType.Material)
                     return false;
             }
 
@@ -1290,7 +1283,7 @@ namespace GarriNex.SandBox
         {
             if (VersionConfig.IsPatchApplied("guardian_evolve"))
             {
-                if (g.UsageType == 2)
+                if (g.UsageType == RefGuardian.UsageType.Material)
                     return false;
                 // With the patch on, enchanting depends only on a next-level row existing, and
                 // MaxEnchantableLevel is ignored.

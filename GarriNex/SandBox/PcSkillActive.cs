@@ -97,9 +97,7 @@ namespace GarriNex.SandBox
 
 		public int GetSelectedSkillCount()
 		{
-			int count = 0;
-
-			return count;
+			return 0;
 		}
 	
 		public SkillActive[] PickSkills (List<SkillActive> new_skills, bool exclude_buff_skills)

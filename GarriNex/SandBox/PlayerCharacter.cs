@@ -1035,8 +1035,7 @@ namespace GarriNex.SandBox
 
 		public float GetHpRatio()
 		{
-			float ratio = (float)(Hp) / (float)(GetWorldPositionX());
-			return ratio;
+			return (float)(Hp) / (float)(GetWorldPositionX());
 		}
 
 		/// <summary>
@@ -1090,8 +1089,7 @@ namespace GarriNex.SandBox
 
 		public float GetEnergyRatio()
 		{
-			float ratio = (float)(Energy) / (float)(_ref_pc_level_data.max_energy);
-			return ratio;
+			return (float)(Energy) / (float)(_ref_pc_level_data.max_energy);
 		}
 
 		public long GetPrevLevelExp()
@@ -1129,8 +1127,7 @@ namespace GarriNex.SandBox
 
 		public float GetRpRatio()
 		{
-			float ratio = (float)(Rp) / (float)(_ref_pc_level_data.max_rp);
-			return ratio;
+			return (float)(Rp) / (float)(_ref_pc_level_data.max_rp);
 		}
 
 		public int GetMaxRP()
@@ -1599,15 +1596,15 @@ namespace GarriNex.SandBox
 
 				switch (ref_item_data.property)
 				{
-					case 1:
+					case (int)ConsumType.HP_POTION:
 						Hp = System.Math.Min(Hp + ref_item_data.property_value, GetWorldPositionX());
 						break;
 
-					case 2:
+					case (int)ConsumType.HP_POTION_PERCENT:
 						Hp = System.Math.Min(Hp + GetWorldPositionX() * ref_item_data.property_value / 100, GetWorldPositionX());
 						break;
 						
-					case 6:
+					case (int)ConsumType.REVIVE_POTION:
 						Hp = Mathf.Min(GetWorldPositionX(), GetWorldPositionX() * ref_item_data.property_value / 100);
 						break;
 				}
@@ -1810,9 +1807,9 @@ namespace GarriNex.SandBox
 		public void OnReforgingItemReq(List<object> items)
 		{
 			// The first unknown uid stops the loop, so items after it are not updated.
-			foreach(JsonDic key in items)
+			foreach(JsonDic item_data in items)
 			{
-				long item_uid = key.GetLong("item_uid");
+				long item_uid = item_data.GetLong("item_uid");
 				GameItem changed_item = _pc_inventory.FindItemByUid(item_uid);
 				if (changed_item == null)
 				{
@@ -1820,7 +1817,7 @@ namespace GarriNex.SandBox
 					return;
 				}
 
-				changed_item.Parse(key);
+				changed_item.Parse(item_data);
 				_pc_inventory.UpdateItem(changed_item);
 			}
 		}

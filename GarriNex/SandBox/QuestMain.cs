@@ -60,10 +60,10 @@ namespace GarriNex.SandBox
 			
 			// _ref_quest_main is only assigned after the check above, so that check compares
 			// against the reference of the previous parse.
-			RefQuestMain test_rfm = (RefQuestMain)RefData.GetInstance().GetRefTableData("ref_quest_main");
+			RefQuestMain quest_main_table = (RefQuestMain)RefData.GetInstance().GetRefTableData("ref_quest_main");
 			
 			// 적합성 체크.
-			if(test_rfm._table_data.TryGetValue(quest_ref_id, out _ref_quest_main) == false)
+			if(quest_main_table._table_data.TryGetValue(quest_ref_id, out _ref_quest_main) == false)
 			{
 				Debug.LogError("reference data is invalid! : quest_ref_id - " + quest_ref_id);
 				return;
@@ -147,14 +147,14 @@ namespace GarriNex.SandBox
 		
 		public bool IsKeyQuest()
 		{
-			return _ref_quest_main.quest_type == 10;
+			return _ref_quest_main.quest_type == (int)QuestManager.QuestType.KEY_QUEST;
 		}
 		
 		public bool IsDailyQuest()
 		{
 			// Quest types 41 to 47 are the daily quests, the same range that InsertDailyQuest maps
 			// to weekday slots.
-			return (_ref_quest_main.quest_type >= 41 && _ref_quest_main.quest_type <= 47);
+			return (_ref_quest_main.quest_type >= (int)QuestManager.QuestType.DAILY_REPEAT_SUNDAY && _ref_quest_main.quest_type <= (int)QuestManager.QuestType._DAILY_REPEAT_SATURDAY);
 		}
 		
 		public bool IsVisible()
@@ -434,19 +434,19 @@ namespace GarriNex.SandBox
 			issued_time = DateTime.Parse(quest_data.GetString("issued_time"));
 			
 			// reference data.
-			RefQuestMain test_rfm = (RefQuestMain)RefData.GetInstance().GetRefTableData("ref_quest_main");
+			RefQuestMain quest_main_table = (RefQuestMain)RefData.GetInstance().GetRefTableData("ref_quest_main");
 			
-			if(test_rfm._table_data.TryGetValue(quest_ref_id, out _ref_quest_main) == false)
+			if(quest_main_table._table_data.TryGetValue(quest_ref_id, out _ref_quest_main) == false)
 			{
 				Debug.LogError("reference data is invalid! : quest_ref_id - " + quest_ref_id);
 				return;
 			}
 			
-			RefQuestSub test_rfs = (RefQuestSub)RefData.GetInstance().GetRefTableData("ref_quest_sub");
+			RefQuestSub quest_sub_table = (RefQuestSub)RefData.GetInstance().GetRefTableData("ref_quest_sub");
 			
 			// Sub reference records are keyed "quest_ref_id:sequence", e.g. quest 1200 step 2
 			// gives "1200:2".
-			if(test_rfs._table_data.TryGetValue(quest_ref_id + ":" + sequence, out _ref_quest_sub) == false)
+			if(quest_sub_table._table_data.TryGetValue(quest_ref_id + ":" + sequence, out _ref_quest_sub) == false)
 			{
 				Debug.LogError("reference data is invalid! : quest_ref_id - " + quest_ref_id + ":" + sequence);
 				return;
@@ -547,7 +547,7 @@ namespace GarriNex.SandBox
 			if (rm == null) return false;
 			
 			// Map types 2 and 3 are the ones accepted for type 102.
-			return (rm.map_type == 2 || rm.map_type == 3);
+			return (rm.map_type == (int)RefMap.Type.Dungeon || rm.map_type == (int)RefMap.Type.Arena3Vs3);
 		}
 		
 		public bool CheckAssocMap_Event(int assoc_map_ref_id)

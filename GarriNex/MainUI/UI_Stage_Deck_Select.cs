@@ -1588,7 +1588,7 @@ namespace GarriNex.MainUI
                     new object[] { trophy_cond_3_num, trophy_cond_2_num }));
                 root_trophy_help.gameObject.SetActive(false);
 
-                if (ref_map.map_type == 2 || ref_map.map_type == 3)
+                if (ref_map.map_type == (int)RefMap.Type.Dungeon || ref_map.map_type == (int)RefMap.Type.Arena3Vs3)
                 {
                     UserFieldBattleCleared.ClearedInfo clear_info = GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleClearedInfo().GetClearedInfo(ref_map.ref_id);
                     if (clear_info != null)

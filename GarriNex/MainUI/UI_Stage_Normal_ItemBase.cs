@@ -54,7 +54,7 @@ public class UI_Stage_Normal_ItemBase : MonoBehaviour
 			}
 			else
 			{
-				if( m.map_type == 2 || m.map_type == 3 )
+				if( m.map_type == (int)RefMap.Type.Dungeon || m.map_type == (int)RefMap.Type.Arena3Vs3 )
 				{
 					UserFieldBattleCleared.ClearedInfo info = SandBox.GarriNexSandBox.instance.GetGameUserInfo().GetFieldBattleClearedInfo().GetClearedInfo( m.ref_id ) ;
 					if( info == null || info.best_cleared_trophy <= 0 )

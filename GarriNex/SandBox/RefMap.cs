@@ -661,7 +661,7 @@ namespace GarriNex.SandBox
 
 				// Types 2 and 3 are normal seasons. Type 121 seasons are event seasons that get
 				// chained prev/next; the other event types are grouped but never chained.
-				if((map.map_type==2)||(map.map_type==3))
+				if((map.map_type==(int)Type.Dungeon)||(map.map_type==(int)Type.Arena3Vs3))
 				{
 					RefMap_Season season=null;
 					if(_table_season.TryGetValue(map.season_id, out season)==false)

@@ -65,7 +65,7 @@ namespace GarriNex.SandBox
                 // Map types 2 and 3 count together as normal stages and type 21 as training; any
                 // other type is ignored. The highest map_ref_id stands for the furthest cleared
                 // stage.
-                if (_map_data.map_type == 2 || _map_data.map_type == 3)
+                if (_map_data.map_type == (int)RefMap.Type.Dungeon || _map_data.map_type == (int)RefMap.Type.Arena3Vs3)
                 {
                     if (null == info_normal)
                     {

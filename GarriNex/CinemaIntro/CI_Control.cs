@@ -362,7 +362,7 @@ namespace GarriNex.CinemaIntro
 					pc.GetSkillSelected().SetSelectedId(i, actskill.GetSkillID());
 			}
 			
-			pc.Hp = pc.GetWorldPositionY();
+			pc.Hp = pc.GetMaxHp();
 			
 			return pc;
 		}

@@ -366,9 +366,9 @@ namespace GarriNex.Field
             }
         }
 
-        public int GetWorldPositionX()
+        public int GetMaxHp()
         {
-            return this.battle_monster.GetWorldPositionX();
+            return this.battle_monster.GetMaxHp();
         }
 
         public Vector3 GetHitPosition()

@@ -405,11 +405,11 @@ namespace GarriNex.Field
 			// Class values start at 1, so class 1 maps to class_icons[0].
 			char_icon.SetTexture (class_icons [cur_char.Class - 1]);
 
-			hp_value.SetText(cur_char.Hp.ToString("N0") + "/" + cur_char.GetWorldPositionX().ToString("N0"));
+			hp_value.SetText(cur_char.Hp.ToString("N0") + "/" + cur_char.GetMaxHp().ToString("N0"));
 			float hp_ratio = 0;
 			hp_ratio = cur_char.GetHpRatio () * 100;
 			hp_value_new.SetText(string.Format("{0} / {1} ({2}%)", cur_char.Hp.ToString("N0"),
-				cur_char.GetWorldPositionX().ToString("N0"), hp_ratio.ToString("F1")));
+				cur_char.GetMaxHp().ToString("N0"), hp_ratio.ToString("F1")));
 			hp_value_new_2.SetText(cur_char.Hp.ToString("N0"));
 
 			friend_root.gameObject.SetActive (false);

@@ -260,12 +260,12 @@ namespace GarriNex.Field
 
 					// The shield gauge is shown only when the value after the shield slash is
 					// positive. The three-colour gauge is set up only in that case.
-					boss_shield_gauge_root_new.gameObject.SetActive(monster_info.GetWorldPositionY() > 0);
+					boss_shield_gauge_root_new.gameObject.SetActive(monster_info.GetMaxShield() > 0);
 
 					// HP, SH
-					if (monster_info.GetWorldPositionY() > 0)
+					if (monster_info.GetMaxShield() > 0)
 					{
-						boss_three_gauge.Setup(null, 0, 0, monster_info.GetWorldPositionY());
+						boss_three_gauge.Setup(null, 0, 0, monster_info.GetMaxShield());
 					}
 				}
 				else
@@ -273,11 +273,11 @@ namespace GarriNex.Field
 					normal_old_ui.gameObject.SetActive(false);
 					normal_new_ui.gameObject.SetActive(true);
 
-					shield_gauge_root_new.gameObject.SetActive(monster_info.GetWorldPositionY() > 0);
+					shield_gauge_root_new.gameObject.SetActive(monster_info.GetMaxShield() > 0);
 					// HP, SH
-					if (monster_info.GetWorldPositionY() > 0)
+					if (monster_info.GetMaxShield() > 0)
 					{
-						three_gauge.Setup(null, 0, 0, monster_info.GetWorldPositionY());
+						three_gauge.Setup(null, 0, 0, monster_info.GetMaxShield());
 					}
 				}
 
@@ -382,18 +382,18 @@ namespace GarriNex.Field
 				percent = monster_info.GetHpRatio() * 100;
 				// N0 adds group separators and no decimals. For example, 12345 is shown as
 				// "12,345/20,000".
-				boss_hp_value.SetText(monster_info.Hp.ToString("N0") + "/" + monster_info.GetWorldPositionX().ToString("N0")); 
-				boss_hp_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Hp.ToString ("N0"), monster_info.GetWorldPositionX().ToString ("N0"), percent.ToString ("F1")));
+				boss_hp_value.SetText(monster_info.Hp.ToString("N0") + "/" + monster_info.GetMaxHp().ToString("N0")); 
+				boss_hp_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Hp.ToString ("N0"), monster_info.GetMaxHp().ToString ("N0"), percent.ToString ("F1")));
 				boss_hp_value_new_2.SetText(monster_info.Hp.ToString ("N0"));
 				boss_shield_gauge.SetGauge(monster_info.GetShieldRatio());
 				boss_three_gauge.SetGauge(monster_info.GetShieldRatio());
 				percent = monster_info.GetShieldRatio() * 100;
-				boss_shield_value.SetText(monster_info.Shield.ToString("N0") + "/" + monster_info.GetWorldPositionY().ToString("N0"));
+				boss_shield_value.SetText(monster_info.Shield.ToString("N0") + "/" + monster_info.GetMaxShield().ToString("N0"));
 				// When the value after the slash is 0 or less, the new shield labels are blanked
 				// instead of showing a meaningless "0 / 0 (0.0%)".
-				if (monster_info.GetWorldPositionY() > 0)
+				if (monster_info.GetMaxShield() > 0)
 				{
-					boss_shield_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Shield.ToString ("N0"), monster_info.GetWorldPositionY ().ToString ("N0"), percent.ToString ("F1")));
+					boss_shield_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Shield.ToString ("N0"), monster_info.GetMaxShield ().ToString ("N0"), percent.ToString ("F1")));
 					boss_shield_value_new_2.SetText(monster_info.Shield.ToString("N0"));
 				}
 				else
@@ -421,16 +421,16 @@ namespace GarriNex.Field
 				hp_gauge.SetGauge(monster_info.GetHpRatio());
 				hp_gauge_new.SetGauge(monster_info.GetHpRatio());
 				percent = monster_info.GetHpRatio() * 100;
-				hp_value.SetText(monster_info.Hp.ToString("N0") + "/" + monster_info.GetWorldPositionX().ToString("N0"));
-				hp_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Hp.ToString("N0"), monster_info.GetWorldPositionX().ToString("N0"), percent.ToString("F1")));
+				hp_value.SetText(monster_info.Hp.ToString("N0") + "/" + monster_info.GetMaxHp().ToString("N0"));
+				hp_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Hp.ToString("N0"), monster_info.GetMaxHp().ToString("N0"), percent.ToString("F1")));
 				hp_value_new_2.SetText(monster_info.Hp.ToString("N0"));
 				shield_gauge.SetGauge(monster_info.GetShieldRatio());
 				three_gauge.SetGauge(monster_info.GetShieldRatio());
 				percent = monster_info.GetShieldRatio() * 100;
-				shield_value.SetText(monster_info.Shield.ToString("N0") + "/" + monster_info.GetWorldPositionY().ToString("N0"));
-				if (monster_info.GetWorldPositionY() > 0)
+				shield_value.SetText(monster_info.Shield.ToString("N0") + "/" + monster_info.GetMaxShield().ToString("N0"));
+				if (monster_info.GetMaxShield() > 0)
 				{
-					shield_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Shield.ToString("N0"), monster_info.GetWorldPositionY().ToString("N0"), percent.ToString("F1")));
+					shield_value_new.SetText(string.Format("{0} / {1} ({2}%)", monster_info.Shield.ToString("N0"), monster_info.GetMaxShield().ToString("N0"), percent.ToString("F1")));
 					shield_value_new_2.SetText(monster_info.Shield.ToString("N0"));
 				}
 				else

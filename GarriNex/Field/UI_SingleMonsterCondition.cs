@@ -203,7 +203,7 @@ namespace GarriNex.Field
 				offset = info_bar_tr.position - target_tr.position;
 
 				// The shield gauge is shown only for monsters placed above world Y 0.
-				shield_gauge_root.gameObject.SetActive(monster_info.GetWorldPositionY() > 0);
+				shield_gauge_root.gameObject.SetActive(monster_info.GetMaxShield() > 0);
 			}
 
 			tr = transform;

@@ -167,9 +167,9 @@ namespace GarriNex.MainUI
 				BattleMonsterInfo bmi = user_raid_info.GetFieldBattleContext().GetMonsterInfo(1,3);
 				Debug.LogWarning("bmi level : " + bmi.Level);
 
-				// The shield gauge and text are shown only when GetWorldPositionY returns a value
+				// The shield gauge and text are shown only when GetMaxShield returns a value
 				// above 0.
-				if(bmi.GetWorldPositionY() > 0 )
+				if(bmi.GetMaxShield() > 0 )
 				{
 					monster_shield.gameObject.SetActive(true);
 					monster_shield.SetGauge(bmi.GetShieldRatio());

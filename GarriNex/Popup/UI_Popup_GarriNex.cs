@@ -98,7 +98,7 @@ namespace GarriNex.Popup
 				
 				// Compared against pre_hp, which SetPreLevelData fills from the same call, so both
 				// sides match.
-				diff = new_pc.GetWorldPositionX() - pre_hp;
+				diff = new_pc.GetMaxHp() - pre_hp;
 				if(diff>0) {
 					desc_text += string.Format("^1{0} : {1} ^7+ {2}\n", MultiLangTable.GetString("INVENTORY_ITEM_INFO_HP"), pre_hp, diff);
 				}
@@ -158,7 +158,7 @@ namespace GarriNex.Popup
 		public void SetPreLevelData(PlayerCharacter pc_data)
 		{
 			pre_level = pc_data.Level;
-			pre_hp = pc_data.GetWorldPositionX();
+			pre_hp = pc_data.GetMaxHp();
 			pre_attack = pc_data.GetMaxAttack();
 
 			string ref_key = pc_data.Class.ToString()+":"+pc_data.Level.ToString();

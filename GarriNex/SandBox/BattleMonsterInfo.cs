@@ -290,9 +290,9 @@ namespace GarriNex.SandBox
             get { return _shield; }
             set
             {
-                // Shield is clamped to 0..max shield, where GetWorldPositionY returns _max_shield,
+                // Shield is clamped to 0..max shield, where GetMaxShield returns _max_shield,
                 // so raising max shield must come before raising shield.
-                _shield = System.Math.Max(0, System.Math.Min(value, GetWorldPositionY()));
+                _shield = System.Math.Max(0, System.Math.Min(value, GetMaxShield()));
                 ++revision;
             }
         }
@@ -359,16 +359,12 @@ namespace GarriNex.SandBox
             }
         }
 
-        /// <summary>
-        /// X and Y world positions return max hp and max shield; the ratio and clamp code reads
-        /// them as such.
-        /// </summary>
-        public override int GetWorldPositionX()
+        public override int GetMaxHp()
         {
             return _max_hp;
         }
 
-        public override int GetWorldPositionY()
+        public override int GetMaxShield()
         {
             return _max_shield;
         }
@@ -411,8 +407,8 @@ namespace GarriNex.SandBox
         {
             ++_level;
             PrepareMonsterDataByLevel((int)_level);
-            Hp = GetWorldPositionX();
-            Shield = GetWorldPositionY();
+            Hp = GetMaxHp();
+            Shield = GetMaxShield();
 
             // Series entries hold the starting shield and hp, so they are rebuilt after the
             // refill, in the same shield-then-hp order as InitBattle.
@@ -444,22 +440,22 @@ namespace GarriNex.SandBox
 
         public float GetHpRatio()
         {
-            if (0 >= GetWorldPositionX())
+            if (0 >= GetMaxHp())
             {
                 return 0f;
             }
 
-            return (float)Hp / GetWorldPositionX();
+            return (float)Hp / GetMaxHp();
         }
 
         public float GetShieldRatio()
         {
-            if (0 >= GetWorldPositionY())
+            if (0 >= GetMaxShield())
             {
                 return 0f;
             }
 
-            return (float)Shield / GetWorldPositionY();
+            return (float)Shield / GetMaxShield();
         }
 
 

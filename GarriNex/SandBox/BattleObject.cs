@@ -62,9 +62,9 @@ namespace GarriNex.SandBox
             get { return _hp; }
             set
             {
-                // Hp is clamped between 0 and the value of GetWorldPositionX(), so a heal or a
+                // Hp is clamped between 0 and the value of GetMaxHp(), so a heal or a
                 // damage overshoot never leaves it outside that range.
-                _hp = System.Math.Max(0, System.Math.Min(value, GetWorldPositionX()));
+                _hp = System.Math.Max(0, System.Math.Min(value, GetMaxHp()));
                 revision++;
             }
         }
@@ -465,8 +465,8 @@ namespace GarriNex.SandBox
         public abstract void UnlinkFieldObject();
         public abstract UnityEngine.Transform GetHitDummy();
         public abstract float GetHitAniLength();
-        public abstract int GetWorldPositionX();
-        public abstract int GetWorldPositionY();
+        public abstract int GetMaxHp();
+        public abstract int GetMaxShield();
 
         protected BattleSeriesManager battle_series_manager = new BattleSeriesManager();
         public BattleSeriesManager BattleSeriesManager

@@ -139,7 +139,7 @@ namespace GarriNex.SandBox
             attack_min = pc.GetMinAttack();    // 최소 공격력
             attack_max = pc.GetMaxAttack();    // 최대 공격력
             hp = pc.Hp;              // HP
-            hp_max = pc.GetWorldPositionX();          // 최대 HP
+            hp_max = pc.GetMaxHp();          // 최대 HP
             critical_rate = pc.CriticalRate;  // 치명타 확률
             critical_damage_rate = pc.CriticalDamageRate; // 치명타 비율에 의한 데미지
             critical_damage_value = 0; // 치명타 값에 의한 데미지
@@ -211,7 +211,7 @@ namespace GarriNex.SandBox
             gain_damage_at_first = 1;              // 처음턴에 단발성으로 상승시킬 전체 데미지(%)
             guardian_attack = 0;    // 가디언 공격력(가디언 고유값, 각성포션에 의해 증가되는 값 포함, PC의 프로퍼티 가디언 공격력에서는 무기장착에 의한 값은 포함 안됨)
             guardian_shield = bmi.Shield;      // 가디언 쉴드(가디언 고유값, 각성포션에 의해 증가되는 값, 계열소비로 인한 감소 포함)
-            guardian_shield_max = bmi.GetWorldPositionY();      // 가디언 쉴드 최대치
+            guardian_shield_max = bmi.GetMaxShield();      // 가디언 쉴드 최대치
             class_type = bmi.ClassType;   // 클래스 타입
             level = bmi.Level;        // 레벨
             hp_series = bmi.HpSeries;    // 평소 계열
@@ -219,7 +219,7 @@ namespace GarriNex.SandBox
             attack_min = bmi.AttackMin;    // 최소 공격력
             attack_max = bmi.AttackMax;    // 최대 공격력
             hp = bmi.Hp;              // HP
-            hp_max = bmi.GetWorldPositionX();          // 최대 HP
+            hp_max = bmi.GetMaxHp();          // 최대 HP
             critical_rate = bmi.CriticalRate;  // 치명타 확률
             critical_damage_rate = bmi.CriticalDamageRate; // 치명타 비율에 의한 데미지
             critical_damage_value = 0; // 치명타 값에 의한 데미지

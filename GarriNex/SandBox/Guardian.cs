@@ -267,15 +267,12 @@ namespace GarriNex.SandBox
             ShieldTemporal = 0;
         }
 
-        public override int GetWorldPositionX()
+        public override int GetMaxHp()
         {
             return 0;
         }
 
-        /// <summary>
-        /// The Y position reports the current shield value, not a coordinate.
-        /// </summary>
-        public override int GetWorldPositionY()
+        public override int GetMaxShield()
         {
             return GetGuardianShield();
         }

@@ -596,9 +596,9 @@ namespace GarriNex.SandBox
 			InitSelectedSkills();
 			InitPassiveSkills();
 
-			// GetWorldPositionX is BaseHp + HpTemporal, so this must run after InitPassiveSkills
+			// GetMaxHp is BaseHp + HpTemporal, so this must run after InitPassiveSkills
 			// or the passive HP bonus is lost.
-			Hp = GetWorldPositionX();
+			Hp = GetMaxHp();
 			// The getter clamps to GuardianShieldMax, so the shield is filled only after every
 			// contribution to the max has been added.
 			GuardianShield = GuardianShieldMax;
@@ -800,12 +800,12 @@ namespace GarriNex.SandBox
 			battle_series_manager.Add(0, HpSeries, Hp);
 		}
 
-		public override int GetWorldPositionX()
+		public override int GetMaxHp()
 		{
 			return BaseHp + HpTemporal;
 		}
 
-		public override int GetWorldPositionY()
+		public override int GetMaxShield()
 		{
 			return 0;
 		}
@@ -1035,7 +1035,7 @@ namespace GarriNex.SandBox
 
 		public float GetHpRatio()
 		{
-			return (float)(Hp) / (float)(GetWorldPositionX());
+			return (float)(Hp) / (float)(GetMaxHp());
 		}
 
 		/// <summary>
@@ -1597,15 +1597,15 @@ namespace GarriNex.SandBox
 				switch (ref_item_data.property)
 				{
 					case (int)ConsumType.HP_POTION:
-						Hp = System.Math.Min(Hp + ref_item_data.property_value, GetWorldPositionX());
+						Hp = System.Math.Min(Hp + ref_item_data.property_value, GetMaxHp());
 						break;
 
 					case (int)ConsumType.HP_POTION_PERCENT:
-						Hp = System.Math.Min(Hp + GetWorldPositionX() * ref_item_data.property_value / 100, GetWorldPositionX());
+						Hp = System.Math.Min(Hp + GetMaxHp() * ref_item_data.property_value / 100, GetMaxHp());
 						break;
 						
 					case (int)ConsumType.REVIVE_POTION:
-						Hp = Mathf.Min(GetWorldPositionX(), GetWorldPositionX() * ref_item_data.property_value / 100);
+						Hp = Mathf.Min(GetMaxHp(), GetMaxHp() * ref_item_data.property_value / 100);
 						break;
 				}
 

@@ -219,7 +219,7 @@ namespace GarriNex.SandBox
             // built character.
             player_char.SetRefHero(hero_ref_data);
 
-            player_char.Hp = player_char.GetWorldPositionX();
+            player_char.Hp = player_char.GetMaxHp();
 
             return player_char;
         }

@@ -365,14 +365,13 @@ namespace GarriNex {
 		GA.API.Design.NewEvent(design_name);
 
 		design_name = "Guardian:Unknown 4...";
-		// The type names set in this switch are always replaced by the second switch below when
-		// why matches one of its cases, so in that case the event sent is the same reason event as
-		// the first one.
+		// The type event is sent before the second switch below sets the reason name again.
 		switch (guardian_type) {
 		case 1: design_name = string.Format("Guardian:Discarded:Type:{0}", "Star");	break;
 		case 2: design_name = string.Format("Guardian:Discarded:Type:{0}", "Moon");	break;
 		case 3: design_name = string.Format("Guardian:Discarded:Type:{0}", "Sun");	break;
 		}
+		GA.API.Design.NewEvent(design_name);
 		switch (why) {
 		case DiscardWhy._Sold:			design_name = string.Format("Guardian:Discarded:Who:{0}:Why:{1}", guardian_name, "Sold");		break;
 		case DiscardWhy._Material:		design_name = string.Format("Guardian:Discarded:Who:{0}:Why:{1}", guardian_name, "Material");		break;

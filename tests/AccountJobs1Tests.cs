@@ -437,6 +437,15 @@ public partial class AccountJobs1Tests : System.IDisposable
 
 		// A rune on the guardian.
 		GameItem rune = Item(9701);
+		// No current character: the request stops without an exception (the engine logs a coroutine's as "Exception") and sends nothing.
+		List<string> logged = new List<string>();
+		Engine.Logged += (kind, text) => logged.Add(kind);
+		int pc_uid = user.CurrentPcUid;
+		user.CurrentPcUid = 0;
+		Assert.Equal("", Do(r => f.Client.EquipRuneItemReq(g, rune.ItemUid, 1, r)));
+		user.CurrentPcUid = pc_uid;
+		Assert.DoesNotContain("Exception", logged);
+		Assert.Equal(0, f.server.CountReceived("equip_rune_item_req"));
 		Assert.Equal("ok", Do(r => f.Client.EquipRuneItemReq(g, rune.ItemUid, 1, r)));
 		Assert.Same(rune, guardian.GetEquipedItem(1));
 		Assert.Null(Item(9701));
@@ -480,6 +489,22 @@ public partial class AccountJobs1Tests : System.IDisposable
 		Assert.Equal(count - 1, user.GetUserGuardianSlot().GetGuardianCount());
 		Assert.Null(user.GetUserGuardianSlot().FindByUid(materials[1][0]));
 		Assert.Equal(gold - 200, user.Gold);
+		// The second (a Star) sold through the sell popup's confirm: the discard's type event goes to analytics too.
+		UI_Popup_Buy popup = GameServerFixture.Blank(new GameObject("UI_Popup_Buy").AddComponent<UI_Popup_Buy>());
+		popup.ref_btn_pos = new Vector3[2];
+		popup.icon_texs = new Texture[3];
+		foreach (TextLabel label in popup.GetComponentsInChildren<TextLabel>(true))
+			label.font = new Font();
+		// The shop and friend slots the other popups of it name are not part of this one.
+		foreach (Component other in new Component[] { popup.parent_slot, popup.parent_package_slot, popup.refresh_slot })
+			Object.DestroyImmediate(other.gameObject);
+		popup.SendMessage("InitSingleton");
+		UI_Popup_Buy.Spawn_SellGuardian(second);
+		Assert.True(GameServerFixture.RunUntil(() => !popup.IsFadingIn()));
+		popup.btn_buy.ForceClick();
+		Assert.True(GameServerFixture.RunUntil(() => !popup.gameObject.activeSelf));
+		Assert.Null(user.GetUserGuardianSlot().FindByUid(g2));
+		Assert.Contains("Design|Guardian:Discarded:Type:Star", GA.events);
 		count = user.GetUserGuardianSlot().GetGuardianCount();
 
 		// A second start loads the same guardians back.

@@ -42,6 +42,9 @@ public partial class AccountJobs2Tests : IDisposable
 		GarriNex.MainUI.UI_Achievement_Completed.instance = null;
 		GarriNex.MainUI.UI_MoneyInfo.instance = null;
 		GarriNex.MainUI.MainControl.instance = null;
+		// The patch list and the event list outlive the test (statics): the patch and events a case sets go.
+		((HashSet<string>)typeof(VersionConfig).GetField("patch_list", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Remove("new_challenge_mode");
+		EventManager.GetInstance().Clear();
 		TelteLor.UI.AlphaFader.SceneChangeBackButtonLock = false;
 		TelteLor.InputModule.enable_collision = true;
 		f.Dispose();
@@ -132,6 +135,13 @@ public partial class AccountJobs2Tests : IDisposable
 		spc["energy"] = 0;
 		Assert.Equal("not enough energy", Send(r => f.Client.StartFieldBattleV2Step1Req(1001, 0, "", "", 0, r)).GetString("result"));
 		Assert.Equal(0, ctx.map_ref_id);
+
+		// An event boss tile linked to its event (as the weekday board links it), open with 2 days 23 hours left: it counts the 3 days to closing.
+		UI_Stage_Normal_Item_Dungeon_Boss tile = BlankUi<UI_Stage_Normal_Item_Dungeon_Boss>(false);
+		EventTimetable open_3_days = new EventTimetable { start_time = DateTime.UtcNow.AddHours(-1), end_time = DateTime.UtcNow.AddDays(30), min_keep = 3 * 1440, min_interval = 7 * 1440 };
+		tile.SetLnkedEventItem(new UI_Stage_Event_Item.EventInfoLnk { cur = new EventInfo(new RefEventScheduled.RefEventScheduled_Record { start_time = "2000-01-01", end_time = "2100-01-01" },
+			new List<EventTimetable> { open_3_days }, new List<EventStageInfo>(), null, null, null, null) });
+		Assert.Equal(string.Format(TelteLor.UI.MultiLangTable.GetString("STAGE_EVENT_REMAIN_TIME_TO_CLOSE"), string.Format(TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"), "3")), tile.txt_remain_time.text);
 	}
 
 	// The money bar shown where no MainControl is (MainControlForTest's scene shows it so): it has no character, and still
@@ -314,6 +324,44 @@ public partial class AccountJobs2Tests : IDisposable
 		Assert.Equal(3, nc.RemainCount);
 		Assert.Equal(1, nc.RechargeCount);
 		Assert.Equal(cash - 10, user.Cash);
+
+		// The challenge screen with no challenge event open or coming: its boss info opens and counts down " - " each second.
+		GameObject challenge_prefab = new GameObject("UI_Challenge");
+		challenge_prefab.SetActive(false);
+		GameServerFixture.Blank(challenge_prefab.AddComponent<UI_Challenge>(), 1).boss_info.size_boss_name = new Vector3[2];
+		foreach (TelteLor.UI.TextLabel label in challenge_prefab.GetComponentsInChildren<TelteLor.UI.TextLabel>(true))
+			label.font = new Font();
+		UnityEngine.Resources.Add("ui/UI_Challenge", challenge_prefab);
+		UI_Challenge.instance.Show();
+		Assert.True(GameServerFixture.RunUntil(() => Time.time > 2));
+		Assert.Equal(" - ", UI_Challenge.instance.boss_info.remain_time.text);
+
+		// The new challenge screen (patch "new_challenge_mode") opened on boss 1's open event, closed and opened again before
+		// the boss model loaded: its board keeps one model. The event closes before the info arrives, so the boss info never
+		// ran Setup: it still opens on boss 1's score, and the screen goes on to load the reward list (both times).
+		VersionConfig.LoadVersionConfig(new JsonDic { { "patch_list", new List<object> { "new_challenge_mode" } } });
+		EventManager.GetInstance().RegisterEvent(new RefEventScheduled.RefEventScheduled_Record { event_ref_id = 1, event_type = 101, start_time = "2000-01-01", end_time = "2100-01-01" });
+		List<EventTimetable> boss_times = EventManager.GetInstance().GetEventsByType(101)[0].timetable_list;
+		boss_times.Add(new EventTimetable { start_time = DateTime.UtcNow.AddHours(-1), end_time = DateTime.UtcNow.AddDays(1), min_keep = 120, min_interval = 1440 });
+		// The monster bundles are loaded, so the boss models load.
+		for (int i = 0; i < TelteLor.Scene.AssetManager.asset_hash_count; i++)
+			TelteLor.Scene.AssetManager.GetInstance().GetBundleDic(TelteLor.Scene.AssetType.monster)[i] = new AssetBundle();
+		new GameObject("camera").AddComponent<Camera>();
+		GameObject new_challenge_prefab = new GameObject("UI_NewChallenge");
+		new_challenge_prefab.SetActive(false);
+		GameServerFixture.Blank(new_challenge_prefab.AddComponent<UI_NewChallenge>(), 1);
+		foreach (TelteLor.UI.TextLabel label in new_challenge_prefab.GetComponentsInChildren<TelteLor.UI.TextLabel>(true))
+			label.font = new Font();
+		UnityEngine.Resources.Add("ui/UI_NewChallenge", new_challenge_prefab);
+		int layer = TelteLor.InputModule.layer, rewards = f.server.CountReceived("challenge_mode_reward_list_req");
+		UI_NewChallenge.instance.Show();
+		UI_NewChallenge.instance.Hide();
+		UI_NewChallenge.instance.Show();
+		boss_times.Clear();
+		UI_NewChallenge_BossBoard board = Array.Find(UI_NewChallenge.instance.scroll_root.GetComponentsInChildren<UI_NewChallenge_BossBoard>(), b => b.GetBossData() != null);
+		Assert.True(GameServerFixture.RunUntil(() => !board.ui_loading.gameObject.activeSelf && f.server.CountReceived("challenge_mode_reward_list_req") == rewards + 2));
+		Assert.Equal(1, board.model_pos.childCount);
+		TelteLor.InputModule.layer = layer;
 	}
 
 	[Fact]

@@ -321,6 +321,10 @@ public class BattleTests : IDisposable
 		Land(blow);
 		Assert.Equal(hp, pc.Hp);
 		Assert.Equal(52, pc.GuardianShield);
+
+		// A PvP start (InitBattleWithGuardians) layers the guardian's shield over the warrior's HP, each once.
+		pc.InitBattleWithGuardians(new Guardian[] { g });
+		Assert.Equal(new long[] { 77, 0 }, pc.BattleSeriesManager.AbsorbValues.Select(sv => sv.Owner).ToArray());
 	}
 
 	[Fact]

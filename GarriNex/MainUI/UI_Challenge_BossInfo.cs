@@ -429,7 +429,7 @@ namespace GarriNex.MainUI
 	        }
 			
 			// 현재 랭크 정보 가져오기, 보상 리스트도 같이 //
-			int score = user_new_c_info.GetScore(boss_id).score;
+			int score = GarriNexSandBox.instance.GetGameUserInfo().GetNewChallengeModeInfo().GetScore(boss_id).score;
 			RefNewChallengeModeGrade.RefNewChallengeModeGrade_Record now_grade_info = RefNewChallengeModeGrade.GetInstance().GetByScore(score);
 
 			// 현재 랭크 정보로 다음 랭크 정보 구하기 //
@@ -742,8 +742,11 @@ namespace GarriNex.MainUI
 					else
 					{
 						// 아무 정보 없으면 맨 끝 이미지를 설정해줌 //
-						RefChallengeModeV1.RefChallengeModeV1_Record next_mode_info = RefChallengeModeV1.GetInstance().GetChallengeModeInfo(to_next_event.event_ref_id);
-						UI_Challenge.instance.back_image.SetTexture(next_mode_info.res_image_floor, AssetType.etc);
+						if (to_next_event != null)
+						{
+							RefChallengeModeV1.RefChallengeModeV1_Record next_mode_info = RefChallengeModeV1.GetInstance().GetChallengeModeInfo(to_next_event.event_ref_id);
+							UI_Challenge.instance.back_image.SetTexture(next_mode_info.res_image_floor, AssetType.etc);
+						}
 
 
 						btn_challenge.btn_enable = false;
@@ -752,9 +755,8 @@ namespace GarriNex.MainUI
 					init_state = true;
 				}
 
-				// Assumes some upcoming event was found; to_next_event is used without a null
-				// check.
-				remain_time.SetText(to_next_event.GetRemainTimeText());
+				// With no upcoming event either, the countdown shows " - ".
+				remain_time.SetText(to_next_event != null ? to_next_event.GetRemainTimeText() : " - ");
 				boss_name.SetText(MultiLangTable.GetString("CHALLENGE_MODE_COMMING_SOON"));
                 // 긴급 보정을 위한 수정 //
 				if(!VersionConfig.IsPatchApplied("new_challenge_mode"))

@@ -169,6 +169,8 @@ namespace GarriNex.MainUI {
                 yield break;
             }
 
+            // A load started later may have set a model while this one waited.
+            ClearModel();
             world_boss_model = ar.obj_result as GameObject;
             world_boss_model.transform.parent = model_pos;
             world_boss_model.transform.localPosition = Vector3.zero;

@@ -128,7 +128,7 @@ public class UI_Stage_Normal_Item_Dungeon_Boss : UI_Stage_Normal_ItemBase
 				string days_text=string.Format( TelteLor.UI.MultiLangTable.GetString("SHOP_TIME_SERVICE_DAY"),((int)(dif.TotalDays + 1)).ToString("N0") );
 				
 				txt_remain_time.SetText(
-						string.Format( TelteLor.UI.MultiLangTable.GetString("STAGE_EVENT_REMAIN_TIME_TO_OPEN"), 
+						string.Format( TelteLor.UI.MultiLangTable.GetString("STAGE_EVENT_REMAIN_TIME_TO_CLOSE"), 
 						days_text ));
 					return ;	
 			}

@@ -27,7 +27,7 @@ namespace GarriNex.SandBox
 
 			// The item is looked up before the request so the same instance can be moved from the
 			// inventory into the guardian once the server confirms.
-			GameItem gi = _user.GetCurCharacter ().GetInventory ().FindItemByUid (item_uid);
+			GameItem gi = _user.GetCurCharacter ()?.GetInventory ().FindItemByUid (item_uid);
 			if (gi == null) {
 				Debug.LogError ("gi is null!!");
 				yield break;

@@ -573,8 +573,8 @@ namespace GarriNex.SandBox
 		{
 			InitBattleWithoutBuildSeries(gs);
 
-			// This adds an Hp entry keyed 0 after InitBattleWithoutBuildSeries has run.
-			battle_series_manager.Add(0, HpSeries, Hp);
+			// InitSeries starts from a clear list, so the Hp entry keyed 0 is there once.
+			InitSeries();
 		}
 
 		/// <summary>

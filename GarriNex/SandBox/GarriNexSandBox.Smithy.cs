@@ -25,17 +25,17 @@ namespace GarriNex.SandBox
 				yield break;
 			}
 
-			// The item is looked up before the request so the same instance can be moved from the
-			// inventory into the guardian once the server confirms.
-			GameItem gi = _user.GetCurCharacter ()?.GetInventory ().FindItemByUid (item_uid);
-			if (gi == null) {
-				Debug.LogError ("gi is null!!");
-				yield break;
-			}
-
 			PlayerCharacter _pc = _user.GetCurCharacter ();
 			if (_pc == null) {
 				Debug.LogError("_pc is null");
+				yield break;
+			}
+
+			// The item is looked up before the request so the same instance can be moved from the
+			// inventory into the guardian once the server confirms.
+			GameItem gi = _user.GetCurCharacter ().GetInventory ().FindItemByUid (item_uid);
+			if (gi == null) {
+				Debug.LogError ("gi is null!!");
 				yield break;
 			}
 

@@ -573,7 +573,8 @@ namespace GarriNex.SandBox
 		{
 			InitBattleWithoutBuildSeries(gs);
 
-			// InitSeries starts from a clear list, so the Hp entry keyed 0 is there once.
+			// InitBattleParam built the series already; InitSeries builds it again from a clear
+			// list, so the Hp entry keyed 0 is there once.
 			InitSeries();
 		}
 

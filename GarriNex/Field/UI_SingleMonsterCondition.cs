@@ -202,7 +202,7 @@ namespace GarriNex.Field
 				info_bar_tr = target_monster.GetInfoBarDummy();
 				offset = info_bar_tr.position - target_tr.position;
 
-				// The shield gauge is shown only for monsters placed above world Y 0.
+				// The shield gauge is shown only for monsters that have a max shield.
 				shield_gauge_root.gameObject.SetActive(monster_info.GetMaxShield() > 0);
 			}
 
